@@ -1,0 +1,49 @@
+using HotFix_Project;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+
+
+namespace HotFix_Project
+{
+    class OrderPanel : HFGenerateBase
+    {
+        InputField OrderInputField;
+        Button OrderButton;
+
+        public override void Init()
+        {
+            OrderInputField = ((Component)BaseMono.ExtralDatas[0].Target).GetComponent<InputField>();
+            OrderButton = ((Component)BaseMono.ExtralDatas[1].Target).GetComponent<Button>();
+        }
+
+
+        public override void Awake()
+        {
+        }
+
+        public override void Start()
+        {
+            OrderInputField.onSubmit.AddListener((S) =>
+            {
+                OrderButton.onClick.Invoke();
+            });
+        }
+
+        public override void Update()
+        {
+        }
+
+        public override void OnEnable()
+        {
+        }
+
+        public override void OnDisable()
+        {
+        }
+
+        public override void OnDestroy()
+        {
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using MELTAVIA;
+using com.ootii.Messages;
+using UnityEngine;
+
+public class Hotfix_GME{
+    static GME SelfObj;
+    public struct Self { public GME SelfObj; }
+    public static void MultMic(object self, bool mul)
+    {
+        Self _self = new Self();
+        _self.SelfObj = self as GME;
+        SelfObj = _self.SelfObj;
+        if (!mul && !mStaticThings.I.nowRoomVoiceUpEnabled && !mStaticThings.I.isAdmin && !mStaticThings.I.sadmin)
+        {
+            return;
+        }
+        Debug.LogWarning("HotFix MultMic" + mul);
+        MessageDispatcher.SendMessage(SelfObj, VRVoiceModelEventType.VOICEMUTE.ToString(), mul, 0);
+        MultMicTemp(SelfObj, mul);
+    }
+
+    public static void MultMicTemp(object self, bool mul)
+    {
+       
+        if (!mul && !mStaticThings.I.nowRoomVoiceUpEnabled && !mStaticThings.I.isAdmin && !mStaticThings.I.sadmin)
+        {
+            return;
+        }
+        Debug.LogWarning("HotFix MultMicTemp" + mul);
+        MessageDispatcher.SendMessage(GME.I, VRVoiceModelEventType.VOICEMUTEMULTOFFTEMP.ToString(), mul, 0);
+    }
+}

@@ -1,0 +1,5 @@
+public class selfKodResponse
+{
+    public bool code;
+    public string  data;
+}

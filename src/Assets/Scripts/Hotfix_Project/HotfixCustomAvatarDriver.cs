@@ -1,0 +1,22 @@
+using MELTAVIA.AvatarStateMachine;
+using MELTAVIA.AvatarStateMachine.States;
+using RootMotion.FinalIK;
+using UnityEngine;
+using com.ootii.Messages;
+public class HotfixCustomAvatarDriver
+{
+    static CustomAvatarDriver SelfObj;
+    public struct Self { public CustomAvatarDriver SelfObj; }
+    static CustomAvatarData avatarData { get => ILReflectionTool.GetPrivateField(SelfObj, "avatarData") as CustomAvatarData; set => ILReflectionTool.SetPrivateField(SelfObj, "avatarData", value); }
+    public static void SetAvatarAid(object self, string aid, bool block, bool ispublic)
+    {
+        Self _self = new Self();
+        _self.SelfObj = self as CustomAvatarDriver;
+        SelfObj = _self.SelfObj;
+
+        SelfObj.DestroyAvatarModel(true);
+        avatarData.aid = aid;
+        avatarData.blockaid = block;
+        avatarData.isAvatarPublic = ispublic;
+    }
+}

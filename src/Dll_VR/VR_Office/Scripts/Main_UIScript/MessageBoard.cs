@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Main_UI
+{
+    public enum Start
+    {
+        Start = 100000,
+        
+    }
+    
+}

@@ -1,0 +1,64 @@
+namespace HotFix_Project
+{
+    using System;
+    using System.Collections.Generic;
+    using com.ootii.Messages;
+    using com.ootii.Utilities.Debug;
+    using UnityEngine;
+    using UnityEngine.UI;
+    using LitJson;
+    using Agora.Rtc;
+    using Agora.Util;
+
+    public class AgoraShareParam
+    {
+        public bool bshare;
+        public int type;
+        public List<string> excludePlayerIds;
+        public string sharepanel = "";
+        public static string ParseToString(AgoraShareParam param)
+        {
+            string s = string.Format("{0},{1}", param.bshare ? 1:0, param.type);
+            string actors = "";
+            if (param.excludePlayerIds != null && param.excludePlayerIds.Count > 0)
+            {
+                for (int i = 0; i < param.excludePlayerIds.Count; i++)
+                {
+                    actors += string.Format("{0}", param.excludePlayerIds[i]);
+                    if (i < param.excludePlayerIds.Count - 1)
+                    {
+                        actors += "-";
+                    }
+                }
+            }
+            s = s + "," + actors;
+            s = s + "," + param.sharepanel;
+            return s;
+        }
+        public static AgoraShareParam ParseToShareParam(string param)
+        {
+            var s = param.Split(',');
+            AgoraShareParam shareParam = null;
+            if(s.Length >= 3)
+            {
+                int breal = int.Parse(s[0]);
+                int type = 0;
+                type = int.Parse(s[1]);
+                List<string> excludePlayerIds = null;
+                string sharePanel = "";
+                var s3 = s[2].Split('-');
+                if(s3 != null && s3.Length>0)
+                {
+                    excludePlayerIds = new List<string>();
+                    excludePlayerIds.AddRange(s3);
+                }
+                if(s.Length >= 4)
+                {
+                    sharePanel = s[3];
+                }
+                shareParam = new AgoraShareParam { bshare = breal > 0, type = type, sharepanel = sharePanel, excludePlayerIds = excludePlayerIds };
+            }
+            return shareParam;
+        }
+    };
+}

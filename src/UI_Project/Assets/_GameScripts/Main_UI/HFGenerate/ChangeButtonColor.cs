@@ -1,0 +1,19 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Main_UI
+{
+    class ChangeButtonColor : HFGenerateBase
+    {
+
+        public override void Start()
+        {
+            if (BaseMono.TryGetComponent<Button>(out Button b))
+            {
+                b.colors = mStaticData.DefaultButtonColorBlock;
+            }
+            return;
+        }
+
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+using UnityEngine;
+using com.ootii.Messages;
+using Paroxe.PdfRenderer;
+
+namespace Dll_Project
+{
+    public class PPTPdfAction : PPTActionBase
+    {
+        public override void Init()
+        {
+            fileType = PPTFileType.Pdf;
+        }
+
+        public override void Awake()
+        {
+        }
+
+        public override void Start()
+        {
+            base.Start();
+        }
+        public override void OnEnable()
+        {
+
+        }
+        public override void OnDisable()
+        {
+
+        }
+
+        public override void ClearData()
+        {
+            base.ClearData();
+        }
+
+        public override void DealStepAction(PPTStepAction action)
+        {
+            base.DealStepAction(action);
+            PPTStepContain actioncontain = PPTStepActionData.Ins.GetStepContain(action.fileid);
+            WsMediaFile file1 = new WsMediaFile()
+            {
+                url = actioncontain.fileurl,
+                fileMd5 = actioncontain.md5sign,
+                name = actioncontain.fileurl.Substring(actioncontain.fileurl.LastIndexOf('/') + 1),
+            };
+            //显示PDF
+            MessageDispatcher.SendMessage(this, VrDispMessageType.KODPDFMEDIA.ToString(), file1, 0);
+        }
+    }
+}
