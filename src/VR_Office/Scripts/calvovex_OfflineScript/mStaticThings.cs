@@ -49,7 +49,10 @@ namespace HotFix_Project
         GameScreen,
         PhoneWindow,
         MediaPlayer,
-        MicAudio
+        MicAudio,
+        ElectronWindow,
+        Screen,
+        VRDevice
     }
 }
 

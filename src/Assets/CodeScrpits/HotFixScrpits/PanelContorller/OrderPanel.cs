@@ -1,7 +1,6 @@
 using HotFix_Project;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.EventSystems;
 
 
 namespace HotFix_Project

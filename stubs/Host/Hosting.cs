@@ -1,0 +1,155 @@
+// Stand-in for the app's hot-fix host: the behaviours that host a hot-fix class on a GameObject
+// (GeneralScriptBehaviour, MsgHandler) with their scene data (ExtralDatas, ExtralDataObjs, ExtralDataInfos),
+// the hot-fix base classes, and the FrameWork message centre behind OneParamMsg and HandleMsg.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using FrameWork;
+using UnityEngine;
+
+public class HFGenerateBase
+{
+    public GeneralScriptBehaviour BaseMono;
+    public virtual void Init() { }
+    public virtual void Awake() { }
+    public virtual void Start() { }
+    public virtual void Update() { }
+    public virtual void OnEnable() { }
+    public virtual void OnDisable() { }
+    public virtual void OnDestroy() { }
+}
+
+public class HFGenerateBaseMsg : HFGenerateBase
+{
+    public new MsgHandler BaseMono => (MsgHandler)base.BaseMono;
+    public virtual void HandleMsg(int msgId, object data) { }
+}
+
+/// <summary>Hosts one hot-fix class on a GameObject and hands it the Unity lifecycle.</summary>
+public class GeneralScriptBehaviour : MonoBehaviour
+{
+    public HFGenerateBase script;
+    public readonly ExtralDataList<ExtralData> ExtralDatas;
+    public readonly ExtralDataList<ExtralDataObj> ExtralDataObjs;
+    public readonly ExtralDataList<ExtralDataInfo> ExtralDataInfos;
+
+    public GeneralScriptBehaviour()
+    {
+        ExtralDatas = new ExtralDataList<ExtralData>(i => new ExtralData { owner = this, index = i });
+        ExtralDataObjs = new ExtralDataList<ExtralDataObj>(i => new ExtralDataObj { owner = this, index = i });
+        ExtralDataInfos = new ExtralDataList<ExtralDataInfo>(i => new ExtralDataInfo());
+    }
+
+    /// <summary>Hosts a hot-fix class on a GameObject, as the app's scenes do; it starts as Unity would start it.</summary>
+    public static HFGenerateBase Host(GameObject go, Type type)
+    {
+        var script = (HFGenerateBase)Activator.CreateInstance(type, true);
+        var hostType = typeof(HFGenerateBaseMsg).IsAssignableFrom(type) ? typeof(MsgHandler) : typeof(GeneralScriptBehaviour);
+        go.AddComponent(hostType, c => { ((GeneralScriptBehaviour)c).script = script; script.BaseMono = (GeneralScriptBehaviour)c; });
+        return script;
+    }
+    public static T Host<T>(GameObject go) where T : HFGenerateBase => (T)Host(go, typeof(T));
+
+    void Awake() { script.Init(); script.Awake(); }
+    void OnEnable() => script.OnEnable();
+    void Start() => script.Start();
+    void Update() => script.Update();
+    void OnDisable() => script.OnDisable();
+    protected virtual void OnDestroy() => script.OnDestroy();
+}
+
+/// <summary>A host whose class takes FrameWork messages: InitMsg registers the ids routed to its HandleMsg.</summary>
+public class MsgHandler : GeneralScriptBehaviour
+{
+    public void InitMsg(List<int> msgIds) { foreach (var id in msgIds) MsgCenter.Register(id, this); }
+    internal void Handle(int msgId, object data) => ((HFGenerateBaseMsg)script).HandleMsg(msgId, data);
+    protected override void OnDestroy() { MsgCenter.Unregister(this); base.OnDestroy(); }
+}
+
+/// <summary>Scene data of a host, made blank on first use as the scene would have held it.</summary>
+public class ExtralDataList<T>
+{
+    readonly List<T> items = new List<T>();
+    readonly Func<int, T> make;
+    internal ExtralDataList(Func<int, T> make) { this.make = make; }
+    public int Length => items.Count;
+    public T this[int index]
+    {
+        get { while (items.Count <= index) items.Add(make(items.Count)); return items[index]; }
+        set { var _ = this[index]; items[index] = value; }
+    }
+}
+
+public class ExtralData
+{
+    internal GeneralScriptBehaviour owner;
+    internal int index;
+    Transform target;
+    public string OtherData;
+    public ExtralData[] Info = new ExtralData[0];
+    public Transform Target
+    {
+        get
+        {
+            if (target is null && owner != null)
+            {
+                target = new GameObject(owner.name + ".ExtralDatas" + index).transform;
+                target.SetParent(owner.transform, false);
+            }
+            return target;
+        }
+        set => target = value;
+    }
+}
+
+public class ExtralDataObj
+{
+    internal GeneralScriptBehaviour owner;
+    internal int index;
+    UnityEngine.Object target;
+    public ExtralDataObj[] Info = new ExtralDataObj[0];
+    public UnityEngine.Object Target
+    {
+        get => target ??= owner == null ? null : new GameObject(owner.name + ".ExtralDataObjs" + index);
+        set => target = value;
+    }
+}
+
+public class ExtralDataInfo
+{
+    public Vector3[] vector3Data = new Vector3[0];
+}
+
+public static class Tools
+{
+    public static List<int> EnumToList(Type enumType) => Enum.GetValues(enumType).Cast<object>().Select(Convert.ToInt32).ToList();
+}
+
+namespace FrameWork
+{
+    /// <summary>The app's message centre: ids registered by MsgHandler.InitMsg, delivered at once to HandleMsg.</summary>
+    public static class MsgCenter
+    {
+        static readonly Dictionary<int, List<MsgHandler>> handlers = new Dictionary<int, List<MsgHandler>>();
+        static MsgCenter() { Engine.AddResetHook(handlers.Clear); }
+
+        internal static void Register(int id, MsgHandler h)
+        {
+            if (!handlers.TryGetValue(id, out var list)) handlers[id] = list = new List<MsgHandler>();
+            if (!list.Contains(h)) list.Add(h);
+        }
+        internal static void Unregister(MsgHandler h) { foreach (var list in handlers.Values) list.Remove(h); }
+
+        public static void Send(int id, object msg)
+        {
+            if (!handlers.TryGetValue(id, out var list)) return;
+            foreach (var h in list.ToArray()) if (h) Engine.Guard(() => h.Handle(id, msg));
+        }
+    }
+
+    public class OneParamMsg
+    {
+        public object data1;
+        public static void AutoAllocate(int msgId, object data1) => MsgCenter.Send(msgId, new OneParamMsg { data1 = data1 });
+    }
+}
