@@ -9,7 +9,7 @@ using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
 
-public class mStaticThings
+public partial class mStaticThings
 {
     public static mStaticThings I { get; private set; } = new mStaticThings();
     static mStaticThings() { Engine.AddResetHook(Reset); }
@@ -40,7 +40,7 @@ public class mStaticThings
     public bool FirstLoadGroupRoom = true;
 }
 
-public class GameManager
+public partial class GameManager
 {
     internal static GameManager current;
     static GameManager() { Engine.AddResetHook(() => current = null); }
@@ -52,12 +52,12 @@ public class GameManager
     public PlaceporterController playceporterController = new PlaceporterController();
 }
 
-public class InfoController
+public partial class InfoController
 {
     public void InfoLog(string text, InfoColor color, float time) => UnityEngine.Debug.Log("[Info " + color + "] " + text);
 }
 
-public class UserLoginController
+public partial class UserLoginController
 {
     public static string urltokenfix = "";
     public string now_phone = "";
@@ -69,7 +69,7 @@ public class UserLoginController
 }
 
 /// <summary>The app's timers, on simulated time.</summary>
-public class TimerManager
+public partial class TimerManager
 {
     readonly List<(object handle, float at, Action action)> timers = new List<(object, float, Action)>();
     static TimerManager() { Engine.AddFrameHook(() => GameManager.current?.timerManager.Tick()); }
@@ -87,13 +87,13 @@ public class TimerManager
     }
 }
 
-public class PlaceporterController
+public partial class PlaceporterController
 {
     public bool placePortEnabled;
     public void EnablePlacePort(bool enable) => placePortEnabled = enable;
 }
 
-public class GUIManager
+public partial class GUIManager
 {
     static GUIManager instance;
     static GUIManager() { Engine.AddResetHook(() => instance = null); }
@@ -103,7 +103,7 @@ public class GUIManager
     public GameObject LoginPanelbg = new GameObject("LoginPanelbg");
 }
 
-public static class VRUtils
+public static partial class VRUtils
 {
     public static string GetMD5(string text) =>
         string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(text ?? "")).Select(b => b.ToString("x2")));
@@ -115,18 +115,18 @@ public static class VRUtils
 }
 
 /// <summary>The app's translations: here every key stands for its own text.</summary>
-public class LanguageDataBase
+public partial class LanguageDataBase
 {
     public static string GetLanguageString(string sheet, string key) => key;
 }
 
-public static class VRSetVersionController
+public static partial class VRSetVersionController
 {
     public static string nowVersion = "5.0.1";
     public static string nowAppname = "VRMeeting";
 }
 
-public class KodExplorerVRController
+public partial class KodExplorerVRController
 {
     public static KodExplorerVRController I { get; private set; } = new KodExplorerVRController();
     static KodExplorerVRController() { Engine.AddResetHook(() => I = new KodExplorerVRController()); }
@@ -134,11 +134,11 @@ public class KodExplorerVRController
     public void KODLogout() => islogin = false;
 }
 
-public static class MessageDataManager
+public static partial class MessageDataManager
 {
     public static RoomData roomData = new RoomData();
     static MessageDataManager() { Engine.AddResetHook(() => roomData = new RoomData()); }
-    public class RoomData { public bool isfirstopen = true; }
+    public partial class RoomData { public bool isfirstopen = true; }
 }
 
 public enum InfoColor { Alert, Blue, Error, Exclamation, Gold, Green, LightPink, Normal, Orange, Red, White, Yellow, black, blue, green, magenta, red, serveralert, white, yellow }
@@ -147,7 +147,7 @@ public enum VrDispMessageType { AVProVideoPrepareVideo, ActiveNickName, AddAvata
 
 public enum LoginUIMessageType { showpanel = 1001, showforgetpanel, showhome, showclose, GetGroups, getpw, getuser }
 
-public static class LoginUIMessageTypeExtensions
+public static partial class LoginUIMessageTypeExtensions
 {
     public static int ToInt(this LoginUIMessageType type) => (int)type;
 }

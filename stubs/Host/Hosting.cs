@@ -7,7 +7,7 @@ using System.Linq;
 using FrameWork;
 using UnityEngine;
 
-public class HFGenerateBase
+public partial class HFGenerateBase
 {
     public GeneralScriptBehaviour BaseMono;
     public virtual void Init() { }
@@ -19,14 +19,14 @@ public class HFGenerateBase
     public virtual void OnDestroy() { }
 }
 
-public class HFGenerateBaseMsg : HFGenerateBase
+public partial class HFGenerateBaseMsg : HFGenerateBase
 {
     public new MsgHandler BaseMono => (MsgHandler)base.BaseMono;
     public virtual void HandleMsg(int msgId, object data) { }
 }
 
 /// <summary>Hosts one hot-fix class on a GameObject and hands it the Unity lifecycle.</summary>
-public class GeneralScriptBehaviour : MonoBehaviour
+public partial class GeneralScriptBehaviour : MonoBehaviour
 {
     public HFGenerateBase script;
     public readonly ExtralDataList<ExtralData> ExtralDatas;
@@ -59,7 +59,7 @@ public class GeneralScriptBehaviour : MonoBehaviour
 }
 
 /// <summary>A host whose class takes FrameWork messages: InitMsg registers the ids routed to its HandleMsg.</summary>
-public class MsgHandler : GeneralScriptBehaviour
+public partial class MsgHandler : GeneralScriptBehaviour
 {
     public void InitMsg(List<int> msgIds) { foreach (var id in msgIds) MsgCenter.Register(id, this); }
     internal void Handle(int msgId, object data) => ((HFGenerateBaseMsg)script).HandleMsg(msgId, data);
@@ -67,7 +67,7 @@ public class MsgHandler : GeneralScriptBehaviour
 }
 
 /// <summary>Scene data of a host, made blank on first use as the scene would have held it.</summary>
-public class ExtralDataList<T>
+public partial class ExtralDataList<T>
 {
     readonly List<T> items = new List<T>();
     readonly Func<int, T> make;
@@ -80,7 +80,7 @@ public class ExtralDataList<T>
     }
 }
 
-public class ExtralData
+public partial class ExtralData
 {
     internal GeneralScriptBehaviour owner;
     internal int index;
@@ -102,7 +102,7 @@ public class ExtralData
     }
 }
 
-public class ExtralDataObj
+public partial class ExtralDataObj
 {
     internal GeneralScriptBehaviour owner;
     internal int index;
@@ -115,12 +115,12 @@ public class ExtralDataObj
     }
 }
 
-public class ExtralDataInfo
+public partial class ExtralDataInfo
 {
     public Vector3[] vector3Data = new Vector3[0];
 }
 
-public static class Tools
+public static partial class Tools
 {
     public static List<int> EnumToList(Type enumType) => Enum.GetValues(enumType).Cast<object>().Select(Convert.ToInt32).ToList();
 }
@@ -128,7 +128,7 @@ public static class Tools
 namespace FrameWork
 {
     /// <summary>The app's message centre: ids registered by MsgHandler.InitMsg, delivered at once to HandleMsg.</summary>
-    public static class MsgCenter
+    public static partial class MsgCenter
     {
         static readonly Dictionary<int, List<MsgHandler>> handlers = new Dictionary<int, List<MsgHandler>>();
         static MsgCenter() { Engine.AddResetHook(handlers.Clear); }
@@ -147,9 +147,21 @@ namespace FrameWork
         }
     }
 
-    public class OneParamMsg
+    public partial class OneParamMsg
     {
         public object data1;
         public static void AutoAllocate(int msgId, object data1) => MsgCenter.Send(msgId, new OneParamMsg { data1 = data1 });
     }
+}
+
+/// <summary>Finds the hot-fix class hosted on an object; one the scene would have held is hosted there on first use.</summary>
+public static partial class ILGameObjectTool
+{
+    public static T GetILComponent<T>(this GameObject go) where T : HFGenerateBase
+    {
+        foreach (var host in go.GetComponents<GeneralScriptBehaviour>())
+            if (host.script is T found) return found;
+        return GeneralScriptBehaviour.Host<T>(go);
+    }
+    public static T GetILComponent<T>(this Transform t) where T : HFGenerateBase => t.gameObject.GetILComponent<T>();
 }

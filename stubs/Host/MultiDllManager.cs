@@ -1,7 +1,7 @@
 // Stand-in for the app's loader of extra hot-fix assemblies: it keeps what it is handed.
 using System.Collections.Generic;
 
-public class MultiDllManager
+public partial class MultiDllManager
 {
     public enum MultiDllLoadType { Share, Single }
     public static MultiDllManager Instance { get; } = new MultiDllManager();
@@ -9,7 +9,7 @@ public class MultiDllManager
     public void LoadOnlineDllAssembly(MultiDllInstanceData data, MultiDllLoadType type, bool startNow) => loaded.Add(data);
 }
 
-public class MultiDllInstanceData
+public partial class MultiDllInstanceData
 {
     public string name;
     public byte[] dll, pdb;

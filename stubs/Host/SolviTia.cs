@@ -8,19 +8,19 @@ using UnityEngine;
 
 namespace SolviTia
 {
-    public static class SDKMessage
+    public static partial class SDKMessage
     {
         public static void AddListener(string key, MessageHandler handler) => MessageDispatcher.AddListener(key, handler);
         public static void RemoveListener(string key, MessageHandler handler) => MessageDispatcher.RemoveListener(key, handler);
     }
 
-    public class SDKWebResponse
+    public partial class SDKWebResponse
     {
         public Texture2D img;
         public string error;
     }
 
-    public static class SDKWebRequest
+    public static partial class SDKWebRequest
     {
         static readonly List<(float end, float next, Action done, Action<float> tick)> countdowns = new List<(float, float, Action, Action<float>)>();
         static SDKWebRequest()

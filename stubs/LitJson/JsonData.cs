@@ -13,7 +13,7 @@ namespace LitJson
 {
     public enum JsonType { None, Object, Array, String, Int, Long, Double, Boolean }
 
-    public class JsonData : IEnumerable
+    public partial class JsonData : IEnumerable
     {
         JsonType type;
         object value;
@@ -136,7 +136,7 @@ namespace LitJson
         }
     }
 
-    public static class JsonMapper
+    public static partial class JsonMapper
     {
         internal static readonly JsonSerializerOptions Options = new JsonSerializerOptions
         {

@@ -48,7 +48,7 @@ public partial class AppServer
         }
     }
 
-    public class Request
+    public partial class Request
     {
         public string Path;
         public Dictionary<string, string> Query = new Dictionary<string, string>();

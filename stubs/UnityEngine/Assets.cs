@@ -4,13 +4,13 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Texture : Object
+    public partial class Texture : Object
     {
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
     }
 
-    public class Texture2D : Texture
+    public partial class Texture2D : Texture
     {
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
         /// <summary>Reads the image's size from its PNG or JPEG header; false where the bytes are no image.</summary>
@@ -35,12 +35,12 @@ namespace UnityEngine
         }
     }
 
-    public class Sprite : Object
+    public partial class Sprite : Object
     {
         public Texture2D texture { get; internal set; }
     }
 
-    public class AssetBundle : Object
+    public partial class AssetBundle : Object
     {
         internal byte[] bytes;
         public void Unload(bool unloadAllLoadedObjects) { }
@@ -51,7 +51,7 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
 
-    public static class SceneManager
+    public static partial class SceneManager
     {
         static readonly List<string> loaded = new List<string>();
         static SceneManager() { Engine.AddResetHook(loaded.Clear); }

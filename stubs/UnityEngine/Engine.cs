@@ -9,7 +9,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     /// <summary>Runs frames: Start, Update, coroutines, frame hooks (delayed messages, timers), pending destroys, time step.</summary>
-    public static class Engine
+    public static partial class Engine
     {
         public const float FrameStep = 0.02f;
         internal static readonly List<Transform> roots = new List<Transform>();
@@ -161,40 +161,40 @@ namespace UnityEngine
         }
     }
 
-    public sealed class Coroutine : YieldInstruction { internal Coroutine() { } }
-    public class YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed partial class Coroutine : YieldInstruction { internal Coroutine() { } }
+    public partial class YieldInstruction { }
+    public sealed partial class WaitForSeconds : YieldInstruction
     {
         internal readonly float seconds; internal float until;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForSecondsRealtime : YieldInstruction
+    public sealed partial class WaitForSecondsRealtime : YieldInstruction
     {
         internal readonly float seconds; internal float until;
         public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public abstract class CustomYieldInstruction : IEnumerator
+    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
+    public abstract partial class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public void Reset() { }
     }
-    public sealed class WaitUntil : CustomYieldInstruction
+    public sealed partial class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
     }
-    public sealed class WaitWhile : CustomYieldInstruction
+    public sealed partial class WaitWhile : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
         public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => predicate();
     }
 
-    public class AsyncOperation : YieldInstruction
+    public partial class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; protected internal set; }
         public float progress => isDone ? 1f : 0f;
@@ -203,7 +203,7 @@ namespace UnityEngine
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }
 
-    public static class Time
+    public static partial class Time
     {
         public static float time => Engine.time;
         public static float unscaledTime => Engine.time;
@@ -214,7 +214,7 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
     }
 
-    public static class Debug
+    public static partial class Debug
     {
         public static void Log(object message) => Write(message?.ToString());
         public static void LogWarning(object message) => Write("[Warning] " + message);
@@ -227,7 +227,7 @@ namespace UnityEngine
         }
     }
 
-    public static class PlayerPrefs
+    public static partial class PlayerPrefs
     {
         static readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public static bool HasKey(string key) => values.ContainsKey(key);
@@ -242,7 +242,7 @@ namespace UnityEngine
         public static void Save() { }
     }
 
-    public static class Input
+    public static partial class Input
     {
         public static bool GetKeyDown(KeyCode key) => Engine.down.Contains(key);
     }

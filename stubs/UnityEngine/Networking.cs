@@ -1,12 +1,36 @@
 // Stand-in for UnityEngine.Networking: UnityWebRequest doing real HTTP through System.Net.Http.
 // The frame driver lets a request in flight finish before the next frame.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 
+namespace UnityEngine
+{
+    /// <summary>Form fields, sent url-encoded, or as multipart where a file is added.</summary>
+    public partial class WWWForm
+    {
+        readonly List<(string name, string value)> fields = new List<(string, string)>();
+        readonly List<(string name, byte[] data, string file, string mime)> files = new List<(string, byte[], string, string)>();
+        public void AddField(string fieldName, string value) => fields.Add((fieldName, value ?? ""));
+        public void AddField(string fieldName, int i) => fields.Add((fieldName, i.ToString()));
+        public void AddBinaryData(string fieldName, byte[] contents, string fileName = "file.dat", string mimeType = "application/octet-stream") =>
+            files.Add((fieldName, contents, fileName, mimeType));
+        internal HttpContent Content()
+        {
+            if (files.Count == 0) return new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.name, f.value)));
+            var multi = new MultipartFormDataContent();
+            foreach (var f in fields) multi.Add(new StringContent(f.value), f.name);
+            foreach (var f in files) { var c = new ByteArrayContent(f.data); c.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(f.mime); multi.Add(c, f.name, f.file); }
+            return multi;
+        }
+    }
+}
+
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest : IDisposable
+    public partial class UnityWebRequest : IDisposable
     {
         static readonly HttpClient client = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
@@ -25,6 +49,8 @@ namespace UnityEngine.Networking
         public UnityWebRequest() { }
         public UnityWebRequest(string url) { this.url = url; }
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri);
+        public static UnityWebRequest Post(string uri, WWWForm form) => new UnityWebRequest(uri) { method = "POST", form = form };
+        internal WWWForm form;
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -37,7 +63,16 @@ namespace UnityEngine.Networking
 
         async Task Send()
         {
+            if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
+            {
+                var path = Uri.UnescapeDataString(url.Substring(7));
+                if (System.IO.File.Exists(path)) { downloadHandler?.Receive(System.IO.File.ReadAllBytes(path)); result = Result.Success; responseCode = 200; }
+                else { result = Result.ConnectionError; error = "Cannot open file " + path; }
+                isDone = true;
+                return;
+            }
             var msg = new HttpRequestMessage(new HttpMethod(method), url);
+            if (form != null) msg.Content = form.Content();
             using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(timeout > 0 ? timeout : 30));
             try
             {
@@ -56,7 +91,7 @@ namespace UnityEngine.Networking
         public void Dispose() { }
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
+    public partial class UnityWebRequestAsyncOperation : AsyncOperation
     {
         internal Task task;
         public UnityWebRequest webRequest { get; }
@@ -64,15 +99,15 @@ namespace UnityEngine.Networking
         public override bool isDone { get => task != null && task.IsCompleted; protected internal set { } }
     }
 
-    public class DownloadHandler
+    public partial class DownloadHandler
     {
         public byte[] data { get; protected set; }
         public string text => data == null ? null : System.Text.Encoding.UTF8.GetString(data);
         internal virtual void Receive(byte[] bytes) { data = bytes; }
     }
-    public class DownloadHandlerBuffer : DownloadHandler { }
+    public partial class DownloadHandlerBuffer : DownloadHandler { }
 
-    public class DownloadHandlerAssetBundle : DownloadHandler
+    public partial class DownloadHandlerAssetBundle : DownloadHandler
     {
         readonly string name;
         public DownloadHandlerAssetBundle(string name) { this.name = name; }
@@ -80,7 +115,7 @@ namespace UnityEngine.Networking
         internal override void Receive(byte[] bytes) { base.Receive(bytes); assetBundle = new AssetBundle { name = name, bytes = bytes }; }
     }
 
-    public static class UnityWebRequestAssetBundle
+    public static partial class UnityWebRequestAssetBundle
     {
         public static UnityWebRequest GetAssetBundle(string uri) =>
             new UnityWebRequest(uri) { downloadHandler = new DownloadHandlerAssetBundle(System.IO.Path.GetFileName(new Uri(uri).AbsolutePath)) };

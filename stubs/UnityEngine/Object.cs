@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Object
+    public partial class Object
     {
         internal bool destroyed;
         public virtual string name { get; set; }
@@ -27,7 +27,7 @@ namespace UnityEngine
         public override string ToString() => name;
     }
 
-    public class GameObject : Object
+    public partial class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;
@@ -114,7 +114,7 @@ namespace UnityEngine
         }
     }
 
-    public class Component : Object
+    public partial class Component : Object
     {
         internal GameObject gameObjectRef;
         public GameObject gameObject => gameObjectRef;
@@ -137,7 +137,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public partial class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> children = new List<Transform>();
         Transform parentValue;
@@ -228,14 +228,14 @@ namespace UnityEngine
         }
     }
 
-    public class RectTransform : Transform
+    public partial class RectTransform : Transform
     {
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Vector2 anchoredPosition { get; set; }
         public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
     }
 
-    public class Behaviour : Component
+    public partial class Behaviour : Component
     {
         bool enabledValue = true;
         internal bool awoken, started, disabledCalled = true;
@@ -269,7 +269,7 @@ namespace UnityEngine
         internal void CallDestroy() { if (awoken && !destroyed) { CallDisable(); Engine.Invoke(this, "OnDestroy"); } }
     }
 
-    public class MonoBehaviour : Behaviour
+    public partial class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);

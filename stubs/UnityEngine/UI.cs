@@ -9,7 +9,7 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    public class UnityEvent
+    public partial class UnityEvent
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
@@ -18,7 +18,7 @@ namespace UnityEngine.Events
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
 
-    public class UnityEvent<T0>
+    public partial class UnityEvent<T0>
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
@@ -32,7 +32,7 @@ namespace UnityEngine.UI
 {
     using UnityEngine.Events;
 
-    public struct ColorBlock
+    public partial struct ColorBlock
     {
         public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
         public float colorMultiplier, fadeDuration;
@@ -43,45 +43,45 @@ namespace UnityEngine.UI
         };
     }
 
-    public class UIBehaviour : MonoBehaviour { }
+    public partial class UIBehaviour : MonoBehaviour { }
 
-    public class Graphic : UIBehaviour
+    public partial class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
         public RectTransform rectTransform => (RectTransform)transform;
     }
-    public class MaskableGraphic : Graphic { }
+    public partial class MaskableGraphic : Graphic { }
 
-    public class Text : MaskableGraphic
+    public partial class Text : MaskableGraphic
     {
         public virtual string text { get; set; } = "";
     }
 
-    public class Image : MaskableGraphic
+    public partial class Image : MaskableGraphic
     {
         public Sprite sprite { get; set; }
     }
 
-    public class RawImage : MaskableGraphic
+    public partial class RawImage : MaskableGraphic
     {
         public Texture texture { get; set; }
     }
 
-    public class Selectable : UIBehaviour
+    public partial class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
     }
 
-    public class Button : Selectable
+    public partial class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { }
+        public partial class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 
-    public class Toggle : Selectable
+    public partial class Toggle : Selectable
     {
-        public class ToggleEvent : UnityEvent<bool> { }
+        public partial class ToggleEvent : UnityEvent<bool> { }
         bool value;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         public bool isOn
@@ -92,9 +92,9 @@ namespace UnityEngine.UI
         public void SetIsOnWithoutNotify(bool v) => value = v;
     }
 
-    public class Dropdown : Selectable
+    public partial class Dropdown : Selectable
     {
-        public class DropdownEvent : UnityEvent<int> { }
+        public partial class DropdownEvent : UnityEvent<int> { }
         int current;
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public int value
@@ -105,11 +105,11 @@ namespace UnityEngine.UI
         public void SetValueWithoutNotify(int v) => current = v;
     }
 
-    public class InputField : Selectable
+    public partial class InputField : Selectable
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public class SubmitEvent : UnityEvent<string> { }
-        public class OnChangeEvent : UnityEvent<string> { }
+        public partial class SubmitEvent : UnityEvent<string> { }
+        public partial class OnChangeEvent : UnityEvent<string> { }
         string value = "";
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();

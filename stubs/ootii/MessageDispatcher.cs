@@ -17,7 +17,7 @@ namespace com.ootii.Messages
         bool IsHandled { get; set; }
     }
 
-    public class Message : IMessage
+    public partial class Message : IMessage
     {
         public string Type { get; set; }
         public object Sender { get; set; }
@@ -27,7 +27,7 @@ namespace com.ootii.Messages
         public bool IsHandled { get; set; }
     }
 
-    public static class MessageDispatcher
+    public static partial class MessageDispatcher
     {
         static readonly Dictionary<string, List<MessageHandler>> listeners = new Dictionary<string, List<MessageHandler>>();
         static readonly List<(IMessage msg, float at)> delayed = new List<(IMessage, float)>();
