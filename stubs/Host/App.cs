@@ -151,3 +151,11 @@ public static partial class LoginUIMessageTypeExtensions
 {
     public static int ToInt(this LoginUIMessageType type) => (int)type;
 }
+
+public enum WsMessageType { COM301_LoadNewScene, COM303_SwitchScene, DownLoadOSSAvartar, GET_ROOM_EXTRADATA_REQ, GET_ROOM_EXTRADATA_RESP, GetServerSpaceDataReq, GetServerSpaceDataRsp, PROGRESS, RECIEVE_C_SCROLLBAR_CHANGED, ROOMONLINEAVATAR, RecieveCChangeObj, RecieveChangeObj, RecieveGetData, RnameChagneObj, Room_c2s_changeobj, Room_c2s_setdata, Room_s2c_changeobj, Room_vr_extlyinitdata, Room_vr_getdata, SCENEDATAINFO, SET_ROOM_EXTRADATA_REQ, SaveData, Sdkobj_CanvasWebview, SendCChangeObj, SendChangeObj, SendGetData, SendToWs, SetBigScreenState, SetServerSpaceDataReq, StopSelfShareByOutSide, UpdateRoomData, WS_C_CHANGE, WS_C_CHANGEINFO, WS_MEDIA_BCAST, WS_MEDIA_POST, WsChange, WsScript, WsSendAFile, WsSendAtri, WsSendOwnChange, ccommand, modifyWebRoom, statechanged, uploadScene, wsshowBigscreen }
+
+/// <summary>A change the room server passes between the members of a room.</summary>
+public partial class WsChangeInfo
+{
+    public string id, name, secname, kind, changenum, a, b, c, d, e;
+}

@@ -33,6 +33,9 @@ public partial class GeneralScriptBehaviour : MonoBehaviour
     public readonly ExtralDataList<ExtralDataObj> ExtralDataObjs;
     public readonly ExtralDataList<ExtralDataInfo> ExtralDataInfos;
 
+    /// <summary>Hosting a hot-fix class brings the app's room connection and file cache up.</summary>
+    static GeneralScriptBehaviour() { RoomServer.Start(); FileCache.Start(); }
+
     public GeneralScriptBehaviour()
     {
         ExtralDatas = new ExtralDataList<ExtralData>(i => new ExtralData { owner = this, index = i });

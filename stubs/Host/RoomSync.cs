@@ -1,0 +1,39 @@
+// Stand-in for the app's room connection and the room server behind it: what the code sends to the room comes
+// back on the next frame as the room server's broadcast, as the real server echoes it.
+using System.Collections.Generic;
+using com.ootii.Messages;
+using UnityEngine;
+
+public static partial class RoomServer
+{
+    /// <summary>Message the code sends to the room → message the room server broadcasts back.</summary>
+    static readonly Dictionary<string, string> echoes = new Dictionary<string, string>
+    {
+        [WsMessageType.WsSendOwnChange.ToString()] = WsMessageType.WsChange.ToString(),
+        [WsMessageType.SendChangeObj.ToString()] = WsMessageType.RecieveChangeObj.ToString(),
+        [WsMessageType.SendCChangeObj.ToString()] = WsMessageType.RecieveCChangeObj.ToString(),
+        [WsMessageType.Room_c2s_changeobj.ToString()] = WsMessageType.Room_s2c_changeobj.ToString(),
+    };
+    /// <summary>Every message sent to the room, in order.</summary>
+    public static readonly List<IMessage> Sent = new List<IMessage>();
+
+    static bool started;
+    internal static void Start()
+    {
+        if (started) return;
+        started = true;
+        Engine.AddResetHook(Listen);
+        Engine.AddResetHook(Sent.Clear);
+        Listen();
+    }
+
+    static void Listen()
+    {
+        foreach (var pair in echoes)
+            MessageDispatcher.AddListener(pair.Key, m =>
+            {
+                Sent.Add(m);
+                MessageDispatcher.SendMessage(m.Sender, pair.Value, m.Data, Engine.FrameStep);
+            });
+    }
+}
