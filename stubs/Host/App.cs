@@ -54,7 +54,7 @@ public partial class GameManager
 
 public partial class InfoController
 {
-    public void InfoLog(string text, InfoColor color, float time) => UnityEngine.Debug.Log("[Info " + color + "] " + text);
+    public void InfoLog(string text, InfoColor color, float time) { UnityEngine.Debug.Log("[Info " + color + "] " + text); HandOverInfoLog(text, color, time); }
 }
 
 public partial class UserLoginController

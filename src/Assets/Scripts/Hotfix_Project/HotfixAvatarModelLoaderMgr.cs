@@ -1,5 +1,4 @@
 using MELTAVIA.AvatarStateMachine.States;
-using RootMotion.FinalIK;
 using System.Collections.Generic;
 using UnityEngine;
 using com.ootii.Messages;

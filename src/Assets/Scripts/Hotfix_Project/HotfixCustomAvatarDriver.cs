@@ -1,6 +1,5 @@
 using MELTAVIA.AvatarStateMachine;
 using MELTAVIA.AvatarStateMachine.States;
-using RootMotion.FinalIK;
 using UnityEngine;
 using com.ootii.Messages;
 public class HotfixCustomAvatarDriver
