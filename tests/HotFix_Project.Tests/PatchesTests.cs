@@ -207,9 +207,12 @@ public class PatchesTests : HostTest
         Debug.LogError("broken");
         Engine.Step();
 
+        var file = Path.Combine(Application.persistentDataPath, "logs.txt");
+        File.Delete(file);
+
         reporter.SaveLogsToDevice();
 
-        var text = File.ReadAllText(Path.Combine(Application.persistentDataPath, "logs.txt")).Replace("\r", "");
+        var text = File.ReadAllText(file).Replace("\r", "");
         Assert.StartsWith("u1\nroom7\nAnn\n\n", text);
         Assert.Contains("Log\nhello\n\n", text);
         Assert.Contains("Error\nbroken\n\n\n", text);
@@ -317,11 +320,11 @@ public class PatchesTests : HostTest
     [Theory]
     [InlineData(true, true)]
     [InlineData(false, false)]
-    public void TemporaryMicMuteSendsOnlyTheTemporaryMessage(bool mute, bool sent)
+    public void TemporaryMicMuteSendsOnlyTheTemporaryMessageFromTheGmeSingleton(bool mute, bool sent)
     {
         var got = Listen(VRVoiceModelEventType.VOICEMUTE, VRVoiceModelEventType.VOICEMUTEMULTOFFTEMP);
 
-        GME.I.MultMicTemp(mute);
+        new GameObject("OtherGME").AddComponent<GME>().MultMicTemp(mute);
 
         Assert.Equal(sent ? new[] { "VOICEMUTEMULTOFFTEMP" } : new string[0], got.Select(m => m.Type));
         Assert.All(got, m => Assert.Equal(((object)mute, (object)GME.I), (m.Data, m.Sender)));
