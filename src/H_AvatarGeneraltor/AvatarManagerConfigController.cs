@@ -79,7 +79,7 @@ namespace HotFix_Project
             Debug.Log(string.Format("获取系统内存大小 {0} G",sysmemorycount));
             sysmemorycount = Math.Min(sysmemorycount, 6);
             sysmemorycount = Math.Max(sysmemorycount, 2);
-            return (int)(defaultcount / 6 * sysmemorycount);         
+            return (int)(defaultcount / 6f * sysmemorycount);         
         }
 
         private void DealConfig(string value)

@@ -150,7 +150,7 @@ namespace FrameWork
     public partial class OneParamMsg
     {
         public object data1;
-        public static void AutoAllocate(int msgId, object data1) => MsgCenter.Send(msgId, new OneParamMsg { data1 = data1 });
+        public static OneParamMsg AutoAllocate(int msgId, object data1) { var m = new OneParamMsg { data1 = data1 }; MsgCenter.Send(msgId, m); return m; }
     }
 }
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using VRClient;
 
 namespace HotFix_Project
 {
@@ -84,6 +83,7 @@ namespace HotFix_Project
         public override void Awake()
         {
             base.Awake();
+            dicActionTimer.Clear(); dicActionSpeed.Clear(); // a second scene's agent starts anew
             dicActionTimer.Add(AvatarActionController.AvatarActionState.IDLE.ToString(), 8.767f); //站立
             dicActionTimer.Add(AvatarActionController.AvatarActionState.WALK.ToString(), 1.033333f); //走路
             dicActionTimer.Add(AvatarActionController.AvatarActionState.RUN.ToString(), 0.633f); //跑步

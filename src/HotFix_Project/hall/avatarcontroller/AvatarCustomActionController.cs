@@ -111,7 +111,7 @@ namespace HotFix_Project
                 case ActionType.Dancing:
                     if ((null != danceclips) && (danceclips.Length > 0))
                     {
-                        if (index >= danceActionClipCount)
+                        if (index >= danceActionClipCount / 2)
                         {
                             index = 0;
                         }
@@ -129,7 +129,7 @@ namespace HotFix_Project
                 case ActionType.Speak:
                     if ((null != speakActionClips) && (speakActionClips.Length > 0))
                     {
-                        if (index >= speakActionClipCount)
+                        if (index >= speakActionClipCount / 4)
                         {
                             index = 0;
                         }
@@ -158,7 +158,7 @@ namespace HotFix_Project
                 case ActionType.Custom:
                     if ((null != customActionClips) && (customActionClips.Length > 0))
                     {
-                        if (index >= customActionClips.Length)
+                        if (index >= customActionClips.Length / 4)
                         {
                             index = 0;
                         }
