@@ -9,9 +9,9 @@ using S = AvatarActionController.AvatarActionState;
 using D = ETCAxis.DirectAction;
 
 /// <summary>The app's scene hosts the singletons the avatar classes use before their users; the own avatar is "me".</summary>
-public abstract class AvatarTest : HostTest
+public abstract class AvatarSceneTest : HostTest
 {
-    protected AvatarTest() { mStaticThings.I.mAvatarID = "me"; }
+    protected AvatarSceneTest() { mStaticThings.I.mAvatarID = "me"; }
     protected static int Lpose { get => CommonVREventController.I.lpose; set => CommonVREventController.I.lpose = value; }
     protected static Transform Root => mStaticThings.I.MainVRROOT;
     protected static T Comp<T>() where T : Component => Root.GetComponent<T>();
@@ -43,7 +43,7 @@ public abstract class AvatarTest : HostTest
         Enumerable.Range(0, n).Select(i => new AnimationClip { name = prefix + i, length = length }).ToArray();
 }
 
-public class AvatarActionTests : AvatarTest
+public class AvatarActionTests : AvatarSceneTest
 {
     static ThirdPersionController Third => ThirdPersionController.Instance;
 

@@ -5,7 +5,7 @@ using RootMotion.FinalIK;
 using UnityEngine;
 using Xunit;
 
-public class AvatarAnimationTests : AvatarTest
+public class AvatarAnimationTests : AvatarSceneTest
 {
     static AnimatorOverrideController[] Ctrls() => Enumerable.Range(0, 6)
         .Select(i => new AnimatorOverrideController { name = "ctrl" + i, animationClips = new[] { new AnimationClip { name = "CustomAction" } } }).ToArray();
