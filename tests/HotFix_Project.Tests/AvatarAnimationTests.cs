@@ -92,6 +92,19 @@ public class AvatarAnimationTests : AvatarSceneTest
         Assert.Contains(idle, Rig(d).triggers);
     }
 
+    [Fact]
+    public void WalkingPoseIsReevaluatedEveryTenFrames()
+    {
+        Singletons(Ctrls());
+        Engine.Step();
+        var d = Driver("u1");
+        Loaded(d);
+        Frame("u1", 2);
+        Rig(d).SetInteger("PlayParam", 0);
+        Engine.Run(0.2f);
+        Assert.Equal(2, Rig(d).GetInteger("PlayParam"));
+    }
+
     [Theory]
     [InlineData("", "")]
     [InlineData("pause", "RUN")]
