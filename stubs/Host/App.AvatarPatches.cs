@@ -19,17 +19,11 @@ public partial class AvatarManager
 {
     readonly Dictionary<string, CustomAvatarDriver> drivers = new Dictionary<string, CustomAvatarDriver>();
     public Dictionary<string, CustomAvatarDriver> GetAllAvatarDrivers() => drivers;
-    public CustomAvatarDriver GetAvatarDriver(string id) => drivers.TryGetValue(id ?? "", out var d) && d ? d : null;
     public void ClearAvatars()
     {
-        foreach (var d in drivers.Values) if (d) Object.Destroy(d.gameObject);
+        foreach (var d in drivers.Values) if (d) Object.DestroyImmediate(d.gameObject);
         drivers.Clear();
     }
-}
-
-public partial class GameManager
-{
-    public AvatarManager avatarManager = new AvatarManager();
 }
 
 /// <summary>The model loader: tasks waiting for an instance, parse tasks and asset-bundle requests by avatar.</summary>
@@ -38,7 +32,7 @@ public partial class AvatarModelLoaderMgr
     public static AvatarModelLoaderMgr Instance { get; } = new AvatarModelLoaderMgr();
     static AvatarModelLoaderMgr()
     {
-        Engine.AddResetHook(() => { Instance.waitforInstanceModel.Clear(); Instance.dicModelParseCache.Clear(); Instance.assetbundleReqCache.Clear(); });
+        Engine.AddResetHook(() => { Instance.waitforInstanceModel.Clear(); Instance.dicModelParseCache.Clear(); Instance.assetbundleReqCache.Clear(); Instance.destroyedModels.Clear(); });
     }
 
     Dictionary<string, CustomAvatarDriver> waitforInstanceModel = new Dictionary<string, CustomAvatarDriver>();

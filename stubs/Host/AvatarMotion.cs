@@ -115,7 +115,7 @@ public partial class AvatarManager
     public (float interval, int maxShow, int maxPersonal, bool ansys, bool animation) loaderConfig;
     public (int avatarFrame, int checkFrame) timer;
 
-    public CustomAvatarDriver GetAvatarDriver(string id) =>
+    public CustomAvatarDriver GetAvatarDriver(string id) => drivers.TryGetValue(id ?? "", out var d) && d ? d :
         Engine.roots.ToArray().SelectMany(r => r.GetComponentsInChildren<CustomAvatarDriver>(true)).FirstOrDefault(d => d.avatarId == id);
 
     public WsAvatarFrameJian GetCurrentAvatarFrameJian()
@@ -141,9 +141,6 @@ public partial class AvatarManager
 
 public partial class AvatarModelLoaderMgr
 {
-    static AvatarModelLoaderMgr instance;
-    static AvatarModelLoaderMgr() { Engine.AddResetHook(() => instance = null); }
-    public static AvatarModelLoaderMgr Instance => instance ??= new AvatarModelLoaderMgr();
     public readonly List<string> destroyedModels = new List<string>();
     public void DestroyModel(string avatarId) => destroyedModels.Add(avatarId);
 }
@@ -157,14 +154,14 @@ public partial class AvatarBodyMgr
 /// <summary>One avatar in the room: its id, model (child "Model"), gender, modes, shown state and last frame.</summary>
 public partial class CustomAvatarDriver : MonoBehaviour
 {
-    public string avatarId = "", aid = "", gender = "1";
+    public string avatarId { get => avatarData.id; set => avatarData.id = value; }
+    public string aid { get => avatarData.aid; set => avatarData.aid = value; }
+    public string gender = "1";
     public bool useAnimation = true, fullBody = true, vrMode;
     public ForceShowAvatarType forceShow = ForceShowAvatarType.SHOW;
     public WsAvatarFrameJian lastFrame;
     Transform model;
 
-    public string GetAvatarId() => avatarId;
-    public string GetAvatarAid() => aid;
     public string GetAvatarGender() => gender;
     public bool CheckAvatarActionUseAnimation() => useAnimation;
     public bool IsFullBody() => fullBody;

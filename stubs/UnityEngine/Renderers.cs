@@ -1,14 +1,9 @@
-// Stand-in for Unity's colliders, skinned meshes, asset-bundle requests and Application.persistentDataPath:
+// Stand-in for Unity's skinned meshes, asset-bundle requests and Application.persistentDataPath:
 // plain, they keep what is set through them (enabled flags, blend-shape names and weights). Nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public partial class Collider : Component
-    {
-        public bool enabled { get; set; } = true;
-    }
-
     public partial class Mesh : Object
     {
         /// <summary>The blend shapes the mesh was imported with, by index.</summary>
@@ -17,7 +12,7 @@ namespace UnityEngine
         public int GetBlendShapeIndex(string blendShapeName) => blendShapeNames.IndexOf(blendShapeName);
     }
 
-    public partial class SkinnedMeshRenderer : Component
+    public partial class SkinnedMeshRenderer : Renderer
     {
         readonly Dictionary<int, float> weights = new Dictionary<int, float>();
         public Mesh sharedMesh { get; set; }
