@@ -17,7 +17,7 @@ namespace MELTAVIA.Net
         public Texture2D img;
     }
 
-    public static partial class WebRequest
+    public partial class WebRequest
     {
         class Runner : MonoBehaviour { }
         static Runner runner;

@@ -73,6 +73,7 @@ namespace UnityEngine.Networking
             }
             var msg = new HttpRequestMessage(new HttpMethod(method), url);
             if (form != null) msg.Content = form.Content();
+            Prepare(msg);
             using var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(timeout > 0 ? timeout : 30));
             try
             {

@@ -77,7 +77,7 @@ namespace HotFix_Project
         private Dictionary<string, StreamWebRequestItem> dicRequest = new Dictionary<string, StreamWebRequestItem>();
         #region ChatStream request
         public const string StartChatStreamRequest = "StartChatStreamRequest";// 开始chat请求
-        private string chatStreamUrl = "http://chatservice.example/space/00000000-0000-0000-0000-000000000000/ai/chat/stream";
+        private string chatStreamUrl = mStaticThings.I.chatserver + "/space/00000000-0000-0000-0000-000000000000/ai/chat/stream";
         public class StreamMessageItem
         {
             public string role;

@@ -1,11 +1,9 @@
 using MELTAVIA;
-using MELTAVIA.AvatarStateMachine;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System.IO;
 using com.ootii.Messages;
-using Paroxe.PdfRenderer;
 using System;
 using UnityEngine.Networking;
 using LitJson;

@@ -33,7 +33,7 @@ namespace HotFix_Project
             {
                 AudioRecodingResult result = msg.Data as AudioRecodingResult;
                 Debug.LogWarning("收到消息 ： " + result.result);
-                WebRequest.GetTxt("http://voice.example/audio/textprocess",
+                WebRequest.GetTxt(mStaticThings.I.voiceserver + "/audio/textprocess",
                 new System.Collections.Generic.Dictionary<string, object>()
                     {
                     { "text", result.result }
@@ -61,7 +61,7 @@ namespace HotFix_Project
         }
         public void getvoice(string txt)
         {
-            WebRequest.GetTxt("http://voice.example/audio",
+            WebRequest.GetTxt(mStaticThings.I.voiceserver + "/audio",
                 new System.Collections.Generic.Dictionary<string, object>()
                     {
                     { "text", txt },
@@ -92,7 +92,7 @@ namespace HotFix_Project
         }
         IEnumerator IE_getvoice(string txt)
         {
-            string url = "http://voice.example/audio" + "?text=" + txt + "&session=" + mStaticThings.apikey + "&type=101010";
+            string url = mStaticThings.I.voiceserver + "/audio" + "?text=" + txt + "&session=" + mStaticThings.apikey + "&type=101010";
             UnityWebRequest uwr = UnityWebRequest.Get(url);
             yield return uwr.SendWebRequest();
             if (uwr.error == null)

@@ -166,6 +166,7 @@ namespace Main_UI
             sfileparames.ext = "image/jpeg";
             MessageDispatcher.SendMessage(this, KodCloudVRLoginEvents.TakePhoto.ToString(), sfileparames, 0);
 
+            isuploading = GameManager.Instance.userLoginController.nowfilekind == "1";
             if (GameManager.Instance.userLoginController.nowfilekind == "1")
             {
                 if (KodExplorerVRController.I.isKODonline)

@@ -1,0 +1,334 @@
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Threading;
+using com.ootii.Messages;
+using HotFix_Project;
+using Main_UI;
+using MELTAVIA.KodFileSystem;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Cloud-drive tests start from fresh scene data; KodLogin logs in to the server's KOD as alice.</summary>
+public abstract class FilesTest : HostTest
+{
+    protected FilesTest()
+    {
+        GameDataManager.LoadAssetsData = new VRLoadAssetsData();
+        VRLoadAssetsData.CachedFileDic.Clear();
+    }
+
+    protected static void KodLogin(string pass = "kodpass", string user = "alice")
+    {
+        KodExplorerVRController.I.KODLogin(Server.Url + "/kod", Server.Url + "/kodfile", user, pass);
+        Engine.Step();
+    }
+
+    /// <summary>Collects the Data of an ootii message type (from any thread).</summary>
+    protected static ConcurrentQueue<IMessage> Catch(string type)
+    {
+        var got = new ConcurrentQueue<IMessage>();
+        MessageDispatcher.AddListener(type, got.Enqueue);
+        return got;
+    }
+}
+
+public class CloudDriveTests : FilesTest
+{
+    static string[] Names(IMessage m) => ((KodListData)m.Data).AllFiles.Select(f => f.name).ToArray();
+
+    [Fact]
+    public void RootButtonsListMyAndPublicAssetsAndHighlightTheChoice()
+    {
+        KodLogin();
+        var lists = Catch("perviewFiles");
+        var p = Host<LoadFileControll>();
+        Sprite on = new Sprite(), off = new Sprite();
+        ED<Button>(p, 1).spriteState = ED<Button>(p, 2).spriteState = new SpriteState { highlightedSprite = on, disabledSprite = off };
+        Click(p, 1);
+        Engine.Step();
+        Assert.Equal(new[] { "Docs", "w_hall.scene", "a_lab.scene", "w_lab.scene" }, Names(lists.Last()));
+        Assert.Equal("/", ED<Text>(p, 3).text);
+        Assert.Same(on, ED<Image>(p, 1).sprite);
+        Click(p, 2);
+        Engine.Step();
+        Assert.Equal(new[] { "notice.txt" }, Names(lists.Last()));
+        Assert.Same(off, ED<Image>(p, 1).sprite);
+        Assert.Same(on, ED<Image>(p, 2).sprite);
+    }
+
+    [Fact]
+    public void FoldersOpenGoUpAndRefresh()
+    {
+        KodLogin();
+        var lists = Catch("perviewFiles");
+        var p = Host<LoadFileControll>();
+        MessageDispatcher.SendMessage(null, "selectFile", new KodFolder { path = "/Docs/Old/" });
+        Click(p, 0);
+        Engine.Step();
+        Assert.Equal("/Docs/", ED<Text>(p, 3).text);
+        Assert.Equal(new[] { "Old", "plan.pdf" }, Names(lists.Last()));
+        MessageDispatcher.SendMessage(null, "selectFile", new KodFile { path = "/Docs/plan.pdf", ext = "pdf" });
+        p.Refresh();
+        Engine.Step();
+        Assert.Equal(3, lists.Count);
+        Assert.Equal(3, Server.Requests.Count(r => r.Contains("pathList")));
+    }
+
+    [Fact]
+    public void ListErrorShowsTheErrorAndLogsInAgain()
+    {
+        var p = Host<LoadFileControll>();
+        mStaticThings.I.ThisKODfileServer = Server.Url + "/kod";
+        ILReflectionTool.SetPrivateField(KodExplorerVRController.I, "_username", "alice");
+        ILReflectionTool.SetPrivateField(KodExplorerVRController.I, "_pass", "kodpass");
+        KodFileService.Init(Server.Url + "/kod", "alice", "kodpass");
+        Click(p, 1);
+        Engine.Step();
+        Assert.True(Logged("[Info red] KodExplorer"));
+        Assert.Equal(1, KodExplorerVRController.I.relogins);
+        Engine.Step();
+        Assert.True(KodExplorerVRController.I.isKODonline);
+    }
+
+    ResourceListControll Grid(out KodFilePerview[] slots)
+    {
+        KodFilePerview[] made = null;
+        var p = Host<ResourceListControll>(m => made = Enumerable.Range(0, 2)
+            .Select(i => { var go = new GameObject("slot" + i); go.transform.SetParent(m.ExtralDatas[0].Target); return go.AddComponent<KodFilePerview>(); }).ToArray());
+        slots = made;
+        return p;
+    }
+
+    [Fact]
+    public void ListingIsShownInPages()
+    {
+        var p = Grid(out var slots);
+        var files = Enumerable.Range(0, 5).Select(i => (KodFileBase)new KodFile { name = "f" + i }).ToArray();
+        MessageDispatcher.SendMessage(null, "perviewFiles", new KodListData { AllFiles = files });
+        Assert.Equal("1/3", ED<Text>(p, 2).text);
+        Assert.Equal(new[] { files[0], files[1] }, slots.Select(s => s.file));
+        Assert.False(ED<Button>(p, 1).gameObject.activeSelf);
+        Click(p, 3);
+        Click(p, 3);
+        Assert.Equal("3/3", ED<Text>(p, 2).text);
+        Assert.Equal(new[] { files[4], null }, slots.Select(s => s.file));
+        Assert.False(ED<Button>(p, 3).gameObject.activeSelf);
+        Click(p, 1);
+        Assert.Equal("2/3", ED<Text>(p, 2).text);
+        Assert.True(ED<Button>(p, 1).gameObject.activeSelf && ED<Button>(p, 3).gameObject.activeSelf);
+        MessageDispatcher.SendMessage(null, "perviewFiles", null);
+        Assert.Equal("", ED<Text>(p, 2).text);
+        Assert.All(slots, s => Assert.Null(s.file));
+    }
+
+    [Fact]
+    public void SelectingAPreviewClearsTheLastOne()
+    {
+        Grid(out var slots);
+        MessageDispatcher.SendMessage(slots[0], "selectFile", new KodFile());
+        slots[0].Selected = true;
+        MessageDispatcher.SendMessage(slots[1], "selectFile", new KodFile());
+        Assert.False(slots[0].Selected);
+    }
+
+    [Fact]
+    public void KodLoginTakesTheTokenAndSavesTheUser()
+    {
+        var requests = Catch(KodCloudVRLoginEvents.REQUEST.ToString());
+        KodLogin();
+        Assert.Equal("alice", ((KodCloudVRLoginParames)requests.Single().Data).username);
+        Assert.True(Logged("[Info Green] KodExplorerVRController_1KodExplorerVRController_2"));
+        Assert.True(KodExplorerVRController.I.isKODonline);
+        Assert.Equal((string)Server.State["kod"]["users"][0]["token"], KodFileService.token);
+        Assert.Equal("alice", ILReflectionTool.GetPrivateField(KodExplorerVRController.I, "_username"));
+        Assert.Equal(Server.Url + "/kodfile", mStaticThings.I.ThisKODfileUrl);
+    }
+
+    [Theory]
+    [InlineData("wrong", "alice")]
+    [InlineData("kodpass", "nobody")]
+    public void RefusedKodLoginLogsOutAndStopsOpeningFiles(string pass, string user)
+    {
+        KodLogin();
+        KodExplorerVRController.I.islogin = true;
+        var shown = Catch(VrDispMessageType.WS_SHOW_ONE_MEDIAFILE.ToString());
+        KodLogin(pass, user);
+        Assert.True(Logged("[Info Red] KodExplorerVRController_1KodExplorerVRController_3"));
+        Assert.False(KodExplorerVRController.I.isKODonline || KodExplorerVRController.I.islogin);
+        Assert.Equal("", KodFileService.gateway);
+        MessageDispatcher.SendMessage(null, "selectFile", new KodFile { path = "/Docs/plan.pdf" });
+        Assert.Empty(shown);
+    }
+
+    [Theory]
+    [InlineData("/Docs/plan.pdf", "pdf", false, false, "/data/User/alice/home/Docs/plan.pdf")]
+    [InlineData("{groupPath}:1/notice.txt", "txt", false, true, "/data/Group/public/home/notice.txt")]
+    [InlineData("/Docs/plan.pdf", "pdf", true, false, "http://real/plan.pdf")]
+    [InlineData("/w_hall.scene", "scene", true, false, "/data/User/alice/home/w_hall.scene")]
+    public void PickedFileIsShownWithItsUrl(string path, string ext, bool realUrl, bool update, string url)
+    {
+        KodLogin();
+        KodExplorerVRController.I.UseKODRealURL = realUrl;
+        var shown = Catch(VrDispMessageType.WS_SHOW_ONE_MEDIAFILE.ToString());
+        var md5 = new string('a', 32);
+        MessageDispatcher.SendMessage(null, update ? "updateFile" : "selectFile",
+            new KodFile { path = path, ext = ext, name = "n", size = 5, mtime = 7, downloadPath = "http://real/plan.pdf", fileMd5 = update ? "short" : md5 });
+        var f = (WsMediaFile)shown.Single().Data;
+        Assert.Equal((url, ext, "5", "7", update, update ? "" : md5, Server.Url + "/kodfile"), (f.url, f.ext, f.size, f.mtime, f.isupdate, f.fileMd5, f.preurl));
+    }
+
+    [Fact]
+    public void HostKodPdfOpenIsSwitchedOff()
+    {
+        var pdf = new VRSDKPDFKODController();
+        pdf.KODGetOnePDF(new Message { Data = new WsMediaFile() });
+        Assert.Empty(pdf.opened);
+    }
+
+    static TakePhoto PhotoReady(string kind = "1")
+    {
+        GameManager.Instance.userLoginController.nowfilekind = kind;
+        GameManager.Instance.userLoginController.KODENALBED = true;
+        var p = Host<TakePhoto>();
+        p.photobutton = new GameObject("photo");
+        p.ThirdCamera = new GameObject("third").AddComponent<Camera>();
+        p.ThirdCamera.enabled = false;
+        GameManager.Instance.pcScreenCameraControler.RendertextureCamera.enabled = false;
+        p.rttex = new RenderTexture(64, 32, 24);
+        p.SetPhotoEnable(true);
+        return p;
+    }
+
+    [Fact]
+    public void PhotoButtonFollowsTheEnableAndAdminOrders()
+    {
+        var p = PhotoReady();
+        p.SetPhotoEnable(false);
+        Assert.False(p.photobutton.activeSelf);
+        GameManager.Instance.userLoginController.KODENALBED = false;
+        p.SetPhotoEnable(true);
+        Assert.False(p.photobutton.activeSelf);
+        p.AdminSetOtherPhotoEnable(true);
+        p.AdminSetOtherPhotoEnable(false);
+        Assert.Equal(new[] { (VROrderName.TakePhotoUnableStateChange_True, true, false), (VROrderName.TakePhotoUnableStateChange_False, true, false) },
+            GameManager.Instance.orderController.committed);
+    }
+
+    [Theory]
+    [InlineData(false, true, "[Info Yellow] VRTakePhoeoController_0")]
+    [InlineData(true, false, "[Info Yellow] VRTakePhoeoController_1")]
+    [InlineData(true, true, "[Info Red] VRTakePhoeoController_3")]
+    public void CaptureGuardsShowWhyNot(bool kod, bool enabled, string toast)
+    {
+        var p = PhotoReady();
+        p.SetPhotoEnable(enabled);
+        GameManager.Instance.userLoginController.KODENALBED = kod;
+        p.Captrue();
+        p.Captrue();
+        Assert.True(Logged(toast));
+    }
+
+    [Fact]
+    public void CapturedPhotoIsUploadedToTheDrive()
+    {
+        KodLogin();
+        var sent = Catch(KodCloudVRLoginEvents.TakePhoto.ToString());
+        var p = PhotoReady();
+        p.Captrue();
+        Assert.True(Logged("[Info White] VRTakePhoeoController_2"));
+        Assert.True(Engine.RunUntil(() => Logged("[Info Green] VRTakePhoeoController_4"), 20));
+        var cam = mStaticThings.I.Photocamera;
+        Assert.Equal((1, false, null), (cam.rendered, cam.enabled, cam.targetTexture));
+        var photo = (KodCloudVRFileParames)sent.Single().Data;
+        var stored = Server.State["kod"]["files"].AsArray().Single(f => (string)f["path"] == "/VRPhoto/" + photo.filename);
+        var tex = new Texture2D(2, 2);
+        Assert.True(tex.LoadImage(System.Convert.FromBase64String((string)stored["data"])));
+        Assert.Equal((64, 32, "image/jpeg", "alice"), (tex.width, tex.height, photo.ext, (string)stored["owner"]));
+    }
+
+    [Theory]
+    [InlineData(true, "[Info Yellow] VRTakePhoeoController_5")]
+    [InlineData(false, "[Info Red] VRTakePhoeoController_6")]
+    public void UploadRefusedOrOfflineIsShown(bool online, string toast)
+    {
+        KodLogin();
+        KodFileService.token = "stale";
+        KodExplorerVRController.I.isKODonline = online;
+        PhotoReady().Captrue();
+        Assert.True(Engine.RunUntil(() => Logged(toast), 20));
+    }
+
+    [Fact]
+    public void PhotoForAnotherDriveKindDoesNotBlockTheNext()
+    {
+        var p = PhotoReady("2");
+        p.Captrue();
+        Engine.Run(0.1f);
+        p.Captrue();
+        Assert.False(Logged("VRTakePhoeoController_3"));
+        Assert.Equal(2, Engine.Log.Count(l => l.Contains("VRTakePhoeoController_2")));
+    }
+
+    static AudioSource Voice(out VoiceRecodingController v)
+    {
+        mStaticThings.I.voiceserver = Server.Url;
+        mStaticThings.apikey = "key1";
+        v = Host<VoiceRecodingController>(m => m.ExtralDatas[0].Target.gameObject.AddComponent<AudioSource>());
+        Engine.Step();
+        return ED<AudioSource>(v, 0);
+    }
+
+    [Fact]
+    public void RecognisedSpeechIsAnsweredAloud()
+    {
+        var audio = Voice(out _);
+        MessageDispatcher.SendMessage(null, VoiceDispMessageType.VoiceResult.ToString(), new AudioRecodingResult { result = "hello" });
+        Assert.True(Engine.RunUntil(() => audio.isPlaying, 10));
+        Assert.Equal((100 * "Hello, how can I help you?".Length, 16000, 1), (audio.clip.samples, audio.clip.frequency, audio.clip.channels));
+        Assert.Contains(Server.Requests, r => r.StartsWith("/audio?text=Hello") && r.EndsWith("&session=key1&type=101010"));
+    }
+
+    [Fact]
+    public void GetvoiceSpeaksTheText()
+    {
+        var audio = Voice(out var v);
+        v.getvoice("abc");
+        Assert.True(Engine.RunUntil(() => audio.isPlaying, 10));
+        Assert.Equal(300, audio.clip.samples);
+        Assert.InRange(audio.clip.data.Max(), 0.2f, 0.25f);
+    }
+
+    static ConcurrentQueue<IMessage> Stream(out ConcurrentQueue<IMessage> chunks)
+    {
+        mStaticThings.I.chatserver = Server.Url;
+        Host<StreamWebRequest>();
+        Engine.Step();
+        chunks = Catch(StreamWebRequest.SteamWebRequestStreamData);
+        return Catch(StreamWebRequest.StreamWebRequestResult);
+    }
+
+    [Fact]
+    public void ChatAnswerArrivesInChunksThenWhole()
+    {
+        var result = Stream(out var chunks);
+        MessageDispatcher.SendMessageData(StreamWebRequest.StartChatStreamRequest, "hi");
+        Assert.True(SpinWait.SpinUntil(() => result.Count > 0, 10000));
+        var text = (string)result.Single().Data;
+        Assert.StartsWith("Answer to hi: word1 ", text);
+        Assert.EndsWith(" word200", text);
+        Assert.Equal(text, string.Concat(chunks.Select(c => (string)c.Data)));
+        Assert.All(chunks, c => Assert.EndsWith("/ai/chat/stream", (string)c.Sender));
+        Assert.Contains(Server.Requests, r => r == "/space/00000000-0000-0000-0000-000000000000/ai/chat/stream");
+    }
+
+    [Fact]
+    public void StreamRequestGetsAnyUrl()
+    {
+        var result = Stream(out _);
+        var url = Server.Url + "/v1/textprocess?text=hello";
+        MessageDispatcher.SendMessageData(StreamWebRequest.StartStreamWebRequest, new StreamWebRequest.StreamRequestParam { url = url, type = "GET", body = "" });
+        Assert.True(SpinWait.SpinUntil(() => result.Count > 0, 10000));
+        Assert.Equal((url, "{\"ResponseText\":\"Hello, how can I help you?\"}"), ((string)result.Single().Sender, (string)result.Single().Data));
+    }
+}
