@@ -18,9 +18,9 @@ public abstract class FilesTest : HostTest
         VRLoadAssetsData.CachedFileDic.Clear();
     }
 
-    protected static void KodLogin(string pass = "kodpass", string user = "alice")
+    protected static void KodLogin(string pass = "kodpass", string user = "alice", string server = "/kod")
     {
-        KodExplorerVRController.I.KODLogin(Server.Url + "/kod", Server.Url + "/kodfile", user, pass);
+        KodExplorerVRController.I.KODLogin(Server.Url + server, Server.Url + "/kodfile", user, pass);
         Engine.Step();
     }
 
@@ -146,14 +146,15 @@ public class CloudDriveTests : FilesTest
     }
 
     [Theory]
-    [InlineData("wrong", "alice")]
-    [InlineData("kodpass", "nobody")]
-    public void RefusedKodLoginLogsOutAndStopsOpeningFiles(string pass, string user)
+    [InlineData("wrong", "alice", "/kod")]
+    [InlineData("kodpass", "nobody", "/kod")]
+    [InlineData("kodpass", "alice", "/v1/scenefile?id=s1&")]
+    public void RefusedKodLoginLogsOutAndStopsOpeningFiles(string pass, string user, string server)
     {
         KodLogin();
         KodExplorerVRController.I.islogin = true;
         var shown = Catch(VrDispMessageType.WS_SHOW_ONE_MEDIAFILE.ToString());
-        KodLogin(pass, user);
+        KodLogin(pass, user, server);
         Assert.True(Logged("[Info Red] KodExplorerVRController_1KodExplorerVRController_3"));
         Assert.False(KodExplorerVRController.I.isKODonline || KodExplorerVRController.I.islogin);
         Assert.Equal("", KodFileService.gateway);
@@ -229,17 +230,22 @@ public class CloudDriveTests : FilesTest
         Assert.True(Logged(toast));
     }
 
-    [Fact]
-    public void CapturedPhotoIsUploadedToTheDrive()
+    [Theory]
+    [InlineData(false, false)]
+    [InlineData(true, false)]
+    [InlineData(false, true)]
+    public void CapturedPhotoIsUploadedToTheDrive(bool thirdOn, bool screenCameraOn)
     {
         KodLogin();
         var sent = Catch(KodCloudVRLoginEvents.TakePhoto.ToString());
         var p = PhotoReady();
+        p.ThirdCamera.enabled = thirdOn;
+        GameManager.Instance.pcScreenCameraControler.RendertextureCamera.enabled = screenCameraOn;
         p.Captrue();
         Assert.True(Logged("[Info White] VRTakePhoeoController_2"));
         Assert.True(Engine.RunUntil(() => Logged("[Info Green] VRTakePhoeoController_4"), 20));
-        var cam = mStaticThings.I.Photocamera;
-        Assert.Equal((1, false, null), (cam.rendered, cam.enabled, cam.targetTexture));
+        var cam = thirdOn || screenCameraOn ? p.ThirdCamera : mStaticThings.I.Photocamera;
+        Assert.Equal((1, null, false, thirdOn), (cam.rendered, cam.targetTexture, mStaticThings.I.Photocamera.enabled, p.ThirdCamera.enabled));
         var photo = (KodCloudVRFileParames)sent.Single().Data;
         var stored = Server.State["kod"]["files"].AsArray().Single(f => (string)f["path"] == "/VRPhoto/" + photo.filename);
         var tex = new Texture2D(2, 2);
@@ -299,6 +305,9 @@ public class CloudDriveTests : FilesTest
         Assert.InRange(audio.clip.data.Max(), 0.2f, 0.25f);
     }
 
+    /// <summary>The request's thread has logged its end (so it no longer touches the log).</summary>
+    static bool Ended() { try { return Engine.Log.Any(l => l != null && l.StartsWith("StreamWebRequest Result")); } catch { return false; } }
+
     static ConcurrentQueue<IMessage> Stream(out ConcurrentQueue<IMessage> chunks)
     {
         mStaticThings.I.chatserver = Server.Url;
@@ -313,7 +322,7 @@ public class CloudDriveTests : FilesTest
     {
         var result = Stream(out var chunks);
         MessageDispatcher.SendMessageData(StreamWebRequest.StartChatStreamRequest, "hi");
-        Assert.True(SpinWait.SpinUntil(() => result.Count > 0, 10000));
+        Assert.True(SpinWait.SpinUntil(() => result.Count > 0 && Ended(), 10000));
         var text = (string)result.Single().Data;
         Assert.StartsWith("Answer to hi: word1 ", text);
         Assert.EndsWith(" word200", text);
@@ -328,7 +337,7 @@ public class CloudDriveTests : FilesTest
         var result = Stream(out _);
         var url = Server.Url + "/v1/textprocess?text=hello";
         MessageDispatcher.SendMessageData(StreamWebRequest.StartStreamWebRequest, new StreamWebRequest.StreamRequestParam { url = url, type = "GET", body = "" });
-        Assert.True(SpinWait.SpinUntil(() => result.Count > 0, 10000));
+        Assert.True(SpinWait.SpinUntil(() => result.Count > 0 && Ended(), 10000));
         Assert.Equal((url, "{\"ResponseText\":\"Hello, how can I help you?\"}"), ((string)result.Single().Sender, (string)result.Single().Data));
     }
 }
