@@ -98,7 +98,7 @@ public static partial class ILReflectionTool
     public static void SetPrivateField(object obj, string name, object value) => Field(obj, name).SetValue(obj, value);
 }
 
-public enum KodCloudVRLoginEvents { REQUEST, RESPONSE, TakePhoto }
+public enum KodCloudVRLoginEvents { REQUEST, TakePhoto }
 public partial class KodCloudVRLoginParames { public string filekind, fileserver, fileurl, username, pass; }
 public partial class KodCloudVRFileParames { public byte[] bytes; public string filename, ext; }
 

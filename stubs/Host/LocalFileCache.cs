@@ -12,11 +12,7 @@ using UnityEngine.Networking;
 
 namespace MELTAVIA.Net
 {
-    public partial class WebResponse
-    {
-        public string localpath;
-        public float DownloadProgress;
-    }
+    public partial class WebResponse { public string localpath; }
 
     public partial class WebRequest
     {
@@ -52,7 +48,7 @@ namespace MELTAVIA.Caches
         {
             var request = UnityWebRequest.Get(url);
             yield return request.SendWebRequest();
-            var res = new WebResponse { Error = request.error, DownloadProgress = 1 };
+            var res = new WebResponse { Error = request.error };
             if (res.Error == null)
             {
                 Directory.CreateDirectory(CacheFolder);

@@ -31,9 +31,7 @@ namespace UnityEngine
     {
         Color[] pixels;
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height) { }
-        /// <summary>The texture whose pixels were last read from.</summary>
-        public RenderTexture readFrom { get; private set; }
-        public void ReadPixels(Rect source, int destX, int destY) => readFrom = RenderTexture.active;
+        public void ReadPixels(Rect source, int destX, int destY) { }
         public Color[] GetPixels() => pixels ??= new Color[width * height];
         public void SetPixels(Color[] colors) => pixels = colors;
         public void Apply(bool updateMipmaps = true) { }

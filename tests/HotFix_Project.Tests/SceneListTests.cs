@@ -33,7 +33,12 @@ public class SceneListTests : FilesTest
     static VRRemoteSceneButtonMark Mark(LoadAssets p, int i) => Child(p, 0, i).GetComponent<VRRemoteSceneButtonMark>();
     static string State(VRRemoteSceneButtonMark m) =>
         m.BT_Download.gameObject.activeSelf ? "download" : m.BT_Update.gameObject.activeSelf ? "update" : m.BT_In.gameObject.activeSelf ? "in" : "-";
-    static string CachedFile(string text) { var f = Path.GetTempFileName(); File.WriteAllText(f, text); return f; }
+    static string CachedFile(string text)
+    {
+        var f = Path.Combine(Directory.CreateDirectory(LocalFileCache.CacheFolder).FullName, System.Guid.NewGuid() + ".scene");
+        File.WriteAllText(f, text);
+        return f;
+    }
 
     [Fact]
     public void ClearButtonsSendTheirOrders()
