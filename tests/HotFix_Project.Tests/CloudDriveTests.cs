@@ -117,6 +117,8 @@ public class CloudDriveTests : FilesTest
         Click(p, 1);
         Assert.Equal("2/3", ED<Text>(p, 2).text);
         Assert.True(ED<Button>(p, 1).gameObject.activeSelf && ED<Button>(p, 3).gameObject.activeSelf);
+        MessageDispatcher.SendMessage(null, "perviewFiles", new KodListData());
+        Assert.Equal("1/1", ED<Text>(p, 2).text);
         MessageDispatcher.SendMessage(null, "perviewFiles", null);
         Assert.Equal("", ED<Text>(p, 2).text);
         Assert.All(slots, s => Assert.Null(s.file));

@@ -50,7 +50,7 @@ namespace Main_UI
             {
                 filesPerview[i].Show(allFiles[i+ startIndex]);
             }
-            pageNumTxt.text = (currentPage + 1).ToString() +"/"+pageCount.ToString();
+            pageNumTxt.text = (currentPage + 1).ToString() +"/"+System.Math.Max(pageCount, 1).ToString();
             if (pageCount >= 2)
             {
                 nextPageBtn.gameObject.SetActive(currentPage != pageCount - 1);
