@@ -20,9 +20,22 @@ public static partial class HotfixPatch
     /// <summary>Runs <paramref name="patchClass"/>.<paramref name="method"/>(self, args...) where the hot-fix assembly has it; null where not.</summary>
     public static object Call(string patchClass, string method, params object[] args)
     {
+        return Method(patchClass, method)?.Invoke(null, BindingFlags.DoNotWrapExceptions, null, args, null);
+    }
+
+    /// <summary>Runs the patch with self first; false where the hot-fix assembly has none.</summary>
+    public static bool Run(string patchClass, string method, object self, params object[] args)
+    {
+        var m = Method(patchClass, method);
+        m?.Invoke(null, BindingFlags.DoNotWrapExceptions, null, new[] { self }.Concat(args).ToArray(), null);
+        return m != null;
+    }
+
+    static MethodInfo Method(string patchClass, string method)
+    {
         if (!found.TryGetValue((patchClass, method), out var m))
-            found[(patchClass, method)] = m = HotfixAssembly()?.GetType(patchClass)?.GetMethod(method, BindingFlags.Public | BindingFlags.Static);
-        return m?.Invoke(null, BindingFlags.DoNotWrapExceptions, null, args, null);
+            found[(patchClass, method)] = m = HotfixAssembly()?.GetType(patchClass)?.GetMethod(method, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static);
+        return m;
     }
 
     static Assembly HotfixAssembly()
@@ -51,9 +64,6 @@ public static partial class ILReflectionTool
 public partial class mStaticThings
 {
     public string nowRoomChID = "";
-    public string nowRoomServerUrl = "";
-    public bool isAdmin;
-    public bool sadmin;
     public bool nowRoomVoiceUpEnabled;
 }
 

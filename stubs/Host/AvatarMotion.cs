@@ -15,9 +15,8 @@ public partial class mStaticThings
     /// <summary>The scene's VR root and third-person camera, made blank on first use.</summary>
     public Transform MainVRROOT { get => mainVRROOT ? mainVRROOT : mainVRROOT = new GameObject("MainVRROOT").transform; set => mainVRROOT = value; }
     public Transform thirdPersonCamera { get => thirdCamera ? thirdCamera : thirdCamera = new GameObject("ThirdPersonCamera").transform; set => thirdCamera = value; }
-    public bool ismobile, isCloudRenderMobile, bThirdPersonMode, IsFliping;
+    public bool isCloudRenderMobile, bThirdPersonMode, IsFliping;
     public string NowSelectedAvararid = "";
-    public string now_ScenePrefix = "";
 }
 
 public partial class GameManager
