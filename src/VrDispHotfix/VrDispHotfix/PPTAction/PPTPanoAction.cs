@@ -15,6 +15,7 @@ namespace Dll_Project
 
         public override void Start()
         {
+            base.Start();
         }
         public override void OnEnable()
         {

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using com.ootii.Messages;
-using Paroxe.PdfRenderer;
 
 namespace Dll_Project
 {

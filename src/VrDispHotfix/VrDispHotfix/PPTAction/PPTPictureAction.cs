@@ -41,7 +41,7 @@ namespace Dll_Project
                 fileMd5 = actioncontain.md5sign,
                 name = actioncontain.fileurl.Substring(actioncontain.fileurl.LastIndexOf('/') + 1),
             };
-            MessageDispatcher.SendMessage(this, VrDispMessageType.KODPANORAMAMEDIA.ToString(), file1, 0);
+            MessageDispatcher.SendMessage(this, VrDispMessageType.VRDISP_OPEN_PICTURE.ToString(), file1, 0);
         }
     }
 }

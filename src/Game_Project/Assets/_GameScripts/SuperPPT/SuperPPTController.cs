@@ -17,6 +17,7 @@ namespace Dll_Project
         public const string StepKey = "step";
         private float actionFrozenTimer = 0f;
         int curStep = -1;
+        int loadStep = -1;//加载配置文件前收到的步骤，ClearData不清除
 
         Dictionary<PPTFileType, PPTActionBase> actionScripts = new Dictionary<PPTFileType, PPTActionBase>();
         public static SuperPPTController Ins;
@@ -223,7 +224,7 @@ namespace Dll_Project
 
                     MyDebuger.Ins.Log("SupperPPTControl DealStepAction Well Down filetype " + sc.fileType.ToString()+ " url = "+contain.fileurl);
                     sc.DealStepAction(action);
-                    SavePPTConfigData();//保存步骤进度
+                    if (PPTStepActionData.Ins.IsPPTConfigLoaded()) SavePPTConfigData();//保存步骤进度
                     if (action.duration > actionFrozenTimer)
                     {
                         actionFrozenTimer = action.duration;
@@ -292,7 +293,7 @@ namespace Dll_Project
         //场景初始数据加载完成
         private void OnLoadConfigFileOver(IMessage msg)
         {
-            if (!mStaticThings.I.isAdmin&& curStep != -1)//管理员不进入同步方法中，不然会导致混乱
+            if (!mStaticThings.I.isAdmin&& loadStep != -1)//管理员不进入同步方法中，不然会导致混乱
             {
                 VRSaveRoomData data = new VRSaveRoomData()
                 {                  
@@ -340,6 +341,7 @@ namespace Dll_Project
                 return;
             }
             int.TryParse(json[StepKey].ToString(), out curStep);
+            loadStep = curStep;
             string url = json[UrlKey].ToString();
             WsMediaFile file = new WsMediaFile()
             {
