@@ -18,7 +18,6 @@ public class PPTTests : HostTest
 
     void Listen(params object[] types) { foreach (var t in types) MessageDispatcher.AddListener(t.ToString(), got.Add); }
     IEnumerable<T> Got<T>(object type) => got.Where(m => m.Type == type.ToString()).Select(m => (T)m.Data);
-    IEnumerable<string> Names(object type) => Got<WsMediaFile>(type).Select(f => f.name);
 
     /// <summary>Hosts the player as the app's scene holds it: log sink (Text at ED[0]), step controller, the step actions, the loader.</summary>
     static SuperPPTController Player(bool admin = true)
@@ -307,6 +306,17 @@ public class PPTTests : HostTest
         Engine.Run(3.1f);
         Assert.Equal(new[] { 0, 1, 1, 1, 1 }, asks);
         Assert.Equal(2, RoomServer.Sent.Count(m => m.Type == WsMessageType.Room_vr_extlyinitdata.ToString()));
+    }
+
+    [Fact]
+    public void AStepEchoBeforeTheConfigIsLoadedLoadsItAndCatchesUp()
+    {
+        Listen(VrDispMessageType.VRDISP_OPEN_PICTURE, VrDispMessageType.MOVMEDIA);
+        RoomServer.Kept[Key] = Saved(1);
+        Player(admin: false);
+        MessageDispatcher.SendMessage(null, WsMessageType.Room_s2c_changeobj.ToString(), new WsCChangeInfo { a = "PPTStepMsgKey_1.0", b = "Down", c = Saved(0) }, 0f);
+        Engine.Run(1f);
+        Assert.Equal(new[] { "cover.jpg", "intro.mp4" }, got.Select(m => ((WsMediaFile)m.Data).name));
     }
 
     [Theory]
