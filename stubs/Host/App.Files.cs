@@ -13,12 +13,10 @@ public partial class mStaticThings
 {
     public Camera Photocamera = new GameObject("Photocamera").AddComponent<Camera>();
     public bool ismobile, isAdmin, sadmin, IsSelfJoinScene;
+    /// <summary>The platform letter of scene bundles ("w" Windows, "a" Android).</summary>
     public string ThisKODfileUrl = "", ThisKODfileServer = "", nowRoomServerUrl = "", now_groupid = "", now_ScenePrefix = "w";
     /// <summary>Hosts of the voice service and the chat service; runs point them at the server stand-in.</summary>
     public string voiceserver = "http://voice.example", chatserver = "http://chatservice.example";
-    /// <summary>The room's avatars in join order, as GetSortNumber ranks them.</summary>
-    public List<string> sortedAvatars = new List<string>();
-    public int GetSortNumber(string avatarId) => sortedAvatars.IndexOf(avatarId);
 
     MonoBehaviour runner;
     public Coroutine StartCoroutine(IEnumerator routine) =>

@@ -29,9 +29,9 @@ public static partial class FileCache
     {
         if (started) return;
         started = true;
+        Listen(); // first, so that the dispatcher's own reset hook runs before this one's
         Engine.AddResetHook(Listen);
         Engine.AddResetHook(() => { if (Directory.Exists(Folder)) Directory.Delete(Folder, true); });
-        Listen();
     }
 
     static void Listen()

@@ -220,7 +220,7 @@ public class SceneListTests : FilesTest
     public void LocalPathSceneLoadsAndTheFirstAnnouncesIt(bool announce, int rank, bool announced)
     {
         List();
-        mStaticThings.I.sortedAvatars.AddRange(rank == 0 ? new[] { "1001", "1002" } : new[] { "1002", "1001" });
+        mStaticThings.I.sortedAvatarIDs.AddRange(rank == 0 ? new[] { "1001", "1002" } : new[] { "1002", "1001" });
         mStaticThings.I.nowRoomLinkScene.scene = "s7";
         var news = Catch(WsMessageType.COM301_LoadNewScene.ToString());
         var ws = new WsSceneInfo { id = "L1", name = "Local", scene = "/tmp/local.scene", version = "1", kod = new WsMediaFile(), ckind = 1 };
