@@ -50,12 +50,12 @@ public partial class GeneralScriptBehaviour : MonoBehaviour
     }
     public static T Host<T>(GameObject go) where T : HFGenerateBase => (T)Host(go, typeof(T));
 
-    void Awake() { script.Init(); script.Awake(); }
-    void OnEnable() => script.OnEnable();
-    void Start() => script.Start();
-    void Update() => script.Update();
-    void OnDisable() => script.OnDisable();
-    protected virtual void OnDestroy() => script.OnDestroy();
+    void Awake() { script?.Init(); script?.Awake(); }
+    void OnEnable() => script?.OnEnable();
+    void Start() => script?.Start();
+    void Update() => script?.Update();
+    void OnDisable() => script?.OnDisable();
+    protected virtual void OnDestroy() => script?.OnDestroy();
 }
 
 /// <summary>A host whose class takes FrameWork messages: InitMsg registers the ids routed to its HandleMsg.</summary>

@@ -107,7 +107,7 @@ public partial class AppServer
         var user = UserBy("phone", r["phone"]);
         if (user == null) return new { info = "nouser" };
         if (string.IsNullOrEmpty(r["token"])) return new { info = "tokenerror" };
-        if (Md5((string)user["pass"]) != r["pass"]) return new { info = "nouser" };
+        if (PassMd5(user) != r["pass"]) return new { info = "nouser" };
         if ((bool?)user["forbidden"] == true) return new { info = "forbidden" };
         user["apitoken"] = Guid.NewGuid().ToString("N");
         user["token"] = r["token"];

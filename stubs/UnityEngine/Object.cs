@@ -148,7 +148,7 @@ namespace UnityEngine
 
         public Transform parent { get => parentValue; set => SetParent(value); }
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
+        public Transform GetChild(int index) { while (children.Count <= index) new GameObject(name + ".Child" + children.Count).transform.SetParent(this, false); return children[index]; }
         public Transform root => parentValue is null ? this : parentValue.root;
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 

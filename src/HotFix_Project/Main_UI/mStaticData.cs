@@ -7,6 +7,7 @@ public static class mStaticData
 {
     public static JsonData groupData;
     public static string SavedNickName;
+    public static int groupIndex;
 
     public static Color DefaultTextColor = new Color(0.16f, 0.45f, 0.9f);
     public static Color DefaultImageColor = new Color(0.16f, 0.45f, 0.9f);

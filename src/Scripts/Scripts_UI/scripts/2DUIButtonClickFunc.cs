@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using com.ootii.Messages;
 using UnityEngine.UI;
 using UnityEngine;
-using VRCore;
 using Main_UI;
 using Debug = UnityEngine.Debug;
 

@@ -1,15 +1,11 @@
 using FrameWork;
 using LitJson;
-using OA;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
-using MELTAVIA.Core;
 using com.ootii.Messages;
 using UnityEngine;
-using UnityEngine.Assertions;
-using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

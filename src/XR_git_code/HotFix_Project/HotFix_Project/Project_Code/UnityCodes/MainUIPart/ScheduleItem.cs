@@ -1,8 +1,5 @@
-using DG.Tweening;
-using KnifeLogic;
 using MELTAVIA;
 using MELTAVIA.Net;
-using UMP;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -10,7 +7,6 @@ using Main_UI;
 using Object = UnityEngine.Object;
 using Process = System.Diagnostics.Process;
 using Debug = UnityEngine.Debug;
-using Random = UnityEngine.Random;
 
 namespace Main_UI
 {

@@ -1,0 +1,113 @@
+// Stand-in for the app's parts that the account and settings panels use: more settings, the language base,
+// the GME voice controller and avatar manager (plain state), the portrait switch, coroutines run by GUIManager,
+// the app's message ids, SingleMsg, Hotfix.Tools and ExtralUtils.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class mStaticThings
+{
+    public static string userversion = "v1";
+    public string nowdevicename = "PC";
+    public LanguageType NowLanguageType = LanguageType.Chinese;
+    public string now_groupid = "";
+    public string spaceMiddlePlatform = "";
+    public bool ismobile;
+    public Transform trackfix = new GameObject("trackfix").transform;
+    public Transform LaserPoint = new GameObject("LaserPoint").transform;
+    public string nowRoomServerGetUrl = "";
+    public string nowRoomServerUrl = "";
+    public string nowRoomChID = "";
+    public int nowRoomMaxCount;
+    public string nowRoomGMEroomExID = "";
+}
+
+public partial class GameManager
+{
+    public GMEController GMEController = new GMEController();
+    public AvatarManager avatarManager = new AvatarManager();
+}
+
+public partial class UserLoginController { public string nowsingle = ""; }
+
+/// <summary>The GME voice engine's controller: keeps whether the room and push-to-talk were left.</summary>
+public partial class GMEController
+{
+    public bool exitedRoom, exitedPTT;
+    public void ExitRoom() => exitedRoom = true;
+    public void ExitPTT() => exitedPTT = true;
+}
+
+public partial class AvatarManager
+{
+    public List<string> SelectwsAvatarFrames = new List<string>();
+    public bool CancelAllSelect;
+}
+
+public partial class WsAvatarFrame
+{
+    public string id;
+    public string name;
+    public bool ae;
+}
+
+public partial class CommonVREventController
+{
+    public static CommonVREventController I { get; private set; } = new CommonVREventController();
+    static CommonVREventController() { Engine.AddResetHook(() => I = new CommonVREventController()); }
+    public bool portrait;
+    public void SetOritPorton() => portrait = true;
+}
+
+public partial class GUIManager
+{
+    class Runner : MonoBehaviour { }
+    Runner runner;
+    Runner Host => runner ? runner : runner = new GameObject("GUIManager").AddComponent<Runner>();
+    public Coroutine StartCoroutine(IEnumerator routine) => Host.StartCoroutine(routine);
+    public void StopCoroutine(Coroutine routine) => Host.StopCoroutine(routine);
+}
+
+public enum LanguageType { English, Chinese, Korean }
+
+public partial class LanguageDataBase
+{
+    static LanguageDataBase instance;
+    static LanguageDataBase() { Engine.AddResetHook(() => instance = null); }
+    public static LanguageDataBase Instance => instance ??= new LanguageDataBase();
+    /// <summary>Switches the app's language; here only the setting changes.</summary>
+    public void OnLanguageChange(LanguageType type) => mStaticThings.I.NowLanguageType = type;
+    public void OnLanguageChange(int type) => OnLanguageChange((LanguageType)type);
+}
+
+public static partial class ExtralUtils
+{
+    public static bool IsNullOrEmpty(string s) => string.IsNullOrEmpty(s);
+}
+
+public partial class ExtralDataList<T> : IEnumerable<T>
+{
+    public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
+    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+}
+
+public enum VrSendMessageType { CommonPopWinController_On = 100, Siginin_ShowPhoneNum, Siginin_ShowPasswordNum, Update_Nowtemp_Geturl, Enter_ClickEmpty }
+public enum WsMessageType { RECIEVE_C_SCROLLBAR_CHANGED }
+public enum CommonVREventType { PLAYER_LeftStickAxis_AXIS, PLAYER_RightStickAxis_AXIS, PLAYER_RIGHTHAND_FIRSTBUTTOR_DOWN, PLAYER_RIGHTHAND_FIRSTBUTTOR_UP, PLAYER_LEFTHAND_FIRSTBUTTOR_DOWN, PLAYER_LEFTHAND_FIRSTBUTTOR_UP }
+
+namespace FrameWork
+{
+    public partial class SingleMsg
+    {
+        public static void AutoAllocate(int msgId) => MsgCenter.Send(msgId, new SingleMsg());
+    }
+}
+
+namespace Hotfix
+{
+    public static partial class Tools
+    {
+        public static List<int> EnumToList(Type enumType) => global::Tools.EnumToList(enumType);
+    }
+}
