@@ -1,6 +1,6 @@
 // Stand-in for the platform's account endpoints: captcha image, registration and password reset by a code (the
 // code the real server sends by SMS or mail is kept in State["codes"] and written to the console), password
-// change, feedback, a group's spaces, a space's password check and a room server's avatar list.
+// change, feedback, a group's spaces, a space's password check, complaints about a room and a room server's avatar list.
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -104,6 +104,23 @@ public partial class AppServer
         var id = r.Path.Split('/').Reverse().Skip(1).FirstOrDefault();
         var room = Rooms.FirstOrDefault(x => (string)x["vr_rooms_id"] == id);
         return new { data = (room != null && (string)room["vr_rooms_pass"] == r["password"]).ToString() };
+    }
+
+    // ---- complaints about a room (representations/checksingle, representations/add) ----
+    JsonArray Complaints => (State["representations"] ??= new JsonArray()).AsArray();
+
+    /// <summary>The user's latest complaint about the room (of the type, or any for -1) as data, or an empty data.</summary>
+    object checksingle(Request r)
+    {
+        var found = Complaints.LastOrDefault(c => (string)c["user_id"] == r["user_id"] && (string)c["room_id"] == r["room_id"] && (r["type"] == "-1" || (string)c["type"] == r["type"]));
+        return new JsonObject { ["info"] = "ok", ["data"] = found == null ? new JsonArray() : new JsonObject { ["create_time"] = (string)found["create_time"] } };
+    }
+
+    object add(Request r)
+    {
+        if (Caller(r) == null) return new { info = "tokenerror" };
+        Complaints.Add(new JsonObject { ["user_id"] = r["user_id"], ["room_id"] = r["room_id"], ["type"] = r["type"], ["create_time"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") });
+        return new { info = "sucess" };
     }
 
     /// <summary>A room server's list of the avatars in a room.</summary>

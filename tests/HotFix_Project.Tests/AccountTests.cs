@@ -130,6 +130,10 @@ public class AccountTests : HostTest
         Assert.Equal(120, Obj<RawImage>(p, 5).texture.width);
         Click(p, close);
         Assert.Equal(true, got.Got.Single().data);
+        Fill(p, (0, "13700000005"), (3, "abcd"));
+        p.BaseMono.gameObject.SetActive(false);
+        p.BaseMono.gameObject.SetActive(true);
+        Assert.Equal("", ED<InputField>(p, 0).text + ED<InputField>(p, 3).text);
     }
 
     [Theory]
@@ -550,11 +554,12 @@ public class AccountTests : HostTest
 
     // ---- Schedule ----
     [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public void ScheduleRowOpensItsDetailWithTheCover(bool cover)
+    [InlineData("/v1/usergetregisterimg?regcode=c", true)]
+    [InlineData("/v1/nocover.png", false)]
+    [InlineData(null, false)]
+    public void ScheduleRowOpensItsDetailWithTheCover(string path, bool cover)
     {
-        var info = new ScheduleItemInfo { scheduleTitle = "Kick-off", startTime = "09:00", endTime = "10:00", scheduleIntro = "Plans", cover = cover ? Server.Url + "/v1/usergetregisterimg?regcode=c" : "" };
+        var info = new ScheduleItemInfo { scheduleTitle = "Kick-off", startTime = "09:00", endTime = "10:00", scheduleIntro = "Plans", cover = path == null ? "" : Server.Url + path };
         var row = Host<ScheduleItem>(m => { ((ScheduleItem)m.script).scheduleItemInfo = info; m.ExtralDatas[3].Target = new GameObject("Detail").transform; });
         Engine.Step();
         Assert.Equal("09:00Kick-off", ED<Text>(row, 0).text + ED<Text>(row, 1).text);
