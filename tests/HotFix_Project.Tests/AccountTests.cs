@@ -226,7 +226,8 @@ public class AccountTests : HostTest
     [InlineData("13800000001", "newpass", "newpasz", null, "UserRegisterController_13")]
     [InlineData("13800000001", "new", "new", null, "UserRegisterController_14")]
     [InlineData("13800000001", "newpass", null, "12", "UserRegisterController_15")]
-    [InlineData("16800000001", "newpass", null, null, "UserRegisterController_16")]
+    [InlineData("12800000001", "newpass", null, null, "UserRegisterController_16")]
+    [InlineData("16800000001", "newpass", null, null, "UserRegisterController_41")]
     [InlineData("13900000000", "newpass", null, null, "UserRegisterController_41")]
     [InlineData("13800000001", "newpass", null, "zzzz", "UserRegisterController_43")]
     public void ResetCodeChecksTheFormAndShowsTheAnswer(string user, string pass, string pass2, string captcha, string toast)

@@ -27,7 +27,7 @@ namespace Main_UI
         public Button getTtoken;
         public Text countDown;
         string imgcode = "";
-        static Regex RegPhone = new Regex(@"^1[345789]\d{9}$");
+        static Regex RegPhone = new Regex(@"^1[3456789]\d{9}$");
         static Regex RegEmail = new Regex(@"^[A-Za-z0-9-._+]+@[a-zA-Z0-9-._]+(\.[a-zA-Z0-9-._]+)+$");
         static Regex RegSpace = new Regex(@"^[ ]*$");
         bool imgclickble = true;
