@@ -195,6 +195,19 @@ public class AccountTests : HostTest
         Assert.Equal("ex", m.nowRoomGMEroomExID);
     }
 
+    [Fact]
+    public void ConnectWSRoomWithResetClearsTheVoiceRoomId()
+    {
+        var got = Recorder.Listen((int)VrSendMessageType.Enter_ClickEmpty);
+        var m = mStaticThings.I;
+        (m.nowRoomServerGetUrl, m.nowRoomGMEappID, m.nowRoomMaxCount, m.nowRoomChID, m.nowRoomGMEroomExID) = (Server.RoomUrl, "gme", 5, "r1", "ex");
+        UserLoginTools.ConnectWSRoom(true);
+        Assert.True(Engine.RunUntil(() => got.Got.Count > 0, 50));
+        Assert.Equal(true, got.Got[0].data);
+        Assert.Equal("", m.nowRoomGMEroomExID);
+        Assert.Contains(Server.Requests, r => r.StartsWith("/avatars?") && r.EndsWith("&room=r1"));
+    }
+
     // ---- ForgetwordPanel ----
     ForgetwordPanel StartForget(string user = "13800000001", string pass = "newpass", string pass2 = null, string captcha = null)
     {
