@@ -41,4 +41,4 @@ public partial class GlbSceneObjectFile
 
 public partial class HFExtralData : MonoBehaviour { }
 
-public enum CommonVREventType { InputBack, InputNext }
+
