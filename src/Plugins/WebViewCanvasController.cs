@@ -1,7 +1,6 @@
 using com.ootii.Messages;
 using LitJson;
 using MELTAVIA.Caches;
-using MELTAVIA.Net.WebRequest;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

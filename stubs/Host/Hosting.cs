@@ -43,12 +43,13 @@ public partial class GeneralScriptBehaviour : MonoBehaviour
         ExtralDataInfos = new ExtralDataList<ExtralDataInfo>(i => new ExtralDataInfo());
     }
 
-    /// <summary>Hosts a hot-fix class on a GameObject, as the app's scenes do; it starts as Unity would start it.</summary>
+    /// <summary>Hosts a hot-fix class on a GameObject, as the app's scenes do; it starts as Unity would start it. Its scene
+    /// holds (at least) eight ExtralDatas entries, blank, so that a class that counts them before reading finds them.</summary>
     public static HFGenerateBase Host(GameObject go, Type type)
     {
         var script = (HFGenerateBase)Activator.CreateInstance(type, true);
         var hostType = typeof(HFGenerateBaseMsg).IsAssignableFrom(type) ? typeof(MsgHandler) : typeof(GeneralScriptBehaviour);
-        go.AddComponent(hostType, c => { ((GeneralScriptBehaviour)c).script = script; script.BaseMono = (GeneralScriptBehaviour)c; });
+        go.AddComponent(hostType, c => { ((GeneralScriptBehaviour)c).script = script; script.BaseMono = (GeneralScriptBehaviour)c; _ = script.BaseMono.ExtralDatas[7]; });
         return script;
     }
     public static T Host<T>(GameObject go) where T : HFGenerateBase => (T)Host(go, typeof(T));

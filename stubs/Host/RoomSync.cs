@@ -13,6 +13,9 @@ public static partial class RoomServer
         [WsMessageType.SendChangeObj.ToString()] = WsMessageType.RecieveChangeObj.ToString(),
         [WsMessageType.SendCChangeObj.ToString()] = WsMessageType.RecieveCChangeObj.ToString(),
         [WsMessageType.Room_c2s_changeobj.ToString()] = WsMessageType.Room_s2c_changeobj.ToString(),
+        [WsMessageType.RnameChagneObj.ToString()] = WsMessageType.RecieveChangeObj.ToString(),
+        [WsMessageType.WsSendAFile.ToString()] = WsMessageType.RecieveChangeObj.ToString(),
+        [WsMessageType.SendToWs.ToString()] = WsMessageType.WsChange.ToString(),
     };
     /// <summary>Every message sent to the room, in order.</summary>
     public static readonly List<IMessage> Sent = new List<IMessage>();

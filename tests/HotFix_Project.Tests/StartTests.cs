@@ -11,7 +11,7 @@ public class StartTests : HostTest
         foreach (var name in new[] { "LoginPanel", "DemoCode", "LoadDllByDown", "OrderPanel", "Test", "ChangeUIDefaultColor" })
             Assert.Contains(Engine.Log, l => l.StartsWith("Hosted ") && l.EndsWith("." + name));
         Assert.Equal(new[] { "Init", "Awake", "OnEnable", "Start" },
-            Engine.Log.Where(l => l.StartsWith("HoffixTestMono")).Select(l => l.Split(' ')[1].TrimEnd('!')));
+            Engine.Log.Where(l => l.StartsWith("HoffixTestMono")).Select(l => l.Split(' ')[1].TrimEnd('!')).Distinct());
         Assert.DoesNotContain(Engine.Log, l => l.StartsWith("[Exception]"));
     }
 

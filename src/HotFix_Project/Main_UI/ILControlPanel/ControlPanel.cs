@@ -5,7 +5,6 @@ using FrameWork;
 using System.Security.Cryptography.X509Certificates;
 using Main_UI;
 using HotFix_Project;
-using Paroxe.PdfRenderer.Internal.Viewer;
 
 namespace Main_UI
 {

@@ -66,7 +66,7 @@ namespace HotFix_Project
             if (PDFDocumen != null && PDFDocumen.IsValid)
             {
                 int pagecount = PDFDocumen.GetPageCount();
-                pdfpage = Mathf.Clamp(pdfpage, 0, pagecount);
+                pdfpage = Mathf.Clamp(pdfpage, 0, pagecount - 1);
                 Resources.UnloadUnusedAssets();
                 pdfRenderer = new PDFRenderer();
                 page = PDFDocumen.GetPage(pdfpage % pagecount);

@@ -3,28 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using DigitalOpus.MB.Core;
-using SocketIO;
 using UnityEngine.UI;
-using com.ootii.Cameras;
-using com.ootii.Geometry;
-using com.ootii.Helpers;
 using com.ootii.Messages;
 using UnityEngine.Events;
 using LitJson;
-using com.ootii.Collections;
-using AudioGalteNix;
 using System.Runtime.InteropServices;
-using OPS.Obfuscator.Attribute;
 using UnityEngine.SceneManagement;
 
-using MsgRouter;
 using Main_UI;
-using UniversalMedia;
-using AVProVideo;
-using Michsky.UI.ModernUIPack;
 using Debug = UnityEngine.Debug;
-using PreviewLabs;
 using FrameWork;
 
 
@@ -278,6 +265,7 @@ namespace Main_UI
                 if (pdfDocument != null && pdfDocument.IsValid == false || nowsign != newinfo.b || pdfDocument == null)
                 {
                     nowsign = newinfo.b;
+                    nowurl = newinfo.a;
                     LocalCacheFile messageobj = new LocalCacheFile() { path = newinfo.a, isURLSign = false, sign = nowsign, hasPrefix = false, isKOD = false };
                     MessageDispatcher.SendMessage(this, VrDispMessageType.DownloadCacheFile.ToString(), messageobj, 0.01f);
                 }
@@ -442,7 +430,7 @@ namespace Main_UI
             {
                 int pagecount = pdfDocument.GetPageCount();
 
-                pdfpage = Mathf.Clamp(pdfpage, 0, pagecount);
+                pdfpage = Mathf.Clamp(pdfpage, 0, pagecount - 1);
          
                 if (pdfpageObj != null)
                 {

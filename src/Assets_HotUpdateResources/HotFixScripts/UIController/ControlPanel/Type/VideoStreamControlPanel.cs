@@ -6,7 +6,6 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Paroxe.PDFRenderer;
 namespace Main_UI
 {
     public class VideoStreamControlPanel : HFGenerateBaseMsg
@@ -95,7 +94,7 @@ namespace Main_UI
                 FfplayCommand = VRStreamPlayerInstanceController.I.univideoPlayer.gameObject.AddComponent<FfplayCommand>();
                 FfplayCommand.VideoTexture = videoTexture;
                 FfplayCommand.AudioSourceComponent = ffaudioSource;
-                FfplayCommand.AudioSourceComponent.volume = lastvol;
+                FfplayCommand.AudioSourceComponent.volume = lastvol / 100;
                 FfplayCommand.Loop = isloop;
             }
 

@@ -1,0 +1,222 @@
+// Stand-in for the app's big-screen rig and what the big-screen panels read and call on the app: GameManager's
+// scene object with its HFExtralData (2 = big-screen RawImage, 3 = video controls), the big screen, the web canvas,
+// the stream player, voice mic, orders, room rank; the panels' message ids and data. Plain state: each keeps what
+// is set through it.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UMP;
+using UnityEngine;
+using UnityEngine.Networking;
+
+public partial class GameManager
+{
+    GameObject host;
+    /// <summary>The app's scene object "GameManager"; it carries the big-screen rig.</summary>
+    public GameObject gameObject => host ? host : host = new GameObject("GameManager");
+    public Transform transform => gameObject.transform;
+    public T GetComponent<T>() => gameObject.GetComponent<T>();
+    public BigScreenController bigScreenController => GetComponent<BigScreenController>();
+    public VRWebCanvasMarker VRWebCanvas => transform.Find("VRTools/VRWebCanvas").GetComponent<VRWebCanvasMarker>();
+    public GMEController GMEController = new GMEController();
+    public OrderController orderController = new OrderController();
+    public SceneLoader sceneLoader = new SceneLoader();
+}
+
+public partial class InfoController
+{
+    public void InfoLog(string text) => InfoLog(text, InfoColor.Normal, 3f);
+}
+
+public partial class UserLoginController
+{
+    public readonly List<string> channelsAsked = new List<string>();
+    public void ConnectNewChanel(string roomId, string password) => channelsAsked.Add(roomId + "," + password);
+}
+
+public partial class mStaticThings
+{
+    public bool isAdmin;
+    public bool sadmin;
+    public string now_ScenePrefix = "";
+    /// <summary>The room's avatars in join order; the rank of one not listed is 0.</summary>
+    public List<string> roomAvatarIds = new List<string>();
+    public int GetSortNumber(string avatarId) => Math.Max(0, roomAvatarIds.IndexOf(avatarId));
+    class Runner : MonoBehaviour { }
+    Runner runner;
+    public Coroutine StartCoroutine(IEnumerator routine) => (runner ? runner : runner = new GameObject("mStaticThings").AddComponent<Runner>()).StartCoroutine(routine);
+}
+
+/// <summary>Scene data the app's own objects carry, as the hot-fix hosts do; made blank on first use.</summary>
+public partial class HFExtralData : MonoBehaviour
+{
+    public readonly ExtralDataList<ExtralData> ExtralDatas;
+    public HFExtralData()
+    {
+        ExtralDatas = new ExtralDataList<ExtralData>(i =>
+        {
+            var t = new GameObject(name + ".ExtralDatas" + i).transform;
+            t.SetParent(transform, false);
+            return new ExtralData { Target = t };
+        });
+    }
+}
+
+public partial class BigScreenController : MonoBehaviour
+{
+    public float width = 16f / 9f;
+    public BigScreenModeType mode = BigScreenModeType.BigScreen;
+    public int unloads;
+    public void SetBigscreenWidth(float aspect) => width = aspect;
+    public void SwitchScreenMode(BigScreenModeType type) => mode = type;
+    public void UnloadScreenTextrue() => unloads++;
+}
+
+/// <summary>The app's big-screen web canvas: it keeps the page loaded, the history and the scroll position.</summary>
+public partial class VRWebCanvasMarker : MonoBehaviour
+{
+    public string webid = "";
+    public string Starturl = "";
+    public bool Syn;
+    public bool AdminOnly;
+    public readonly List<string> history = new List<string>();
+    public int current = -1;
+    public int reloads;
+    public Vector2 scroll;
+    public string url => current < 0 ? "" : history[current];
+    public void Loadurl(string u) { history.RemoveRange(current + 1, history.Count - current - 1); history.Add(u); current++; scroll = default; }
+    public void GoBack() => current = Math.Max(current - 1, Math.Min(0, history.Count - 1));
+    public void GoForward() => current = Math.Min(current + 1, history.Count - 1);
+    public void Refresh() => reloads++;
+    public void ScrollUpdown(float amount) => scroll.y += amount;
+    public void ScrollLeftright(float amount) => scroll.x += amount;
+}
+
+public partial class VRStreamPlayerInstanceController
+{
+    static VRStreamPlayerInstanceController instance;
+    static VRStreamPlayerInstanceController() { Engine.AddResetHook(() => instance = null); }
+    public static VRStreamPlayerInstanceController I => instance ??= new VRStreamPlayerInstanceController();
+    public UniversalMediaPlayer univideoPlayer = new GameObject("BigScreenStreamPlayer").AddComponent<UniversalMediaPlayer>();
+}
+
+public static partial class VRSetVersionController
+{
+    public partial class Settings { public Texture splashrawimage = new Texture2D(1920, 1080) { name = "splash" }; }
+    static Settings settings;
+    public static Settings I => settings ??= new Settings();
+}
+
+public partial class GMEController
+{
+    public bool isMicon = true;
+    /// <summary>Whether the mic is held muted while a video plays (MultMicTemp(true)), released by MultMicTemp(false).</summary>
+    public bool micHeld;
+    public void MultMicTemp(bool hold) => micHeld = hold;
+}
+
+public partial class GME
+{
+    public static GME I { get; } = new GME();
+    public void ReInitGME() { }
+}
+
+public partial class OrderController
+{
+    public readonly List<string> committed = new List<string>();
+    public void DoCommitOrder(string order) => committed.Add(order);
+}
+
+public partial class SceneLoader
+{
+    public void CleanCachesAndGC() { }
+}
+
+public partial class WsMediaFile
+{
+    public string url = "", fileMd5 = "", name = "", ext = "", mtime = "", size = "", roomurl = "", preurl = "";
+    public bool isupdate;
+}
+
+public partial class VRSaveRoomData
+{
+    public bool sall;
+    public string key, value;
+}
+
+public partial class ConnectAvatars
+{
+    public Dictionary<string, string> chdata = new Dictionary<string, string>();
+}
+
+public partial class CustomVideoPlayer
+{
+    public GameObject ContorlObj;
+    public string url = "";
+    public GameObject[] RenderObj = new GameObject[0];
+    public bool isloop, autostart, InitShowDefaultPIC;
+    public float vol = 100;
+    public string texturePropertyName = "_MainTex";
+}
+
+public partial class CanvasWebviewActionFrame
+{
+    public string id;
+    public CanvasWebviewActionType type;
+    public Vector2 v2;
+}
+
+public static partial class ILGameObjectTool
+{
+    public static T GetILMsgComponent<T>(this Transform t) where T : HFGenerateBaseMsg => t.gameObject.GetILComponent<T>();
+}
+
+namespace MELTAVIA.Caches
+{
+    public partial class LocalFileCacheResult
+    {
+        public string Error;
+        public string localpath;
+    }
+
+    /// <summary>The app's file cache by url: the file is downloaded once into the cache folder under its md5.</summary>
+    public static partial class LocalFileCache
+    {
+        public static void GetLocalPath(string url, string name, string md5, Action<LocalFileCacheResult> done, Action<float> progress) =>
+            FileCache.Get(url, md5, done);
+    }
+}
+
+public static partial class FileCache
+{
+    internal static void Get(string url, string sign, Action<MELTAVIA.Caches.LocalFileCacheResult> done) => Host.StartCoroutine(Get(url, sign, done, 0));
+    static IEnumerator Get(string url, string sign, Action<MELTAVIA.Caches.LocalFileCacheResult> done, int _)
+    {
+        var local = PathOf(sign);
+        string error = null;
+        if (local == null)
+        {
+            var request = UnityWebRequest.Get(url);
+            yield return request.SendWebRequest();
+            error = request.error;
+            if (error == null)
+            {
+                System.IO.Directory.CreateDirectory(Folder);
+                System.IO.File.WriteAllBytes(local = System.IO.Path.Combine(Folder, sign), request.downloadHandler.data);
+            }
+        }
+        done(new MELTAVIA.Caches.LocalFileCacheResult { Error = error, localpath = local });
+    }
+}
+
+public enum VrObjWsMessageType { sWsMultSpeakerandMic, sWsResetSpeakerandMic, swsvideoPauseFrame, swsvideoPlay, swsvideoStop, swsvideoVoloff, swsvideoVolon, swsvideoVolume }
+
+public enum CommonVREventType { BigScreenNextSlide, BigScreenPreviousSlide, InputBack, InputNext, PLAYER_LEFTHAND_FIRSTBUTTOR_DOWN, PLAYER_LEFTHAND_FIRSTBUTTOR_UP, PLAYER_LeftStickAxis_AXIS, PLAYER_RIGHTHAND_FIRSTBUTTOR_DOWN, PLAYER_RIGHTHAND_FIRSTBUTTOR_UP, PLAYER_RightStickAxis_AXIS }
+
+public enum VideoPlugingOrder { GetVideoTexture, InitAVProVideoPlayer, InitShowDefaultPic, MuteVideo, MutedAVProVideo, OnGetVideoTexture, OnInitAVProVideoPlayerDone, OnInitshowDefaultPicDone, OnSendAVProCurrentTimeVideo, OnSendAVProDurationVideo, OnSendAVProVideoIsPlay, OnSendCurrentTimeVideo, OnSendDurationVideo, OnSendVideoIsPlay, PauseVideo, PausedAVProVideo, PlayVideo, PlaydAVProVideo, SeekVideo, SeekedAVProVideo, SendAVProVideoDuration, SendAVProVideoIsPlay, SendAvProVideoTime, SendVideoCurrentTime, SendVideoDuration, SendVideoIsPlay, SetVolumeAVProVideo, SetVolumeVideo, StopVideo, StopdAVProVideo }
+
+public enum PDFPlugingOrder { PDF_GetPageCount, PDF_GetPageCountResult, PDF_GetTexture, PDF_GetTextureResult, PDF_Init }
+
+public enum BigScreenModeType { BigScreen, LocalWebPage, Normal }
+
+public enum CanvasWebviewActionType { Scroll }
