@@ -183,14 +183,14 @@ namespace MELTAVIA.Caches
     public static partial class LocalFileCache
     {
         public static void GetLocalPath(string url, string name, string md5, Action<LocalFileCacheResult> done, Action<float> progress) =>
-            FileCache.Get(url, md5, done);
+            FileCache.Cache(url, md5, done);
     }
 }
 
 public static partial class FileCache
 {
-    internal static void Get(string url, string sign, Action<MELTAVIA.Caches.LocalFileCacheResult> done) => Host.StartCoroutine(Get(url, sign, done, 0));
-    static IEnumerator Get(string url, string sign, Action<MELTAVIA.Caches.LocalFileCacheResult> done, int _)
+    internal static void Cache(string url, string sign, Action<MELTAVIA.Caches.LocalFileCacheResult> done) => Host.StartCoroutine(Fetch(url, sign, done));
+    static IEnumerator Fetch(string url, string sign, Action<MELTAVIA.Caches.LocalFileCacheResult> done)
     {
         var local = PathOf(sign);
         string error = null;

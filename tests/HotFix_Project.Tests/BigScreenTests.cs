@@ -267,6 +267,11 @@ public class BigScreenTests : HostTest
         Send(CommonVREventType.BigScreenPreviousSlide);
         Engine.Run(0.1f);
         Assert.Equal("2 / 3", Page(p));
+        mStaticThings.I.isAdmin = false;
+        Engine.Run(0.6f);
+        Send(CommonVREventType.BigScreenNextSlide);
+        Engine.Run(0.1f);
+        Assert.Equal("2 / 3", Page(p));
     }
 
     [Fact]
@@ -660,13 +665,14 @@ public class BigScreenTests : HostTest
     }
 
     [Theory]
-    [InlineData("a")]
-    [InlineData("")]
-    public void VideoServiceStartsThePlayerOfItsScene(string prefix)
+    [InlineData("a", "InitVideoPlayer")]
+    [InlineData("", "InitVideoPlayer")]
+    [InlineData("", "InitShowDefaultPic")]
+    public void VideoServiceStartsThePlayerOfItsScene(string prefix, string message)
     {
         var cvp = VideoService(prefix);
         var done = Hear(VideoPlugingOrder.OnInitshowDefaultPicDone);
-        Send(VrDispMessageType.InitVideoPlayer, cvp);
+        Send(message, cvp);
         Engine.Run(0.1f);
         Assert.Single(done);
         if (prefix == "a")
