@@ -73,7 +73,7 @@ public partial class KodCloudVRFileParames { public byte[] bytes; public string 
 
 public partial class WsMediaFile
 {
-    public string roomurl, preurl, url, name, size, ext, mtime, fileMd5 = "";
+    public string url = "", fileMd5 = "", name = "", ext = "", mtime = "", size = "", roomurl = "", preurl = "";
     public bool isupdate;
 }
 

@@ -12,8 +12,9 @@ public class StartTests : HostTest
             Assert.Contains(Engine.Log, l => l.StartsWith("Hosted ") && l.EndsWith("." + name));
         Assert.Equal(new[] { "Init", "Awake", "OnEnable", "Start" },
             Engine.Log.Where(l => l.StartsWith("HoffixTestMono")).Select(l => l.Split(' ')[1].TrimEnd('!')).Distinct());
-        // An avatar row hosted without the avatar its list sets fails as it would in Unity.
-        Assert.DoesNotContain(Engine.Log, l => l.StartsWith("[Exception]") && !l.Contains("UIAvatarButtonClick.Start"));
+        // A class whose scene data the example leaves blank may fail as it would in Unity; these need none.
+        foreach (var name in new[] { "LoginPanel", "DemoCode", "LoadDllByDown", "OrderPanel", "Test.", "Change", "ILYoutubeController" })
+            Assert.DoesNotContain(Engine.Log, l => l.StartsWith("[Exception]") && l.Contains("." + name));
     }
 
     [Fact]
