@@ -3,12 +3,10 @@ namespace HotFix_Project
     using System;
     using System.Collections.Generic;
     using com.ootii.Messages;
-    using com.ootii.Utilities.Debug;
     using UnityEngine;
     using UnityEngine.UI;
     using LitJson;
     using Agora.Rtc;
-    using Agora.Util;
 
     public class AgoraShareParam
     {
