@@ -3,7 +3,6 @@ using com.ootii.Messages;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static HotFix_Project.AppConfig;
 using static HotFix_Project.AppStartConfig;
 
 namespace HotFix_Project

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using static HotFix_Project.AppConfig;
 using static HotFix_Project.AppStartConfig;
 
 namespace HotFix_Project

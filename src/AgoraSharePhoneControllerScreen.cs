@@ -2,7 +2,6 @@ using Agora.Rtc;
 using com.ootii.Messages;
 using System.Collections.Generic;
 using UnityEngine;
-using static HotFix_Project.AppConfig;
 
 namespace HotFix_Project
 {

@@ -1,6 +1,7 @@
 // Stand-in for the app's voice and screen-share parts that the hot-fix code reads and calls: the room's voice
 // settings, the GME voice panel (GME.I), the voice message types; plain state with the defaults the code expects.
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -11,6 +12,12 @@ public partial class mStaticThings
     public bool GMEconected;
     public bool MicEnabled;
     public int nowMicVol;
+    public string nowRoomGMEroomID = "", nowRoomGMEroomExID = "", nowRoomGMEappKey = "";
+    public bool nowRoomGMETxtEnabled;
+    public int nowRoomEnable3dSound;
+    public Dictionary<string, string> nowRoomSettings = new Dictionary<string, string>();
+    public List<string> VoiceBlackList = new List<string>();
+    public bool isfpsmoving;
 
     sealed class VoiceRunner : MonoBehaviour { }
     VoiceRunner voiceRunner;
@@ -29,8 +36,57 @@ public partial class GME
     public bool MicEnabled, SpeakEnabled = true, isMicon;
     public int nowMicVolume = 100, nowSpeakerVolume = 100;
     public GameObject micon = new GameObject("micon"), micoff = new GameObject("micoff"),
-        UIMicOn = new GameObject("UIMicOn"), UIMicOff = new GameObject("UIMicOff");
-    public Text mictxt = new GameObject("mictxt").AddComponent<Text>();
+        UIMicOn = new GameObject("UIMicOn"), UIMicOff = new GameObject("UIMicOff"),
+        speakon = new GameObject("speakon"), speakoff = new GameObject("speakoff");
+    public Text mictxt = new GameObject("mictxt").AddComponent<Text>(), speaktxt = new GameObject("speaktxt").AddComponent<Text>();
+    public int reinits;
+    public void ReInitGME() => reinits++;
+}
+
+public partial class GameManager
+{
+    public GMEController GMEController = new GMEController();
+}
+
+/// <summary>The app's GME voice room: what the code sets through it.</summary>
+public partial class GMEController
+{
+    public bool MicEnabled, isMicon, inRoom, txtEnabled, multMic, multMicTemp;
+    public string appID, roomID, appKey;
+    public int reEnters;
+    public void InitGME(string appID, string roomID, string appKey, bool txtEnabled)
+    {
+        this.appID = appID; this.roomID = roomID; this.appKey = appKey; this.txtEnabled = txtEnabled; inRoom = true;
+    }
+    public void ReEnterRoom(string roomID) => reEnters++;
+    public void ExitRoom() => inRoom = false;
+    public void SetMICEnabled(bool enabled) => MicEnabled = enabled;
+    public void MultMic(bool on) => multMic = on;
+    public void MultMicTemp(bool on) => multMicTemp = on;
+}
+
+/// <summary>Background music for the room's audio mixing (JSON).</summary>
+public class WsMp3File
+{
+    public string filePath = "";
+    public bool loopBack;
+    public int cycle, startPos;
+}
+
+/// <summary>A channel to switch the room's voice to.</summary>
+public class VRRootChanelRoom
+{
+    public string roomid = "", voiceid = "";
+}
+
+/// <summary>The Android permissions: all granted unless a test denies one; requests are recorded.</summary>
+public static partial class GeneralTools
+{
+    public static readonly HashSet<string> denied = new HashSet<string>();
+    public static readonly List<string> requested = new List<string>();
+    static GeneralTools() { Engine.AddResetHook(() => { denied.Clear(); requested.Clear(); }); }
+    public static bool CheckAndroidPermission(string permission) => !denied.Contains(permission);
+    public static void DealAndroidPermission(string permission) => requested.Add(permission);
 }
 
 public class VRVoiceInitConfig
@@ -42,3 +98,13 @@ public class VRVoiceInitConfig
 public enum VRVoiceModelEventType { Close, Mic, OPENRECORD, TXCreateEngine, TXExitRoom, TXSelfMicEvent, TXVoiceIncre, VOICEMUTE, VOICEMUTEMULTOFFTEMP, VRVoiceExitEvent, VRVoiceMicOnState, VRVoiceModeIniGME, VRVoiceSelfVoiceOnState, VRVoiceSetSelfVoiceVolOffset, VRVoiceSetVolOffset, WorkRoomElectReq }
 public enum VoiceDispMessageType { ReJoinRoom, VRConnectRoomVoice, VoiceResult }
 public enum CloudRenderMessageType { CloudRenderMode }
+
+public partial class InfoController
+{
+    public void InfoLog(string text) => InfoLog(text, InfoColor.Normal, 3f);
+}
+
+public partial class GUIManager
+{
+    public bool bDisableMicBtn;
+}

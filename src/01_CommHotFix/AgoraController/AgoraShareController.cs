@@ -419,6 +419,7 @@ namespace HotFix_Project
             sharedata.defaultpanel = "";
             sharedata.bsharing = false;
             sharedata.sharestarttime = 0;
+            ScreenSharePanel freedpanel = GetScreenSharePanelByUser(sharedata.shareuserid);
             ClearLastSharePanelView(sharedata.shareuserid);
             if (sharedata.screenpanel != null)
             {
@@ -431,7 +432,7 @@ namespace HotFix_Project
             RegisterVideoObserver(uid, false);
             if (bMultiUserShare)
             {
-                ScreenSharePanel panelctrl = GetScreenSharePanelByUser(sharedata.shareuserid);
+                ScreenSharePanel panelctrl = freedpanel;
                 if (panelctrl != null)
                 {
                     panelctrl.configdata.shareuserid = "";

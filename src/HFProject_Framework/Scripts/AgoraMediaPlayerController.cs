@@ -3,12 +3,10 @@ namespace HotFix_Project
     using System;
     using System.Collections.Generic;
     using com.ootii.Messages;
-    using com.ootii.Utilities.Debug;
     using UnityEngine;
     using UnityEngine.UI;
     using LitJson;
     using Agora.Rtc;
-    using Agora.Util;
 
     public class AgoraMediaPlayerController : HFGenerateBase
     {
@@ -243,7 +241,7 @@ namespace HotFix_Project
         {
             Debug.Log("开始分享媒体文件 " + mStaticThings.I.mAvatarID);
 
-            AgoraShareController.AddScreenShare(mStaticThings.I.mAvatarID, (int)AgoraShareType.MediaPlayer, mStaticThings.I.nowRoomGMEroomExID);
+            AgoraShareController.AddScreenShare(mStaticThings.I.mAvatarID, (int)AgoraShareType.MediaPlayer, mStaticThings.I.nowRoomGMEroomExID, false);
             AgoraShareController.bWaitForPermission = true;
             List<string> ids = new List<string>();
             AgoraShareController.BroadcastScreenShare(AgoraShareParam.ParseToString(new AgoraShareParam { bshare = true, type = (int)AgoraShareType.MediaPlayer, sharepanel = "", excludePlayerIds = ids }));

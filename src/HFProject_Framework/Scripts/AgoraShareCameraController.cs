@@ -2,12 +2,10 @@ namespace HotFix_Project
 {
     using System.Collections.Generic;
     using com.ootii.Messages;
-    using com.ootii.Utilities.Debug;
     using UnityEngine;
     using UnityEngine.UI;
     using LitJson;
     using Agora.Rtc;
-    using Agora.Util;
 
     public class AgoraShareCameraController : HFGenerateBase
     {
@@ -81,7 +79,7 @@ namespace HotFix_Project
                     if (deviceInfo == null || deviceInfo.Length == 0)
                     {//没找到视频设备
                         MessageDispatcher.SendMessage("StopSelfShareByOutSide");
-                        AgoraShareController.LogToConsole("没有找到视频设备", LogType.Assert, 10);
+                        AgoraShareController.LogToConsole("没有找到视频设备", (int)LogType.Assert, 10);
                         return;
                     }
 
@@ -89,7 +87,7 @@ namespace HotFix_Project
                 else
                 {
                     MessageDispatcher.SendMessage("StopSelfShareByOutSide");
-                    AgoraShareController.LogToConsole("没有找到视频管理器", LogType.Warning, 10);
+                    AgoraShareController.LogToConsole("没有找到视频管理器", (int)LogType.Warning, 10);
                     return;
                 }
             }

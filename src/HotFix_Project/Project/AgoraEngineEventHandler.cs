@@ -24,6 +24,7 @@ namespace HotFix_Project
             evhandle.EventOnPermissionError += OnPermissionErrorHandler;
             evhandle.EventOnConnectionStateChanged += OnConnectionStateHandle;
             evhandle.EventOnClientRoleChanged += OnClientRoleChanged;
+            evhandle.EventOnAudioDeviceStateChanged += OnAudioDeviceStateChanged;
         }
 
         #region Event Handle
@@ -104,7 +105,7 @@ namespace HotFix_Project
         public static void OnClientRoleChanged(RtcConnection connection, CLIENT_ROLE_TYPE oldRole, CLIENT_ROLE_TYPE newRole)
         {
             AgoraVoiceController.OnClientRoleChanged(connection, oldRole, newRole);
-            if (AgoraScreenShareControllerForPC.Instance != null)
+            if (AgoraSharePCScreenController.Instance != null)
             {
                 AgoraSharePCScreenController.Instance.OnClientRoleChanged(connection, oldRole, newRole);
             }

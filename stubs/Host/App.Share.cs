@@ -1,0 +1,94 @@
+// Stand-in for the app's screen-share parts that the hot-fix code reads and calls: the local share list and the
+// share panels (ScreenSharePanel) that register themselves with the hot-fix share controller.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+public partial class mStaticThings
+{
+    public List<ScreenShareData> screenShareList = new List<ScreenShareData>();
+}
+
+/// <summary>One user's share: who, what kind, in which sub-room, on which panel.</summary>
+public partial class ScreenShareData
+{
+    public string shareuserid = "", shareroomid = "", defaultpanel = "";
+    public int sharetype;
+    public bool bsharing, bwebshare;
+    public long sharestarttime;
+    public Transform screenpanel, panelroot;
+}
+
+/// <summary>A panel in the scene that shows a share; it registers itself through RegisterScreenSharePanel.</summary>
+public partial class ScreenSharePanel : MonoBehaviour
+{
+    public static Action<ScreenSharePanel, int> RegisterScreenSharePanel;
+    public ScreenSharePanelConfig configdata = new ScreenSharePanelConfig();
+    public RawImage rawImage;
+    public bool CheckScreenShareOn() => !string.IsNullOrEmpty(configdata.shareuserid);
+}
+
+public partial class ScreenSharePanelConfig
+{
+    public string screenname = "", shareuserid = "";
+    public int sharetype, screenwidth = 1920, screenheight = 1080;
+    public bool btaken;
+}
+
+/// <summary>The app's PC screen capture: the hot-fix code wires its callbacks and reads the chosen window's size.</summary>
+public partial class AgoraScreenShareControllerForPC
+{
+    static AgoraScreenShareControllerForPC instance;
+    static AgoraScreenShareControllerForPC() { Engine.AddResetHook(() => instance = null); }
+    public static AgoraScreenShareControllerForPC Instance => instance ??= new AgoraScreenShareControllerForPC();
+
+    public Agora.Rtc.IRtcEngine AgoraEngine;
+    public int FrameRate = 15, DefaultShareScreenIndex = -1, ShareScreenWidth = 1920, ShareScreenHeight = 1080;
+    public string ScreenSharePanelName = "";
+    public Func<string, bool> onStartShareScreen, checkWindowCanShare;
+    public Action<int> StartShareScreenSuccess;
+    /// <summary>The titles of the windows that can be shared.</summary>
+    public List<string> windows = new List<string>();
+    public int GetWindowIndexByName(string title) => windows.IndexOf(title);
+}
+
+/// <summary>The app's VR/game view capture that pushes frames to the external video source.</summary>
+public partial class AgoraGameShareController
+{
+    static AgoraGameShareController instance;
+    static AgoraGameShareController() { Engine.AddResetHook(() => instance = null); }
+    public static AgoraGameShareController Instance => instance ??= new AgoraGameShareController();
+
+    public int maxWidthSize = 1280, maxHeightSize = 720;
+    public bool sharing;
+    public void StartShareVideo() => sharing = true;
+    public void StopShareVideo() => sharing = false;
+}
+
+/// <summary>Which share a panel shows.</summary>
+public class SetupScreenShareView
+{
+    public string shareuserid = "", panelname = "";
+    public bool bforcechange, bshow;
+}
+
+/// <summary>A user's share starting or stopping, told to the app's UI.</summary>
+public class UserScreenShareReqData
+{
+    public string shareuserid = "";
+    public bool bshare;
+}
+
+/// <summary>A change passed to the room's other members (SendCChangeObj / RecieveCChangeObj).</summary>
+public partial class WsCChangeInfo
+{
+    public string a, b, c, d, e;
+}
+
+/// <summary>A value saved in the room's data store (SaveData / SetServerSpaceDataReq).</summary>
+public partial class VRSaveRoomData
+{
+    public string key = "", value = "";
+    public bool sall, forever, isclear;
+}
