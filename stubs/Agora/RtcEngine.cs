@@ -16,6 +16,8 @@ namespace Agora.Rtc
         public readonly List<string> Calls = new List<string>();
         public RtcEngineEventHandler handler;
         public RtcEngineContext context;
+        /// <summary>The main channel's media options, as last joined or updated with.</summary>
+        public ChannelMediaOptions options;
         public string channelId, token;
         public uint uid;
         public CLIENT_ROLE_TYPE role = CLIENT_ROLE_TYPE.CLIENT_ROLE_AUDIENCE;
@@ -37,7 +39,7 @@ namespace Agora.Rtc
         public void Dispose() { disposed = true; Call(new object[0]); }
         public int JoinChannel(string token, string channelId, uint uid, ChannelMediaOptions options)
         {
-            this.token = token; this.channelId = channelId; this.uid = uid;
+            this.token = token; this.channelId = channelId; this.uid = uid; this.options = options;
             if (options.clientRoleType.HasValue()) role = options.clientRoleType.GetValue();
             var con = Main;
             Later(h => { h.EventOnConnectionStateChanged?.Invoke(con, CONNECTION_STATE_TYPE.CONNECTION_STATE_CONNECTED, CONNECTION_CHANGED_REASON_TYPE.CONNECTION_CHANGED_JOIN_SUCCESS); h.EventOnJoinChannelSuccess?.Invoke(con, 0); });
@@ -62,6 +64,7 @@ namespace Agora.Rtc
         }
         public int UpdateChannelMediaOptions(ChannelMediaOptions options)
         {
+            this.options = options;
             if (options.clientRoleType.HasValue()) SetClientRole(options.clientRoleType.GetValue());
             return Call(new object[] { options });
         }

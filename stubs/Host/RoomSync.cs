@@ -22,9 +22,9 @@ public static partial class RoomServer
     {
         if (started) return;
         started = true;
+        Listen(); // first: the dispatcher's own reset hook (clearing listeners) must run before ours
         Engine.AddResetHook(Listen);
         Engine.AddResetHook(Sent.Clear);
-        Listen();
     }
 
     static void Listen()

@@ -1,0 +1,15 @@
+// Server endpoints of the room voice start-up: a voice token for a (sub-)room and the caller's address.
+using System.Text.Json.Nodes;
+
+public partial class AppServer
+{
+    object getsingleroomkey(Request r)
+    {
+        if (string.IsNullOrEmpty(r["userid"]) || string.IsNullOrEmpty(r["fullroomind"])) return new { info = "error" };
+        int n = ((int?)State["voicetokens"] ?? 0) + 1;
+        State["voicetokens"] = n;
+        return new { info = "sucess", data = "rtc-" + r["fullroomind"] + "-" + r["userid"] + "-" + n };
+    }
+
+    object getselfip(Request r) => new { info = "sucess", data = "127.0.0.1" };
+}
