@@ -1,5 +1,5 @@
-// Stand-in for the app's voice and screen-share parts that the hot-fix code reads and calls: the room's voice
-// settings, the GME voice panel (GME.I), the voice message types; plain state with the defaults the code expects.
+// Stand-in for the app's voice parts that the hot-fix code reads and calls: the room's voice settings, the GME voice
+// panel (GME.I) and room (GMEController), the voice message types, the Android permission checks; plain state.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
