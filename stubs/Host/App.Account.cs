@@ -30,7 +30,7 @@ public partial class UserLoginController { public string nowsingle = ""; }
 public partial class GMEController
 {
     public bool exitedRoom, exitedPTT;
-    public void ExitRoom() => exitedRoom = true;
+    public void ExitRoom() { exitedRoom = true; inRoom = false; }
     public void ExitPTT() => exitedPTT = true;
 }
 

@@ -86,7 +86,7 @@ public partial class VRStreamPlayerInstanceController
 
 public static partial class VRSetVersionController
 {
-    public partial class Settings { public Texture splashrawimage = new Texture2D(1920, 1080) { name = "splash" }; }
+    public partial class Settings { public Texture splashrawimage = new Texture2D(1920, 1080) { name = "splash" }; public string appnameset = nowAppname; }
     static Settings settings;
     public static Settings I => settings ??= new Settings();
 }
@@ -97,11 +97,6 @@ public partial class GMEController
     /// <summary>Whether the mic is held muted while a video plays (MultMicTemp(true)), released by MultMicTemp(false).</summary>
     public bool micHeld;
     public void MultMicTemp(bool hold) => micHeld = hold;
-}
-
-public partial class GME
-{
-    public void ReInitGME() { }
 }
 
 public partial class OrderController

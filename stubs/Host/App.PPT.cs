@@ -27,13 +27,6 @@ public partial class WsCChangeInfo
     public string a, b, c, d, e, f, g;
 }
 
-/// <summary>A value the room server keeps under a key for the room.</summary>
-public partial class VRSaveRoomData
-{
-    public bool sall;
-    public string key, value;
-}
-
 public partial class GlbSceneObjectFile
 {
     public GameObject glbobj;

@@ -62,8 +62,6 @@ public partial class SceneLoader { public bool isLinkedSceneCheckFirst; }
 
 public partial class VRPublishSettingController
 {
-    public static VRPublishSettingController I { get; private set; } = new VRPublishSettingController();
-    static VRPublishSettingController() { Engine.AddResetHook(() => I = new VRPublishSettingController()); }
     public NetworkState PublishNetworkState = NetworkState.online;
 }
 
