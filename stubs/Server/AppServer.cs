@@ -25,8 +25,9 @@ public partial class AppServer
     public string Host => "127.0.0.1:" + Port;
     public string Url => "http://" + Host;
     public JsonObject State { get; private set; }
-    /// <summary>Every request taken, as path?query.</summary>
-    public readonly List<string> Requests = new List<string>();
+    readonly List<string> requests = new List<string>();
+    /// <summary>Every request taken, as path?query (a copy: the server adds to it from its own threads).</summary>
+    public List<string> Requests { get { lock (this) return requests.ToList(); } }
 
     AppServer()
     {
@@ -44,7 +45,7 @@ public partial class AppServer
         lock (this)
         {
             State = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Server", "seed.json"))).AsObject();
-            Requests.Clear();
+            requests.Clear();
         }
     }
 
@@ -79,7 +80,7 @@ public partial class AppServer
         object answer;
         lock (this)
         {
-            Requests.Add(req.Path + ctx.Request.Url.Query);
+            requests.Add(req.Path + ctx.Request.Url.Query);
             try { answer = method == null || method.DeclaringType != GetType() ? null : method.Invoke(this, new object[] { req }); }
             catch (TargetInvocationException e) { answer = e; }
         }
