@@ -51,7 +51,7 @@ public partial class GUIManager
     public void StopCoroutine(Coroutine routine) { if (runner) runner.StopCoroutine(routine); }
 }
 
-public enum LanguageType { English, Chinese, Korean }
+public enum LanguageType { English, Chinese, Korean, Japanese }
 
 public partial class LanguageDataBase
 {

@@ -39,7 +39,7 @@ public partial class GeneralScriptBehaviour
 }
 
 public enum mLocalpose { cp_Normal = 1, cp_Flipping = 0x20000 }
-public enum ForceShowAvatarType { HIDE, SHOW, Show = SHOW }
+public enum ForceShowAvatarType { HIDE, SHOW, Show = SHOW, show = SHOW, forceShow, forceHide }
 public enum AvatarBodyPartType { HTML }
 public enum ClientSyncLpose { CS_L_IDLE = 1, CS_L_SEATING = 16, CS_L_SIT = 32, CS_L_JUMP = 1024, CS_L_TELEPORTING = 2048 }
 public enum VRPointObjEventType { VPOET_Click }

@@ -11,5 +11,6 @@ public static class GameDataManager
         public bool isinroom;
         /// <summary>Set while the session is up; a disconnect then reports the connection lost.</summary>
         public bool IsOnOffline;
+        public bool isReconect;
     }
 }

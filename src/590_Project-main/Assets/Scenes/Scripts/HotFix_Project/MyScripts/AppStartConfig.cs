@@ -3,37 +3,22 @@ using System.Collections;
 using System.Collections.Generic;
 using MELTAVIA;
 using Agora.Rtc;
-using Agora.Util;
 using com.ootii.Messages;
 using CurvedUI;
-using DemoTwo.VR;
 using FfmpegUnity;
 using FrameWork;
-using HotFix.AvatarRenderFrameOptimizeHotfix;
 using LitJson;
 using RootMotion.FinalIK;
-using Paroxe.PDFRenderer;
 using MELTAVIA.Caches;
-using MELTAVIA.Controller;
-using MELTAVIA.Manager;
 using MELTAVIA.Net;
-using MELTAVIA.Net.WebSocket;
-using MELTAVIA.Net.WebSocket.IOSocketIO;
-using MELTAVIA.PC;
-using MELTAVIA.UI;
-using MELTAVIA.VR;
-using Thirdparty.Await;
 using UMP;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.Video;
-using HotFix.AvatarManagerHotFix;
 using UnityEngine.UI;
 using Cloud_Render;
-using BestHTTP;
 
 namespace HotFix_Project
 {
