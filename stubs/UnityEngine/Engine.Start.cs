@@ -40,6 +40,7 @@ namespace UnityEngine
 
     public static partial class Screen
     {
+        static Screen() { Engine.AddResetHook(() => { sleepTimeout = SleepTimeout.SystemSetting; Time.fixedDeltaTime = 0.02f; }); }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }
 

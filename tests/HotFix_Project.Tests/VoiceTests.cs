@@ -6,8 +6,8 @@ using TencentMobileGaming;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Tencent GME voice (voice type "4"), started as AppStartConfig.Start starts it.</summary>
-public class GmeVoiceTests : HostTest
+/// <summary>Tencent GME voice (voice type "4"), started by AppStartConfig.Start; its Update polls the engine.</summary>
+public class GmeVoiceTests : StartHostTest
 {
     static int room;
     readonly List<string> sent = new List<string>();
@@ -17,7 +17,6 @@ public class GmeVoiceTests : HostTest
     public GmeVoiceTests()
     {
         mStaticThings.I.nowRoomVoiceType = "4";
-        GMESecondController.ScriptStart();
         foreach (var type in new[] { VrDispMessageType.EnterClassroom, VrDispMessageType.XMExitRoom })
             MessageDispatcher.AddListener(type.ToString(), m => sent.Add(m.Type + ":" + m.Data));
     }
@@ -115,14 +114,15 @@ public class GmeVoiceTests : HostTest
     {
         CreateEngine();
         Engine.Step(); Engine.Step();
-        GMESecondController.ScriptUpdate();
-        Assert.Equal((1, 0), (Ctx.polls, mStaticThings.I.nowMicVol));
+        var polls = Ctx.polls;
+        Engine.Step();
+        Assert.Equal((polls + 1, 0), (Ctx.polls, mStaticThings.I.nowMicVol));
         MessageDispatcher.SendMessage(this, VRVoiceModelEventType.TXSelfMicEvent.ToString(), false, 0);
-        GMESecondController.ScriptUpdate();
-        Assert.Equal((2, Audio.micLevel), (Ctx.polls, mStaticThings.I.nowMicVol));
+        Engine.Step();
+        Assert.Equal((polls + 2, Audio.micLevel), (Ctx.polls, mStaticThings.I.nowMicVol));
         mStaticThings.I.nowRoomVoiceType = "2";
-        GMESecondController.ScriptUpdate();
-        Assert.Equal(2, Ctx.polls);
+        Engine.Step();
+        Assert.Equal(polls + 2, Ctx.polls);
     }
 }
 
