@@ -19,6 +19,16 @@ public abstract class StartHostTest : HostTest
         AgoraVoiceController.nowusers.Clear();
         AgoraVoiceController.voicemod = "2";
         AgoraVoiceController.isVoiceConnect = false;
+        AgoraVoiceController.voiceExRoomIDBeforeInitVoice = "";
+        SetStatic(typeof(AgoraVoiceController), "nowappid", null);
+        SetStatic(typeof(AgoraBroadcastController), "broadcastChannel", null);
+        AgoraBroadcastController.tokendic.Clear();
+        AgoraEngineEventHandler.onPermissionError = null;
+        AgoraEngineEventHandler.onAudioStateChange = null;
+        AgoraSharePCScreenController.Instance = null;
+        AgoraSharePhoneControllerScreen.Instance = null;
+        AgoraShareCameraController.Instance = null;
+        AgoraMediaPlayerController.Instance = null;
         AgoraShareController.bWaitForPermission = AgoraShareController.bMultiUserShare = false;
         AgoraShareController.screenSharePanelList.Clear();
         (AgoraShareController.roomShareAvatar, AgoraShareController.shareOperaPause) = ("", 0);
@@ -28,6 +38,8 @@ public abstract class StartHostTest : HostTest
         Engine.Step();
     }
 
+    static void SetStatic(System.Type type, string name, object value) =>
+        type.GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
     protected static void Send(object type, object data = null) => MessageDispatcher.SendMessage("", type.ToString(), data, 0);
     protected void Listen(params object[] types)
     {

@@ -1,0 +1,298 @@
+using Agora.Rtc;
+using HotFix_Project;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Agora voice (voice type "2"), started by AppStartConfig; the engine's callbacks come on the next frame.</summary>
+public class AgoraVoiceTests : StartHostTest
+{
+    int Count(string prefix) => Rtc.Calls.FindAll(c => c.StartsWith(prefix)).Count;
+
+    [Fact]
+    public void StartVoiceCreatesTheEngineAndJoinsTheRoom()
+    {
+        Listen(VrDispMessageType.GMEentryroomcb, AgoraVoiceController.JoinChannelSuccess);
+        JoinVoice();
+        Assert.True(Rtc.Called("Initialize(\"app\")") && Rtc.Called("SetAudioProfile(AUDIO_PROFILE_DEFAULT, AUDIO_SCENARIO_GAME_STREAMING)"));
+        Assert.True(Rtc.Called("EnableAudioVolumeIndication(200, 3, False)") && Rtc.Called("JoinChannel(\"\", \"room\", 1001)"));
+        Assert.Same(Rtc, App.mRtcEngine);
+        Assert.True(mStaticThings.I.GMEconected && GME.I.SpeakEnabled && Rtc.Called("MuteLocalAudioStream(True)"));
+        Assert.Equal(new[] { "GMEentryroomcb:123", "JoinChannelSuccess:1001" }, Got);
+    }
+
+    [Fact]
+    public void StartVoiceForANullRoomDoesNothing()
+    {
+        Send(VRVoiceModelEventType.VRVoiceModeIniGME, new VRVoiceInitConfig { roomid = "null1" });
+        Assert.Null(App.mRtcEngine);
+    }
+
+    [Fact]
+    public void SubRoomAskedBeforeVoiceStartsIsJoinedAtStart()
+    {
+        mStaticThings.I.nowRoomGMEappID = "app2";
+        Send(VoiceDispMessageType.VRConnectRoomVoice, "ex");
+        JoinVoice();
+        Assert.Equal(("roomex", "ex"), (Rtc.channelId, mStaticThings.I.nowRoomGMEroomExID));
+        Send(VoiceDispMessageType.VRConnectRoomVoice, "ex2");
+        Engine.RunUntil(() => Rtc.channelId == "roomex2", 50);
+        Assert.Equal(1, Count("LeaveChannel"));
+    }
+
+    [Fact]
+    public void LeaveVoiceLeavesTheChannel()
+    {
+        JoinVoice();
+        Listen(VrDispMessageType.GMEleaveroomcb);
+        Send(VRVoiceModelEventType.VRVoiceExitEvent);
+        Engine.Step(); Engine.Step();
+        Assert.False(AgoraVoiceController.isVoiceConnect || GME.I.MicEnabled || mStaticThings.I.GMEconected);
+        Assert.Equal(new[] { "GMEleaveroomcb:123" }, Got);
+        Assert.True(GME.I.micoff.activeSelf && Rtc.Called("EnableLocalAudio(False)"));
+    }
+
+    [Fact]
+    public void MicOnWaitsForTheBroadcasterRoleThenRecords()
+    {
+        JoinVoice();
+        Send(VRVoiceModelEventType.VRVoiceMicOnState, false);
+        Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER, Rtc.role);
+        Assert.False(Rtc.Called("MuteLocalAudioStream(False)"));
+        Engine.Step(); Engine.Step();
+        Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER, AgoraVoiceController.nowroleType);
+        Assert.True(Rtc.Called("MuteLocalAudioStream(False)") && Rtc.Called("AdjustRecordingSignalVolume(100)"));
+        Assert.True(mStaticThings.I.MicEnabled && GME.I.micon.activeSelf);
+        Send(VRVoiceModelEventType.VRVoiceMicOnState, true);
+        Assert.Equal("MuteLocalAudioStream(True)", Rtc.Calls[^1]);
+        Assert.False(mStaticThings.I.MicEnabled);
+    }
+
+    [Fact]
+    public void MicOnIsRefusedWhenTheSpeakersAreFull()
+    {
+        JoinVoice();
+        for (int i = 0; i < 126; i++) AgoraVoiceController.nowusers.Add("u" + i);
+        Send(VRVoiceModelEventType.VRVoiceMicOnState, false);
+        Assert.True(Logged("[Info Gold] "));
+        Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_AUDIENCE, Rtc.role);
+    }
+
+    [Theory]
+    [InlineData(150, 200, "AdjustRecordingSignalVolume(100)")]
+    [InlineData(-150, 10, "AdjustRecordingSignalVolume(5)")]
+    public void MicGainIsClamped(int offset, int volume, string call)
+    {
+        JoinVoice();
+        Send(VRVoiceModelEventType.VRVoiceSetVolOffset, offset);
+        Assert.Equal((volume, call, (volume / 2).ToString()), (GME.I.nowMicVolume, Rtc.Calls[^1], GME.I.mictxt.text));
+    }
+
+    [Theory]
+    [InlineData(true, false)]
+    [InlineData(false, true)]
+    public void SpeakerSwitch(bool mute, bool speakerOn)
+    {
+        JoinVoice();
+        var muted = Count("MuteAllRemoteAudioStreams(True)");
+        Send(VRVoiceModelEventType.VRVoiceSelfVoiceOnState, mute);
+        Assert.Equal((speakerOn, speakerOn, mute ? muted + 1 : muted), (GME.I.SpeakEnabled, GME.I.speakon.activeSelf, Count("MuteAllRemoteAudioStreams(True)")));
+    }
+
+    [Theory]
+    [InlineData(50, 150, "AdjustPlaybackSignalVolume(115)")]
+    [InlineData(-200, 10, "AdjustPlaybackSignalVolume(45)")]
+    public void SpeakerVolumeIsClamped(int offset, int volume, string call)
+    {
+        JoinVoice();
+        Send(VRVoiceModelEventType.VRVoiceSetSelfVoiceVolOffset, offset);
+        Assert.Equal((volume, call), (GME.I.nowSpeakerVolume, Rtc.Calls[^1]));
+    }
+
+    [Theory]
+    [InlineData(VRAudioMixingEventType.VRAudioStartMixing, "{\"filePath\":\"a.mp3\",\"loopBack\":true,\"cycle\":2,\"startPos\":5}", "StartAudioMixing(\"a.mp3\", True, 2, 5)")]
+    [InlineData(VRAudioMixingEventType.VRAudioPauseMixing, null, "PauseAudioMixing()")]
+    [InlineData(VRAudioMixingEventType.VRAudioResumeMixing, null, "ResumeAudioMixing()")]
+    [InlineData(VRAudioMixingEventType.VRAudioStopMxing, null, "StopAudioMixing()")]
+    [InlineData(VRAudioMixingEventType.VRAudioAdjustMixingVol, 30, "AdjustAudioMixingVolume(100)")]
+    [InlineData(VRAudioMixingEventType.VRAudioAdjustMixingVol, -30, "AdjustAudioMixingVolume(70)")]
+    [InlineData(VRAudioMixingEventType.VRAudioSetMixingPosition, 9, "SetAudioMixingPosition(9)")]
+    [InlineData(VRAudioMixingEventType.VRAudioVoiceReverb, null, "SetLocalVoiceReverb(AUDIO_REVERB_ROOM_SIZE, 50)")]
+    [InlineData(VRAudioMixingEventType.VRAudioSetDualMonoMode, 2, "SetAudioMixingDualMonoMode(AUDIO_MIXING_DUAL_MONO_R)")]
+    public void BackgroundMusicReachesTheEngine(VRAudioMixingEventType type, object data, string call)
+    {
+        JoinVoice();
+        Send(type, data);
+        Assert.Equal(call, Rtc.Calls[^1]);
+    }
+
+    [Fact]
+    public void CloudRenderOffTurnsTheVoiceHandlersOff()
+    {
+        JoinVoice();
+        Send(CloudRenderMessageType.CloudRenderMode, false);
+        var n = Rtc.Calls.Count;
+        Send(VRVoiceModelEventType.VRVoiceSetVolOffset, 20);
+        Send(VRAudioMixingEventType.VRAudioPauseMixing);
+        Assert.Equal(("x", n), (AgoraVoiceController.voicemod, Rtc.Calls.Count));
+    }
+
+    [Fact]
+    public void WhiteboardAndRoomShareAreRelayedToTheShareController()
+    {
+        Send("InitWhightBoad", "0,0,0,2002,5,1");
+        Assert.True(AgoraShareController.CheckUserIsShareScreen("2002"));
+        mStaticThings.I.nowRoomSettings["vr_screenshare"] = "0,0,0,2003,5";
+        Send(VrDispMessageType.VRDoRecieveConnection, "");
+        Assert.Equal("2003", AgoraShareController.roomShareAvatar);
+    }
+
+    [Fact]
+    public void DisconnectionHidesTheWhiteboardAndDropsTheVoice()
+    {
+        JoinVoice();
+        var surface = App.ScreenWhiteBoad.AddComponent<VideoSurface>();
+        AgoraVoiceController.voiceExRoomIDBeforeInitVoice = "ex";
+        Send(VrDispMessageType.VRDoRecieveDisconnection);
+        Engine.Step();
+        Assert.False(App.ScreenWhiteBoad.activeSelf || AgoraVoiceController.isVoiceConnect);
+        Assert.True(surface == null && AgoraVoiceController.voiceExRoomIDBeforeInitVoice == "");
+    }
+
+    [Fact]
+    public void ScreenMixSilencesThenRestoresPlayback()
+    {
+        JoinVoice();
+        Send(VrDispMessageType.AgoraStopScreenMix);
+        Assert.Equal("AdjustPlaybackSignalVolume(0)", Rtc.Calls[^1]);
+        Send(VrDispMessageType.AgoraStopScreenMixAndReset);
+        Assert.Equal(new[] { "AdjustPlaybackSignalVolume(90)", "SetAudioMixingDualMonoMode(AUDIO_MIXING_DUAL_MONO_AUTO)" }, Rtc.Calls.GetRange(Rtc.Calls.Count - 2, 2));
+    }
+
+    [Theory]
+    [InlineData(50, 0f)]
+    [InlineData(-1, 1f)]
+    public void NearSpeakingUsersAreHeardEveryTenthFrame(int vol, float micVol3D)
+    {
+        JoinVoice();
+        var driver = new GameObject("2002").AddComponent<CustomAvatarDriver>();
+        (driver.avatarId, driver.lastFrame) = ("2002", new WsAvatarFrameJian { vol = 50 });
+        GameManager.Instance.avatarManager.GetAllAvatarDrivers()["2002"] = driver;
+        Rtc.RemoteUserJoined(2002);
+        for (int i = 0; i < 11; i++) Engine.Step();
+        Assert.True(Rtc.Called("MuteRemoteAudioStream(2002, False)") && Rtc.Called("SetRemoteVoicePosition(2002, 0, 1)"));
+        (driver.lastFrame.vol, driver.micVol3D) = (vol, micVol3D);
+        for (int i = 0; i < 10; i++) Engine.Step();
+        Assert.True(Rtc.Called("MuteRemoteAudioStream(2002, True)"));
+    }
+
+    [Fact]
+    public void IdleBroadcasterBecomesAudienceAfterFiveMinutes()
+    {
+        JoinVoice();
+        Send(VRVoiceModelEventType.VRVoiceMicOnState, false);
+        Engine.Step(); Engine.Step();
+        Send(VRVoiceModelEventType.VRVoiceMicOnState, true);
+        Engine.Run(290f);
+        Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER, Rtc.role);
+        Engine.Run(15f);
+        Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_AUDIENCE, Rtc.role);
+    }
+
+    [Fact]
+    public void RemoteUsersJoinAndLeave()
+    {
+        JoinVoice();
+        Listen(AgoraVoiceController.AgoraUserJoinChannel);
+        Rtc.RemoteUserJoined(2002);
+        Engine.Step(); Engine.Step();
+        Assert.True(AgoraVoiceController.IsUserInChannel("2002") && AgoraVoiceController.IsUserInChannel("1001"));
+        Assert.Equal(new[] { "AgoraUserJoinChannel:2002" }, Got);
+        Rtc.RemoteUserOffline(2002);
+        Engine.Step(); Engine.Step();
+        Assert.Equal(0, AgoraVoiceController.GetChannelUserCount());
+    }
+
+    [Fact]
+    public void RouteVolumeAndErrorEvents()
+    {
+        JoinVoice();
+        (mStaticThings.I.ismobile, mStaticThings.I.isAdmin) = (true, true);
+        Rtc.handler.EventOnAudioRoutingChanged((int)AUDIO_ROUTE.AUDIO_ROUTE_EARPIECE);
+        Assert.True(Logged("[Info Red] now AudioRoute： AUDIO_ROUTE_EARPIECE") && Rtc.speakerphone);
+        Rtc.handler.EventOnAudioVolumeIndication(new RtcConnection("room", 1001), new[] { new AudioVolumeInfo { uid = 0, volume = 77 } }, 1, 77);
+        Assert.Equal((77, 5f), (mStaticThings.I.nowMicVol, GameManager.Instance.ovrAvatarWSSender.tempFrame));
+        Rtc.handler.EventOnError(1033, "lost");
+        Rtc.handler.EventOnError(17, "other");
+        Assert.True(Logged("[Info Red] audio error ： 1033") && !Logged("audio error ： 17"));
+    }
+
+    [Fact]
+    public void TokenNearExpiryIsRenewedAndPermissionErrorsCounted()
+    {
+        JoinVoice();
+        Rtc.TokenWillExpire();
+        Engine.RunUntil(() => Rtc.token == "rtc-room-1001-1", 50);
+        Assert.Equal("rtc-room-1001-1", App.roomTokenDic["approom"]);
+        Rtc.handler.EventOnPermissionError(PERMISSION_TYPE.RECORD_AUDIO);
+        Assert.Equal(1, PlayerPrefs.GetInt("PermissionError_Audio"));
+        Assert.True(Logged("[Info Blue] VRRoomShareController_10"));
+    }
+
+    [Fact]
+    public void PauseOnMobileLeavesTheChannel()
+    {
+        JoinVoice();
+        (mStaticThings.I.ismobile, App.AlreadyInitGMEonFirstConnect) = (true, true);
+        Engine.Pause(true);
+        Assert.True(Rtc.channelId == null && !App.AlreadyInitGMEonFirstConnect && !mStaticThings.I.MicEnabled);
+    }
+
+    [Fact]
+    public void HelpersAnswerFromTheVoiceState()
+    {
+        Assert.Equal(CHANNEL_PROFILE_TYPE.CHANNEL_PROFILE_LIVE_BROADCASTING, AgoraVoiceController.GetChannelProfile());
+        Assert.False(AgoraVoiceController.IsUserInChannel("2002"));
+        JoinVoice();
+        AgoraVoiceController.UpdateClientRole(true);
+        Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER, Rtc.role);
+    }
+}
+
+/// <summary>The engine's events go to the voice or to the broadcast channel ("RADIO").</summary>
+public class AgoraEngineEventTests : StartHostTest
+{
+    [Fact]
+    public void EventsAreRoutedByChannel()
+    {
+        JoinVoice();
+        Rtc.handler.EventOnUserJoined(new RtcConnection("room_RADIO", 1001), 2002, 0);
+        Assert.False(AgoraVoiceController.IsUserInChannel("2002"));
+        Rtc.handler.EventOnLeaveChannel(new RtcConnection("room_RADIO", 1001), new RtcStats());
+        Assert.True(mStaticThings.I.GMEconected);
+        Rtc.handler.EventOnLeaveChannel(new RtcConnection("room", 1001), new RtcStats());
+        Assert.False(mStaticThings.I.GMEconected);
+    }
+
+    [Fact]
+    public void PermissionErrorsAndDeviceChangesReachTheirSubscribers()
+    {
+        JoinVoice();
+        int type = -1; string device = null;
+        AgoraEngineEventHandler.onPermissionError += t => type = t;
+        AgoraEngineEventHandler.onAudioStateChange = (d, t, s) => device = d;
+        Rtc.handler.EventOnPermissionError(PERMISSION_TYPE.CAMERA);
+        Rtc.handler.EventOnAudioDeviceStateChanged("mic1", default, default);
+        Assert.Equal((1, "mic1"), (type, device));
+    }
+
+    [Theory]
+    [InlineData(CONNECTION_CHANGED_REASON_TYPE.CONNECTION_CHANGED_REJOIN_SUCCESS, 1001u, true)]
+    [InlineData(CONNECTION_CHANGED_REASON_TYPE.CONNECTION_CHANGED_LEAVE_CHANNEL, 1001u, false)]
+    [InlineData(CONNECTION_CHANGED_REASON_TYPE.CONNECTION_CHANGED_LEAVE_CHANNEL, 2002u, true)]
+    public void ConnectionStateSetsTheVoiceFlagForTheOwnUser(CONNECTION_CHANGED_REASON_TYPE reason, uint uid, bool connected)
+    {
+        JoinVoice();
+        Rtc.handler.EventOnConnectionStateChanged(new RtcConnection("room", uid), CONNECTION_STATE_TYPE.CONNECTION_STATE_CONNECTED, reason);
+        Assert.Equal(connected, mStaticThings.I.GMEconected);
+    }
+}
