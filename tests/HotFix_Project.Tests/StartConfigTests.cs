@@ -31,7 +31,7 @@ public abstract class StartHostTest : HostTest
         AgoraMediaPlayerController.Instance = null;
         AgoraShareController.bWaitForPermission = AgoraShareController.bMultiUserShare = false;
         AgoraShareController.screenSharePanelList.Clear();
-        (AgoraShareController.roomShareAvatar, AgoraShareController.shareOperaPause) = ("", 0);
+        (AgoraShareController.roomShareAvatar, AgoraShareController.shareOperaPause, AgoraShareController.screenrange) = ("", 0, 100);
         var m = mStaticThings.I;
         (m.mAvatarID, m.nowRoomGMEappID, m.nowRoomGMEroomID, m.nowRoomServerUrl, m.mScene.scene) = ("1001", "app", "room", "ws://room.test", "Hall");
         App = Host<AppStartConfig>();
