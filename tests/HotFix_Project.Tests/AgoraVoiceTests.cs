@@ -296,3 +296,77 @@ public class AgoraEngineEventTests : StartHostTest
         Assert.Equal(connected, mStaticThings.I.GMEconected);
     }
 }
+
+/// <summary>The broadcast channel ("&lt;room&gt;_RADIO") joined beside the voice on the same engine.</summary>
+public class AgoraBroadcastTests : StartHostTest
+{
+    const string Channel = "room_RADIO";
+
+    void StartBroadcast(string param = "RADIO_1_0_1")
+    {
+        JoinVoice();
+        Send("StartBroadcastVoice", param);
+        Engine.RunUntil(() => Rtc.exChannels.ContainsKey(Channel), 50);
+        Engine.Step(); Engine.Step();
+    }
+
+    [Fact]
+    public void StartJoinsTheRadioChannelAsPublisherAndSavesIt()
+    {
+        Listen(VRVoiceModelEventType.Mic);
+        StartBroadcast();
+        Assert.True(Rtc.Called("JoinChannelEx(\"rtc-room_RADIO-1001-1\", \"room_RADIO\", 1001)"));
+        Assert.True(Rtc.exChannels[Channel].publishMicrophoneTrack.GetValue());
+        Assert.Equal(new[] { "Mic:True" }, Got);
+        Assert.Equal(Channel, RoomServer.SpaceData["BroadcastSaveDataChannelID"]);
+        Assert.True(GME.I.MicEnabled && GME.I.SpeakEnabled && Rtc.Called("SetAudioEffectPreset(ROOM_ACOUSTICS_KTV)"));
+    }
+
+    [Theory]
+    [InlineData("EndBroadcastVoice")]
+    [InlineData("Close")]
+    public void EndLeavesTheChannelAndClearsTheSavedState(string msg)
+    {
+        StartBroadcast();
+        Listen(VRVoiceModelEventType.Mic);
+        Send(msg);
+        Engine.Step(); Engine.Step();
+        Assert.True(Rtc.Called("LeaveChannelEx(\"room_RADIO\", 1001)") && Rtc.Called("SetAudioEffectPreset(AUDIO_EFFECT_OFF)"));
+        Assert.False(RoomServer.SpaceData.ContainsKey("BroadcastSaveDataChannelID"));
+        Assert.Equal(new[] { "Mic:False" }, Got);
+        Assert.True(mStaticThings.I.GMEconected);
+    }
+
+    [Theory]
+    [InlineData("room_RADIO", true)]
+    [InlineData("other_RADIO", false)]
+    public void EnteringTheRoomRejoinsItsSavedBroadcastListenOnly(string saved, bool joined)
+    {
+        JoinVoice();
+        RoomServer.SpaceData["BroadcastSaveDataChannelID"] = saved;
+        Send(VrDispMessageType.InitRoom);
+        Engine.Run(0.5f);
+        Assert.Equal(joined, Rtc.exChannels.ContainsKey(Channel));
+        if (joined) Assert.False(Rtc.exChannels[Channel].publishMicrophoneTrack.GetValue());
+    }
+
+    [Fact]
+    public void MuteHelpersUpdateTheRadioChannel()
+    {
+        StartBroadcast();
+        Assert.True(AgoraBroadcastController.IsBroadcastChannel(Channel) && !AgoraBroadcastController.IsBroadcastChannel("room"));
+        Assert.True(AgoraBroadcastController.MuteLocalAudioStream(true));
+        Assert.False(Rtc.exChannels[Channel].publishMicrophoneTrack.GetValue());
+        Assert.True(AgoraBroadcastController.MuteAllRemoteAudioStreams(false));
+        Assert.Equal("UpdateChannelMediaOptionsEx(\"room_RADIO\", 1001)", Rtc.Calls[^1]);
+    }
+
+    [Fact]
+    public void RadioTokenNearExpiryIsRenewed()
+    {
+        StartBroadcast();
+        Rtc.handler.EventOnTokenPrivilegeWillExpire(new RtcConnection(Channel, 1001), "old");
+        Engine.RunUntil(() => Rtc.token == "rtc-room_RADIO-1001-2", 50);
+        Assert.Equal("rtc-room_RADIO-1001-2", AgoraBroadcastController.BroadcatToken);
+    }
+}

@@ -201,6 +201,7 @@ namespace HotFix_Project
                                 tokendic.Add(mStaticThings.I.nowRoomGMEappID + newchannelid, BroadcatToken);
                                 tokentimedic.Add(mStaticThings.I.nowRoomGMEappID + newchannelid, Time.realtimeSinceStartup);
                             }
+                            SaveBroadcastChannelToServer(newchannelid);
                         }
                     });
                 }
