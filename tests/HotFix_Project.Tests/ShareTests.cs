@@ -260,3 +260,274 @@ public class ShareTests : ShareHostTest
         Assert.Equal("3003", p1.configdata.shareuserid);
     }
 }
+
+/// <summary>The PC screen share wired into the app's capture controller.</summary>
+public class PCShareTests : ShareHostTest
+{
+    readonly AgoraSharePCScreenController PC;
+    AgoraScreenShareControllerForPC Host => AgoraScreenShareControllerForPC.Instance;
+    public PCShareTests() { PC = Host<AgoraSharePCScreenController>(); Engine.Step(); }
+
+    void StartCapture()
+    {
+        Host.ScreenSharePanelName = "P1";
+        AgoraVoiceController.UpdateClientRole(true);
+        Engine.Step(); Engine.Step();
+        Host.StartShareScreenSuccess(0);
+    }
+
+    [Fact]
+    public void StartWiresTheHostCapture()
+    {
+        Assert.Equal(25, Host.FrameRate);
+        Assert.True(Host.onStartShareScreen != null && Host.StartShareScreenSuccess != null && Host.checkWindowCanShare != null);
+        Assert.NotNull(AgoraEngineEventHandler.onAudioStateChange);
+    }
+
+    [Fact]
+    public void CancelHidesTheScreenChoice()
+    {
+        Listen("StopSelfShareByOutSide", "ShowMicRoot");
+        Click(PC, 1);
+        Assert.False(PC.BaseMono.ExtralDatas[0].Target.gameObject.activeSelf);
+        Assert.Equal(new[] { "StopSelfShareByOutSide:", "ShowMicRoot:True" }, Got);
+    }
+
+    [Fact]
+    public void DefaultScreenIsSharedOnThePanel()
+    {
+        Listen("Agora_StartShareScreen");
+        Send(AgoraSharePCScreenController.ShareDefaultScreen, "P1");
+        Assert.Equal((0, "Agora_StartShareScreen:P1"), (Host.DefaultShareScreenIndex, Got[0]));
+    }
+
+    [Fact]
+    public void AudienceBecomesBroadcasterThenTheShareResumes()
+    {
+        Host.windows.AddRange(new[] { "Desk", "Slides" });
+        Host.ScreenSharePanelName = "P1";
+        Listen("Agora_StartShareScreen");
+        Assert.True(Host.onStartShareScreen("Slides"));
+        Engine.Step(); Engine.Step();
+        Assert.Equal((1, "Agora_StartShareScreen:P1"), (Host.DefaultShareScreenIndex, Got[0]));
+        Assert.False(Host.onStartShareScreen("Slides"));
+        Assert.True(Host.onStartShareScreen(Application.productName) && Rtc.Called("StopScreenCapture()"));
+    }
+
+    [Fact]
+    public void CaptureStartedPublishesAnnouncesAndRecordsTheSound()
+    {
+        StartCapture();
+        Assert.True(Rtc.Called("SetVideoEncoderConfiguration(1920, 1080, 30, VIDEO_MIRROR_MODE_DISABLED)") && Rtc.Called("EnableLoopbackRecording(True, \"Microphone\")"));
+        Assert.Equal(("1,0,,P1", true), (LastSent.b, AgoraSharePCScreenController.IsPCWindowShare()));
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void StopEndsTheCaptureAndTellsTheRoomWhenAsked(bool broadcast)
+    {
+        StartCapture();
+        RoomServer.Sent.Clear();
+        Send("Agora_StopShareScreen", broadcast);
+        Assert.True(Rtc.Called("EnableLoopbackRecording(False, \"Microphone\")") && !AgoraSharePCScreenController.IsPCWindowShare());
+        Assert.Equal(broadcast, RoomServer.Sent.Exists(m => m.Data is WsCChangeInfo i && i.b == "0,0,,P1"));
+        Assert.Equal("", Host.ScreenSharePanelName);
+    }
+
+    [Fact]
+    public void StopOfAVrViewShareGoesToTheGameShare()
+    {
+        AgoraShareController.AddScreenShare("1001", (int)AgoraShareType.VRDevice, "", true);
+        Listen(AgoraShareGameScreenController.StopShareGameScreen);
+        Send("Agora_StopShareScreen", true);
+        Assert.Equal(new[] { "Agora_StopShareGameScreen:True" }, Got);
+    }
+
+    [Fact]
+    public void LoopbackFollowsTheSoundSwitchAndTheDevice()
+    {
+        StartCapture();
+        Send(AgoraSharePCScreenController.RecordScreenShareSound, false);
+        Assert.Equal("EnableLoopbackRecording(False, \"Microphone\")", Rtc.Calls[^1]);
+        Send(AgoraSharePCScreenController.RecordScreenShareSound, true);
+        Engine.Step();
+        Assert.Equal("EnableLoopbackRecording(True, \"Microphone\")", Rtc.Calls[^1]);
+        Rtc.handler.EventOnAudioDeviceStateChanged("mic1", MEDIA_DEVICE_TYPE.AUDIO_RECORDING_DEVICE, MEDIA_DEVICE_STATE_TYPE.MEDIA_DEVICE_STATE_UNPLUGGED);
+        Assert.Equal("EnableLoopbackRecording(False, \"Microphone\")", Rtc.Calls[^1]);
+        Rtc.handler.EventOnAudioDeviceStateChanged("mic1", MEDIA_DEVICE_TYPE.AUDIO_RECORDING_DEVICE, MEDIA_DEVICE_STATE_TYPE.MEDIA_DEVICE_STATE_IDLE);
+        Engine.Run(2.1f);
+        Assert.Equal("EnableLoopbackRecording(True, \"Microphone\")", Rtc.Calls.FindLast(c => c.StartsWith("EnableLoopback")));
+    }
+
+    [Fact]
+    public void Helpers()
+    {
+        Assert.True(Host.checkWindowCanShare("1,Slides") && !Host.checkWindowCanShare("0,Desk") && !Host.checkWindowCanShare("1"));
+        Assert.True(AgoraSharePCScreenController.IsApplicationRunInPC());
+        PC.UpdateScreenCaptureParameters();
+        Assert.Equal("UpdateScreenCaptureParameters(1920, 1080, 30)", Rtc.Calls[^1]);
+    }
+}
+
+/// <summary>Phone screen share (mobile): capture through the engine.</summary>
+public class PhoneShareTests : ShareHostTest
+{
+    public PhoneShareTests() { mStaticThings.I.ismobile = true; Host<AgoraSharePhoneControllerScreen>(); Engine.Step(); }
+
+    void Start()
+    {
+        Panel("P1").configdata.screenwidth = 1280;
+        Send("Agora_StartShareScreen", "P1");
+        Engine.Step(); Engine.Step();
+    }
+
+    [Fact]
+    public void AudienceBecomesBroadcasterThenCaptures()
+    {
+        Start();
+        Assert.True(Rtc.Called("StartScreenCapture(1280, 1080, 25)") && Rtc.options.publishScreenCaptureVideo.GetValue());
+        Assert.True(AgoraShareController.bWaitForPermission && AgoraShareController.CheckUserIsShareScreen("1001"));
+        Assert.Equal("1,3,,P1", LastSent.b);
+    }
+
+    [Fact]
+    public void StopEndsTheCaptureAndReconnectReannounces()
+    {
+        Start();
+        Send(VrDispMessageType.SC_ReconnectSuccess);
+        Assert.Equal("1,3,,P1", LastSent.b);
+        Send("Agora_StopShareScreen", true);
+        Assert.Equal("0,3,,P1", LastSent.b);
+        Assert.Equal("StopScreenCapture()", Rtc.Calls[^1]);
+        Assert.False(AgoraShareController.bWaitForPermission || AgoraShareController.CheckUserIsShareScreen("1001"));
+    }
+}
+
+/// <summary>The VR/game view pushed as an external video source.</summary>
+public class GameShareTests : ShareHostTest
+{
+    public GameShareTests() { Host<AgoraShareGameScreenController>(); Engine.Step(); }
+
+    [Fact]
+    public void StartPushesTheViewAndAnnouncesAfterTheRejoin()
+    {
+        Listen(VoiceDispMessageType.ReJoinRoom);
+        Send(AgoraShareGameScreenController.StartShareGameScreen, "P1");
+        Assert.True(Rtc.Called("SetExternalVideoSource(True, False, VIDEO_FRAME)") && Rtc.Called("EnableVideo()"));
+        Assert.True(AgoraGameShareController.Instance.sharing && AgoraShareController.shareOperaPause > 0);
+        Assert.Equal(new[] { "ReJoinRoom:" }, Got);
+        Send(AgoraVoiceController.JoinChannelSuccess, "1001");
+        Assert.Equal(("1,8,,P1", 0f), (LastSent.b, AgoraShareController.shareOperaPause));
+    }
+
+    [Fact]
+    public void StopTakesTheSourceOff()
+    {
+        Send(AgoraShareGameScreenController.StartShareGameScreen, "P1");
+        Send(AgoraShareGameScreenController.StopShareGameScreen, true);
+        Assert.Equal("0,8,1001,P1", LastSent.b);
+        Assert.True(Rtc.Called("SetExternalVideoSource(False, False, VIDEO_FRAME)") && Rtc.Calls[^1] == "DisableVideo()");
+        Assert.False(AgoraGameShareController.Instance.sharing || AgoraShareController.CheckUserIsShareScreen("1001"));
+    }
+}
+
+/// <summary>A media file played by the engine's media player and shared.</summary>
+public class MediaPlayerShareTests : ShareHostTest
+{
+    public MediaPlayerShareTests() { Host<AgoraMediaPlayerController>(); Engine.Step(); }
+
+    void Play()
+    {
+        Send(AgoraMediaPlayerController.PlayMediaPlayer, "{\"url\":\"http://files.test/a.mp4\",\"loop\":1}");
+        for (int i = 0; i < 4; i++) Engine.Step();
+    }
+
+    [Fact]
+    public void PlayOpensPlaysAndShares()
+    {
+        Play();
+        Assert.True(Rtc.Called("CreateMediaPlayer()") && Rtc.Called("MediaPlayer.Open(http://files.test/a.mp4, 0)") && Rtc.Called("MediaPlayer.Play()"));
+        Assert.Equal((1u, "1,4,,"), (AgoraMediaPlayerController.GetMediaId(), LastSent.b));
+        Assert.Equal(1, Rtc.options.publishMediaPlayerId.GetValue());
+    }
+
+    [Theory]
+    [InlineData(AgoraMediaPlayerController.PauseMediaPlayer, null, "MediaPlayer.Pause()")]
+    [InlineData(AgoraMediaPlayerController.ResumeMediaPlayer, null, "MediaPlayer.Resume()")]
+    [InlineData(AgoraMediaPlayerController.SeekMediaPlayerPosition, 30L, "MediaPlayer.Seek(30)")]
+    [InlineData(AgoraMediaPlayerController.AdjustMediaLocalVol, 40, "MediaPlayer.AdjustPlayoutVolume(40)")]
+    [InlineData(AgoraMediaPlayerController.AdjustMediaRemoteVol, 60, "MediaPlayer.AdjustPublishSignalVolume(60)")]
+    [InlineData(AgoraMediaPlayerController.SetAudioDualMonoMode, 1, "MediaPlayer.SetAudioDualMonoMode(AUDIO_DUAL_MONO_L)")]
+    [InlineData(AgoraMediaPlayerController.SetAudioTrackMode, 2, "MediaPlayer.SelectAudioTrack(2)")]
+    public void ControlsReachThePlayer(string msg, object data, string call)
+    {
+        Play();
+        Send(msg, data);
+        Assert.Equal(call, Rtc.Calls[^1]);
+    }
+
+    [Fact]
+    public void InfoIsAnsweredAndPausePausesThePlayer()
+    {
+        Play();
+        Listen(AgoraMediaPlayerController.Res_AgoraMediaPlayerInfo);
+        Send(AgoraMediaPlayerController.Req_AgoraMediaPlayerInfo);
+        Assert.Equal("Res_AgoraMediaPlayerInfo:{\"localvol\":100,\"remotevol\":100,\"filelength\":0}", Got[0]);
+        Engine.Pause(true);
+        Assert.Equal("MediaPlayer.Pause()", Rtc.Calls[^1]);
+    }
+
+    [Theory]
+    [InlineData(AgoraMediaPlayerController.StopMediaPlayer, true)]
+    [InlineData(AgoraMediaPlayerController.StopSelfMediaPlayerByOhter, false)]
+    public void StopEndsTheShare(string msg, bool broadcast)
+    {
+        Play();
+        RoomServer.Sent.Clear();
+        Send(msg, 0);
+        Assert.True(Rtc.Called("MediaPlayer.Stop()") && Rtc.Called("DestroyMediaPlayer(1)"));
+        Assert.Equal((0u, false), (AgoraMediaPlayerController.GetMediaId(), AgoraShareController.CheckUserIsShareScreen("1001")));
+        Assert.Equal(broadcast, RoomServer.Sent.Exists(m => m.Data is WsCChangeInfo i && i.b == "0,4,,"));
+    }
+}
+
+/// <summary>The camera shared on a panel.</summary>
+public class CameraShareTests : ShareHostTest
+{
+    readonly AgoraShareCameraController Cam;
+    public CameraShareTests() { Cam = Host<AgoraShareCameraController>(); Engine.Step(); }
+
+    void Start() { Send(AgoraShareCameraController.StartShareCamera, "P1"); Engine.Step(); Engine.Step(); }
+
+    [Fact]
+    public void AudienceBecomesBroadcasterThenSharesTheCamera()
+    {
+        Start();
+        Assert.True(Rtc.Called("SetVideoEncoderConfiguration(1280, 720, 30, VIDEO_MIRROR_MODE_DISABLED)") && Rtc.Called("EnableLocalVideo(True)"));
+        Assert.True(Rtc.options.publishCameraTrack.GetValue() && AgoraShareController.CheckUserIsShareScreen("1001"));
+        Assert.Equal("1,1,,P1", LastSent.b);
+        Assert.False(ED<UnityEngine.UI.Button>(Cam, 0).gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void BadNetworkSharesNothing()
+    {
+        VRPublishSettingController.I.publishNetworkState = NetworkState.Bad;
+        Start();
+        Assert.False(AgoraShareController.CheckUserIsShareScreen("1001"));
+    }
+
+    [Fact]
+    public void StopReannounceAndSwitch()
+    {
+        Start();
+        Send(VrDispMessageType.ReturnHall);
+        Assert.Equal("1,1,,P1", LastSent.b);
+        Click(Cam, 0);
+        Assert.Equal("SwitchCamera()", Rtc.Calls[^1]);
+        Send(AgoraShareCameraController.StopShareCamera, true);
+        Assert.Equal("0,1,,", LastSent.b);
+        Assert.True(Rtc.Called("EnableLocalVideo(False)") && !AgoraShareController.CheckUserIsShareScreen("1001"));
+    }
+}

@@ -29,6 +29,7 @@ public abstract class StartHostTest : HostTest
         AgoraSharePhoneControllerScreen.Instance = null;
         AgoraShareCameraController.Instance = null;
         AgoraMediaPlayerController.Instance = null;
+        AgoraMediaPlayerController.MediaPlayerDispose();
         AgoraShareController.bWaitForPermission = AgoraShareController.bMultiUserShare = false;
         AgoraShareController.screenSharePanelList.Clear();
         (AgoraShareController.roomShareAvatar, AgoraShareController.shareOperaPause, AgoraShareController.screenrange) = ("", 0, 100);
