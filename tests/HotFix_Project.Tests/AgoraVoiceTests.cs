@@ -16,7 +16,7 @@ public class AgoraVoiceTests : StartHostTest
         Assert.True(Rtc.Called("Initialize(\"app\")") && Rtc.Called("SetAudioProfile(AUDIO_PROFILE_DEFAULT, AUDIO_SCENARIO_GAME_STREAMING)"));
         Assert.True(Rtc.Called("EnableAudioVolumeIndication(200, 3, False)") && Rtc.Called("JoinChannel(\"\", \"room\", 1001)"));
         Assert.Same(Rtc, App.mRtcEngine);
-        Assert.True(mStaticThings.I.GMEconected && GME.I.SpeakEnabled && Rtc.Called("MuteLocalAudioStream(True)"));
+        Assert.True(M.GMEconected && GME.I.SpeakEnabled && Rtc.Called("MuteLocalAudioStream(True)"));
         Assert.Equal(new[] { "GMEentryroomcb:123", "JoinChannelSuccess:1001" }, Got);
     }
 
@@ -30,10 +30,10 @@ public class AgoraVoiceTests : StartHostTest
     [Fact]
     public void SubRoomAskedBeforeVoiceStartsIsJoinedAtStart()
     {
-        mStaticThings.I.nowRoomGMEappID = "app2";
+        M.nowRoomGMEappID = "app2";
         Send(VoiceDispMessageType.VRConnectRoomVoice, "ex");
         JoinVoice();
-        Assert.Equal(("roomex", "ex"), (Rtc.channelId, mStaticThings.I.nowRoomGMEroomExID));
+        Assert.Equal(("roomex", "ex"), (Rtc.channelId, M.nowRoomGMEroomExID));
         Send(VoiceDispMessageType.VRConnectRoomVoice, "ex2");
         Engine.RunUntil(() => Rtc.channelId == "roomex2", 50);
         Assert.Equal(1, Count("LeaveChannel"));
@@ -45,8 +45,8 @@ public class AgoraVoiceTests : StartHostTest
         JoinVoice();
         Listen(VrDispMessageType.GMEleaveroomcb);
         Send(VRVoiceModelEventType.VRVoiceExitEvent);
-        Engine.Step(); Engine.Step();
-        Assert.False(AgoraVoiceController.isVoiceConnect || GME.I.MicEnabled || mStaticThings.I.GMEconected);
+        Step();
+        Assert.False(AgoraVoiceController.isVoiceConnect || GME.I.MicEnabled || M.GMEconected);
         Assert.Equal(new[] { "GMEleaveroomcb:123" }, Got);
         Assert.True(GME.I.micoff.activeSelf && Rtc.Called("EnableLocalAudio(False)"));
     }
@@ -58,13 +58,13 @@ public class AgoraVoiceTests : StartHostTest
         Send(VRVoiceModelEventType.VRVoiceMicOnState, false);
         Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER, Rtc.role);
         Assert.False(Rtc.Called("MuteLocalAudioStream(False)"));
-        Engine.Step(); Engine.Step();
+        Step();
         Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER, AgoraVoiceController.nowroleType);
         Assert.True(Rtc.Called("MuteLocalAudioStream(False)") && Rtc.Called("AdjustRecordingSignalVolume(100)"));
-        Assert.True(mStaticThings.I.MicEnabled && GME.I.micon.activeSelf);
+        Assert.True(M.MicEnabled && GME.I.micon.activeSelf);
         Send(VRVoiceModelEventType.VRVoiceMicOnState, true);
         Assert.Equal("MuteLocalAudioStream(True)", Rtc.Calls[^1]);
-        Assert.False(mStaticThings.I.MicEnabled);
+        Assert.False(M.MicEnabled);
     }
 
     [Fact]
@@ -141,7 +141,7 @@ public class AgoraVoiceTests : StartHostTest
     {
         Send("InitWhightBoad", "0,0,0,2002,5,1");
         Assert.True(AgoraShareController.CheckUserIsShareScreen("2002"));
-        mStaticThings.I.nowRoomSettings["vr_screenshare"] = "0,0,0,2003,5";
+        M.nowRoomSettings["vr_screenshare"] = "0,0,0,2003,5";
         Send(VrDispMessageType.VRDoRecieveConnection, "");
         Assert.Equal("2003", AgoraShareController.roomShareAvatar);
     }
@@ -176,7 +176,7 @@ public class AgoraVoiceTests : StartHostTest
         JoinVoice();
         var driver = new GameObject("2002").AddComponent<CustomAvatarDriver>();
         (driver.avatarId, driver.lastFrame) = ("2002", new WsAvatarFrameJian { vol = 50 });
-        GameManager.Instance.avatarManager.GetAllAvatarDrivers()["2002"] = driver;
+        GM.avatarManager.GetAllAvatarDrivers()["2002"] = driver;
         Rtc.RemoteUserJoined(2002);
         for (int i = 0; i < 11; i++) Engine.Step();
         Assert.True(Rtc.Called("MuteRemoteAudioStream(2002, False)") && Rtc.Called("SetRemoteVoicePosition(2002, 0, 1)"));
@@ -190,7 +190,7 @@ public class AgoraVoiceTests : StartHostTest
     {
         JoinVoice();
         Send(VRVoiceModelEventType.VRVoiceMicOnState, false);
-        Engine.Step(); Engine.Step();
+        Step();
         Send(VRVoiceModelEventType.VRVoiceMicOnState, true);
         Engine.Run(290f);
         Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER, Rtc.role);
@@ -204,11 +204,11 @@ public class AgoraVoiceTests : StartHostTest
         JoinVoice();
         Listen(AgoraVoiceController.AgoraUserJoinChannel);
         Rtc.RemoteUserJoined(2002);
-        Engine.Step(); Engine.Step();
+        Step();
         Assert.True(AgoraVoiceController.IsUserInChannel("2002") && AgoraVoiceController.IsUserInChannel("1001"));
         Assert.Equal(new[] { "AgoraUserJoinChannel:2002" }, Got);
         Rtc.RemoteUserOffline(2002);
-        Engine.Step(); Engine.Step();
+        Step();
         Assert.Equal(0, AgoraVoiceController.GetChannelUserCount());
     }
 
@@ -216,11 +216,11 @@ public class AgoraVoiceTests : StartHostTest
     public void RouteVolumeAndErrorEvents()
     {
         JoinVoice();
-        (mStaticThings.I.ismobile, mStaticThings.I.isAdmin) = (true, true);
+        (M.ismobile, M.isAdmin) = (true, true);
         Rtc.handler.EventOnAudioRoutingChanged((int)AUDIO_ROUTE.AUDIO_ROUTE_EARPIECE);
         Assert.True(Logged("[Info Red] now AudioRoute： AUDIO_ROUTE_EARPIECE") && Rtc.speakerphone);
         Rtc.handler.EventOnAudioVolumeIndication(new RtcConnection("room", 1001), new[] { new AudioVolumeInfo { uid = 0, volume = 77 } }, 1, 77);
-        Assert.Equal((77, 5f), (mStaticThings.I.nowMicVol, GameManager.Instance.ovrAvatarWSSender.tempFrame));
+        Assert.Equal((77, 5f), (M.nowMicVol, GM.ovrAvatarWSSender.tempFrame));
         Rtc.handler.EventOnError(1033, "lost");
         Rtc.handler.EventOnError(17, "other");
         Assert.True(Logged("[Info Red] audio error ： 1033") && !Logged("audio error ： 17"));
@@ -242,9 +242,9 @@ public class AgoraVoiceTests : StartHostTest
     public void PauseOnMobileLeavesTheChannel()
     {
         JoinVoice();
-        (mStaticThings.I.ismobile, App.AlreadyInitGMEonFirstConnect) = (true, true);
+        (M.ismobile, App.AlreadyInitGMEonFirstConnect) = (true, true);
         Engine.Pause(true);
-        Assert.True(Rtc.channelId == null && !App.AlreadyInitGMEonFirstConnect && !mStaticThings.I.MicEnabled);
+        Assert.True(Rtc.channelId == null && !App.AlreadyInitGMEonFirstConnect && !M.MicEnabled);
     }
 
     [Fact]
@@ -268,9 +268,9 @@ public class AgoraEngineEventTests : StartHostTest
         Rtc.handler.EventOnUserJoined(new RtcConnection("room_RADIO", 1001), 2002, 0);
         Assert.False(AgoraVoiceController.IsUserInChannel("2002"));
         Rtc.handler.EventOnLeaveChannel(new RtcConnection("room_RADIO", 1001), new RtcStats());
-        Assert.True(mStaticThings.I.GMEconected);
+        Assert.True(M.GMEconected);
         Rtc.handler.EventOnLeaveChannel(new RtcConnection("room", 1001), new RtcStats());
-        Assert.False(mStaticThings.I.GMEconected);
+        Assert.False(M.GMEconected);
     }
 
     [Fact]
@@ -293,7 +293,7 @@ public class AgoraEngineEventTests : StartHostTest
     {
         JoinVoice();
         Rtc.handler.EventOnConnectionStateChanged(new RtcConnection("room", uid), CONNECTION_STATE_TYPE.CONNECTION_STATE_CONNECTED, reason);
-        Assert.Equal(connected, mStaticThings.I.GMEconected);
+        Assert.Equal(connected, M.GMEconected);
     }
 }
 
@@ -307,7 +307,7 @@ public class AgoraBroadcastTests : StartHostTest
         JoinVoice();
         Send("StartBroadcastVoice", param);
         Engine.RunUntil(() => Rtc.exChannels.ContainsKey(Channel), 50);
-        Engine.Step(); Engine.Step();
+        Step();
     }
 
     [Fact]
@@ -330,11 +330,11 @@ public class AgoraBroadcastTests : StartHostTest
         StartBroadcast();
         Listen(VRVoiceModelEventType.Mic);
         Send(msg);
-        Engine.Step(); Engine.Step();
+        Step();
         Assert.True(Rtc.Called("LeaveChannelEx(\"room_RADIO\", 1001)") && Rtc.Called("SetAudioEffectPreset(AUDIO_EFFECT_OFF)"));
         Assert.False(RoomServer.SpaceData.ContainsKey("BroadcastSaveDataChannelID"));
         Assert.Equal(new[] { "Mic:False" }, Got);
-        Assert.True(mStaticThings.I.GMEconected);
+        Assert.True(M.GMEconected);
     }
 
     [Theory]

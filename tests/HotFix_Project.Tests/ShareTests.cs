@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Agora.Rtc;
 using com.ootii.Messages;
 using HotFix_Project;
+using static HotFix_Project.AgoraShareController;
 using UnityEngine;
 using Xunit;
 
@@ -25,14 +26,14 @@ public abstract class ShareHostTest : StartHostTest
         ScreenSharePanel.RegisterScreenSharePanel(p, 1);
         return p;
     }
-    protected void Remote(uint id) { Rtc.RemoteUserJoined(id); Engine.Step(); Engine.Step(); }
+    protected void Remote(uint id) { Rtc.RemoteUserJoined(id); Step(); }
     /// <summary>A user's share start/stop as the room server passes it on.</summary>
     protected static void ShareFrom(string user, string param)
     {
-        Send(WsMessageType.SendCChangeObj, new WsCChangeInfo { a = AgoraShareController.SynchroScreenShare, b = param, c = user, d = "" });
-        Engine.Step(); Engine.Step();
+        Send(WsMessageType.SendCChangeObj, new WsCChangeInfo { a = SynchroScreenShare, b = param, c = user, d = "" });
+        Step();
     }
-    protected static List<string> Sharers => AgoraShareController.GetScreenShareUsers("");
+    protected static List<string> Sharers => GetScreenShareUsers("");
     protected static WsCChangeInfo LastSent => (WsCChangeInfo)RoomServer.Sent.FindLast(m => m.Data is WsCChangeInfo).Data;
 }
 
@@ -44,27 +45,27 @@ public class ShareTests : ShareHostTest
         Assert.Equal((0, 0), (AgoraGameShareController.Instance.maxWidthSize, AgoraGameShareController.Instance.maxHeightSize));
         var p = Panel("P1_1");
         p.configdata.shareuserid = "2002";
-        Assert.Same(p, AgoraShareController.GetScreenSharePanel("P1_1"));
-        Assert.Same(p, AgoraShareController.GetScreenSharePanelByUser("2002"));
-        Assert.Equal(new[] { p }, AgoraShareController.GetUserScreenSharePanel("2002"));
-        Assert.True(AgoraShareController.CheckScreenPanelLocked(p));
-        Assert.False(AgoraShareController.CheckScreenPanelLocked(Panel("P2")));
-        Assert.Equal("", AgoraShareController.GetDefaultSharePanel());
+        Assert.Same(p, GetScreenSharePanel("P1_1"));
+        Assert.Same(p, GetScreenSharePanelByUser("2002"));
+        Assert.Equal(new[] { p }, GetUserScreenSharePanel("2002"));
+        Assert.True(CheckScreenPanelLocked(p));
+        Assert.False(CheckScreenPanelLocked(Panel("P2")));
+        Assert.Equal("", GetDefaultSharePanel());
         ScreenSharePanel.RegisterScreenSharePanel(p, 0);
-        Assert.Null(AgoraShareController.GetScreenSharePanel("P1_1"));
+        Assert.Null(GetScreenSharePanel("P1_1"));
     }
 
     [Fact]
     public void LocalShareListTellsTheUi()
     {
         Remote(2002);
-        Listen(AgoraShareController.UserShareScreenEvent);
-        AgoraShareController.AddScreenShare("2002", 1, "", false, "P1");
-        AgoraShareController.AddScreenShare("3003", 0, "ex", false);
+        Listen(UserShareScreenEvent);
+        AddScreenShare("2002", 1, "", false, "P1");
+        AddScreenShare("3003", 0, "ex", false);
         Assert.Equal(new[] { "2002" }, Sharers);
-        Assert.True(AgoraShareController.CheckUserIsShareScreen("3003") && !AgoraShareController.CheckUserIsShareScreen("3003", ""));
-        Assert.Equal((1, "P1"), (AgoraShareController.GetScreenShareData("2002").sharetype, AgoraShareController.GetScreenShareData("2002").defaultpanel));
-        AgoraShareController.RemoveScreenShare("2002", "");
+        Assert.True(CheckUserIsShareScreen("3003") && !CheckUserIsShareScreen("3003", ""));
+        Assert.Equal((1, "P1"), (GetScreenShareData("2002").sharetype, GetScreenShareData("2002").defaultpanel));
+        RemoveScreenShare("2002", "");
         Assert.Empty(Sharers);
         Assert.Equal(2, Got.Count);
     }
@@ -72,9 +73,9 @@ public class ShareTests : ShareHostTest
     [Fact]
     public void OwnShareIsBroadcastToTheRoom()
     {
-        AgoraShareController.BroadcastScreenShare("1,0,,P1");
+        BroadcastScreenShare("1,0,,P1");
         var info = LastSent;
-        Assert.Equal((AgoraShareController.SynchroScreenShare, "1,0,,P1", "1001", ""), (info.a, info.b, info.c, info.d));
+        Assert.Equal((SynchroScreenShare, "1,0,,P1", "1001", ""), (info.a, info.b, info.c, info.d));
     }
 
     [Fact]
@@ -82,7 +83,7 @@ public class ShareTests : ShareHostTest
     {
         Remote(2002);
         Listen("Agora_StopShareScreen");
-        AgoraShareController.AddScreenShare("1001", 0, "", true);
+        AddScreenShare("1001", 0, "", true);
         ShareFrom("2002", "1,0,,");
         Assert.Equal(new[] { "2002" }, Sharers);
         Assert.Equal(new[] { "Agora_StopShareScreen:False" }, Got);
@@ -98,7 +99,7 @@ public class ShareTests : ShareHostTest
     [Fact]
     public void ShareParamWithTooFewFieldsStopsTheScreen()
     {
-        AgoraShareController.InitWhiteScreen("0,0");
+        InitWhiteScreen("0,0");
         Assert.True(Logged("[Info white] Screen Share OFF"));
         Assert.False(App.ScreenWhiteBoad.activeSelf);
     }
@@ -107,12 +108,12 @@ public class ShareTests : ShareHostTest
     public void PreviewShowsAShareWithoutAPanel()
     {
         Remote(2002);
-        AgoraShareController.AddScreenShare("2002", 1, "", true);
-        Send(AgoraShareController.StartPreviewScreenShareView, "2002");
+        AddScreenShare("2002", 1, "", true);
+        Send(StartPreviewScreenShareView, "2002");
         Engine.Step();
         var surface = App.ScreenWhiteBoad.GetComponent<VideoSurface>();
         Assert.Equal((2002u, VIDEO_SOURCE_TYPE.VIDEO_SOURCE_REMOTE), (surface.uid, surface.sourceType));
-        Send(AgoraShareController.StopPreviewScreenShareView, "2002");
+        Send(StopPreviewScreenShareView, "2002");
         Engine.Step();
         Assert.True(surface == null);
     }
@@ -121,14 +122,14 @@ public class ShareTests : ShareHostTest
     public void SetupViewRoutesAShareToAFreePanelOnly()
     {
         Remote(2002);
-        AgoraShareController.AddScreenShare("2002", 0, "", true);
+        AddScreenShare("2002", 0, "", true);
         var p1 = Panel("P1");
-        Send(AgoraShareController.SetupScreenShareViewEvent, new SetupScreenShareView { shareuserid = "2002", panelname = "P1", bshow = true });
-        Engine.Step(); Engine.Step();
+        Send(SetupScreenShareViewEvent, new SetupScreenShareView { shareuserid = "2002", panelname = "P1", bshow = true });
+        Step();
         Assert.Equal(("2002", true), (p1.configdata.shareuserid, p1.configdata.btaken));
         p1.configdata.shareuserid = "3003";
-        Send(AgoraShareController.SetupScreenShareViewEvent, new SetupScreenShareView { shareuserid = "2002", panelname = "P1", bshow = true });
-        Engine.Step(); Engine.Step();
+        Send(SetupScreenShareViewEvent, new SetupScreenShareView { shareuserid = "2002", panelname = "P1", bshow = true });
+        Step();
         Assert.True(Logged("[Info red] Screen Share Error Code : 16"));
     }
 
@@ -138,18 +139,18 @@ public class ShareTests : ShareHostTest
     [InlineData("1001", "1", false)]
     public void OthersPauseIsKept(string user, string on, bool paused)
     {
-        Send(WsMessageType.RecieveCChangeObj, new WsCChangeInfo { a = AgoraShareController.SynchroShareOperaPause, c = user, d = on });
-        Assert.Equal(paused, AgoraShareController.shareOperaPause > 0);
+        Send(WsMessageType.RecieveCChangeObj, new WsCChangeInfo { a = SynchroShareOperaPause, c = user, d = on });
+        Assert.Equal(paused, shareOperaPause > 0);
     }
 
     [Fact]
     public void LowestSortedUserSavesTheSharesAndTheyComeBackOnJoin()
     {
-        AgoraShareController.AddScreenShare("2002", 1, "", true, "P1");
+        AddScreenShare("2002", 1, "", true, "P1");
         Panel("P1").configdata.btaken = true;
-        AgoraShareController.SaveScreenDataToServer("");
+        SaveScreenDataToServer("");
         Assert.Equal(",,vsvr,2002,100,1,,P1,P1", RoomServer.Kept["vr_screenshare_"]);
-        mStaticThings.I.screenShareList.Clear();
+        M.screenShareList.Clear();
         Remote(2002);
         Send(AgoraVoiceController.JoinChannelSuccess, "1001");
         Engine.Run(4.1f);
@@ -160,13 +161,13 @@ public class ShareTests : ShareHostTest
     [Fact]
     public void ASharerJoiningIsShownAndLeavingIsStopped()
     {
-        AgoraShareController.AddScreenShare("2002", 0, "", false);
-        Listen(AgoraShareController.StopSelfAllShare);
+        AddScreenShare("2002", 0, "", false);
+        Listen(StopSelfAllShare);
         Remote(2002);
-        Assert.True(AgoraShareController.GetScreenShareData("2002").bsharing && App.ScreenWhiteBoad.activeSelf);
+        Assert.True(GetScreenShareData("2002").bsharing && App.ScreenWhiteBoad.activeSelf);
         Assert.Equal(new[] { "Agora_StopSelfAllShare:False" }, Got);
         Rtc.RemoteUserOffline(2002);
-        Engine.Step(); Engine.Step();
+        Step();
         Assert.Empty(Sharers);
     }
 
@@ -175,22 +176,22 @@ public class ShareTests : ShareHostTest
     [InlineData(VrDispMessageType.GameDataLoadComplete)]
     public void RoomChangeClearsTheShares(VrDispMessageType type)
     {
-        Send(AgoraShareController.SetRoomMultiScreenShare, true);
-        Assert.True(AgoraShareController.bMultiUserShare);
-        AgoraShareController.AddScreenShare("2002", 0, "", true);
+        Send(SetRoomMultiScreenShare, true);
+        Assert.True(bMultiUserShare);
+        AddScreenShare("2002", 0, "", true);
         Send(type);
-        Assert.False(AgoraShareController.bMultiUserShare);
-        Assert.Empty(mStaticThings.I.screenShareList);
+        Assert.False(bMultiUserShare);
+        Assert.Empty(M.screenShareList);
     }
 
     [Fact]
     public void StopAllOwnSharesSavesAndStopsEachKind()
     {
         Listen("Agora_StopShareCamera", "Agora_StopShareScreen", "StopSelfMediaPlayerByOhter");
-        Send(AgoraShareController.StopSelfAllShare, true);
+        Send(StopSelfAllShare, true);
         Assert.Empty(Got);
-        AgoraShareController.AddScreenShare("1001", 1, "", true);
-        Send(AgoraShareController.StopSelfAllShare, true);
+        AddScreenShare("1001", 1, "", true);
+        Send(StopSelfAllShare, true);
         Assert.Equal(new[] { "Agora_StopShareCamera:True", "Agora_StopShareScreen:True", "StopSelfMediaPlayerByOhter:0" }, Got);
         Assert.Equal(",,vsvr,1001,100,1,,,", RoomServer.Kept["vr_screenshare_"]);
     }
@@ -198,10 +199,10 @@ public class ShareTests : ShareHostTest
     [Fact]
     public void ClosingSomeonesShareBroadcastsItsStop()
     {
-        AgoraShareController.AddScreenShare("2002", 1, "", true);
-        Send(AgoraShareController.CloseUserScreenShareEvent, "2002");
+        AddScreenShare("2002", 1, "", true);
+        Send(CloseUserScreenShareEvent, "2002");
         Assert.Equal(("0,1,,", "2002"), (LastSent.b, LastSent.c));
-        Engine.Step(); Engine.Step();
+        Step();
         Assert.Empty(Sharers);
     }
 
@@ -218,18 +219,18 @@ public class ShareTests : ShareHostTest
     public void PublishSettingsReachTheEngine()
     {
         Listen(VoiceDispMessageType.ReJoinRoom);
-        AgoraShareController.SetVideoConfig(1280, 720, VIDEO_MIRROR_MODE_TYPE.VIDEO_MIRROR_MODE_DISABLED);
+        SetVideoConfig(1280, 720, VIDEO_MIRROR_MODE_TYPE.VIDEO_MIRROR_MODE_DISABLED);
         Assert.Equal("SetVideoEncoderConfiguration(1280, 720, 30, VIDEO_MIRROR_MODE_DISABLED)", Rtc.Calls[^1]);
-        AgoraShareController.UpdateChannelMediaOptions(AgoraShareType.Camera, true);
+        UpdateChannelMediaOptions(AgoraShareType.Camera, true);
         Assert.True(Rtc.options.publishCameraTrack.GetValue() && Rtc.role == CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER);
-        AgoraShareController.ReconnectVoiceRoom();
+        ReconnectVoiceRoom();
         Assert.Equal(new[] { "ReJoinRoom:" }, Got);
     }
 
     [Fact]
     public void PauseWhileWaitingForPermissionMutesTheLocalVideo()
     {
-        AgoraShareController.bWaitForPermission = true;
+        bWaitForPermission = true;
         Engine.Pause(true);
         Assert.True(Rtc.Called("MuteLocalVideoStream(True)"));
         Engine.Pause(false);
@@ -239,24 +240,24 @@ public class ShareTests : ShareHostTest
     [Fact]
     public void ErrorsAreToastedWhenShown()
     {
-        AgoraShareController.LogToConsole("x", 7, 3);
+        LogToConsole("x", 7, 3);
         Assert.True(Logged("[Info red] Screen Share Error Code : 7"));
-        AgoraShareController.bShowLog = false;
-        AgoraShareController.LogToConsole("x", 8, 3);
-        AgoraShareController.bShowLog = true;
+        bShowLog = false;
+        LogToConsole("x", 8, 3);
+        bShowLog = true;
         Assert.False(Logged("Error Code : 8"));
     }
 
     [Fact]
     public void InMultiModeAStoppedSharersPanelGoesToTheNextSharer()
     {
-        Send(AgoraShareController.SetRoomMultiScreenShare, true);
+        Send(SetRoomMultiScreenShare, true);
         Remote(2002); Remote(3003);
         var p1 = Panel("P1");
-        AgoraShareController.AddScreenShare("2002", 0, "", true, "P1");
-        AgoraShareController.AddScreenShare("3003", 0, "", true, "P1");
+        AddScreenShare("2002", 0, "", true, "P1");
+        AddScreenShare("3003", 0, "", true, "P1");
         p1.configdata.shareuserid = "2002";
-        AgoraShareController.RemoveScreenShare("2002");
+        RemoveScreenShare("2002");
         Assert.Equal("3003", p1.configdata.shareuserid);
     }
 }
@@ -272,7 +273,7 @@ public class PCShareTests : ShareHostTest
     {
         Host.ScreenSharePanelName = "P1";
         AgoraVoiceController.UpdateClientRole(true);
-        Engine.Step(); Engine.Step();
+        Step();
         Host.StartShareScreenSuccess(0);
     }
 
@@ -308,7 +309,7 @@ public class PCShareTests : ShareHostTest
         Host.ScreenSharePanelName = "P1";
         Listen("Agora_StartShareScreen");
         Assert.True(Host.onStartShareScreen("Slides"));
-        Engine.Step(); Engine.Step();
+        Step();
         Assert.Equal((1, "Agora_StartShareScreen:P1"), (Host.DefaultShareScreenIndex, Got[0]));
         Assert.False(Host.onStartShareScreen("Slides"));
         Assert.True(Host.onStartShareScreen(Application.productName) && Rtc.Called("StopScreenCapture()"));
@@ -338,7 +339,7 @@ public class PCShareTests : ShareHostTest
     [Fact]
     public void StopOfAVrViewShareGoesToTheGameShare()
     {
-        AgoraShareController.AddScreenShare("1001", (int)AgoraShareType.VRDevice, "", true);
+        AddScreenShare("1001", (int)AgoraShareType.VRDevice, "", true);
         Listen(AgoraShareGameScreenController.StopShareGameScreen);
         Send("Agora_StopShareScreen", true);
         Assert.Equal(new[] { "Agora_StopShareGameScreen:True" }, Got);
@@ -373,13 +374,13 @@ public class PCShareTests : ShareHostTest
 /// <summary>Phone screen share (mobile): capture through the engine.</summary>
 public class PhoneShareTests : ShareHostTest
 {
-    public PhoneShareTests() { mStaticThings.I.ismobile = true; Host<AgoraSharePhoneControllerScreen>(); Engine.Step(); }
+    public PhoneShareTests() { M.ismobile = true; Host<AgoraSharePhoneControllerScreen>(); Engine.Step(); }
 
     void Start()
     {
         Panel("P1").configdata.screenwidth = 1280;
         Send("Agora_StartShareScreen", "P1");
-        Engine.Step(); Engine.Step();
+        Step();
     }
 
     [Fact]
@@ -387,7 +388,7 @@ public class PhoneShareTests : ShareHostTest
     {
         Start();
         Assert.True(Rtc.Called("StartScreenCapture(1280, 1080, 25)") && Rtc.options.publishScreenCaptureVideo.GetValue());
-        Assert.True(AgoraShareController.bWaitForPermission && AgoraShareController.CheckUserIsShareScreen("1001"));
+        Assert.True(bWaitForPermission && CheckUserIsShareScreen("1001"));
         Assert.Equal("1,3,,P1", LastSent.b);
     }
 
@@ -400,7 +401,7 @@ public class PhoneShareTests : ShareHostTest
         Send("Agora_StopShareScreen", true);
         Assert.Equal("0,3,,P1", LastSent.b);
         Assert.Equal("StopScreenCapture()", Rtc.Calls[^1]);
-        Assert.False(AgoraShareController.bWaitForPermission || AgoraShareController.CheckUserIsShareScreen("1001"));
+        Assert.False(bWaitForPermission || CheckUserIsShareScreen("1001"));
     }
 }
 
@@ -415,10 +416,10 @@ public class GameShareTests : ShareHostTest
         Listen(VoiceDispMessageType.ReJoinRoom);
         Send(AgoraShareGameScreenController.StartShareGameScreen, "P1");
         Assert.True(Rtc.Called("SetExternalVideoSource(True, False, VIDEO_FRAME)") && Rtc.Called("EnableVideo()"));
-        Assert.True(AgoraGameShareController.Instance.sharing && AgoraShareController.shareOperaPause > 0);
+        Assert.True(AgoraGameShareController.Instance.sharing && shareOperaPause > 0);
         Assert.Equal(new[] { "ReJoinRoom:" }, Got);
         Send(AgoraVoiceController.JoinChannelSuccess, "1001");
-        Assert.Equal(("1,8,,P1", 0f), (LastSent.b, AgoraShareController.shareOperaPause));
+        Assert.Equal(("1,8,,P1", 0f), (LastSent.b, shareOperaPause));
     }
 
     [Fact]
@@ -428,7 +429,7 @@ public class GameShareTests : ShareHostTest
         Send(AgoraShareGameScreenController.StopShareGameScreen, true);
         Assert.Equal("0,8,1001,P1", LastSent.b);
         Assert.True(Rtc.Called("SetExternalVideoSource(False, False, VIDEO_FRAME)") && Rtc.Calls[^1] == "DisableVideo()");
-        Assert.False(AgoraGameShareController.Instance.sharing || AgoraShareController.CheckUserIsShareScreen("1001"));
+        Assert.False(AgoraGameShareController.Instance.sharing || CheckUserIsShareScreen("1001"));
     }
 }
 
@@ -487,7 +488,7 @@ public class MediaPlayerShareTests : ShareHostTest
         RoomServer.Sent.Clear();
         Send(msg, 0);
         Assert.True(Rtc.Called("MediaPlayer.Stop()") && Rtc.Called("DestroyMediaPlayer(1)"));
-        Assert.Equal((0u, false), (AgoraMediaPlayerController.GetMediaId(), AgoraShareController.CheckUserIsShareScreen("1001")));
+        Assert.Equal((0u, false), (AgoraMediaPlayerController.GetMediaId(), CheckUserIsShareScreen("1001")));
         Assert.Equal(broadcast, RoomServer.Sent.Exists(m => m.Data is WsCChangeInfo i && i.b == "0,4,,"));
     }
 }
@@ -498,14 +499,14 @@ public class CameraShareTests : ShareHostTest
     readonly AgoraShareCameraController Cam;
     public CameraShareTests() { Cam = Host<AgoraShareCameraController>(); Engine.Step(); }
 
-    void Start() { Send(AgoraShareCameraController.StartShareCamera, "P1"); Engine.Step(); Engine.Step(); }
+    void Start() { Send(AgoraShareCameraController.StartShareCamera, "P1"); Step(); }
 
     [Fact]
     public void AudienceBecomesBroadcasterThenSharesTheCamera()
     {
         Start();
         Assert.True(Rtc.Called("SetVideoEncoderConfiguration(1280, 720, 30, VIDEO_MIRROR_MODE_DISABLED)") && Rtc.Called("EnableLocalVideo(True)"));
-        Assert.True(Rtc.options.publishCameraTrack.GetValue() && AgoraShareController.CheckUserIsShareScreen("1001"));
+        Assert.True(Rtc.options.publishCameraTrack.GetValue() && CheckUserIsShareScreen("1001"));
         Assert.Equal("1,1,,P1", LastSent.b);
         Assert.False(ED<UnityEngine.UI.Button>(Cam, 0).gameObject.activeSelf);
     }
@@ -515,7 +516,7 @@ public class CameraShareTests : ShareHostTest
     {
         VRPublishSettingController.I.publishNetworkState = NetworkState.Bad;
         Start();
-        Assert.False(AgoraShareController.CheckUserIsShareScreen("1001"));
+        Assert.False(CheckUserIsShareScreen("1001"));
     }
 
     [Fact]
@@ -528,6 +529,6 @@ public class CameraShareTests : ShareHostTest
         Assert.Equal("SwitchCamera()", Rtc.Calls[^1]);
         Send(AgoraShareCameraController.StopShareCamera, true);
         Assert.Equal("0,1,,", LastSent.b);
-        Assert.True(Rtc.Called("EnableLocalVideo(False)") && !AgoraShareController.CheckUserIsShareScreen("1001"));
+        Assert.True(Rtc.Called("EnableLocalVideo(False)") && !CheckUserIsShareScreen("1001"));
     }
 }

@@ -41,6 +41,9 @@ public abstract class StartHostTest : HostTest
 
     static void SetStatic(System.Type type, string name, object value) =>
         type.GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
+    protected static mStaticThings M => mStaticThings.I;
+    protected static GameManager GM => GameManager.Instance;
+    protected static void Step() { Engine.Step(); Engine.Step(); }
     protected static void Send(object type, object data = null) => MessageDispatcher.SendMessage("", type.ToString(), data, 0);
     protected void Listen(params object[] types)
     {
@@ -67,28 +70,28 @@ public class StartConfigTests : StartHostTest
         Assert.True(other == null && CommonVRActorController.I.actors[0].actor.MainVRROOT != null);
         Assert.Equal("ctl", CommonVRActorController.I.actors[1].actor.MainVRROOT.name);
         Assert.All(VRTipController.I.leftHandModel, h => Assert.Equal("ctl", h.name));
-        Assert.NotNull(GameManager.Instance.playceporterController.cc);
+        Assert.NotNull(GM.playceporterController.cc);
     }
 
     [Fact]
     public void StartAppliesTheAppWideSettings()
     {
-        var sender = GameManager.Instance.ovrAvatarWSSender;
-        Assert.Equal((5f, 5, 100, 2.5f, 2f), (sender.nowframesend, sender.nowphoneframesend, sender.phoneframe, sender.drawframe, GameManager.Instance.sendavatarWaitTime));
-        Assert.True(CommonVREventController.I.IsmountEnabled && mStaticThings.I.adminlaseronly && Application.runInBackground);
-        Assert.Equal((0.01f, SleepTimeout.NeverSleep, 10f), (Time.fixedDeltaTime, Screen.sleepTimeout, mStaticThings.I.MaxDisOfHideNamePanel));
+        var sender = GM.ovrAvatarWSSender;
+        Assert.Equal((5f, 5, 100, 2.5f, 2f), (sender.nowframesend, sender.nowphoneframesend, sender.phoneframe, sender.drawframe, GM.sendavatarWaitTime));
+        Assert.True(CommonVREventController.I.IsmountEnabled && M.adminlaseronly && Application.runInBackground);
+        Assert.Equal((0.01f, SleepTimeout.NeverSleep, 10f), (Time.fixedDeltaTime, Screen.sleepTimeout, M.MaxDisOfHideNamePanel));
         Assert.True(SelfEyeCameraController.I.jumpmanager.GetComponent<ETCButton>().useFixedUpdate);
         Assert.Equal((60, 600), (MELTAVIA.Caches.LocalFileCache.ImgTimeOutSetting, MELTAVIA.Caches.LocalFileCache.FileTimeOutSetting));
-        Assert.True(VRFirstPersonGroundDetectController.I.SetETCSpeed && !GameManager.Instance.sceneLoader.isLinkedSceneCheckFirst);
-        Assert.True(mStaticThings.I.Maincamera.GetComponent<UnityEngine.Rendering.Universal.UniversalAdditionalCameraData>().renderPostProcessing);
+        Assert.True(VRFirstPersonGroundDetectController.I.SetETCSpeed && !GM.sceneLoader.isLinkedSceneCheckFirst);
+        Assert.True(M.Maincamera.GetComponent<UnityEngine.Rendering.Universal.UniversalAdditionalCameraData>().renderPostProcessing);
         Assert.Same(App.BaseMono.ExtralDatas[7].Target.gameObject, App.ScreenWhiteBoad);
     }
 
     [Fact]
     public void DeviceInfoIsFilledAndTheAddressFetched()
     {
-        Engine.RunUntil(() => mStaticThings.I.AppVersionSettings["nowip"] != "", 50);
-        var s = mStaticThings.I.AppVersionSettings;
+        Engine.RunUntil(() => M.AppVersionSettings["nowip"] != "", 50);
+        var s = M.AppVersionSettings;
         Assert.Equal(("127.0.0.1", "app"), (s["nowip"], s["rendertype"]));
         Assert.StartsWith("PC,Desktop,", s["nowdevice"]);
     }
@@ -117,7 +120,7 @@ public class StartConfigTests : StartHostTest
     [InlineData(false, 0)]
     public void PauseOnMobileLeavesTheRoomAndResumeReconnects(bool online, int left)
     {
-        mStaticThings.I.ismobile = true;
+        M.ismobile = true;
         GameDataManager.socketIOData.isonline = online;
         var rec = Recorder.Listen(810, 809);
         Engine.Pause(true);
@@ -171,7 +174,7 @@ public class StartConfigTests : StartHostTest
     [InlineData("ex", 1, "[Info green] VRRoomShareController_7")]
     public void VoiceConnectedToastSaysWhichRoom(string exid, int sound3d, string toast)
     {
-        (mStaticThings.I.nowRoomGMEroomExID, mStaticThings.I.nowRoomEnable3dSound) = (exid, sound3d);
+        (M.nowRoomGMEroomExID, M.nowRoomEnable3dSound) = (exid, sound3d);
         Send(VrDispMessageType.AgoraconnectedChanel);
         Assert.True(Logged(toast));
     }
@@ -179,10 +182,10 @@ public class StartConfigTests : StartHostTest
     [Fact]
     public void VoiceLostToastsWhenOfflineAndShowsAKickOut()
     {
-        GameManager.Instance.userLoginController.kickouttrigger = true;
+        GM.userLoginController.kickouttrigger = true;
         Send(VrDispMessageType.AgoradisconnectedChanel);
         Assert.True(Logged("[Info red] LoginUIController_5") && Logged("[Info serveralert] LoginUIController_6"));
-        Assert.False(GameManager.Instance.userLoginController.kickouttrigger);
+        Assert.False(GM.userLoginController.kickouttrigger);
     }
 
     [Theory]
@@ -191,7 +194,7 @@ public class StartConfigTests : StartHostTest
     public void BigScreenGrabSwitchesItsCollider(bool on)
     {
         Send(VrDispMessageType.grabbigscreencon, on);
-        Assert.Equal(on, GameManager.Instance.bigScreenController.GetComponent<Collider>().enabled);
+        Assert.Equal(on, GM.bigScreenController.GetComponent<Collider>().enabled);
     }
 
     [Fact]
@@ -199,14 +202,14 @@ public class StartConfigTests : StartHostTest
     {
         JoinVoice();
         Listen(VrDispMessageType.checkVoteRoomSkin);
-        GameManager.Instance.ovrAvatarWSSender.SetTempFrameSend(2);
+        GM.ovrAvatarWSSender.SetTempFrameSend(2);
         Send(VrDispMessageType.ExitRoom);
         Assert.True(DllMain.LoadsceneLocked);
-        Assert.Equal((1, 1, 1), (GameManager.Instance.userLoginController.disconnects, GameManager.Instance.sceneAssetManager.stopLoads, GameManager.Instance.sceneLoader.startScenes));
+        Assert.Equal((1, 1, 1), (GM.userLoginController.disconnects, GM.sceneAssetManager.stopLoads, GM.sceneLoader.startScenes));
         Assert.Equal(new[] { "checkVoteRoomSkin:True" }, Got);
-        Assert.True(GameManager.Instance.GMEController.MicEnabled && GameManager.Instance.playceporterController.placePortEnabled);
-        Assert.Equal((CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER, SleepTimeout.SystemSetting, -1f), (Rtc.role, Screen.sleepTimeout, GameManager.Instance.ovrAvatarWSSender.tempFrame));
-        Assert.False(GameManager.Instance.bigScreenController.ScreenRoot.activeSelf);
+        Assert.True(GM.GMEController.MicEnabled && GM.playceporterController.placePortEnabled);
+        Assert.Equal((CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER, SleepTimeout.SystemSetting, -1f), (Rtc.role, Screen.sleepTimeout, GM.ovrAvatarWSSender.tempFrame));
+        Assert.False(GM.bigScreenController.ScreenRoot.activeSelf);
     }
 
     [Theory]
@@ -217,28 +220,28 @@ public class StartConfigTests : StartHostTest
         GameDataManager.socketIOData.isonline = online;
         Send("VRLoadSceneFaild");
         GameDataManager.socketIOData.isonline = false;
-        Assert.Equal((2002, exits, startScenes), (CommonVREventController.I.nowpose, GUIManager.Instance.exitRooms, GameManager.Instance.sceneLoader.startScenes));
+        Assert.Equal((2002, exits, startScenes), (CommonVREventController.I.nowpose, GUIManager.Instance.exitRooms, GM.sceneLoader.startScenes));
     }
 
     [Fact]
     public void SceneLoadedStartsVoiceForALinkedSceneAndSetsTheBigScreen()
     {
-        mStaticThings.I.nowRoomLinkScene.scene = "Hall";
-        mStaticThings.I.nowRoomGMEroomExID = "ex";
+        M.nowRoomLinkScene.scene = "Hall";
+        M.nowRoomGMEroomExID = "ex";
         Send(VrDispMessageType.connectWSAvatars, new ConnectAvatars { chdata = { ["BigScreenIsShow"] = "1" } });
         Send(WsMessageType.wsshowBigscreen, new WsBigScreen { enabled = false });
         Send("SceneAssetLoadEnd");
         Engine.Run(0.5f);
-        var gme = GameManager.Instance.GMEController;
+        var gme = GM.GMEController;
         Assert.Equal(("app", "room", true), (gme.appID, gme.roomID, App.AlreadyInitGMEonFirstConnect));
-        Assert.False(GameManager.Instance.bigScreenController.ScreenRoot.activeSelf || GameManager.Instance.bigScreenController.grabhandel.enabled);
+        Assert.False(GM.bigScreenController.ScreenRoot.activeSelf || GM.bigScreenController.grabhandel.enabled);
     }
 
     [Fact]
     public void SceneLoadedOnALocalServerShowsTheSavedShare()
     {
-        mStaticThings.I.nowRoomServerUrl = "ws://127.0.0.1:3000";
-        mStaticThings.I.nowRoomSettings["vr_screenshare"] = "0,0,0,2002,5";
+        M.nowRoomServerUrl = "ws://127.0.0.1:3000";
+        M.nowRoomSettings["vr_screenshare"] = "0,0,0,2002,5";
         Send("SceneAssetLoadEnd");
         Assert.Equal("2002", AgoraShareController.roomShareAvatar);
         Assert.True(AgoraShareController.CheckUserIsShareScreen("2002"));
@@ -252,18 +255,18 @@ public class StartConfigTests : StartHostTest
     public void AvatarsConnectedAsksForChatAndSetsTheMeshLimit(string prefix, string setting, int max)
     {
         Listen(VrDispMessageType.ConnectWSchat);
-        mStaticThings.I.now_ScenePrefix = prefix;
-        if (setting != null) mStaticThings.I.nowRoomSettings[prefix == "x" ? "maxmeshavatar" : "maxmeshavatar_" + prefix] = setting;
+        M.now_ScenePrefix = prefix;
+        if (setting != null) M.nowRoomSettings[prefix == "x" ? "maxmeshavatar" : "maxmeshavatar_" + prefix] = setting;
         SystemInfo.systemMemorySize = 16000;
         Send(VrDispMessageType.connectWSAvatars, new ConnectAvatars());
-        Assert.Equal(max, mStaticThings.I.MaxAvatarMeshNumber);
+        Assert.Equal(max, M.MaxAvatarMeshNumber);
         Assert.Equal(new[] { "ConnectWSchat:ws://room.test" }, Got);
     }
 
     [Fact]
     public void FirstAvatarSentStartsVoiceOnceUntilChatFails()
     {
-        var gme = GameManager.Instance.GMEController;
+        var gme = GM.GMEController;
         Send("SendNewAvatarSelfToServer");
         gme.roomID = null;
         Send("SendNewAvatarSelfToServer");
@@ -276,15 +279,15 @@ public class StartConfigTests : StartHostTest
     [Fact]
     public void MenuConnectCachesTheTokenAndResetsTheMic()
     {
-        mStaticThings.I.nowRoomGMEappKey = "key";
-        mStaticThings.I.nowRoomLinkScene.scene = "Hall";
-        mStaticThings.I.nowSceneLoadName = "Hall";
+        M.nowRoomGMEappKey = "key";
+        M.nowRoomLinkScene.scene = "Hall";
+        M.nowSceneLoadName = "Hall";
         Send("ConnectWSRoomByMenu");
         Send("MenuConnectWSRoom");
         Assert.Equal("key", App.roomTokenDic["approom"]);
-        var gme = GameManager.Instance.GMEController;
+        var gme = GM.GMEController;
         Assert.True(!DllMain.LoadsceneLocked && gme.MicEnabled && gme.multMic && !gme.isMicon);
-        Assert.Equal("", mStaticThings.I.nowSceneLoadName);
+        Assert.Equal("", M.nowSceneLoadName);
     }
 
     [Theory]
@@ -299,14 +302,14 @@ public class StartConfigTests : StartHostTest
     [Fact]
     public void SdkConnectOnALocalServerAsksForPermissionAndStartsVoice()
     {
-        mStaticThings.I.nowRoomServerUrl = "ws://127.0.0.1:3000";
-        mStaticThings.I.nowRoomGMEroomExID = "ex";
+        M.nowRoomServerUrl = "ws://127.0.0.1:3000";
+        M.nowRoomGMEroomExID = "ex";
         Listen(VrDispMessageType.GetRoomPermision);
         var rec = Recorder.Listen(809);
         Send("ConnectWSRoomBySDK");
         Assert.Equal(new[] { "GetRoomPermision:cadmin" }, Got);
         Assert.Equal(true, rec.Got[0].data);
-        Assert.Equal(("room", ""), (GameManager.Instance.GMEController.roomID, mStaticThings.I.nowRoomGMEroomExID));
+        Assert.Equal(("room", ""), (GM.GMEController.roomID, M.nowRoomGMEroomExID));
     }
 
     [Fact]
@@ -316,8 +319,8 @@ public class StartConfigTests : StartHostTest
         App.AlreadyInitGMEonFirstConnect = true;
         Send(VrDispMessageType.ConnectWSRoom, new VRRootChanelRoom { roomid = "r2", voiceid = "v2" });
         Assert.Single(rec.Got);
-        Assert.Equal(new[] { "r2,v2" }, GameManager.Instance.userLoginController.channelsAsked);
-        Assert.True(GameManager.Instance.GMEController.exitedRoom && GameManager.Instance.sceneLoader.isLinkedSceneCheckFirst);
+        Assert.Equal(new[] { "r2,v2" }, GM.userLoginController.channelsAsked);
+        Assert.True(GM.GMEController.exitedRoom && GM.sceneLoader.isLinkedSceneCheckFirst);
         Assert.False(App.AlreadyInitGMEonFirstConnect || DllMain.LoadsceneLocked);
     }
 
@@ -336,7 +339,7 @@ public class StartConfigTests : StartHostTest
     public void ResetVoiceReinitsTheVoiceInUse(string type, int gmeReinits, int agoraJoins)
     {
         JoinVoice();
-        mStaticThings.I.nowRoomVoiceType = type;
+        M.nowRoomVoiceType = type;
         var joins = Rtc.Calls.FindAll(c => c.StartsWith("JoinChannel")).Count;
         Send("VRResetVoice");
         Assert.Equal((gmeReinits, agoraJoins), (GME.I.reinits, Rtc.Calls.FindAll(c => c.StartsWith("JoinChannel")).Count - joins));
@@ -349,10 +352,10 @@ public class StartConfigTests : StartHostTest
         Send(VrDispMessageType.shownamepanel, false);
         Send(VrDispMessageType.showvol, false);
         Send("ChangeAvatarWsSendFrame", 2f);
-        Assert.False(mStaticThings.I.shownamepanel || mStaticThings.I.showvol);
-        Assert.Equal((true, 2f), (mStaticThings.I.movingmarklist[1], GameManager.Instance.ovrAvatarWSSender.tempFrame));
+        Assert.False(M.shownamepanel || M.showvol);
+        Assert.Equal((true, 2f), (M.movingmarklist[1], GM.ovrAvatarWSSender.tempFrame));
         Send("SetBackAvatarWsSendFrame");
-        Assert.Equal((false, -1f), (mStaticThings.I.movingmarklist[1], GameManager.Instance.ovrAvatarWSSender.tempFrame));
+        Assert.Equal((false, -1f), (M.movingmarklist[1], GM.ovrAvatarWSSender.tempFrame));
         Send(HotFixMessageKey.SyncSelfFrameDataToServer);
         Assert.Equal("1001", ((WsAvatarFrameJian)rec.Got[0].data).id);
     }
@@ -360,7 +363,7 @@ public class StartConfigTests : StartHostTest
     [Fact]
     public void SubRoomJoinFetchesATokenThenUsesTheCachedOne()
     {
-        mStaticThings.I.nowRoomGMEappKey = "key";
+        M.nowRoomGMEappKey = "key";
         JoinVoice();
         Assert.True(Rtc.Called("JoinChannel(\"rtc-room-1001-1\", \"room\", 1001)"));
         Send(VoiceDispMessageType.VRConnectRoomVoice, "ex");
@@ -373,7 +376,7 @@ public class StartConfigTests : StartHostTest
     [Fact]
     public void TokenRefusedShowsTheServerAlert()
     {
-        mStaticThings.I.mAvatarID = "";
+        M.mAvatarID = "";
         string token = null;
         App.GetRoomToken("roomex", t => token = t);
         Engine.RunUntil(() => Logged("UserLoginController_0"), 50);

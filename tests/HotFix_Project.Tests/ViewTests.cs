@@ -8,7 +8,7 @@ using Xunit;
 /// <summary>The PC-screen whiteboard (voice types other than Agora's "2"), started by AppStartConfig.</summary>
 public class WhiteboardTests : StartHostTest
 {
-    public WhiteboardTests() { mStaticThings.I.nowRoomVoiceType = "4"; mStaticThings.I.sortedAvatarIDs.Add("1001"); }
+    public WhiteboardTests() { M.nowRoomVoiceType = "4"; M.sortedAvatarIDs.Add("1001"); }
 
     [Fact]
     public void WhiteboardOpensAViewerChannelAndClosesOnClassEnd()
@@ -38,7 +38,7 @@ public class WhiteboardTests : StartHostTest
 public class AvatarShowHideTests : StartHostTest
 {
     readonly Dictionary<string, CustomAvatarDriver> drivers = new Dictionary<string, CustomAvatarDriver>();
-    OvrAvatarWSSender Sender => GameManager.Instance.ovrAvatarWSSender;
+    OvrAvatarWSSender Sender => GM.ovrAvatarWSSender;
 
     public AvatarShowHideTests()
     {
@@ -46,7 +46,7 @@ public class AvatarShowHideTests : StartHostTest
         {
             var d = drivers[id] = new GameObject(id).AddComponent<CustomAvatarDriver>();
             d.avatarId = id;
-            d.transform.SetParent(GameManager.Instance.avatarManager.GetAvatarRoot().transform);
+            d.transform.SetParent(GM.avatarManager.GetAvatarRoot().transform);
         }
         mStaticThings.AllStaticAvatarList.Add("9009");
     }
@@ -57,10 +57,10 @@ public class AvatarShowHideTests : StartHostTest
     {
         Send("HideAvatarsExeptAdmin");
         Assert.Equal("forceShow,forceHide,forceHide", Shown);
-        Assert.Equal((-1f, -1f, 100f), (mStaticThings.I.MaxHideDistance, mStaticThings.I.MaxAvatarMeshHideDistance, Sender.tempFrame));
+        Assert.Equal((-1f, -1f, 100f), (M.MaxHideDistance, M.MaxAvatarMeshHideDistance, Sender.tempFrame));
         Send(VrDispMessageType.OnSetAgoraIsAudience);
         Assert.Equal("SHOW,SHOW,SHOW", Shown);
-        Assert.Equal((10f, 20f, -1f), (mStaticThings.I.MaxHideDistance, mStaticThings.I.MaxAvatarMeshHideDistance, Sender.tempFrame));
+        Assert.Equal((10f, 20f, -1f), (M.MaxHideDistance, M.MaxAvatarMeshHideDistance, Sender.tempFrame));
     }
 
     [Fact]
@@ -69,7 +69,7 @@ public class AvatarShowHideTests : StartHostTest
         Send("HideAllAvatars");
         Assert.Equal(("forceHide,forceHide,forceHide", 100f), (Shown, Sender.tempFrame));
         Send("ShowAllAvatars");
-        Assert.Equal(("SHOW,SHOW,SHOW", 10f), (Shown, mStaticThings.I.MaxHideDistance));
+        Assert.Equal(("SHOW,SHOW,SHOW", 10f), (Shown, M.MaxHideDistance));
     }
 
     [Fact]
@@ -101,7 +101,7 @@ public class AvatarShowHideTests : StartHostTest
     {
         JoinVoice();
         Send("SetSelfVisibleAlltime", true);
-        Engine.Step(); Engine.Step();
+        Step();
         Assert.Equal((1002, Agora.Rtc.CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER), (CommonVREventController.I.nowpose, Rtc.role));
         Send("SetSelfVisibleAlltime", false);
         Engine.Run(301f);
@@ -118,11 +118,11 @@ public class SpeakToRobotTests : StartHostTest
     public void StartMutesOthersAndListsMeThroughTheRoom()
     {
         Send(SpeakToRobotController.StartSpeakToRobot, "actor,1,1");
-        Engine.Step(); Engine.Step();
+        Step();
         Assert.True(SpeakToRobotController.bMuteRemoteAccRobot && SpeakToRobotController.IsUserMuteSelf("1001"));
         Assert.Equal("[\"1001\"]", RoomServer.ExtraData[SpeakToRobotController.SpeakRobotServerData]);
         Send(SpeakToRobotController.StopSpeakToRobot);
-        Engine.Step(); Engine.Step();
+        Step();
         Assert.False(SpeakToRobotController.bMuteRemoteAccRobot || SpeakToRobotController.IsUserMuteSelf("1001"));
         Assert.Equal("[]", RoomServer.ExtraData[SpeakToRobotController.SpeakRobotServerData]);
     }
@@ -132,7 +132,7 @@ public class SpeakToRobotTests : StartHostTest
     {
         RoomServer.ExtraData[SpeakToRobotController.SpeakRobotServerData] = "[\"2002\"]";
         Send(AgoraVoiceController.AgoraUserJoinChannel, "2002");
-        Engine.Step(); Engine.Step();
+        Step();
         Assert.True(SpeakToRobotController.IsUserMuteSelf("2002"));
         Send(VrDispMessageType.ConnectToNewChanel);
         Assert.False(SpeakToRobotController.IsUserMuteSelf("2002"));
@@ -155,14 +155,14 @@ public class SwitchViewModeTests : StartHostTest
     [Fact]
     public void StartSetsUpTheViewAndTheButtonSwitches()
     {
-        Assert.True(mStaticThings.I.AutoSwitchtoThirdPerson);
+        Assert.True(M.AutoSwitchtoThirdPerson);
         Assert.Equal(new Vector3(0, 0, -2.6f), Third.cameraOffset);
         Assert.True(View.BaseMono.ExtralDatas[1].Target.gameObject.activeSelf && !View.BaseMono.ExtralDatas[2].Target.gameObject.activeSelf);
         Click(View, 0);
         Assert.True(Third.IsThirdPersionMode());
         Third.SetPersionViewMode((ThirdPersionController.PersionViewModeState)3);
         Assert.True(View.BaseMono.ExtralDatas[2].Target.gameObject.activeSelf && !View.BaseMono.ExtralDatas[1].Target.gameObject.activeSelf);
-        Assert.NotNull(GameManager.Instance.bigScreenController.BigscreenCanvas.worldCamera);
+        Assert.NotNull(GM.bigScreenController.BigscreenCanvas.worldCamera);
     }
 
     [Theory]
@@ -186,7 +186,7 @@ public class SwitchViewModeTests : StartHostTest
         Send(VrDispMessageType.LevelLoaded);
         Engine.Run(2.1f);
         Assert.True(Third.CheckCanSwitchThirdPerson());
-        Assert.Equal(2, GameManager.Instance.avatarManager.selfModelLoads);
+        Assert.Equal(2, GM.avatarManager.selfModelLoads);
         Assert.Equal(new[] { "SwitcPersionViewModeReq:10" }, Got);
     }
 
@@ -208,10 +208,10 @@ public class SwitchViewModeTests : StartHostTest
     public void RoomConnectShowsTheButtonAndReloadsTheAvatar(string msg, string linked, float wait, bool staysThird)
     {
         Third.SwitchThirdPersionMode(true);
-        mStaticThings.I.nowRoomLinkScene.scene = linked;
+        M.nowRoomLinkScene.scene = linked;
         Send(msg);
         Engine.Run(wait);
-        Assert.Equal((1, staysThird), (GameManager.Instance.avatarManager.selfModelLoads, Third.IsThirdPersionMode()));
+        Assert.Equal((1, staysThird), (GM.avatarManager.selfModelLoads, Third.IsThirdPersionMode()));
         Assert.True(ED<UnityEngine.UI.Button>(View, 0).gameObject.activeSelf);
         Assert.Equal(new Vector2(1, 0), ED<RectTransform>(View, 0).anchorMin);
     }
@@ -225,8 +225,8 @@ public class SwitchViewModeTests : StartHostTest
         var self = new GameObject("1001").AddComponent<CustomAvatarDriver>();
         self.avatarId = "1001";
         Send(VrDispMessageType.AvatarLoaded, self.transform);
-        mStaticThings.I.oldRoomServerUrl = "ws://127.0.0.1:3000";
-        mStaticThings.I.nowRoomLinkScene.scene = "Hall";
+        M.oldRoomServerUrl = "ws://127.0.0.1:3000";
+        M.nowRoomLinkScene.scene = "Hall";
         Send(VrDispMessageType.ROOM_LOGIN_SUCCESS);
         Assert.Equal(new[] { "SwitcPersionViewModeReq:10", "SwitcPersionViewModeReq:10" }, Got);
     }
