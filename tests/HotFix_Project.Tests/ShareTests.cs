@@ -139,6 +139,10 @@ public class ShareTests : ShareHostTest
     [InlineData("1001", "1", false)]
     public void OthersPauseIsKept(string user, string on, bool paused)
     {
+        BroadcastShareOperaPause(on == "1");
+        Assert.Equal((SynchroShareOperaPause, "1001", on), (LastSent.a, LastSent.c, LastSent.d));
+        Step();
+        Assert.Equal(0f, shareOperaPause);
         Send(WsMessageType.RecieveCChangeObj, new WsCChangeInfo { a = SynchroShareOperaPause, c = user, d = on });
         Assert.Equal(paused, shareOperaPause > 0);
     }

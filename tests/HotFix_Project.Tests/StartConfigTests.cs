@@ -143,8 +143,10 @@ public class StartConfigTests : StartHostTest
     [InlineData("logout")]
     [InlineData("fullscreenon")]
     [InlineData("fullscreenoff")]
+    [InlineData("logsave")]
     public void TopListCommands(string command)
     {
+        M.ismobile = command == "logsave";
         var root = new GameObject("Rig").transform;
         var eyes = new GameObject("Eyes").transform;
         eyes.SetParent(root);
@@ -154,6 +156,7 @@ public class StartConfigTests : StartHostTest
         Send(VrDispMessageType.DisItemtoplist, command);
         Assert.Equal(command == "logout" ? 1 : 0, GUIManager.Instance.exitRooms);
         Assert.Equal(command == "fullscreenon", screen.fullScreen);
+        Assert.Equal(command == "logsave", Logged("命令保存"));
     }
 
     [Fact]

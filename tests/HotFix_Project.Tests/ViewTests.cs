@@ -145,8 +145,10 @@ public class SwitchViewModeTests : StartHostTest
     readonly SwitchToThirdPersionController View;
     ThirdPersionController Third => ThirdPersionController.Instance;
 
+    object newChannel;
     public SwitchViewModeTests()
     {
+        MessageDispatcher.AddListener(VrDispMessageType.ConnectToNewChanel.ToString(), m => newChannel = m.Data);
         View = Host<SwitchToThirdPersionController>();
         Engine.Step();
         Listen("SwitcPersionViewModeReq");
@@ -242,6 +244,21 @@ public class SwitchViewModeTests : StartHostTest
         Listen(VrDispMessageType.ConnectToNewChanel);
         Send(WsMessageType.RecieveChangeObj, new WsChangeInfo { a = SwitchChannelController.SwitchChannelByKodFile, b = "2002", c = "r2,v2," + radius, d = posScale });
         Assert.Equal(follows, Got.Count == 1);
+        ctl.OnDisable();
+    }
+
+    [Fact]
+    public void ChannelFileOpenedSendsTheSwitchAndIsFollowed()
+    {
+        var ctl = new SwitchChannelController();
+        ctl.OnEnable();
+        Listen(VrDispMessageType.ConnectToNewChanel);
+        Server.State["pptfiles"]["channel.txt"] = "r2,v2,5";
+        Send(HotFixMessageKey.OpenKodChannelFile, new WsMediaFile { url = Server.Url + "/pptfile?name=channel.txt", name = "channel.txt", mtime = "1" });
+        Engine.RunUntil(() => Got.Count > 0, 100);
+        var sent = (WsChangeInfo)RoomServer.Sent.Find(m => m.Type == "SendChangeObj").Data;
+        Assert.Equal(("1001", "r2,v2,5", "0,0,0,1"), (sent.b, sent.c, sent.d));
+        Assert.Equal("r2", ((VRRootChanelRoom)newChannel).roomid);
         ctl.OnDisable();
     }
 }
