@@ -75,7 +75,7 @@ public partial class BigScreenController
     public GameObject ScreenRoot => screenRoot ? screenRoot : screenRoot = Child("ScreenRoot");
     public RawImage screenimg => img ? img : img = Child("screenimg").AddComponent<RawImage>();
     public Canvas BigscreenCanvas => canvas ? canvas : canvas = Child("BigscreenCanvas").AddComponent<Canvas>();
-    public Behaviour grabhandel => (grab ? grab : grab = Child("grabhandel")).GetComponent<Behaviour>() ?? grab.AddComponent<Behaviour>();
+    public Behaviour grabhandel => (grab ? grab : grab = Child("grabhandel")).GetComponent<Behaviour>();
     GameObject Child(string name) { var go = new GameObject(name); go.transform.SetParent(transform, false); return go; }
 }
 

@@ -40,12 +40,13 @@ namespace UnityEngine
 
     public static partial class Screen
     {
-        static Screen() { Engine.AddResetHook(() => { sleepTimeout = SleepTimeout.SystemSetting; Time.fixedDeltaTime = 0.02f; }); }
+        static Screen() { Engine.AddResetHook(() => sleepTimeout = SleepTimeout.SystemSetting); }
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
     }
 
     public static partial class Time
     {
+        static Time() { Engine.AddResetHook(() => fixedDeltaTime = 0.02f); }
         public static float fixedDeltaTime { get; set; } = 0.02f;
     }
 
