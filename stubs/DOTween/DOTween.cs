@@ -7,7 +7,7 @@ using UnityEngine;
 namespace DG.Tweening
 {
     public delegate void TweenCallback();
-    public enum Ease { Linear, InOutSine }
+    public enum Ease { Linear, InOutSine, OutCubic }
     public enum UpdateType { Normal, Late, Fixed, Manual }
 
     public partial class Tween

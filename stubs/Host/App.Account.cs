@@ -51,7 +51,7 @@ public partial class GUIManager
     public void StopCoroutine(Coroutine routine) { if (runner) runner.StopCoroutine(routine); }
 }
 
-public enum LanguageType { English, Chinese, Korean }
+public enum LanguageType { English, Chinese, Korean, CN, EN, en, ch, fr, de, ja, ru, es, it, tr, th, vn, ind, id, pl, nl, ph, pt }
 
 public partial class LanguageDataBase
 {

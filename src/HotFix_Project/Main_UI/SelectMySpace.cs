@@ -1,7 +1,6 @@
 using FrameWork;
 using LitJson;
 using Main_UI;
-using AlnoVia.Procedures;
 using UnityEngine;
 using UnityEngine.UI;
 using MELTAVIA.Net;

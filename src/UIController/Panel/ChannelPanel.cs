@@ -8,7 +8,6 @@ using LitJson;
 using Main_UI;
 using com.ootii.Messages;
 using UnityEngine;
-using static MELTAVIA.Scene.WsSceneLoader;
 
 namespace Main_UI
 {

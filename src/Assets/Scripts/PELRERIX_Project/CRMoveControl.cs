@@ -1,7 +1,6 @@
 using UnityEngine;
 using FrameWork;
 using Main_UI;
-using Passer;
 
 namespace Main_UI
 {

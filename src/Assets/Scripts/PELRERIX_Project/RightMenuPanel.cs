@@ -3,8 +3,6 @@ using FrameWork;
 using UnityEngine.UI;
 using com.ootii.Messages;
 using Main_UI;
-using Passer;
-using RootMotion;
 
 namespace Main_UI
 {
@@ -65,9 +63,6 @@ namespace Main_UI
         public override void Start()
         {
             this.MeasureGauge.GetComponent<Button>().onClick.AddListener(this.MeasureGaugeClick);
-            this.Font.GetComponent<Button>().onClick.AddListener(this.FontClick);
-            this.Hand.GetComponent<Button>().onClick.AddListener(this.HandClick);
-            this.Exit.GetComponent<Button>().onClick.AddListener(this.ExitClick);
             this.Close.onClick.AddListener(() => {
 
                 MessageDispatcher.SendMessage("", "SettingButtonClick", false, 0f);
@@ -76,7 +71,6 @@ namespace Main_UI
             {
                 this.Exit.GetComponent<Button>().interactable = false;
             }
-            this.Pen.GetComponent<Button>().onClick.AddListener(this.PenClick);
             this.Mic.onClick.AddListener(this.micopen);
             this.CloseMic.onClick.AddListener(this.micClose);
             this.Camera.onClick.AddListener(this.Cameraopen);

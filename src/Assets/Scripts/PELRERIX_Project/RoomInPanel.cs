@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using com.ootii.Messages;
 using Main_UI;
-using Passer;
 namespace Main_UI
 {
     public class RoomInPanel : HFGenerateBaseMsg

@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using com.ootii.Messages;
 using LitJson;
 using static InfoController;
-using static Framework.AdapterUtils;
 namespace Main_UI
 {
     public class AvatorPanel : HFGenerateBase

@@ -8,8 +8,6 @@ using LitJson;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.Networking;
-using UnityEngine.WSA;
-using com.ootii.Input;
 using UnityEngine.Video;
 
 using DG.Tweening;

@@ -2,7 +2,6 @@ using DG.Tweening;
 using FrameWork;
 using LitJson;
 using MELTAVIA;
-using MELTAVIA.API;
 using MELTAVIA.Caches;
 using MELTAVIA.Net;
 using System;
@@ -11,9 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.SocialPlatforms;
 using UnityEngine.UI;
-using MP_Dev;
 
 namespace Main_UI
 {

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using KnifeLogic;
 using LitJson;
 using MELTAVIA;
 using MELTAVIA.Net;
@@ -13,7 +12,6 @@ using Main_UI;
 using Object = UnityEngine.Object;
 using Process = System.Diagnostics.Process;
 using Debug = UnityEngine.Debug;
-using Random = UnityEngine.Random;
 
 namespace Main_UI
 {
