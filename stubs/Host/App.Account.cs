@@ -65,7 +65,7 @@ public partial class LanguageDataBase
 
 public static partial class ExtralUtils
 {
-    public static bool IsNullOrEmpty(string s) => string.IsNullOrEmpty(s);
+    public static bool IsNullOrEmpty(this string s) => string.IsNullOrEmpty(s);
 }
 
 public partial class ExtralDataList<T> : IEnumerable<T>

@@ -68,3 +68,56 @@ public partial class UserLoginController
     public GameObject PanelMask = new GameObject("UserLoginPanelMask");
     public void SetLoadingPanelEnabled(bool en) => PanelMask.SetActive(en);
 }
+
+public partial class mStaticThings
+{
+    public string nowRoomVoiceAPI = "", nowRoomActionAPI = "", nowRoomTBPAPI = "", nowRoomAdminCMD = "", nowRoomExEnabled = "", nowRoomPass = "", nowRoomID = "", nowRoomStartChID = "";
+    public int nowRoomGMEroomTeamID, nowRoomAeMaxCount, nowRoomVoiceRange;
+    public bool nowRoomMediaEnabled, localroomserver, SendAvatar = true, enhide;
+    public float MaxHideDistance, MaxAvatarMeshHideDistance;
+    public List<VRRootChanelRoom> LastIDLinkChanelRoomList = new List<VRRootChanelRoom>();
+    /// <summary>The room the user's group links to, and the address of the space platform's first-login tip.</summary>
+    public string GrouplinkedroomID = "", spaceMiddlePlatformConfigInfo = "";
+}
+
+public partial class SceneLoader
+{
+    /// <summary>The scenes asked to load next, in order.</summary>
+    public readonly List<WsSceneInfo> nextScenes = new List<WsSceneInfo>();
+    public void LoadNextScene(WsSceneInfo scene, bool fromRoom) => nextScenes.Add(scene);
+}
+
+public partial class GUIManager
+{
+    /// <summary>Whether the user shows their avatar to others (the app's setting).</summary>
+    public bool uisendavatar = true;
+    public void StopCoroutine(System.Collections.IEnumerator routine) { if (runner) runner.StopCoroutine(routine); }
+}
+
+/// <summary>The hot-fix runtime's behaviour, on which static hot-fix code runs coroutines.</summary>
+public partial class ILManager : MonoBehaviour
+{
+    static ILManager instance;
+    static ILManager() { Engine.AddResetHook(() => instance = null); }
+    public static ILManager Instance => instance ? instance : instance = new GameObject("ILManager").AddComponent<ILManager>();
+}
+
+public partial class UserLoginController { public string nowfileserver = "", nowfielurl = "", nowkodname = "", nowkodpass = ""; }
+
+public partial class KodExplorerVRController { public int trytime; }
+
+public enum GamePanelMessageKind { group = 1200 }
+
+namespace FrameWork
+{
+    /// <summary>A panel message of a kind (sent with the kind as its id), data1 its data.</summary>
+    public partial class GroupPanelMessage : OneParamMsg
+    {
+        public static GroupPanelMessage AutoAllocate(GamePanelMessageKind kind, object data)
+        {
+            var m = new GroupPanelMessage { data1 = data };
+            MsgCenter.Send((int)kind, m);
+            return m;
+        }
+    }
+}

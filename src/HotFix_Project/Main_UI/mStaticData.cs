@@ -3,9 +3,11 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>Data the hot-fix panels share: the user's groups, the saved nickname and the theme colours.</summary>
-public static class mStaticData
+public static partial class mStaticData
 {
     public static JsonData groupData;
+    /// <summary>The avatars the user may choose (…/getavatars) and the open space's details (GetSpaceDetailInfo).</summary>
+    public static JsonData AvatarInfo, SpaceDetailInfo;
     public static string SavedNickName;
     public static int groupIndex;
 
