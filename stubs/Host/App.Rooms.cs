@@ -78,6 +78,8 @@ public partial class mStaticThings
     public List<VRRootChanelRoom> LastIDLinkChanelRoomList = new List<VRRootChanelRoom>();
     /// <summary>The room the user's group links to, and the address of the space platform's first-login tip.</summary>
     public string GrouplinkedroomID = "", spaceMiddlePlatformConfigInfo = "";
+    /// <summary>The file service asked for a scene build's size (a fixed host in the code).</summary>
+    public string filemetaserver = "https://files.example";
 }
 
 public partial class SceneLoader

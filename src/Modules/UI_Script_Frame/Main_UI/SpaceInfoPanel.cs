@@ -501,7 +501,7 @@ namespace Main_UI
             {
                 if (RoomdetailInfo["vr_scenes_urls"][i]["type"].ToString().Substring(0, 1) == mStaticThings.I.now_ScenePrefix)
                 {
-                    WebRequest.GetTxt("https://files.example/api/public/get_file_meta?filename=" + RoomdetailInfo["vr_scenes_urls"][i]["file_name"].ToString(), null, (msg1) =>
+                    WebRequest.GetTxt(mStaticThings.I.filemetaserver + "/api/public/get_file_meta?filename=" + RoomdetailInfo["vr_scenes_urls"][i]["file_name"].ToString(), null, (msg1) =>
                     {
                         //获取资源大小
                         if (ExtralUtils.IsNullOrEmpty(msg1.txt))
