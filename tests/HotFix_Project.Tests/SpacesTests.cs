@@ -53,6 +53,10 @@ public class SpacesTests : HostTest
                 return new ExtralData { Target = t };
             }).ToArray();
         });
+        var page = hub.spaceInfoPanel.BaseMono.ExtralDatas; // the schedule rows and the size have a parent of their own
+        page[24].Target.SetParent(page[27].Target.GetComponent<ScrollRect>().content, false);
+        var row = new GameObject("SizeRow").transform; row.SetParent(hub.spaceInfoPanel.BaseMono.transform, false);
+        page[4].Target.SetParent(row, false);
         Engine.Step();
         Go(hub, 2).SetActive(false);
         return hub;
@@ -210,5 +214,149 @@ public class SpacesTests : HostTest
         Assert.Equal(enters, rec.Got.Count > 0);
         Assert.Equal(!enters, Logged("UserLoginController_2"));
         Assert.Equal(Server.RoomUrl, mStaticThings.I.nowRoomServerGetUrl);
+    }
+
+    // ---- SpaceInfoPanel ----
+    /// <summary>The hub showing a room's info page, its details loaded.</summary>
+    protected static SpaceInfoPanel Page(string room, out ChannelPanel hub)
+    {
+        hub = Hub();
+        OneParamMsg.AutoAllocate(308, new RoomButtonItem { roomInfo = Info(room) });
+        Wait(() => mStaticData.SpaceDetailInfo != null);
+        Engine.Run(0.2f);
+        return hub.spaceInfoPanel;
+    }
+    static Text PageText(SpaceInfoPanel p, int i) => Go(p, i).GetComponent<Text>();
+
+    [Fact]
+    public void SpaceInfoShowsTheRoomsDetails()
+    {
+        var p = Page("r1", out var hub);
+        var badges = Go(p, 26).transform;
+        for (int i = 0; i < 8; i++) badges.GetChild(i).gameObject.SetActive(true); // the scene's eight platform badges
+        mStaticData.SpaceDetailInfo = null;
+        p.GetSpaceInfoPanel(mStaticData.RoomButtonItem);
+        Wait(() => mStaticData.SpaceDetailInfo != null);
+        Assert.Equal(("Demo Group", "Hall intro", "50MB", ""), (PageText(p, 22).text, PageText(p, 8).text, PageText(p, 4).text, PageText(p, 5).text));
+        Assert.False(Go(p, 6).activeSelf); // no share code to copy
+        Assert.False(Go(p, 11).GetComponent<Toggle>().isOn);
+        Assert.Equal(new[] { 0, 3, 6, 7 }, Enumerable.Range(0, badges.childCount).Where(i => badges.GetChild(i).gameObject.activeSelf));
+        Assert.Equal("r1", (string)Server.State["myrooms"]["1001"]["history"][0]);
+        Assert.Contains(Server.Requests, r => r.StartsWith("/api/public/get_file_meta?filename=s1_windows.bundle"));
+    }
+
+    [Fact]
+    public void SpaceInfoOfAnotherRoomWithACachedIconReplacesTheDetails()
+    {
+        var p = Page("r1", out var hub);
+        Room("r3")["vr_rooms_icon"] = Server.Url + "/icon.png";
+        VRLoadAssetsData.CachedFileDic[VRUtils.GetMD5(Server.Url + "/icon.png?image_process=resize,s_256/crop,mid,w_256,h_256Public Plaza")] = "cached";
+        mStaticData.SpaceDetailInfo = null;
+        p.GetSpaceInfoPanel(new RoomButtonItem { roomInfo = Info("r3") });
+        Wait(() => mStaticData.SpaceDetailInfo != null);
+        Engine.Run(0.2f);
+        VRLoadAssetsData.CachedFileDic.Clear();
+        Assert.Equal(("Public Plaza", "Open Group", "Lab intro"), (PageText(p, 3).text, PageText(p, 22).text, PageText(p, 8).text));
+    }
+
+    [Fact]
+    public void SpaceInfoListsThePeopleInARemoteRoom()
+    {
+        Remote("r1", "1002", "1003");
+        var p = Page("r1", out var hub);
+        Wait(() => PageText(p, 2).text == "2/20");
+        var heads = Go(p, 23).GetComponent<ScrollRect>().content;
+        Assert.Equal(new[] { "N1002", "N1003" }, Enumerable.Range(0, 2).Select(i => heads.GetChild(i).GetChild(1).GetComponent<Text>().text));
+        Remote("r1", "1002");
+        Engine.Run(3.2f);
+        Assert.Equal("1/20", PageText(p, 2).text);
+        Assert.False(heads.GetChild(1).gameObject.activeSelf);
+        Go(p, 21).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("MenuConnectWSRoom", sent.Single());
+    }
+
+    [Fact]
+    public void JoinALockedSpaceAsksForItsPassword()
+    {
+        mStaticThings.I.spaceMiddlePlatform = Server.Url + "/space";
+        Room("r2")["vr_rooms_actionapi"] = Server.Url + "/space/r2";
+        var p = Page("r2", out var hub);
+        Assert.True(Go(p, 28).activeSelf); // the lock icon
+        Go(p, 21).GetComponent<Button>().onClick.Invoke();
+        Assert.True(Go(p, 29).activeSelf);
+        Assert.Equal("", string.Join(",", sent));
+        mStaticThings.I.now_ScenePrefix = "x";
+        mStaticData.SpaceDetailInfo = JsonMapper.ToObject("{\"vr_scenes_urls\":[{\"type\":\"android\"}]}");
+        Go(p, 21).GetComponent<Button>().onClick.Invoke();
+        Assert.True(Logged("[Info Blue] Platform"));
+    }
+
+    [Fact]
+    public void CollectToggleKeepsTheSpaceAndCountsIt()
+    {
+        var p = Page("r1", out var hub);
+        var collect = Go(p, 11).GetComponent<Toggle>();
+        collect.isOn = true;
+        Wait(() => PageText(p, 7).text == "1");
+        Assert.True(Logged("[Info Blue] VSVRUIController_8"));
+        Assert.Equal("1", collect.transform.Find("Label").GetComponent<Text>().text);
+        collect.isOn = false;
+        Wait(() => PageText(p, 7).text == "0");
+        Assert.True(Logged("[Info Blue] VSVRUIController_10"));
+        Server.State["myrooms"]["1001"]["collect"] = new JsonArray("r1");
+        collect.isOn = true; // already kept: refused
+        Wait(() => Logged("[Info Red] VSVRUIController_9"));
+        Assert.False(collect.isOn);
+    }
+
+    [Fact]
+    public void ShareToggleMakesAndDropsAShareCode()
+    {
+        var p = Page("r1", out var hub);
+        Go(p, 12).GetComponent<Toggle>().isOn = true;
+        Wait(() => PageText(p, 5).text.Length == 6);
+        Assert.Equal(PageText(p, 5).text, (string)Room("r1")["vr_rooms_token"]);
+        Go(p, 6).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(PageText(p, 5).text, GUIUtility.systemCopyBuffer);
+        Assert.True(Logged("[Info Blue] VSVRUIController_19"));
+        Go(p, 12).GetComponent<Toggle>().isOn = false;
+        Wait(() => PageText(p, 5).text == "");
+        Assert.Equal("", (string)Room("r1")["vr_rooms_token"]);
+        Assert.True(Logged("[Info Blue] VRRoomInfoController_6"));
+    }
+
+    [Fact]
+    public void SpaceInfoButtonsOpenItsPanelsAndGoBack()
+    {
+        var p = Page("r1", out var hub); var rec = Recorder.Listen((int)GamePanelMessageKind.group);
+        foreach (var (button, panel) in new[] { (9, 14), (10, 15), (13, 18) })
+        {
+            Go(p, panel).SetActive(false);
+            Go(p, button).GetComponent<Button>().onClick.Invoke();
+            Assert.True(Go(p, panel).activeSelf);
+        }
+        var people = Go(p, 23).GetComponent<ScrollRect>().horizontalScrollbar;
+        people.value = 0.5f;
+        Go(p, 20).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(0.6f, people.value, 3);
+        Go(p, 19).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(0.5f, people.value, 3);
+        Go(p, 0).GetComponent<Button>().onClick.Invoke();
+        Assert.False(Go(hub, 2).activeSelf);
+        Assert.Same(mStaticData.groupData, rec.Got.Single().data);
+    }
+
+    [Theory]
+    [InlineData("r1", 1)]
+    [InlineData("r2", 0)]
+    public void SpaceInfoListsTheSpacesSchedule(string room, int rows)
+    {
+        mStaticThings.I.spaceMiddlePlatform = Server.Url + "/space";
+        Room(room)["vr_rooms_actionapi"] = Server.Url + "/space/" + room;
+        var p = Page(room, out var hub);
+        Wait(() => Server.Requests.Any(r => r.StartsWith("/space/" + room + "/schedule")));
+        Engine.Run(0.2f);
+        Assert.Equal(rows == 0, Go(p, 25).activeSelf);
+        if (rows > 0) Assert.Equal("Weekly meeting", Go(p, 24).transform.parent.GetChild(0).GetILComponent<ScheduleItem>().scheduleItemInfo.scheduleTitle);
     }
 }

@@ -450,9 +450,9 @@ namespace Main_UI
                 string IconName = VRUtils.GetMD5(IconUrl + mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_name));
                 if (VRLoadAssetsData.CachedFileDic.ContainsKey(IconName))
                 {
-                    return;
+                    getRoomSelectController.SetLoadingPanelEnabled(false);
                 }
-                GetLocalWebRequest = LocalFileCache.GetLocalPath(IconUrl, mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_name), IconName,
+                else GetLocalWebRequest = LocalFileCache.GetLocalPath(IconUrl, mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_name), IconName,
                (res) =>
                {
                    if (res.Error == null)
