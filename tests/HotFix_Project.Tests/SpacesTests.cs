@@ -359,4 +359,313 @@ public class SpacesTests : HostTest
         Assert.Equal(rows == 0, Go(p, 25).activeSelf);
         if (rows > 0) Assert.Equal("Weekly meeting", Go(p, 24).transform.parent.GetChild(0).GetILComponent<ScheduleItem>().scheduleItemInfo.scheduleTitle);
     }
+
+    // ---- RoomButtonItem ----
+    /// <summary>A room tile as CreatRoomList makes it, set up for a room.</summary>
+    protected static RoomButtonItem Tile(string room, System.Action done = null)
+    {
+        var tile = Host<RoomButtonItem>();
+        tile.roominfo = JsonMapper.ToObject(Room(room).ToJsonString());
+        tile.initStart(done, "history");
+        return tile;
+    }
+    static GameObject State(RoomButtonItem t, string name) => t.BaseMono.ExtralDatas[4].Target.Find(name).gameObject;
+
+    [Fact]
+    public void TileShowsItsRoomAndCount()
+    {
+        int done = 0;
+        Remote("r1", "1002", "1003");
+        var t = Tile("r1", () => done++);
+        Assert.Equal(("Meeting Hall", "Meeting Hall"), (t.BaseMono.name, Go(t, 1).GetComponent<Text>().text));
+        Wait(() => Go(t, 2).GetComponent<Text>().text == "2");
+        Assert.False(State(t, "full").activeSelf || State(t, "outline").activeSelf || State(t, "local").activeSelf);
+        Engine.Run(0.6f);
+        Assert.Equal(1, done);
+        Remote("r1", Enumerable.Range(0, 18).Select(i => "u" + i).ToArray());
+        Engine.Run(4.5f);
+        Assert.Equal("18", Go(t, 2).GetComponent<Text>().text);
+        Assert.True(State(t, "full").activeSelf);
+    }
+
+    [Fact]
+    public void TileOfAnUnreachableRoomTurnsGrey()
+    {
+        Room("r1")["vr_rooms_socketioserver"] = "ws://127.0.0.2:1";
+        var t = Tile("r1");
+        Wait(() => Go(t, 0).GetComponent<RawImage>().color == Color.grey);
+        Assert.True(State(t, "outline").activeSelf);
+        Assert.False(Go(t, 3).GetComponent<Button>().enabled);
+    }
+
+    [Fact]
+    public void TileOfALocalRoomEntersWithoutACount()
+    {
+        var hub = Hub();
+        Room("r1")["vr_rooms_socketioserver"] = "ws://127.0.0.1:1";
+        var t = Tile("r1");
+        Engine.Run(0.5f);
+        Assert.True(State(t, "local").activeSelf && !State(t, "outline").activeSelf);
+        Assert.True(Go(t, 3).GetComponent<Button>().enabled);
+        Click(t, 3);
+        Wait(() => sent.Count > 0);
+        Engine.Run(0.2f);
+        Assert.Single(sent, "MenuConnectWSRoom"); // once
+    }
+
+    [Fact]
+    public void TileIconOpensTheSpaceInfoPage()
+    {
+        var hub = Hub(); var t = Tile("r1");
+        Go(t, 0).GetComponent<Button>().onClick.Invoke();
+        Assert.Same(t, mStaticData.RoomButtonItem);
+        Assert.True(Go(hub, 2).activeSelf);
+        Assert.Equal("Meeting Hall", Go(hub.spaceInfoPanel, 3).GetComponent<Text>().text);
+    }
+
+    [Fact]
+    public void FastEntryKeepsTheHistoryAndConnects()
+    {
+        Remote("r1", "1002");
+        var hub = Hub(); var t = Tile("r1");
+        Wait(() => Go(t, 3).GetComponent<Button>().enabled);
+        Click(t, 3);
+        Wait(() => sent.Contains("MenuConnectWSRoom"));
+        Assert.Equal("r1", (string)Server.State["myrooms"]["1001"]["history"][0]);
+        Assert.Same(t, mStaticData.RoomButtonItem);
+    }
+
+    [Fact]
+    public void FastEntryToALockedRoomAsksForThePassword()
+    {
+        mStaticThings.I.spaceMiddlePlatform = Server.Url + "/space";
+        Room("r2")["vr_rooms_actionapi"] = Server.Url + "/space/r2";
+        var hub = Hub(); var t = Tile("r2");
+        Go(t, 7).SetActive(false);
+        Wait(() => Go(t, 3).GetComponent<Button>().enabled && Server.Requests.Any(r => r.StartsWith("/space/r2/lockstate")));
+        Engine.Step();
+        Assert.True(Go(t, 5).activeSelf);
+        Click(t, 3);
+        Wait(() => Go(t, 7).activeSelf);
+        Assert.Empty(sent);
+    }
+
+    [Fact]
+    public void ResetTileStopsItsCountAndGreysIt()
+    {
+        Remote("r1", "1002");
+        var t = Tile("r1");
+        Wait(() => Go(t, 2).GetComponent<Text>().text == "1");
+        t.ResetItem();
+        Remote("r1", "1002", "1003");
+        Engine.Run(5);
+        Assert.Equal("1", Go(t, 2).GetComponent<Text>().text);
+        Assert.Equal(Color.grey, Go(t, 1).GetComponent<Text>().color);
+        t.InitAddButClick();
+        Go(t, 0).GetComponent<Button>().onClick.Invoke();
+        Assert.Same(t, mStaticData.RoomButtonItem);
+    }
+
+    [Fact]
+    public void DisabledTileDropsItsPendingCallbacks()
+    {
+        int done = 0;
+        var t = Tile("r1", () => done++);
+        t.BaseMono.gameObject.SetActive(false);
+        Engine.Run(1);
+        Assert.Equal(0, done);
+    }
+
+    // ---- RoomShare ----
+    /// <summary>The hub's search panel, its dropdown holding the two modes (code, keyword).</summary>
+    protected static RoomShare Search(out ChannelPanel hub, int mode = 0)
+    {
+        mStaticThings.I.spaceMiddlePlatformConfigInfo = Server.Url + "/cfg";
+        hub = Hub();
+        var share = hub.roomShare;
+        var dd = Go(share, 2).GetComponent<Dropdown>();
+        dd.options.AddRange(new[] { new Dropdown.OptionData("code"), new Dropdown.OptionData("keyword") });
+        dd.value = mode;
+        share.BaseMono.gameObject.SetActive(false); share.BaseMono.gameObject.SetActive(true);
+        return share;
+    }
+
+    [Theory]
+    [InlineData(0, "t0", "code")]
+    [InlineData(1, "t1", "keyword")]
+    public void SearchModeSetsThePlaceholderAndLoadsTheTip(int mode, string placeholder, string caption)
+    {
+        var share = Search(out var hub, mode);
+        var field = Go(share, 0).GetComponent<InputField>();
+        Assert.Equal(("", placeholder, caption), (field.text, field.placeholder.GetComponent<Text>().text, Go(share, 2).GetComponent<Dropdown>().captionText.text));
+        mStaticThings.I.NowLanguageType = LanguageType.en;
+        Click(share, 8);
+        Wait(() => Go(share, 10).GetComponent<Text>().text != "");
+        Assert.Equal(("DEMO01", "Enter a space code to join a space.", "Demo space code"), (Go(share, 12).GetComponent<Text>().text, Go(share, 10).GetComponent<Text>().text, Go(share, 11).GetComponent<Text>().text));
+        Click(share, 13);
+        Assert.Equal("DEMO01", GUIUtility.systemCopyBuffer);
+    }
+
+    [Fact]
+    public void SearchByShareCodeOpensTheSpace()
+    {
+        Room("r3")["vr_rooms_token"] = "abc123";
+        var share = Search(out var hub);
+        Go(share, 7).GetComponent<InputField>().text = "abc12";
+        Click(share, 6);
+        Assert.True(Logged("[Info magenta] VSVRUIController_12"));
+        Go(share, 0).GetComponent<InputField>().text = "abc123";
+        Go(share, 0).GetComponent<InputField>().onSubmit.Invoke("abc123");
+        Wait(() => Go(hub, 2).activeSelf);
+        Assert.Equal("Public Plaza", Go(hub.spaceInfoPanel, 3).GetComponent<Text>().text);
+    }
+
+    [Fact]
+    public void SearchByUnknownCodeSaysSo()
+    {
+        var share = Search(out var hub);
+        Go(share, 7).GetComponent<InputField>().text = "zzzzzz";
+        Go(share, 7).GetComponent<InputField>().onSubmit.Invoke("zzzzzz");
+        Wait(() => Logged("[Info magenta] VRRoomShareController_3"));
+        Go(share, 7).GetComponent<InputField>().onSubmit.Invoke("zzzzzz");
+        Assert.True(Logged("[Info white] VRRoomShareController_1")); // once in 3 s
+    }
+
+    [Theory]
+    [InlineData("plaza", 1)]
+    [InlineData("nowhere", 0)]
+    public void SearchByKeywordListsTheSpaces(string word, int found)
+    {
+        var share = Search(out var hub, 1);
+        Go(share, 0).GetComponent<InputField>().text = word;
+        Click(share, 1);
+        if (found == 0) { Wait(() => Logged("[Info magenta] VRRoomShareController_3")); return; }
+        var grid = share.ShowSecletAllSpacePanel;
+        Wait(() => grid.BaseMono.gameObject.activeSelf && Tiles(grid).Any());
+        Assert.Equal(SelectSpaceState.search, grid.SpaceState);
+        Assert.Equal(new[] { "Public Plaza" }, Tiles(grid));
+    }
+
+    // ---- ShowSecletAllSpacePanel ----
+    /// <summary>The names of the tiles shown in the grid (large or small).</summary>
+    protected static IEnumerable<string> Tiles(ShowSecletAllSpacePanel grid) =>
+        new[] { 0, 6 }.SelectMany(i => Go(grid, i).GetComponent<ScrollRect>().content.GetComponentsInChildren<GeneralScriptBehaviour>())
+            .Where(h => h.script is RoomButtonItem && h.gameObject.activeSelf).Select(h => h.name);
+
+    [Fact]
+    public void OrganizationGridListsTheGroupsSpaces()
+    {
+        var hub = Hub(); var grid = hub.showSecletAllSpacePanel;
+        grid.GetGroup();
+        Wait(() => Tiles(grid).Count() == 2);
+        Assert.Equal(new[] { "Meeting Hall", "Design Lab" }, Tiles(grid));
+        Assert.Equal(("Demo Group", SelectSpaceState.organization), (Go(grid, 7).GetComponent<Text>().text, grid.SpaceState));
+        mStaticData.groupData[0]["vr_group_id"] = "g9";
+        grid.GetGroup();
+        Wait(() => !Tiles(grid).Any());
+        Assert.True(Go(grid, 5).activeSelf); // nothing in it
+    }
+
+    [Theory]
+    [InlineData("history", "VSVRUISpaceShowPanel_0", SelectSpaceState.history, "Design Lab")]
+    [InlineData("collect", "VSVRUISpaceShowPanel_1", SelectSpaceState.Collect, "Meeting Hall")]
+    [InlineData("public", "VRSelectRoomController_0", SelectSpaceState.publicSpaces, "Meeting Hall,Public Plaza")]
+    public void GridListsTheUsersSpaces(string list, string title, SelectSpaceState state, string rooms)
+    {
+        Server.State["myrooms"] = JsonNode.Parse("{\"1001\":{\"history\":[\"r2\"],\"collect\":[\"r1\"]}}");
+        var hub = Hub(); var grid = hub.showSecletAllSpacePanel;
+        if (list == "history") grid.GetHistorySpaceList(); else if (list == "collect") grid.GetCollectSpaceList(); else grid.GetPublicSpaceList();
+        Assert.Equal((title, state, false, true), (Go(grid, 1).GetComponent<Text>().text, grid.SpaceState, Go(grid, 4).activeSelf, grid.BaseMono.gameObject.activeSelf));
+        Wait(() => Tiles(grid).Any());
+        Assert.Equal(rooms, string.Join(",", Tiles(grid)));
+        Server.State["myrooms"] = JsonNode.Parse("{\"1001\":{\"history\":[\"r1\",\"r2\"],\"collect\":[\"r2\",\"r1\"]}}");
+        Go(grid, 8).SetActive(true);
+        grid.Refresh();
+        Wait(() => Tiles(grid).Count() == 2);
+        Engine.Run(0.6f);
+        Assert.False(Go(grid, 8).activeSelf); // the mask is off again
+    }
+
+    [Fact]
+    public void GridArrowsScrollInVr()
+    {
+        mStaticThings.I.isVRApp = true;
+        var hub = Hub(); var grid = hub.showSecletAllSpacePanel;
+        var bar = Go(grid, 0).GetComponent<ScrollRect>().horizontalScrollbar;
+        Click(grid, 2);
+        Assert.Equal(1 / 4.8f, bar.value, 3);
+        Assert.True(Go(grid, 3).activeSelf);
+        Click(grid, 3);
+        Assert.Equal(0f, bar.value, 3);
+        Engine.Run(0.5f);
+        Assert.False(Go(grid, 2).activeSelf); // few spaces: no arrows
+    }
+
+    // ---- SettingPanel ----
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void SettingsOpenOnMyInfoAndGoBack(bool fromSpaceInfo)
+    {
+        var hub = Hub(); var set = hub.setControl; var rec = Recorder.Listen(OneMsgCode.OpenPanel);
+        OneParamMsg.AutoAllocate(307, fromSpaceInfo);
+        Engine.Run(0.6f);
+        Assert.True(set.BaseMono.gameObject.activeSelf && Go(set, 5).activeSelf);
+        Assert.Equal(mStaticData.DefaultTextColor, Go(set, 1).transform.GetChild(1).GetComponent<Text>().color);
+        Go(set, 2).GetComponent<Toggle>().isOn = true;
+        Assert.True(Go(set, 6).activeSelf);
+        Go(set, 2).GetComponent<Toggle>().isOn = false;
+        Assert.False(Go(set, 6).activeSelf);
+        Click(set, 0);
+        Assert.False(set.BaseMono.gameObject.activeSelf);
+        Assert.Equal(fromSpaceInfo, Go(hub, 2).activeSelf);
+        Assert.Equal(fromSpaceInfo ? 0 : 1, rec.Got.Count);
+        if (fromSpaceInfo) Wait(() => mStaticThings.I.aid == "a1");
+    }
+
+    // ---- ComplaintPanelCtrl ----
+    static ComplaintPanelCtrl Complaint()
+    {
+        mStaticData.RoomData = Info("r1");
+        var c = Host<ComplaintPanelCtrl>(m => { for (int i = 0; i < 3; i++) m.ExtralDatas[1].Target.GetChild(i).gameObject.AddComponent<Toggle>(); });
+        Engine.Step();
+        return c;
+    }
+    static Toggle Kind(ComplaintPanelCtrl c, int i) => Go(c, 1).transform.GetChild(i).GetComponent<Toggle>();
+
+    [Fact]
+    public void ComplaintIsSentForTheChosenKind()
+    {
+        var c = Complaint();
+        Click(c, 0);
+        Assert.True(Logged("[Info Red] VSVRUIController_3")); // no kind chosen
+        Kind(c, 2).isOn = true;
+        Assert.Equal(mStaticData.DefaultTextColor, Kind(c, 2).transform.GetChild(1).GetComponent<Text>().color);
+        Click(c, 0);
+        Wait(() => Logged("VSVRUIController_5"));
+        Assert.False(c.BaseMono.gameObject.activeSelf);
+        Assert.Equal(("1001", "r1", "2"), ((string)Server.State["representations"][0]["user_id"], (string)Server.State["representations"][0]["room_id"], (string)Server.State["representations"][0]["type"]));
+    }
+
+    [Fact]
+    public void EarlierComplaintIsShownAndNotSentAgain()
+    {
+        Server.State["representations"] = JsonNode.Parse("[{\"user_id\":\"1001\",\"room_id\":\"r1\",\"type\":\"1\",\"create_time\":\"2026-12-01 10:20:30\"}]");
+        var c = Complaint();
+        Wait(() => Logged("[Info Yellow] VSVRUIController_12026-12-01 10:20"));
+        Kind(c, 0).isOn = true;
+        Click(c, 0);
+        Assert.True(Logged("[Info Yellow] VSVRUIController_2"));
+        Assert.Single(Server.State["representations"].AsArray());
+    }
+
+    [Fact]
+    public void ComplaintCloseClearsTheChoice()
+    {
+        var c = Complaint();
+        Kind(c, 1).isOn = true;
+        Click(c, 2);
+        Assert.False(Kind(c, 1).isOn);
+        Assert.False(c.BaseMono.gameObject.activeSelf);
+    }
 }

@@ -261,6 +261,7 @@ namespace Main_UI
                         }
                     });
                 });
+                return;
             }
             initStartrequest = mStaticDataFunc.GetSpaceAvatarscount(socketioserver, firstroom, (MELTAVIA.Net.WebResponse res) =>
             {
