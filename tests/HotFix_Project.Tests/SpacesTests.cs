@@ -668,4 +668,75 @@ public class SpacesTests : HostTest
         Assert.False(Kind(c, 1).isOn);
         Assert.False(c.BaseMono.gameObject.activeSelf);
     }
+
+    // ---- SelectMySpace ----
+    [Fact]
+    public void MySpacesTurnToPublicSpacesWhenTheUserHasNone()
+    {
+        mStaticThings.I.isVRApp = true;
+        var sel = Hub().selectMySpace;
+        Engine.Run(1.1f);
+        Assert.True(sel.PublicSpace.isOn);
+        Assert.True(sel.organizationSpaceCtrl.BaseMono.gameObject.activeSelf);
+        Assert.Equal(new Vector2(95, 0), sel.MidRectTransform.offsetMin);
+        Assert.True(Go(sel, 4).activeSelf && Go(sel, 9).activeSelf);
+    }
+
+    [Fact]
+    public void MySpaceButtonsScrollAndOpenTheSettings()
+    {
+        var sel = Hub().selectMySpace; var rec = Recorder.Listen(307, 103, 100, 201, 301);
+        var bar = sel.historyListParent.horizontalScrollbar;
+        Click(sel, 6); Assert.Equal(0.2f, bar.value, 3);
+        Click(sel, 4); Assert.Equal(0f, bar.value, 3);
+        Click(sel, 9); Assert.Equal(0.2f, sel.collectListParent.horizontalScrollbar.value, 3);
+        Click(sel, 3); Click(sel, 27);
+        Assert.Equal(new object[] { false, true }, rec.Got.Select(g => g.data));
+        rec.Got.Clear();
+        Click(sel, 0); // on my spaces: leaves the selector
+        Assert.Equal(new[] { 103, 100, 201 }, rec.Got.Select(g => g.id));
+        rec.Got.Clear(); Go(sel, 14).SetActive(false);
+        Click(sel, 0); // elsewhere: back to my spaces
+        Assert.All(rec.Got, g => Assert.Equal(301, g.id));
+        Assert.True(Go(sel, 14).activeSelf);
+    }
+
+    [Fact]
+    public void MySpaceTabsSwitchTheirPanels()
+    {
+        var hub = Hub(); var sel = hub.selectMySpace; var rec = Recorder.Listen(301);
+        sel.organizationSpace.isOn = true;
+        Assert.True(Go(sel, 15).activeSelf);
+        Assert.Equal(mStaticData.DefaultTextColor, sel.organizationSpace.transform.Find("MySpace").GetComponent<Text>().color);
+        Wait(() => Tiles(sel.organizationSpaceCtrl).Count() == 2);
+        sel.mySpace.isOn = true; sel.organizationSpace.isOn = false;
+        Assert.Same(mStaticData.groupData, rec.Got.Single().data);
+        Assert.False(sel.organizationSpaceCtrl.BaseMono.gameObject.activeSelf);
+        Go(sel, 14).SetActive(false); sel.ShowOrHideSecletAllSpacePanel(false);
+        Assert.True(Go(sel, 14).activeSelf); Assert.False(Go(sel, 15).activeSelf);
+        sel.PublicSpace.isOn = true;
+        Assert.True(sel.PublicSpace.transform.Find("iconon").gameObject.activeSelf && Go(hub, 4).activeSelf);
+        Assert.Equal(SelectSpaceState.publicSpaces, sel.organizationSpaceCtrl.SpaceState);
+        Click(sel, 11);
+        Assert.Equal(SelectSpaceState.Collect, sel.organizationSpaceCtrl.SpaceState);
+        Click(sel, 10);
+        Assert.Equal(SelectSpaceState.history, sel.organizationSpaceCtrl.SpaceState);
+    }
+
+    [Fact]
+    public void GroupsApplyTheSavedGroupAndItsAvatar()
+    {
+        var sel = Hub().selectMySpace;
+        PlayerPrefs.SetInt("SaveGroup1001", 0);
+        sel.organizationSpace.gameObject.SetActive(false);
+        sel.GetGroups(mStaticData.groupData);
+        var m = mStaticThings.I; var login = GameManager.Instance.userLoginController;
+        Assert.Equal(("g1", "r1", true), (m.now_groupid, m.GrouplinkedroomID, m.enhide));
+        Assert.Equal(("http://" + Server.Host + "/kod", "alice", "kodpass"), (login.nowfileserver, login.nowkodname, login.nowkodpass));
+        Wait(() => sel.organizationSpace.gameObject.activeSelf && m.aid == "a1");
+        Assert.Equal(("a1", "1"), (m.startaid, PlayerPrefs.GetString("ChooseGlbGender")));
+        PlayerPrefs.SetString("ChooseAvatarID1001", "a2");
+        sel.LoadAvatarConfig();
+        Wait(() => m.aid == "a2");
+    }
 }
