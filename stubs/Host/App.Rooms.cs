@@ -123,3 +123,47 @@ namespace FrameWork
         }
     }
 }
+
+/// <summary>The participants panel's parts: the room's avatars, their voice level, teleporting the selected ones, repeating timers, the page grid's reset.</summary>
+public partial class mStaticThings
+{
+    public static List<string> AllActiveAvatarList => RoomAvatars.Active;
+    public static List<string> AllStaticAvatarList => RoomAvatars.Static;
+    public static Dictionary<string, WsAvatarFrame> AllStaticAvatarsDic => RoomAvatars.Frames;
+    static class RoomAvatars
+    {
+        static RoomAvatars() { Engine.AddResetHook(() => { Active.Clear(); Static.Clear(); Frames.Clear(); }); }
+        public static readonly List<string> Active = new List<string>(), Static = new List<string>();
+        public static readonly Dictionary<string, WsAvatarFrame> Frames = new Dictionary<string, WsAvatarFrame>();
+    }
+}
+
+public partial class WsAvatarFrame { public int vol = -1; }
+
+public partial class PlaceporterController
+{
+    public List<string> teleportSelectedAvatars = new List<string>();
+    /// <summary>The avatars last teleported to the user.</summary>
+    public readonly List<string> teleported = new List<string>();
+    public void TelePortSingle() => teleported.Add(mStaticThings.I.NowSelectedAvararid);
+    public void TelePortAll() => teleported.AddRange(teleportSelectedAvatars);
+}
+
+public partial class TimerManager
+{
+    /// <summary>Runs an action every delay, times times (0: until cleared).</summary>
+    public object doLoop(int delayMs, int times, Action action)
+    {
+        var handle = new object();
+        int left = times;
+        void Arm() => timers.Add((handle, Time.time + delayMs / 1000f, () => { action(); if (times == 0 || --left > 0) Arm(); }));
+        Arm();
+        return handle;
+    }
+}
+
+public partial class PageGrid
+{
+    public int pageIndex;
+    public void UpadateUIPageFromHead() => pageIndex = 0;
+}

@@ -247,5 +247,5 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => Engine.down.Contains(key);
     }
 
-    public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32, V = 118, LeftShift = 304 }
+    public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32, K = 107, L = 108, V = 118, LeftShift = 304 }
 }

@@ -739,4 +739,103 @@ public class SpacesTests : HostTest
         sel.LoadAvatarConfig();
         Wait(() => m.aid == "a2");
     }
+
+    // ---- AvatorPanel ----
+    /// <summary>The participants panel of an admin, with Bob, Carol (mic open) and Dan in the room.</summary>
+    static AvatorPanel People()
+    {
+        mStaticThings.I.isAdmin = true;
+        foreach (var (id, name) in new[] { ("1001", "Alice"), ("1002", "Bob"), ("1003", "Carol"), ("1004", "Dan") })
+        {
+            mStaticThings.AllStaticAvatarList.Add(id); mStaticThings.AllActiveAvatarList.Add(id);
+            mStaticThings.AllStaticAvatarsDic[id] = new WsAvatarFrame { id = id, name = name };
+        }
+        GameDataManager.avatarData.AvatarMicStatusDic.Clear();
+        GameDataManager.avatarData.AvatarMicStatusDic["1003"] = 0;
+        GameManager.Instance.avatarManager.SelectwsAvatarFrames.Clear();
+        var p = Host<AvatorPanel>(m =>
+        {
+            m.ExtralDatas[9].Target.GetChild(0); // the list's header row
+            var row = new GameObject("ShareRow").transform; row.SetParent(m.transform, false);
+            m.ExtralDatas[13].Target.SetParent(row, false); // the share code has a row of its own
+        });
+        Engine.Step(); Engine.Step();
+        return p;
+    }
+    static IEnumerable<WsAvatarFrame> Rows(AvatorPanel p) => Enumerable.Range(1, p.avatarspanel.childCount - 1)
+        .Select(i => p.avatarspanel.GetChild(i).GetILComponent<UIAvatarButtonClick>().avatar);
+    static string Names(AvatorPanel p) { Engine.Step(); return string.Join(",", Rows(p).Select(a => a.name)); }
+
+    [Fact]
+    public void ParticipantsListOthersAndSearchAndFilterThem()
+    {
+        var p = People();
+        Assert.Equal("Bob,Carol,Dan", Names(p));
+        Assert.Equal(1, Go(p, 10).GetComponent<PageGrid>().maxPageIndex);
+        Go(p, 14).GetComponent<InputField>().text = "Ca";
+        Click(p, 15);
+        Assert.Equal("Carol", Names(p));
+        Assert.True(Go(p, 16).activeSelf);
+        Click(p, 16);
+        Assert.Equal("Bob,Carol,Dan", Names(p));
+        Go(p, 23).GetComponent<Toggle>().isOn = true;
+        Assert.Equal("Carol", Names(p));
+        Go(p, 23).GetComponent<Toggle>().isOn = false;
+        Assert.Equal("Bob,Carol,Dan", Names(p));
+        MessageDispatcher.SendMessage("1002", VrDispMessageType.AvatarSpeakStatusChange.ToString(), true, 0);
+        Assert.Equal(0, Rows(p).First().vol);
+    }
+
+    [Theory]
+    [InlineData(1, VROrderName.offFreeMove, 17)]
+    [InlineData(17, VROrderName.onfreeMove, 1)]
+    [InlineData(2, VROrderName.offLaserPen, 18)]
+    [InlineData(3, VROrderName.SetOtherLockTrue, 19)]
+    [InlineData(4, VROrderName.muteoff, 20)]
+    [InlineData(20, VROrderName.muteon, 4)]
+    [InlineData(5, VROrderName.SetAudioCapcityMute, 21)]
+    [InlineData(6, VROrderName.setStatureUp, 6)]
+    [InlineData(7, VROrderName.setStatureDown, 7)]
+    [InlineData(8, VROrderName.logout, 8)]
+    public void AdminOrdersGoToEachSelectedAvatar(int button, VROrderName order, int shown)
+    {
+        var p = People();
+        Go(p, 11).GetComponent<Toggle>().isOn = true;
+        Engine.Step();
+        Assert.Equal(("3", true), (Go(p, 22).GetComponent<Text>().text, Go(p, 1).GetComponent<Button>().interactable));
+        Click(p, button);
+        Assert.Equal(Enumerable.Repeat(order, 3), GameManager.Instance.orderController.committed.Select(c => c.order));
+        Assert.True(Go(p, shown).activeSelf);
+        if (order == VROrderName.muteon) Assert.All(Rows(p), a => Assert.Equal(-1, a.vol));
+        if (order == VROrderName.logout) Assert.Empty(GameManager.Instance.avatarManager.SelectwsAvatarFrames);
+    }
+
+    [Fact]
+    public void SelectionTeleportsToTheUserAndClears()
+    {
+        mStaticThings.I.isVRApp = true;
+        var p = People();
+        Go(p, 23).GetComponent<Toggle>().isOn = true;
+        Go(p, 11).GetComponent<Toggle>().isOn = true;
+        Assert.Equal(new[] { "1003" }, GameManager.Instance.avatarManager.SelectwsAvatarFrames);
+        Click(p, 0);
+        Assert.Equal(new[] { "1003" }, GameManager.Instance.playceporterController.teleported);
+        Go(p, 11).GetComponent<Toggle>().isOn = false;
+        Assert.Empty(GameManager.Instance.avatarManager.SelectwsAvatarFrames);
+    }
+
+    [Fact]
+    public void ParticipantsPanelSharesTheRoomByCode()
+    {
+        var p = People();
+        mStaticData.RoomButtonItem = new RoomButtonItem { roominfo = JsonMapper.ToObject(Room("r1").ToJsonString()), roomInfo = Info("r1"), nowtoken = "" };
+        p.InitShareButton();
+        Click(p, 12);
+        Wait(() => Go(p, 13).GetComponent<Text>().text.Length == 6);
+        Assert.Equal(Go(p, 13).GetComponent<Text>().text, (string)Room("r1")["vr_rooms_token"]);
+        Engine.Run(1.1f);
+        Click(p, 12);
+        Wait(() => (string)Room("r1")["vr_rooms_token"] == "");
+        Assert.Equal("", Go(p, 13).GetComponent<Text>().text);
+    }
 }
