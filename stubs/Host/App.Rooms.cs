@@ -167,3 +167,29 @@ public partial class PageGrid
     public int pageIndex;
     public void UpadateUIPageFromHead() => pageIndex = 0;
 }
+
+/// <summary>Files shown to the room: a media frame the room server passes on, to all or to one member.</summary>
+public enum WsMediaPostKind { forAll, forOne }
+public partial class WsMediaFrame
+{
+    public string wsid = "", info = "", towsid = "";
+    public List<WsMediaFile> files = new List<WsMediaFile>();
+    public WsMediaPostKind pkind;
+}
+
+public partial class GameManager { public float connectedtime = -100; }
+
+/// <summary>The kinds of files the app opens, by extension.</summary>
+public static partial class VRUtils
+{
+    static bool Ext(string ext, params string[] kinds) => System.Array.IndexOf(kinds, (ext ?? "").TrimStart('.').ToLowerInvariant()) >= 0;
+    public static bool IsPicture(string ext) => Ext(ext, "jpg", "jpeg", "png", "bmp", "gif");
+    public static bool IsMOV(string ext) => Ext(ext, "mp4", "mov", "avi", "mkv", "m3u8", "flv");
+    public static bool IsVrOrder(string ext) => Ext(ext, "vrorder");
+    public static bool IsGlb(string ext) => Ext(ext, "glb", "gltf");
+    public static bool IsTxt(string ext) => Ext(ext, "txt");
+    public static bool IsPDF(string ext) => Ext(ext, "pdf");
+    public static bool IsCacheOrder(string ext) => Ext(ext, "cacheorder");
+    public static bool IsLinkOrder(string ext) => Ext(ext, "linkorder");
+    public static bool IsPPT3d(string ext) => Ext(ext, "ppt3d");
+}

@@ -838,4 +838,34 @@ public class SpacesTests : HostTest
         Wait(() => (string)Room("r1")["vr_rooms_token"] == "");
         Assert.Equal("", Go(p, 13).GetComponent<Text>().text);
     }
+
+    // ---- WsMediaController ----
+    [Theory]
+    [InlineData("png", "VRDISP_OPEN_PICTURE", true)]
+    [InlineData("mp4", "VRDISP_OPEN_VIDEO", false)]
+    [InlineData("pdf", "VRDISP_OPEN_PDF", false)]
+    [InlineData("glb", "VRDISP_LOAD_GLB", false)]
+    [InlineData("zip", "VRDISP_PPSPLAY", true)]
+    public void MediaFileIsSentToTheRoomAndOpenedHere(string ext, string opened, bool hidesPanel)
+    {
+        var m = mStaticThings.I;
+        (m.nowRoomMediaEnabled, m.WsAvatarIsReady, m.isAdmin, m.ThisKODfileUrl) = (true, true, true, "http://kod/");
+        Host<WsMediaController>(); var rec = Recorder.Listen(601);
+        var got = new List<IMessage>();
+        foreach (var t in new[] { WsMessageType.WS_MEDIA_POST.ToString(), opened }) MessageDispatcher.AddListener(t, x => got.Add(x));
+        MessageDispatcher.SendMessage(this, VrDispMessageType.VRDISP_BCAST_OPEN_SELECTED.ToString(), new WsMediaFile { url = "a." + ext, ext = ext }, 0);
+        Assert.Equal(WsMediaPostKind.forAll, ((WsMediaFrame)got[0].Data).pkind);
+        Assert.Equal("http://kod/a." + ext, ((WsMediaFile)got[1].Data).url);
+        Assert.Equal(hidesPanel, rec.Got.Contains((601, 999)));
+        got.Clear();
+        var frame = new WsMediaFrame { wsid = "1002", pkind = WsMediaPostKind.forOne, towsid = "1003", files = { new WsMediaFile { url = "b." + ext, ext = ext } } };
+        MessageDispatcher.SendMessage(this, WsMessageType.WS_MEDIA_BCAST.ToString(), frame, 0);
+        Assert.Empty(got); // for another member
+        frame.pkind = WsMediaPostKind.forAll;
+        MessageDispatcher.SendMessage(this, WsMessageType.WS_MEDIA_BCAST.ToString(), frame, 0);
+        Assert.EndsWith("b." + ext, ((WsMediaFile)got.Single().Data).url);
+        rec.Got.Clear();
+        MessageDispatcher.SendMessage(this, VrDispMessageType.VRDISP_ROOM_DISCONN.ToString(), null, 0);
+        Assert.Equal((601, (object)999), rec.Got.Single());
+    }
 }
