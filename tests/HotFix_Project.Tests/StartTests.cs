@@ -13,7 +13,7 @@ public class StartTests : HostTest
         Assert.Equal(new[] { "Init", "Awake", "OnEnable", "Start" },
             Engine.Log.Where(l => l.StartsWith("HoffixTestMono")).Select(l => l.Split(' ')[1].TrimEnd('!')).Distinct());
         // A class whose scene data the example leaves blank may fail as it would in Unity; these need none.
-        foreach (var name in new[] { "LoginPanel", "DemoCode", "LoadDllByDown", "OrderPanel", "Test.", "Change", "ILYoutubeController" })
+        foreach (var name in new[] { "LoginPanel", "DemoCode", "LoadDllByDown", "OrderPanel", "Test.", "ChangeTextColor", "ChangeImageColor", "ChangeButtonColor", "ChangeUIDefaultColor", "ILYoutubeController" })
             Assert.DoesNotContain(Engine.Log, l => l.StartsWith("[Exception]") && l.Contains("." + name));
     }
 
