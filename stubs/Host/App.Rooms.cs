@@ -1,6 +1,7 @@
-// Stand-in for the app's parts that the in-room menus and the space/room panels call: the GUI manager's room
-// panels and CR link, the drawing pen, the exit dialog, the photo taker, the screen gamepad; plain state that
-// keeps what is set and records what is sent.
+// Stand-in for the app's parts that the in-room menus, the space/room panels, the participants panel and the media
+// dispatch call: the GUI manager's room panels and CR link, the drawing pen, the exit dialog, the photo taker, the
+// screen gamepad, the room's settings and avatars, teleporting, repeating timers, panel messages, media frames and
+// file kinds; plain state that keeps what is set and records what is sent.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
