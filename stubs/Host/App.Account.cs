@@ -51,7 +51,7 @@ public partial class GUIManager
     public void StopCoroutine(Coroutine routine) { if (runner) runner.StopCoroutine(routine); }
 }
 
-public enum LanguageType { English, Chinese, Korean, Japanese }
+public enum LanguageType { English, Chinese, Korean, Japanese, CN, EN, en, ch, fr, de, ja, ru, es, it, tr, th, vn, ind, id, pl, nl, ph, pt }
 
 public partial class LanguageDataBase
 {
@@ -65,7 +65,7 @@ public partial class LanguageDataBase
 
 public static partial class ExtralUtils
 {
-    public static bool IsNullOrEmpty(string s) => string.IsNullOrEmpty(s);
+    public static bool IsNullOrEmpty(this string s) => string.IsNullOrEmpty(s);
 }
 
 public partial class ExtralDataList<T> : IEnumerable<T>
