@@ -9,7 +9,7 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        mStaticThings.I.now_ServerURL = AppServer.Current.Host;
+        AppServer.Current.PointAppHere();
         var root = new GameObject("UIRoot").transform;
         var types = typeof(Main_UI.LoginPanel).Assembly.GetTypes()
             .Where(t => typeof(HFGenerateBase).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)

@@ -39,6 +39,13 @@ public partial class AppServer
         new Thread(Serve) { IsBackground = true }.Start();
     }
 
+    /// <summary>Points the app's server settings at this server, as runs and tests do.</summary>
+    public void PointAppHere()
+    {
+        mStaticThings.I.now_ServerURL = Host;
+        mStaticThings.I.voiceserver = mStaticThings.I.chatserver = mStaticThings.I.filemetaserver = Url;
+    }
+
     /// <summary>Starts the state anew from seed.json.</summary>
     public void Reset()
     {

@@ -15,7 +15,7 @@ public abstract class HostTest
     {
         Engine.Reset();
         Server.Reset();
-        mStaticThings.I.now_ServerURL = Server.Host;
+        Server.PointAppHere();
         mStaticData.groupData = null;
         mStaticData.SavedNickName = null;
     }
