@@ -107,7 +107,8 @@ public partial class OrderController
 
 public partial class SceneLoader
 {
-    public void CleanCachesAndGC() { }
+    public int cleanups;
+    public void CleanCachesAndGC() => cleanups++;
 }
 
 public partial class ConnectAvatars

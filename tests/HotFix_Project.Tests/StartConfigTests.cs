@@ -74,6 +74,14 @@ public class StartConfigTests : StartHostTest
     }
 
     [Fact]
+    public void OpeningAPackageFreesMemory()
+    {
+        Send(VrDispMessageType.openpackage);
+        Send(VrDispMessageType.openAvatarpackage);
+        Assert.Equal(2, GM.sceneLoader.cleanups);
+    }
+
+    [Fact]
     public void StartAppliesTheAppWideSettings()
     {
         var sender = GM.ovrAvatarWSSender;
