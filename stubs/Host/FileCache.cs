@@ -1,5 +1,6 @@
 // Stand-in for the app's file cache: on DownloadCacheFile or KODFILECACHE it downloads the file (real HTTP, or a
 // local path) into a cache folder under its sign and answers GetCacheFile with the local path (empty on failure);
+// a loading scene asked for with UI_Loadingmask_RequestCache is answered with UI_Loadingmask_CacheScene;
 // on KODFILECHECKSIGN_TOUPDATE it answers CheckFileCache (Sender = the sign, Data = whether it is cached).
 using System.Collections;
 using System.IO;
@@ -38,6 +39,7 @@ public static partial class FileCache
     {
         MessageDispatcher.AddListener(VrDispMessageType.DownloadCacheFile.ToString(), Download);
         MessageDispatcher.AddListener(VrDispMessageType.KODFILECACHE.ToString(), Download);
+        MessageDispatcher.AddListener(VrDispMessageType.UI_Loadingmask_RequestCache.ToString(), m => { if (m.Data is LocalCacheFile f) Host.StartCoroutine(Fetch(f, VrDispMessageType.UI_Loadingmask_CacheScene)); });
         MessageDispatcher.AddListener(VrDispMessageType.KODFILECHECKSIGN_TOUPDATE.ToString(), m =>
         {
             var sign = m.Data as string ?? (m.Data as LocalCacheFile)?.sign;
@@ -57,7 +59,7 @@ public static partial class FileCache
         if (m.Data is LocalCacheFile file) Host.StartCoroutine(Fetch(file));
     }
 
-    static IEnumerator Fetch(LocalCacheFile file)
+    static IEnumerator Fetch(LocalCacheFile file, VrDispMessageType reply = VrDispMessageType.GetCacheFile)
     {
         var local = PathOf(file.sign);
         if (local == null)
@@ -72,6 +74,6 @@ public static partial class FileCache
             }
         }
         var answer = new LocalCacheFile { path = local ?? "", sign = file.sign, isURLSign = file.isURLSign, hasPrefix = file.hasPrefix, isKOD = file.isKOD };
-        MessageDispatcher.SendMessage(FileCache.Host, VrDispMessageType.GetCacheFile.ToString(), answer, 0f);
+        MessageDispatcher.SendMessage(FileCache.Host, reply.ToString(), answer, 0f);
     }
 }

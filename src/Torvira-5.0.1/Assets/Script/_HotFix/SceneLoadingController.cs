@@ -106,7 +106,7 @@ namespace HotFix_Project
             {
                 SetUIEnabled(false);
                 var snid = mStaticThings.I.DeviceSNnumber;
-                mStaticThings.I.StartCoroutine(PostUrl("https://vr-api.classroom-sn.example/api/open/sn/getSnInfo", "{\"sn\":\"" + snid + "\",\"version\":\"1.7.7\",\"appname\":\"helloclass\"}"));
+                mStaticThings.I.StartCoroutine(PostUrl(mStaticThings.I.snApiServer + "/api/open/sn/getSnInfo", "{\"sn\":\"" + snid + "\",\"version\":\"1.7.7\",\"appname\":\"helloclass\"}"));
             }
             else if (VRSetVersionController.I.appnameset != "vallery")
             {
@@ -462,6 +462,7 @@ namespace HotFix_Project
                                 LoadDefaultLoadingScene(rscene, url, sign, crypt, ckind, update, mname);
                             }
                         }
+                        else LoadDefaultLoadingScene(rscene, url, sign, crypt, ckind, update, mname);
                     }, (WebResponse res) =>
                     {
                     });
