@@ -43,7 +43,7 @@ public partial class AppServer
     public void PointAppHere()
     {
         mStaticThings.I.now_ServerURL = Host;
-        mStaticThings.I.voiceserver = mStaticThings.I.chatserver = mStaticThings.I.filemetaserver = Url;
+        mStaticThings.I.voiceserver = mStaticThings.I.chatserver = mStaticThings.I.filemetaserver = mStaticThings.I.snApiServer = Url;
     }
 
     /// <summary>Starts the state anew from seed.json.</summary>
