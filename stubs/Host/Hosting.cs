@@ -77,6 +77,14 @@ public partial class ExtralDataList<T>
     readonly Func<int, T> make;
     internal ExtralDataList(Func<int, T> make) { this.make = make; }
     public int Length => items.Count;
+    /// <summary>Nested entries (Info) are read as arrays and set from them, as in the app's scenes.</summary>
+    public static implicit operator T[](ExtralDataList<T> list) => list.items.ToArray();
+    public static implicit operator ExtralDataList<T>(T[] array)
+    {
+        var list = new ExtralDataList<T>(null);
+        list.items.AddRange(array);
+        return list;
+    }
     public T this[int index]
     {
         get { while (items.Count <= index) items.Add(make(items.Count)); return items[index]; }
@@ -87,18 +95,21 @@ public partial class ExtralDataList<T>
 public partial class ExtralData
 {
     internal GeneralScriptBehaviour owner;
+    internal ExtralData parent;
     internal int index;
     Transform target;
     public string OtherData;
-    public ExtralData[] Info = new ExtralData[0];
+    public ExtralDataList<ExtralData> Info;
+    public ExtralData() { Info = new ExtralDataList<ExtralData>(i => new ExtralData { parent = this, index = i }); }
     public Transform Target
     {
         get
         {
-            if (target is null && owner != null)
+            var under = owner != null ? owner.transform : parent?.Target;
+            if (target is null && under != null)
             {
-                target = new GameObject(owner.name + ".ExtralDatas" + index).transform;
-                target.SetParent(owner.transform, false);
+                target = new GameObject(under.name + (owner != null ? ".ExtralDatas" : ".Info") + index).transform;
+                target.SetParent(under, false);
             }
             return target;
         }
