@@ -34,6 +34,7 @@ namespace UnityEngine
         /// <summary>Destroys everything and starts time, prefs, keys and the log anew.</summary>
         public static void Reset()
         {
+            WaitForRequests(10); // a request still in flight would reach the server after its reset
             foreach (var r in roots.ToArray()) r.gameObject.DestroyNow();
             roots.Clear(); behaviours.Clear(); routines.Clear(); destroys.Clear(); pressed.Clear(); down.Clear(); pending.Clear();
             foreach (var reset in resets.ToArray()) reset();
@@ -48,9 +49,7 @@ namespace UnityEngine
         /// <summary>Runs one frame. Web requests in flight are first let finish (real time), so simulated time never outruns them.</summary>
         public static void Step()
         {
-            var deadline = DateTime.UtcNow.AddSeconds(60);
-            while (pending.Any(p => !p()) && DateTime.UtcNow < deadline) System.Threading.Thread.Sleep(2);
-            pending.RemoveAll(p => p());
+            WaitForRequests(60);
             down.Clear(); down.UnionWith(pressed); pressed.Clear();
             foreach (var b in behaviours.ToArray())
                 if (!b.started && b.awoken && b.isActiveAndEnabled && !b.destroyed) { b.started = true; Invoke(b, "Start"); }
@@ -62,6 +61,13 @@ namespace UnityEngine
                 if (d.at <= time) { destroys.Remove(d); d.obj.DestroyNow(); }
             behaviours.RemoveAll(b => b.destroyed);
             time += FrameStep; frameCount++;
+        }
+
+        static void WaitForRequests(int seconds)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (pending.Any(p => !p()) && DateTime.UtcNow < deadline) System.Threading.Thread.Sleep(2);
+            pending.RemoveAll(p => p());
         }
 
         /// <summary>Runs frames for a span of simulated seconds.</summary>
