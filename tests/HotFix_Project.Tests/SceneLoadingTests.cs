@@ -257,8 +257,7 @@ public class SceneLoadingTests : HostTest
     {
         LoadingScene(ckind, crypt);
         var plain = Encoding.UTF8.GetBytes("scenes:\nAssets/Scenes/Cinema.unity");
-        Directory.CreateDirectory(FileCache.Folder);
-        var file = Path.Combine(FileCache.Folder, "L1v" + ckind);
+        var file = Path.Combine(Directory.CreateDirectory(MELTAVIA.Caches.LocalFileCache.CacheFolder).FullName, VRUtils.GetMD5("L1v" + ckind));
         if (ckind == 1) File.WriteAllBytes(file, new byte[21].Concat(plain).ToArray());
         if (ckind == 2) { using var aes = Aes.Create(); aes.Key = Encoding.UTF8.GetBytes(crypt); File.WriteAllBytes(file, aes.EncryptEcb(plain, PaddingMode.PKCS7)); }
         if (ckind == 3) using (var s = new EncryptionStream(file, FileMode.Create, FileAccess.Write, 77 + StreamEncryption.shift)) s.Write(plain, 0, plain.Length);
