@@ -9,7 +9,7 @@ public partial class AppServer
 {
     JsonObject Bag(string key) => (State[key] ??= new JsonObject()).AsObject();
     /// <summary>A user's password as the app sends it (MD5); registered users keep only that.</summary>
-    string PassMd5(JsonObject user) => (string)user["passmd5"] ?? Md5((string)user["pass"]);
+    string PassMd5(JsonObject user) => (string)user["passmd5"] ?? VRUtils.GetMD5((string)user["pass"]);
 
     /// <summary>The captcha for a registration code: a 4-character code kept for the regcode, answered as a PNG.</summary>
     object usergetregisterimg(Request r)

@@ -103,7 +103,6 @@ public partial class AppServer
         query.Split('&', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2))
              .Select(p => (WebUtility.UrlDecode(p[0]), p.Length > 1 ? WebUtility.UrlDecode(p[1]) : ""));
 
-    static string Md5(string s) => string.Concat(System.Security.Cryptography.MD5.HashData(Encoding.UTF8.GetBytes(s)).Select(b => b.ToString("x2")));
     JsonArray Users => State["users"].AsArray();
     JsonObject UserBy(string field, string value) => Users.Select(u => u.AsObject()).FirstOrDefault(u => (string)u[field] == value);
     /// <summary>The user whose apitoken the request carries, or null.</summary>
