@@ -20,11 +20,6 @@ public partial class GameManager
     public VRWebCanvasMarker VRWebCanvas => transform.Find("VRTools/VRWebCanvas").GetComponent<VRWebCanvasMarker>();
 }
 
-public partial class InfoController
-{
-    public void InfoLog(string text) => InfoLog(text, InfoColor.Normal, 3f);
-}
-
 public partial class UserLoginController
 {
     public readonly List<string> channelsAsked = new List<string>();

@@ -31,11 +31,6 @@ public partial class GameManager
 
 public partial class UserLoginController { public string nowfilekind = "1"; }
 
-public partial class InfoController
-{
-    public void InfoLog(string text, InfoColor color) => InfoLog(text, color, 3f);
-}
-
 /// <summary>The orders sent to the room; kept in the order they were committed.</summary>
 public partial class OrderController
 {

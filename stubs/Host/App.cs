@@ -54,7 +54,7 @@ public partial class GameManager
 
 public partial class InfoController
 {
-    public void InfoLog(string text, InfoColor color, float time) { UnityEngine.Debug.Log("[Info " + color + "] " + text); HandOverInfoLog(text, color, time); }
+    public void InfoLog(string text, InfoColor color = InfoColor.Normal, float time = 3f) { UnityEngine.Debug.Log("[Info " + color + "] " + text); HandOverInfoLog(text, color, time); }
 }
 
 public partial class UserLoginController
