@@ -36,6 +36,7 @@ public partial class HFGenerateBase
 public partial class GeneralScriptBehaviour
 {
     void OnApplicationPause(bool pause) => script.OnApplicationPause(pause);
+    void OnApplicationQuit() => script.OnApplicationQuit();
 }
 
 public enum mLocalpose { cp_Normal = 1, cp_Flipping = 0x20000 }

@@ -28,10 +28,10 @@ public partial class HFGenerateBaseMsg : HFGenerateBase
 /// <summary>Hosts one hot-fix class on a GameObject and hands it the Unity lifecycle.</summary>
 public partial class GeneralScriptBehaviour : MonoBehaviour
 {
-    public HFGenerateBase script;
-    public readonly ExtralDataList<ExtralData> ExtralDatas;
-    public readonly ExtralDataList<ExtralDataObj> ExtralDataObjs;
-    public readonly ExtralDataList<ExtralDataInfo> ExtralDataInfos;
+    [NonSerialized] public HFGenerateBase script;
+    [NonSerialized] public readonly ExtralDataList<ExtralData> ExtralDatas;
+    [NonSerialized] public readonly ExtralDataList<ExtralDataObj> ExtralDataObjs;
+    [NonSerialized] public readonly ExtralDataList<ExtralDataInfo> ExtralDataInfos;
 
     /// <summary>Hosting a hot-fix class brings the app's room connection and file cache up.</summary>
     static GeneralScriptBehaviour() { RoomServer.Start(); FileCache.Start(); }
@@ -48,11 +48,22 @@ public partial class GeneralScriptBehaviour : MonoBehaviour
     public static HFGenerateBase Host(GameObject go, Type type)
     {
         var script = (HFGenerateBase)Activator.CreateInstance(type, true);
+        go.scene = true;
         var hostType = typeof(HFGenerateBaseMsg).IsAssignableFrom(type) ? typeof(MsgHandler) : typeof(GeneralScriptBehaviour);
         go.AddComponent(hostType, c => { ((GeneralScriptBehaviour)c).script = script; script.BaseMono = (GeneralScriptBehaviour)c; _ = script.BaseMono.ExtralDatas[7]; });
         return script;
     }
     public static T Host<T>(GameObject go) where T : HFGenerateBase => (T)Host(go, typeof(T));
+
+    /// <summary>A copy hosts a new instance of the class, its scene data pointing into the copy, as the app's host does.</summary>
+    internal override void Copied(Component original, Func<object, object> remap)
+    {
+        var o = (GeneralScriptBehaviour)original;
+        for (int i = 0; i < o.ExtralDatas.Length; i++) o.ExtralDatas[i].CopyTo(ExtralDatas[i], remap);
+        for (int i = 0; i < o.ExtralDataObjs.Length; i++) ExtralDataObjs[i].Target = (UnityEngine.Object)remap(o.ExtralDataObjs[i].target);
+        for (int i = 0; i < o.ExtralDataInfos.Length; i++) ExtralDataInfos[i] = o.ExtralDataInfos[i];
+        if (o.script != null) { script = (HFGenerateBase)Activator.CreateInstance(o.script.GetType(), true); script.BaseMono = this; }
+    }
 
     void Awake() { script?.Init(); script?.Awake(); }
     void OnEnable() => script?.OnEnable();
@@ -101,6 +112,11 @@ public partial class ExtralData
     public string OtherData;
     public ExtralDataList<ExtralData> Info;
     public ExtralData() { Info = new ExtralDataList<ExtralData>(i => new ExtralData { parent = this, index = i }); }
+    internal void CopyTo(ExtralData copy, Func<object, object> remap)
+    {
+        (copy.target, copy.OtherData) = ((Transform)remap(target), OtherData);
+        for (int i = 0; i < Info.Length; i++) Info[i].CopyTo(copy.Info[i], remap);
+    }
     public Transform Target
     {
         get
@@ -121,7 +137,7 @@ public partial class ExtralDataObj
 {
     internal GeneralScriptBehaviour owner;
     internal int index;
-    UnityEngine.Object target;
+    internal UnityEngine.Object target;
     public ExtralDataObj[] Info = new ExtralDataObj[0];
     public UnityEngine.Object Target
     {

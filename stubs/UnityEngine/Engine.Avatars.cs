@@ -1,7 +1,7 @@
 // Stand-in for the parts of Unity's object model, math, input and system info that the avatar code uses:
 // Instantiate (a deep copy of the hierarchy, references inside it re-pointed), FindObjectOfType, Transform
 // up/forward, LookRotation/FromToRotation/Slerp, key release, SystemInfo; and, for the frame driver, the
-// app's pause (OnApplicationPause on every behaviour).
+// app's pause and quit (OnApplicationPause, OnApplicationQuit on every behaviour).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,10 +23,13 @@ namespace UnityEngine
             asset.name = original.name + "(Clone)";
             return (T)asset;
         }
+        /// <summary>A copy's own work after its fields are copied, before it wakes (a hot-fix host hosts a new instance of its class).</summary>
+        internal virtual void Copied(Component original, Func<object, object> remap) { }
         /// <summary>An asset's copy; assets holding collections copy them.</summary>
         protected internal virtual Object CloneAsset() => (Object)MemberwiseClone();
 
-        /// <summary>Copies a hierarchy as Unity does: components with their fields, references inside it re-pointed; Awake after.</summary>
+        /// <summary>Copies a hierarchy as Unity does: components with their fields, references inside it re-pointed, events
+        /// without the listeners added at run time, [NonSerialized] fields left as made; Awake after.</summary>
         static GameObject CloneTree(GameObject original)
         {
             var map = new Dictionary<object, object>();
@@ -37,9 +40,11 @@ namespace UnityEngine
                 for (var t = from.GetType(); t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
+                        if (f.IsNotSerialized) continue;
                         var v = f.GetValue(from);
-                        f.SetValue(to, v != null && map.TryGetValue(v, out var m) ? m : v);
+                        f.SetValue(to, v is Events.UnityEventBase ? Activator.CreateInstance(v.GetType()) : v != null && map.TryGetValue(v, out var m) ? m : v);
                     }
+            foreach (var (from, to) in pairs) to.Copied(from, v => v != null && map.TryGetValue(v, out var m) ? m : v);
             foreach (var (_, to) in pairs) if (to is Behaviour b) Engine.Register(b);
             root.activeSelfValue = false;
             root.SetActive(original.activeSelf);
@@ -47,7 +52,7 @@ namespace UnityEngine
         }
         static GameObject Copy(GameObject from, Transform parent, Dictionary<object, object> map, List<(Component, Component)> pairs)
         {
-            var go = new GameObject(from.name) { tag = from.tag, layer = from.layer };
+            var go = new GameObject(from.name) { tag = from.tag, layer = from.layer, scene = from.scene };
             go.activeSelfValue = parent is null || from.activeSelf;
             map[from] = go; map[from.transform] = go.transform;
             go.transform.SetParent(parent, false);
@@ -169,12 +174,17 @@ namespace UnityEngine
         /// <summary>A key a test lets go of: it is up during the next frame.</summary>
         public static void ReleaseKey(KeyCode key) => Input.Release(key);
         /// <summary>The app goes to the background or comes back: OnApplicationPause(bool) on every behaviour.</summary>
-        public static void Pause(bool paused)
+        public static void Pause(bool paused) => Broadcast("OnApplicationPause", false, paused);
+        /// <summary>Calls an app event (OnApplicationPause, OnApplicationQuit) on every behaviour that has it; on quit the last
+        /// made first, as a scene is torn down.</summary>
+        internal static void Broadcast(string method, bool lastFirst, params object[] args)
         {
-            foreach (var b in behaviours.ToArray())
+            foreach (var b in lastFirst ? behaviours.ToArray().Reverse() : behaviours.ToArray())
             {
-                var m = b.GetType().GetMethod("OnApplicationPause", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(bool) }, null);
-                if (m != null && !b.destroyed) Guard(() => m.Invoke(b, new object[] { paused }));
+                MethodInfo m = null;
+                for (var t = b.GetType(); m == null && t != null; t = t.BaseType)
+                    m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, args.Select(a => a.GetType()).ToArray(), null);
+                if (m != null && !b.destroyed) Guard(() => m.Invoke(b, args));
             }
         }
     }

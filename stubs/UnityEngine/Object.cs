@@ -4,6 +4,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
@@ -36,10 +38,21 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name)
+        /// <summary>What the scene would have held: an object the stand-ins make (the app's own objects, blank scene data,
+        /// objects found by name, what is looked up under them) or host a hot-fix class on. One made with new GameObject
+        /// by the project's code, a run or a test is not: as in Unity, a missing component or child of it is null.</summary>
+        internal bool scene;
+        /// <summary>Components that the project's code adds and sets up itself where it finds none: never made blank.</summary>
+        static readonly HashSet<Type> addedByCode = new HashSet<Type> { typeof(Rigidbody), typeof(CapsuleCollider) };
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public GameObject() : this("New Game Object", Assembly.GetCallingAssembly()) { }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public GameObject(string name) : this(name, Assembly.GetCallingAssembly()) { }
+        GameObject(string name, Assembly maker)
         {
             this.name = name;
+            scene = maker == typeof(GameObject).Assembly;
             transform = new RectTransform();
             transform.gameObjectRef = this;
             components.Add(transform);
@@ -72,11 +85,11 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        /// <summary>A component asked for that the scene would have held is made blank on first use.</summary>
+        /// <summary>A component asked for on a scene object is made blank on first use, unless the code adds it itself.</summary>
         public Component GetComponent(Type type)
         {
             var found = FindComponent(type);
-            if (found is null && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Component)) found = AddComponent(type);
+            if (found is null && scene && !addedByCode.Contains(type) && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Component)) found = AddComponent(type);
             return found;
         }
         internal Component FindComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
@@ -148,7 +161,7 @@ namespace UnityEngine
 
         public Transform parent { get => parentValue; set => SetParent(value); }
         public int childCount => children.Count;
-        public Transform GetChild(int index) { while (children.Count <= index) new GameObject(name + ".Child" + children.Count).transform.SetParent(this, false); return children[index]; }
+        public Transform GetChild(int index) { while (children.Count <= index && gameObject.scene) new GameObject(name + ".Child" + children.Count).transform.SetParent(this, false); return children[index]; }
         public Transform root => parentValue is null ? this : parentValue.root;
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
@@ -186,7 +199,7 @@ namespace UnityEngine
         public void SetAsFirstSibling() { if (!(parentValue is null)) { parentValue.children.Remove(this); parentValue.children.Insert(0, this); } }
         public int GetSiblingIndex() => parentValue is null ? 0 : parentValue.children.IndexOf(this);
 
-        /// <summary>Finds a child by name or path; one the scene would have held is made blank on first use.</summary>
+        /// <summary>Finds a child by name or path; one under a scene object is made blank on first use.</summary>
         public Transform Find(string path) => FindPath(path, true);
         internal Transform FindPath(string path, bool make)
         {
@@ -196,7 +209,7 @@ namespace UnityEngine
                 var next = t.children.FirstOrDefault(c => c.name == part && !c.destroyed);
                 if (next is null)
                 {
-                    if (!make) return null;
+                    if (!make || !t.gameObject.scene) return null;
                     next = new GameObject(part).transform;
                     next.SetParent(t, false);
                 }

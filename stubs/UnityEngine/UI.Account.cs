@@ -1,6 +1,7 @@
 // Stand-in for more of uGUI and the engine, as the account and settings panels use them: ScrollRect and
 // Scrollbar that hold their values, Dropdown options and templates, a Selectable's target graphic (the scene's
-// background Image, made blank on first use), and Application.Quit (kept as a flag, nothing quits).
+// background Image, made blank on first use), and Application.Quit (kept as a flag;
+// every behaviour gets OnApplicationQuit, nothing quits).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,7 +10,7 @@ namespace UnityEngine
     {
         public static bool quitRequested;
         static Application() { Engine.AddResetHook(() => quitRequested = false); }
-        public static void Quit() => quitRequested = true;
+        public static void Quit() { quitRequested = true; Engine.Broadcast("OnApplicationQuit", true); }
     }
 }
 

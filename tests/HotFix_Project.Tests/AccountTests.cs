@@ -598,7 +598,8 @@ public class AccountTests : HostTest
     public void AvatarRowShowsSelectsAndShowsTheMic(bool ae)
     {
         var list = new GameObject("AvatarList").transform;
-        var selectAll = list.GetChild(0).GetChild(1).GetComponent<Toggle>();
+        Child(list, "Header/Title");
+        var selectAll = Child(list, "Header/All").gameObject.AddComponent<Toggle>();
         selectAll.isOn = true;
         var row = Host<UIAvatarButtonClick>(m =>
         {

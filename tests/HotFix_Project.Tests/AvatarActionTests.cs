@@ -30,12 +30,15 @@ public abstract class AvatarSceneTest : HostTest
         return a;
     }
 
-    /// <summary>An avatar whose model holds root/rig with an Animator.</summary>
+    /// <summary>An avatar as the app makes it: its interpolator, a default animator, and a model that holds root/rig with an Animator.</summary>
     protected static CustomAvatarDriver Driver(string id, string rig = "Rig", bool human = false, string gender = "1")
     {
         var d = new GameObject("Avatar_" + id).AddComponent<CustomAvatarDriver>();
         d.avatarId = id; d.gender = gender;
-        d.transform.Find("Model/root/" + rig).GetComponent<Animator>().avatar = new Avatar { isHuman = human };
+        d.gameObject.AddComponent<TransformInterpolat>();
+        Child(d, "DefaultAnimation").gameObject.AddComponent<Animator>();
+        Child(d, "Model/root/" + rig).gameObject.AddComponent<Animator>().avatar = new Avatar { isHuman = human };
+        Child(d, "Model/Body").gameObject.AddComponent<SkinnedMeshRenderer>().bounds = new Bounds(Vector3.zero, new Vector3(0.6f, 1.8f, 1f));
         return d;
     }
     protected static Animator Rig(CustomAvatarDriver d) => d.GetAvatarModel().Find("root").GetChild(0).GetComponent<Animator>();
@@ -66,6 +69,7 @@ public class AvatarActionTests : AvatarSceneTest
     static AvatarChairMark Chair(Vector3 at)
     {
         var chair = new GameObject("Chair").AddComponent<AvatarChairMark>();
+        chair.ForwardTransform = Child(chair, "ForwardTransform");
         chair.ForwardTransform.position = at;
         chair.ForwardTransform.rotation = Quaternion.Euler(0, 90, 0);
         return chair;
@@ -283,12 +287,14 @@ public class AvatarActionTests : AvatarSceneTest
     [Fact]
     public void FlightModeSwapsControllerForFreeBodyAndClampsAltitude()
     {
+        Driver("me");
         Singletons();
         Engine.Step();
         Send(AvatarFlightController.ChangeAvatarFlightModeReq, new FlightInfo { IsStartFlightMode = true, minPosY = -1, maxPosY = 3 });
         Assert.False(Comp<CharacterController>().enabled);
-        Assert.True(Comp<CapsuleCollider>().enabled);
-        Assert.False(Comp<Rigidbody>().isKinematic);
+        var (c, r) = (Comp<CapsuleCollider>(), Comp<Rigidbody>());
+        Assert.Equal((true, 1.8f, 0.5f, new Vector3(0, 0.9f, 0)), (c.enabled, c.height, c.radius, c.center));
+        Assert.Equal((false, false, 100f, 10f, 10f), (r.isKinematic, r.useGravity, r.mass, r.drag, r.angularDrag));
         Root.position = new Vector3(1, 8, 0);
         Engine.Step();
         Assert.Equal(new Vector3(1, 3, 0), Root.position);
@@ -322,11 +328,12 @@ public class AvatarActionTests : AvatarSceneTest
     [Fact]
     public void CapsuleIsSizedFromTheOwnModelsMesh()
     {
-        var d = Driver("me");
-        d.GetAvatarModel().Find("Body").GetComponent<SkinnedMeshRenderer>().bounds = new Bounds(Vector3.zero, new Vector3(0.6f, 1.8f, 1f));
+        Driver("me");
         var f = Host<AvatarFlightController>();
         f.OnChangeCapsuleColliderSize();
-        var c = Comp<CapsuleCollider>();
+        Assert.Null(Comp<CapsuleCollider>());
+        var c = Root.gameObject.AddComponent<CapsuleCollider>();
+        f.OnChangeCapsuleColliderSize();
         Assert.Equal((1.8f, 0.5f, new Vector3(0, 0.9f, 0)), (c.height, c.radius, c.center));
     }
 
@@ -341,6 +348,8 @@ public class AvatarActionTests : AvatarSceneTest
         Engine.Step();
         mStaticThings.I.isVRApp = vr;
         var chair = Chair(new Vector3(distance, 0, 0));
+        Send(VRPointObjEventType.VPOET_Click.ToString(), new GameObject("Table"));
+        Assert.Equal((int)mLocalpose.cp_Normal, Lpose);
         Send(VRPointObjEventType.VPOET_Click.ToString(), chair.gameObject);
         Assert.Equal(sits ? "me" : "", chair.AvatarID);
         Assert.Equal(sits ? (int)S.LYING : (int)mLocalpose.cp_Normal, Lpose);
@@ -404,7 +413,8 @@ public class AvatarActionTests : AvatarSceneTest
         ThirdPersionController.CurFlipDir = dir;
         Third.SetPersionViewMode(ThirdPersionController.PersionViewModeState.vpvms_ThirdPersionParallelism);
         Assert.Equal(controller, Comp<CharacterController>().enabled);
-        Assert.Equal(!controller, Comp<CapsuleCollider>().enabled);
+        var c = Comp<CapsuleCollider>();
+        if (controller) Assert.Null(c); else Assert.Equal((0f, 0.4f, true), (c.height, c.radius, c.enabled));
     }
 
     [Theory]
@@ -464,6 +474,7 @@ public class AvatarActionTests : AvatarSceneTest
     public void AdminListAddsRowsRemovesOfflineAndClearsOnLeave()
     {
         var prefab = new GameObject("Row").AddComponent<AvartarButtonMark>();
+        Child(prefab, "Name").gameObject.AddComponent<Text>();
         var admin = Host<AdminAvatarManageController>(m => { m.ExtralDatas[0].Target = prefab.transform; var _ = m.ExtralDatas[1].Target; });
         var panel = ED<Transform>(admin, 1);
         string[] Rows() => panel.Cast<Transform>().Select(t => t.name).ToArray();

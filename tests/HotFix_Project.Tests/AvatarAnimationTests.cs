@@ -149,6 +149,7 @@ public class AvatarAnimationTests : AvatarSceneTest
         d.useAnimation = animated;
         var ik = d.GetAvatarModel().gameObject.AddComponent<VRIK>();
         d.gameObject.AddComponent<CustomAvatarMarker>();
+        Child(d, "Model/HTML/leg"); Child(d, "Model/HTML/root");
         Send(VrDispMessageType.INIT_NEW_AVATAR.ToString(), new WsAvatarFrame { id = "u1", vr = vr });
         Loaded(d);
         Assert.Equal((0f, ForceShowAvatarType.Show), (ik.solver.spine.minHeadHeight, d.forceShow));

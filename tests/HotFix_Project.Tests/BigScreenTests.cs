@@ -657,9 +657,11 @@ public class BigScreenTests : HostTest
         mStaticThings.I.now_ScenePrefix = prefix;
         Host<VRSDKVideoPlayerController>();
         Engine.Step();
+        var screen = new GameObject("screen").AddComponent<RawImage>().gameObject;
+        screen.AddComponent<CanvasRenderer>();
         return new CustomVideoPlayer
         {
-            ContorlObj = new GameObject("tv"), url = Mp4, RenderObj = new[] { new GameObject("screen").AddComponent<RawImage>().gameObject },
+            ContorlObj = new GameObject("tv"), url = Mp4, RenderObj = new[] { screen, new GameObject("mesh") },
             isloop = true, vol = 50, autostart = autostart,
         };
     }
@@ -741,6 +743,8 @@ public class BigScreenTests : HostTest
         var mp = cvp.ContorlObj.GetComponent<MediaPlayer>();
         Assert.Equal((Mp4, true, 50f), (mp.MediaPath.Path, mp.Loop, mp.Volume));
         Assert.Same(mp, cvp.RenderObj[0].GetComponent<DisplayUGUI>().Player);
+        Assert.Same(mp, cvp.RenderObj[1].GetComponent<ApplyToMesh>().Player);
+        Assert.Null(cvp.RenderObj[1].GetComponent<DisplayUGUI>());
         Assert.Single(done);
     }
 

@@ -30,6 +30,18 @@ public abstract class HostTest
         return script;
     }
 
+    /// <summary>The children along a path under an object the test made, added where missing as its scene would hold them.</summary>
+    protected static Transform Child(Component under, string path)
+    {
+        var t = under.transform;
+        foreach (var part in path.Split('/'))
+        {
+            var next = t.Find(part);
+            if (next == null) { next = new GameObject(part).transform; next.SetParent(t, false); }
+            t = next;
+        }
+        return t;
+    }
     protected static T ED<T>(HFGenerateBase s, int i) => s.BaseMono.ExtralDatas[i].Target.GetComponent<T>();
     protected static bool Logged(string text) => Engine.Log.Any(l => l.Contains(text));
     protected static void Click(HFGenerateBase s, int i) => ED<UnityEngine.UI.Button>(s, i).onClick.Invoke();

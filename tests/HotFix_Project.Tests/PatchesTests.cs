@@ -131,6 +131,15 @@ public class PatchesTests : HostTest
         Assert.InRange((float)Get(eye, "waitTime"), 2f, 5f);
     }
 
+    [Fact]
+    public void FaceWithoutASkinnedMeshLeavesEyesAndMouthDisabled()
+    {
+        var face = Face("body", "eyeL", "eyeR", "mouth");
+        Object.DestroyImmediate(face.bodymesh.GetComponent<SkinnedMeshRenderer>());
+        Assert.False(Enable<EyeControl0>(e => e.faceControl = face).enabled);
+        Assert.False(Enable<MouthControl0>(m => m.faceControl = face).enabled);
+    }
+
     [Theory]
     [InlineData("head+teeth", "a,mouth,teeth", true)]
     [InlineData("body+teeth", "mouth,teeth", true)]

@@ -21,8 +21,8 @@ public class SceneListTests : FilesTest
         GameDataManager.LoadAssetsData.pagecountnum = 2;
         var p = Host<LoadAssets>(m =>
         {
-            for (int i = 0; i < 2; i++) new GameObject("scene" + i).transform.SetParent(m.ExtralDatas[0].Target);
-            for (int i = 0; i < 6; i++) new GameObject("page" + i).transform.SetParent(m.ExtralDatas[5].Target);
+            for (int i = 0; i < 2; i++) Child(m.ExtralDatas[0].Target, "scene" + i);
+            for (int i = 0; i < 6; i++) Child(m.ExtralDatas[5].Target, "page" + i);
         });
         Engine.Step();
         return p;

@@ -71,6 +71,14 @@ public class ShareTests : ShareHostTest
     }
 
     [Fact]
+    public void QuittingTheAppStopsTheOwnShares()
+    {
+        AddScreenShare("1001", 0, "", true);
+        Application.Quit();
+        Assert.Empty(Sharers);
+    }
+
+    [Fact]
     public void OwnShareIsBroadcastToTheRoom()
     {
         BroadcastScreenShare("1,0,,P1");

@@ -347,17 +347,21 @@ public class SpacesTests : HostTest
     }
 
     [Theory]
-    [InlineData("r1", 1)]
-    [InlineData("r2", 0)]
-    public void SpaceInfoListsTheSpacesSchedule(string room, int rows)
+    [InlineData("r1", "Weekly meeting,Review")]
+    [InlineData("r2", "")]
+    public void SpaceInfoListsTheSpacesSchedule(string room, string titles)
     {
         mStaticThings.I.spaceMiddlePlatform = Server.Url + "/space";
         Room(room)["vr_rooms_actionapi"] = Server.Url + "/space/" + room;
+        var second = Server.State["schedules"]["r1"][0].DeepClone();
+        second["scheduleTitle"] = "Review";
+        Server.State["schedules"]["r1"].AsArray().Add(second);
         var p = Page(room, out var hub);
         Wait(() => Server.Requests.Any(r => r.StartsWith("/space/" + room + "/schedule")));
         Engine.Run(0.2f);
-        Assert.Equal(rows == 0, Go(p, 25).activeSelf);
-        if (rows > 0) Assert.Equal("Weekly meeting", Go(p, 24).transform.parent.GetChild(0).GetILComponent<ScheduleItem>().scheduleItemInfo.scheduleTitle);
+        Assert.Equal(titles == "", Go(p, 25).activeSelf);
+        var rows = Go(p, 24).transform.parent.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetILComponent<ScheduleItem>().BaseMono);
+        Assert.Equal(titles, string.Join(",", rows.Select(r => r.ExtralDatas[1].Target.GetComponent<Text>().text)));
     }
 
     // ---- RoomButtonItem ----
@@ -756,6 +760,7 @@ public class SpacesTests : HostTest
         var p = Host<AvatorPanel>(m =>
         {
             m.ExtralDatas[9].Target.GetChild(0); // the list's header row
+            ((GameObject)m.ExtralDataObjs[0].Target).transform.GetChild(1).gameObject.SetActive(false); // a row's selection mark
             var row = new GameObject("ShareRow").transform; row.SetParent(m.transform, false);
             m.ExtralDatas[13].Target.SetParent(row, false); // the share code has a row of its own
         });
@@ -825,6 +830,20 @@ public class SpacesTests : HostTest
     }
 
     [Fact]
+    public void ParticipantRowClickSelectsThatAvatarAlone()
+    {
+        var p = People();
+        var selected = GameManager.Instance.avatarManager.SelectwsAvatarFrames;
+        Engine.Step();
+        p.avatarspanel.GetChild(2).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(new[] { "1003" }, selected);
+        Click(p, 15);
+        Engine.Step();
+        p.avatarspanel.GetChild(1).GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(new[] { "1003", "1002" }, selected);
+    }
+
+    [Fact]
     public void ParticipantsPanelSharesTheRoomByCode()
     {
         var p = People();
@@ -835,8 +854,8 @@ public class SpacesTests : HostTest
         Assert.Equal(Go(p, 13).GetComponent<Text>().text, (string)Room("r1")["vr_rooms_token"]);
         Engine.Run(1.1f);
         Click(p, 12);
-        Wait(() => (string)Room("r1")["vr_rooms_token"] == "");
-        Assert.Equal("", Go(p, 13).GetComponent<Text>().text);
+        Wait(() => Go(p, 13).GetComponent<Text>().text == "");
+        Assert.Equal("", (string)Room("r1")["vr_rooms_token"]);
     }
 
     // ---- WsMediaController ----

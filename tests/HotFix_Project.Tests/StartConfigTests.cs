@@ -147,6 +147,18 @@ public class StartConfigTests : StartHostTest
         Assert.Equal(1, GUIManager.Instance.exitRooms);
     }
 
+    [Fact]
+    public void QuittingTheAppDisposesTheEngineExitsTheRoomAndClearsTheAvatars()
+    {
+        JoinVoice();
+        var rtc = App.mRtcEngine;
+        var avatar = new GameObject("Avatar").AddComponent<CustomAvatarDriver>();
+        GM.avatarManager.GetAllAvatarDrivers()["2002"] = avatar;
+        Application.Quit();
+        Assert.True(((RtcEngine)rtc).disposed && App.mRtcEngine == null && avatar == null);
+        Assert.Equal(1, GUIManager.Instance.exitRooms);
+    }
+
     [Theory]
     [InlineData("logout")]
     [InlineData("fullscreenon")]
@@ -159,7 +171,7 @@ public class StartConfigTests : StartHostTest
         var eyes = new GameObject("Eyes").transform;
         eyes.SetParent(root);
         SelfEyeCameraController.I.transform.SetParent(eyes);
-        var screen = root.Find("PC/FullScreenController").GetComponent<PCFullScreenController>();
+        var screen = Child(root, "PC/FullScreenController").gameObject.AddComponent<PCFullScreenController>();
         screen.fullScreen = command == "fullscreenoff";
         Send(VrDispMessageType.DisItemtoplist, command);
         Assert.Equal(command == "logout" ? 1 : 0, GUIManager.Instance.exitRooms);
