@@ -31,6 +31,7 @@ public class VideoPlayControl : HFGenerateBase
         BaseMono.ExtralDatas[6].Target.GetComponent<Button>().onClick.AddListener(() => { WsPause(); });
         BaseMono.ExtralDatas[7].Target.GetComponent<Button>().onClick.AddListener(() => { WsPlay(); });
         BaseMono.ExtralDatas[8].Target.GetComponent<Button>().onClick.AddListener(() => { WsForward1(); });
+        univideoPlayer = GameManager.Instance.gameObject.transform.Find("VRTools/VideoControl/BigScreennativeVideoPlayer").GetComponent<VideoPlayer>();
 
     }
 

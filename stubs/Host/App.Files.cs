@@ -1,6 +1,7 @@
-// Stand-in for the app's side of the cloud drive, photos and voice: the KOD explorer controller and the PDF
-// controller (each hands its patched method over to the hot-fix patch class, as the app's injected method does),
-// the photo camera and orders, the message data classes, the voice and chat hosts (settings), and WAV decoding.
+// Stand-in for the app's side of the cloud drive, photos and voice: the KOD explorer controller (it passes a picked
+// file on to the room's media dispatch) and the PDF controller (each hands its patched method over to the hot-fix
+// patch class, as the app's injected method does), the photo camera and orders, the message data classes, the voice
+// and chat hosts (settings), and WAV decoding.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -45,6 +46,9 @@ public partial class KodExplorerVRController
     public bool isKODonline, UseKODRealURL;
     string _username = "", _pass = "";
     public int relogins;
+    /// <summary>The explorer passes the file the hot-fix picked on to the room's media dispatch.</summary>
+    public KodExplorerVRController() => MessageDispatcher.AddListener(VrDispMessageType.WS_SHOW_ONE_MEDIAFILE.ToString(),
+        m => MessageDispatcher.SendMessage(this, VrDispMessageType.VRDISP_BCAST_OPEN_SELECTED.ToString(), m.Data, 0));
     /// <summary>Patched by the hot-fix: the app hands over to HotfixKodExplorerVRController.KODLogin.</summary>
     public void KODLogin(string fileserver, string fileurl, string username, string pass) =>
         HotfixPatch.Run("HotfixKodExplorerVRController", "KODLogin", this, fileserver, fileurl, username, pass);

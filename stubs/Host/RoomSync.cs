@@ -16,6 +16,7 @@ public static partial class RoomServer
         [WsMessageType.RnameChagneObj.ToString()] = WsMessageType.RecieveChangeObj.ToString(),
         [WsMessageType.WsSendAFile.ToString()] = WsMessageType.RecieveChangeObj.ToString(),
         [WsMessageType.SendToWs.ToString()] = WsMessageType.WsChange.ToString(),
+        [WsMessageType.WS_MEDIA_POST.ToString()] = WsMessageType.WS_MEDIA_BCAST.ToString(),
     };
     /// <summary>Every message sent to the room, in order.</summary>
     public static readonly List<IMessage> Sent = new List<IMessage>();

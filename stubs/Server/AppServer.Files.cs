@@ -1,6 +1,7 @@
 // Server stand-in, cloud drive and media: the KOD file server (one address, the route in the query as KOD has it:
-// user/loginSubmit, explorer/pathList, explorer/fileUpload, explorer/fileOut), the scene list and scene files,
-// the voice service (a reply text for a text; WAV audio for a text) and the chat service's streamed answer.
+// user/loginSubmit, explorer/pathList, explorer/fileUpload, explorer/fileOut) and the drive's files at their addresses
+// (data/User/{owner}/home/..., data/Group/public/home/...), the scene list and scene files, the voice service
+// (a reply text for a text; WAV audio for a text) and the chat service's streamed answer.
 using System;
 using System.IO;
 using System.Linq;
@@ -57,7 +58,7 @@ public partial class AppServer
             if (!KodFiles.Any(f => (string)f["path"] == to && (string)f["owner"] == user)) KodFiles.Add(new JsonObject { ["owner"] = user, ["path"] = to });
             KodFiles.Add(new JsonObject
             {
-                ["owner"] = user, ["path"] = to + r["name"], ["size"] = r.Body.Length,
+                ["owner"] = user, ["path"] = to + r["name"], ["size"] = (long)r.Body.Length,
                 ["mtime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), ["data"] = Convert.ToBase64String(r.Body),
             });
             return Kodanswer(true, "upload success");
@@ -68,6 +69,14 @@ public partial class AppServer
             return file == null ? null : Convert.FromBase64String((string)file["data"] ?? "");
         }
         return null;
+    }
+
+    /// <summary>A drive file at the address the explorer builds: .../data/User/{owner}/home/{path} or .../data/Group/public/home/{path}.</summary>
+    object drivefile(Request r)
+    {
+        var at = Uri.UnescapeDataString(r.Path).Split("/data/", 2)[1].Split('/', 4);
+        var file = KodFiles.FirstOrDefault(f => at[0] == "Group" ? (string)f["path"] == "{groupPath}:1/" + at[3] : (string)f["owner"] == at[1] && (string)f["path"] == "/" + at[3]);
+        return file == null ? null : Convert.FromBase64String((string)file["data"] ?? "");
     }
 
     object getscenes(Request r)

@@ -1,5 +1,6 @@
 // Stand-in for the platform's web servers: one in-process HTTP server on 127.0.0.1 at a free port, with in-memory
-// state seeded from seed.json. An endpoint is a method of this class named as the last part of the URL's path;
+// state seeded from seed.json. An endpoint is a method of this class named as the last part of the URL's path
+// (the cloud drive's files, under .../data/, go to drivefile);
 // it answers from the state and from what it is sent, in the shapes the code reads.
 using System;
 using System.Collections.Generic;
@@ -82,7 +83,7 @@ public partial class AppServer
         using (var ms = new MemoryStream()) { ctx.Request.InputStream.CopyTo(ms); req.Body = ms.ToArray(); }
         if ((ctx.Request.ContentType ?? "").StartsWith("application/x-www-form-urlencoded"))
             foreach (var (k, v) in Parse(Encoding.UTF8.GetString(req.Body))) req.Form[k] = v;
-        var name = req.Path.Split('/').Last();
+        var name = req.Path.Contains("/data/") ? "drivefile" : req.Path.Split('/').Last();
         var method = GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, new[] { typeof(Request) }, null);
         object answer;
         lock (this)

@@ -626,14 +626,15 @@ public class BigScreenTests : HostTest
         Assert.Equal((order, "1001"), (info.a, info.id));
     }
 
-    [Theory]
-    [InlineData(4)]
-    [InlineData(6)]
-    [InlineData(8)]
-    public void VideoPlayControlPauseAndStepFailWithoutAPlayer(int button)
+    [Fact]
+    public void VideoPlayControlPausesAndStepsTheBigScreenPlayer()
     {
+        Native(play: true);
         var p = Host<VideoPlayControl>();
-        Assert.Throws<NullReferenceException>(() => Click(p, button));
+        Click(p, 4); Click(p, 8);
+        Assert.True(BigPlayer.isPlaying);
+        Click(p, 6);
+        Assert.False(BigPlayer.isPlaying);
     }
 
     [Theory]

@@ -182,6 +182,18 @@ public class CloudDriveTests : FilesTest
     }
 
     [Fact]
+    public void PickedPdfOpensOnTheBigScreen()
+    {
+        KodLogin();
+        var m = mStaticThings.I;
+        (m.nowRoomMediaEnabled, m.WsAvatarIsReady, m.isAdmin) = (true, true, true);
+        Host<WsMediaController>();
+        var opened = Catch(VrDispMessageType.VRDISP_OPEN_PDF.ToString());
+        MessageDispatcher.SendMessage(null, "selectFile", new KodFile { path = "/Docs/plan.pdf", ext = "pdf", name = "plan.pdf" });
+        Assert.Equal(Server.Url + "/kodfile/data/User/alice/home/Docs/plan.pdf", ((WsMediaFile)opened.Single().Data).url);
+    }
+
+    [Fact]
     public void HostKodPdfOpenIsSwitchedOff()
     {
         var pdf = new VRSDKPDFKODController();
@@ -253,6 +265,19 @@ public class CloudDriveTests : FilesTest
         var tex = new Texture2D(2, 2);
         Assert.True(tex.LoadImage(System.Convert.FromBase64String((string)stored["data"])));
         Assert.Equal((64, 32, "image/jpeg", "alice"), (tex.width, tex.height, photo.ext, (string)stored["owner"]));
+    }
+
+    [Fact]
+    public void PhotoFolderListsTheUploadedPhoto()
+    {
+        KodLogin();
+        var lists = Catch("perviewFiles");
+        Host<LoadFileControll>();
+        PhotoReady().Captrue();
+        Assert.True(Engine.RunUntil(() => Logged("[Info Green] VRTakePhoeoController_4"), 20));
+        MessageDispatcher.SendMessage(null, "selectFile", new KodFolder { path = "/VRPhoto/" });
+        Engine.Step();
+        Assert.Equal("/VRPhoto/" + Names(lists.Single()).Single(), (string)Server.State["kod"]["files"].AsArray().Last()["path"]);
     }
 
     [Theory]

@@ -139,12 +139,12 @@ public class PPTTests : HostTest
         var log = Host<MyDebuger>(m => m.ExtralDatas[0].OtherData = "");
         foreach (var line in new[] { "one", "two", "three" }) log.Log(line);
         var shown = new List<string>();
-        foreach (var b in new[] { "Up", "Up", "Down" })
+        foreach (var b in new[] { "Up", "Up", "Up", "Down", "Down", "Down" })
         {
             MessageDispatcher.SendMessageData(WsMessageType.ccommand.ToString(), new WsCChangeInfo { a = "Debug", b = b });
             shown.Add(ED<Text>(log, 0).text);
         }
-        Assert.Equal(new[] { "three", "two", "one" }, shown);
+        Assert.Equal(new[] { "two", "one", "one", "two", "three", "three" }, shown);
     }
 
     [Theory]
@@ -254,6 +254,22 @@ public class PPTTests : HostTest
         Engine.Run(0.1f);
         Assert.Equal(new[] { VrDispMessageType.VRDISP_OPEN_PICTURE, VrDispMessageType.MOVMEDIA, VrDispMessageType.VRDISP_OPEN_PICTURE }.Select(t => t.ToString()), got.Select(m => m.Type));
         Assert.Equal(Saved(0), RoomServer.Kept[Key]);
+    }
+
+    [Fact]
+    public void BackRunsThePreviousGroupAndNextTheOneAfterIt()
+    {
+        Listen(VrDispMessageType.SEND_CHANGEINFO);
+        Steps(5); // group 5 has two actions
+        got.Clear();
+        foreach (var input in new[] { CommonVREventType.InputBack, CommonVREventType.InputNext, CommonVREventType.InputBack })
+        {
+            Engine.Run(2.1f); // the glb step of group 4 lasts 2 s
+            MessageDispatcher.SendMessage(input.ToString());
+        }
+        Engine.Run(0.1f);
+        Assert.Equal(new[] { "Step 4", "Step 5", "Step 5", "Step 4" }, Got<WsChangeInfo>(VrDispMessageType.SEND_CHANGEINFO).Select(c => c.a).Where(a => a.StartsWith("Step")));
+        Assert.Equal(Saved(3), RoomServer.Kept[Key]);
     }
 
     [Fact]

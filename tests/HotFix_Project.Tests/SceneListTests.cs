@@ -169,7 +169,7 @@ public class SceneListTests : FilesTest
         Server.State["kod"]["files"].AsArray().Add(new System.Text.Json.Nodes.JsonObject { ["owner"] = "alice", ["path"] = "/w@2@key.xscene", ["data"] = "eCBzY2VuZQ==" });
         KodLogin();
         List();
-        var file = new WsMediaFile { url = Server.Url + "/kod?explorer/fileOut&accessToken=" + KodFileService.token + "&path=/" + name, name = name, ext = ext, mtime = "7", size = "9", isupdate = update };
+        var file = new WsMediaFile { url = Server.Url + "/kodfile/data/User/alice/home/" + name, name = name, ext = ext, mtime = "7", size = "9", isupdate = update };
         MessageDispatcher.SendMessage(null, VrDispMessageType.KODGetOneScene.ToString(), file);
         Engine.Step();
         if (toast != null) Assert.True(Logged(toast));
@@ -180,21 +180,19 @@ public class SceneListTests : FilesTest
     }
 
     [Theory]
-    [InlineData(false, false)]
-    [InlineData(false, true)]
-    [InlineData(true, false)]
-    public void CacheFileIsDownloadedAndAnnounced(bool cachedBefore, bool urlSign)
+    [InlineData(false)]
+    [InlineData(true)]
+    public void CacheFileIsDownloadedOnceAndIndexedUnderItsSign(bool urlSign)
     {
         List();
         var sign = urlSign ? Server.Url + "/v1/textprocess?text=hello" : "sig2";
-        if (cachedBefore) VRLoadAssetsData.CachedFileDic[sign] = "somewhere";
-        var added = Catch(VrDispMessageType.AddNewCacheFile.ToString());
-        MessageDispatcher.SendMessage(null, VrDispMessageType.SendCacheFile.ToString(), new LocalCacheFile { path = Server.Url + "/v1/scenefile?id=s2", sign = sign, isURLSign = urlSign });
-        Engine.Run(0.1f);
-        Assert.Equal(cachedBefore ? 0 : 1, added.Count);
-        if (cachedBefore) return;
-        var got = (LocalCacheFile)added.Single().Data;
-        Assert.Equal(("Lab scene v1", sign), (File.ReadAllText(got.path), got.sign));
+        for (int i = 0; i < (urlSign ? 1 : 2); i++)
+        {
+            MessageDispatcher.SendMessage(null, VrDispMessageType.SendCacheFile.ToString(), new LocalCacheFile { path = Server.Url + "/v1/scenefile?id=s2", sign = sign, isURLSign = urlSign });
+            Engine.Run(0.1f);
+        }
+        Assert.Equal(1, Server.Requests.Count(r => r == "/v1/scenefile?id=s2"));
+        Assert.Equal("Lab scene v1", File.ReadAllText(VRLoadAssetsData.CachedFileDic[sign]));
     }
 
     [Theory]

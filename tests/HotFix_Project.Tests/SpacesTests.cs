@@ -852,17 +852,20 @@ public class SpacesTests : HostTest
         (m.nowRoomMediaEnabled, m.WsAvatarIsReady, m.isAdmin, m.ThisKODfileUrl) = (true, true, true, "http://kod/");
         Host<WsMediaController>(); var rec = Recorder.Listen(601);
         var got = new List<IMessage>();
-        foreach (var t in new[] { WsMessageType.WS_MEDIA_POST.ToString(), opened }) MessageDispatcher.AddListener(t, x => got.Add(x));
+        MessageDispatcher.AddListener(opened, got.Add);
         MessageDispatcher.SendMessage(this, VrDispMessageType.VRDISP_BCAST_OPEN_SELECTED.ToString(), new WsMediaFile { url = "a." + ext, ext = ext }, 0);
-        Assert.Equal(WsMediaPostKind.forAll, ((WsMediaFrame)got[0].Data).pkind);
-        Assert.Equal("http://kod/a." + ext, ((WsMediaFile)got[1].Data).url);
+        Assert.Equal(WsMediaPostKind.forAll, ((WsMediaFrame)RoomServer.Sent.Single().Data).pkind);
+        Engine.Step(); // the room's echo of my own post is not opened again
+        Assert.Equal("http://kod/a." + ext, ((WsMediaFile)got.Single().Data).url);
         Assert.Equal(hidesPanel, rec.Got.Contains((601, 999)));
         got.Clear();
         var frame = new WsMediaFrame { wsid = "1002", pkind = WsMediaPostKind.forOne, towsid = "1003", files = { new WsMediaFile { url = "b." + ext, ext = ext } } };
-        MessageDispatcher.SendMessage(this, WsMessageType.WS_MEDIA_BCAST.ToString(), frame, 0);
-        Assert.Empty(got); // for another member
+        MessageDispatcher.SendMessage(this, WsMessageType.WS_MEDIA_POST.ToString(), frame, 0); // another member's post, for a third
+        Engine.Step();
+        Assert.Empty(got);
         frame.pkind = WsMediaPostKind.forAll;
-        MessageDispatcher.SendMessage(this, WsMessageType.WS_MEDIA_BCAST.ToString(), frame, 0);
+        MessageDispatcher.SendMessage(this, WsMessageType.WS_MEDIA_POST.ToString(), frame, 0);
+        Engine.Step();
         Assert.EndsWith("b." + ext, ((WsMediaFile)got.Single().Data).url);
         rec.Got.Clear();
         MessageDispatcher.SendMessage(this, VrDispMessageType.VRDISP_ROOM_DISCONN.ToString(), null, 0);

@@ -49,18 +49,16 @@ namespace Dll_Project
             {
                 if (cChangeInfo.b == "Up")
                 {
-                    if (index >= 0)
+                    if (index > 0)
                     {
-                        text.text = debuglist[index--];
-                        index = Math.Max(index, 0);
+                        text.text = debuglist[--index];
                     }
                 }
                 else if (cChangeInfo.b == "Down")
                 {
-                    if (index < debuglist.Count)
+                    if (index < debuglist.Count - 1)
                     {
-                        text.text = debuglist[index++];
-                        index = Math.Min(index, debuglist.Count - 1);
+                        text.text = debuglist[++index];
                     }
                 }
 

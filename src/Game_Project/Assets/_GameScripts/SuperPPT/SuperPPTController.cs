@@ -157,21 +157,13 @@ namespace Dll_Project
             MyDebuger.Ins.Log("SupperPPTControl DealLastStep curStep = " + curStep.ToString() + " count = " + stepactions.Count.ToString(),0);
             if (curStep >= 1)
             {
-                PPTStepAction lastaction = stepactions[--curStep];
-                DealStepAction(lastaction);
-                for (int i = curStep - 1; i >= 0; i--)
-                {
-                    if (stepactions[i].stepid != lastaction.stepid)
-                    {
-                        break;
-                    }
-                    else
-                    {
-                        MyDebuger.Ins.Log("FindLastStep "+stepactions[i].fileid,0);
-                        curStep--;
-                        DealStepAction(stepactions[i]);
-                    }
-                }
+                int i = curStep;
+                while (i >= 0 && stepactions[i].stepid == stepactions[curStep].stepid) i--;
+                if (i < 0) return;
+                int laststepid = stepactions[i].stepid;
+                while (i >= 0 && stepactions[i].stepid == laststepid) i--;
+                curStep = i;
+                DealNextStep();
             }
         }
 

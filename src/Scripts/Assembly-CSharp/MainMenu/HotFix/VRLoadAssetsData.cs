@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using LitJson;
+using com.ootii.Messages;
 
 /// <summary>State of the scene list: its pages, the scenes shown, what is loading, and the cached files by sign.</summary>
 public class VRLoadAssetsData
@@ -10,4 +11,11 @@ public class VRLoadAssetsData
     public float pagecountnum = 8;
     public string isloadingscene = "", downloadingname = "";
     public bool LoadFromeSDK;
+
+    /// <summary>A file the scene list downloaded (AddNewCacheFile) goes in the index under its sign.</summary>
+    public VRLoadAssetsData() => MessageDispatcher.AddListener(VrDispMessageType.AddNewCacheFile.ToString(), m =>
+    {
+        LocalCacheFile file = m.Data as LocalCacheFile;
+        CachedFileDic[file.sign] = file.path;
+    });
 }
