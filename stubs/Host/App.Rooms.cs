@@ -100,7 +100,8 @@ public partial class UserLoginController { public string nowfileserver = "", now
 
 public partial class KodExplorerVRController { public int trytime; }
 
-public enum GamePanelMessageKind { group = 1200 }
+/// <summary>Panel messages by kind; group shows the space selector with the groups (its first message, 301).</summary>
+public enum GamePanelMessageKind { group = 301 }
 
 namespace FrameWork
 {

@@ -1,7 +1,8 @@
 // Stand-in for the platform's room endpoints: a single room, share codes (sharerooms/closerooms/getsharerooms),
 // keyword search, the user's history/collection and the public spaces, a space's details and lock, the file
-// meta of a scene build, the avatars a user may choose, a room server's avatar count, a space's schedule and
-// the space platform's first-login tip. Rooms come from State["rooms"]; what users keep is in State["myrooms"].
+// meta of a scene build, the avatars a user may choose (by group and sex), a room server's avatar count, a
+// space's schedule and the space platform's first-login tip. Rooms come from State["rooms"]; what users keep is
+// in State["myrooms"].
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -131,7 +132,8 @@ public partial class AppServer
     object getavatars(Request r)
     {
         if (Caller(r) == null) return new { info = "tokenerror" };
-        return Ok("ok", State["avatars"].DeepClone());
+        var mine = State["avatars"].AsArray().Where(a => (string)a["vr_group_id"] == r["groupid"] && (string)a["vr_avatars_gender"] == r["sex"]);
+        return Ok("ok", new JsonArray(mine.Select(a => a.DeepClone()).ToArray()));
     }
 
     /// <summary>A room server's count of the avatars in a room, as plain text.</summary>

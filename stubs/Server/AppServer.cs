@@ -44,14 +44,15 @@ public partial class AppServer
     {
         mStaticThings.I.now_ServerURL = Host;
         mStaticThings.I.voiceserver = mStaticThings.I.chatserver = mStaticThings.I.filemetaserver = mStaticThings.I.snApiServer = Url;
+        (mStaticThings.I.spaceMiddlePlatform, mStaticThings.I.spaceMiddlePlatformConfigInfo) = (Url + "/space", Url + "/space/config");
     }
 
-    /// <summary>Starts the state anew from seed.json.</summary>
+    /// <summary>Starts the state anew from seed.json, where "{url}" stands for this server's own address.</summary>
     public void Reset()
     {
         lock (this)
         {
-            State = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Server", "seed.json"))).AsObject();
+            State = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Server", "seed.json")).Replace("{url}", Url)).AsObject();
             requests.Clear();
         }
     }
@@ -138,7 +139,7 @@ public partial class AppServer
         if (caller == null || (string)caller["vr_user_id"] != r["userid"]) return new { info = "tokenerror" };
         var groups = State["groups"].AsArray()
             .Where(g => g["members"].AsArray().Any(m => (string)m == r["userid"]))
-            .Select(g => (JsonNode)new JsonObject { ["vr_group_id"] = (string)g["vr_group_id"], ["vr_group_name"] = (string)g["vr_group_name"] });
+            .Select(g => { var group = g.DeepClone().AsObject(); group.Remove("members"); return (JsonNode)group; });
         return new JsonObject { ["info"] = "ok", ["data"] = new JsonArray(groups.ToArray()) };
     }
 }

@@ -272,7 +272,8 @@ public class AccountTests : HostTest
     public void ChangesThePasswordOfTheLoggedInUser()
     {
         LoggedIn();
-        var got = Recorder.Listen(SingleMsgCode.SetOpenRePanel);
+        var login = Host<LoginPanel>(); login.BaseMono.gameObject.SetActive(false);
+        mStaticThings.I.islogedin = true;
         var p = Host<ChangeSelfPassWordController>();
         Engine.Step();
         Fill(p, (0, "123456"), (1, "abcdef"), (2, "abcdef"));
@@ -280,7 +281,7 @@ public class AccountTests : HostTest
         Click(p, 3);
         Assert.True(Logged("[Info black] ChangeSelfPassWordController_0"));
         Until("[Info white] ChangeSelfPassWordController_9");
-        Assert.Single(got.Got);
+        Assert.True(login.BaseMono.gameObject.activeSelf && !mStaticThings.I.islogedin); // logged out to the login page
         Assert.Equal(VRUtils.GetMD5("abcdef"), (string)Server.State["users"][0]["passmd5"]);
         Click(p, 3);
         Assert.True(Logged("[Info black] ChangeSelfPassWordController_1"));
@@ -417,16 +418,15 @@ public class AccountTests : HostTest
     [Fact]
     public void RemoveAccountShowsTheMaskedPhoneAndForgetsTheLogin()
     {
-        PlayerPrefs.SetString("nowphone", "13800000001");
-        GameManager.Instance.userLoginController.now_phone = "13800000001";
-        var got = Recorder.Listen((int)EventName.LoggedAccount, (int)EventName.nowPassword, (int)EventName.autoLogin, (int)EventName.expressLoginEvents);
+        PlayerPrefs.SetString("nowphone", "13800000001"); PlayerPrefs.SetString("nowpass", "123456"); PlayerPrefs.SetString("Autologin", "1");
+        var login = Host<LoginPanel>();
         var settings = new GameObject("SettingPanel");
         var p = Host<RemoveAccount>(m => m.transform.SetParent(settings.transform));
         Engine.Step();
         Assert.Equal("138****0001", ED<Text>(p, 3).text);
+        Assert.Equal("13800000001", ED<InputField>(login, 0).text);
         Click(p, 0);
-        Assert.Equal(new object[] { "", "", false, true }, got.Got.Select(g => g.data));
-        Assert.Equal("", PlayerPrefs.GetString("nowphone") + GameManager.Instance.userLoginController.now_phone);
+        Assert.Equal("", ED<InputField>(login, 0).text + ED<InputField>(login, 1).text + PlayerPrefs.GetString("Autologin")); // the login page forgets
         Assert.False(settings.activeSelf || Active(p, 1));
     }
 
@@ -480,6 +480,27 @@ public class AccountTests : HostTest
     }
 
     [Fact]
+    public void MyInfoListsTheGroupsAvatarsAndSavesTheOneClicked()
+    {
+        PlayerPrefs.SetString("ChooseAvatarID1001", "a1");
+        mStaticThings.I.msex = 1;
+        var p = StartMyInfo();
+        var list = p.BaseMono.ExtralDatas[3].Target.GetILComponent<AvatarSelect>().BaseMono.ExtralDatas[0].Target;
+        ED<Dropdown>(p, 1).value = 0; // Demo Group
+        Assert.True(Engine.RunUntil(() => list.childCount == 2, 20));
+        var rows = new[] { list.GetChild(0), list.GetChild(1) };
+        Assert.Equal(new[] { "Suit", "Jacket" }, rows.Select(r => r.Find("Name").GetComponent<Text>().text));
+        Assert.True(rows[0].Find("Selected").gameObject.activeSelf); // the saved choice
+        Click(p, 2); // the group is saved, the avatar unchanged
+        rows[1].GetComponent<Button>().onClick.Invoke();
+        Assert.False(rows[0].Find("Selected").gameObject.activeSelf);
+        Click(p, 2);
+        Click(p, 2); // nothing changed: no toast
+        Assert.Equal(2, Engine.Log.Count(l => l.Contains("VSVRUIController_7")));
+        Assert.Equal(("a2", "a2", "1"), (PlayerPrefs.GetString("ChooseAvatarID1001"), mStaticThings.I.aid, PlayerPrefs.GetString("ChooseGlbGender")));
+    }
+
+    [Fact]
     public void VrGroupListPagesWithItsButtons()
     {
         var p = StartMyInfo(vr: true);
@@ -501,7 +522,6 @@ public class AccountTests : HostTest
     public void RoomPasswordIsCheckedAtTheSpaceApi(string password, bool opens)
     {
         Server.State["rooms"] = JsonNodeOf("[{\"vr_rooms_id\":\"r1\",\"vr_rooms_pass\":\"8888\"}]");
-        mStaticThings.I.spaceMiddlePlatform = Server.Url;
         bool entered = false;
         var p = Host<PassWordCheck>();
         Engine.Step();

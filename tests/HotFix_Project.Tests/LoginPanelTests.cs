@@ -7,7 +7,7 @@ using Xunit;
 
 public class LoginPanelTests : HostTest
 {
-    LoginPanel StartPanel(string phone, string pass, bool agree = true)
+    internal static LoginPanel StartPanel(string phone, string pass, bool agree = true)
     {
         var p = Host<LoginPanel>();
         Engine.Step();
@@ -20,7 +20,6 @@ public class LoginPanelTests : HostTest
     [Fact]
     public void LogsInFetchesGroupsAndSavesCredentials()
     {
-        var got = Recorder.Listen(LoginUIMessageType.GetGroups.ToInt());
         var p = StartPanel("13800000001", "123456");
         Click(p, 2);
         Assert.True(Engine.RunUntil(() => mStaticData.groupData != null, 50));
@@ -28,7 +27,6 @@ public class LoginPanelTests : HostTest
         Assert.Equal("1001", mStaticThings.I.mAvatarID);
         Assert.True(Logged("[Info Green] LoginUIController_2Alice"));
         Assert.Equal("g1", mStaticData.groupData[0]["vr_group_id"].ToString());
-        Assert.Same(mStaticData.groupData, got.Got[0].data);
         Assert.False(GUIManager.Instance.LoginPanelbg.activeSelf);
         Assert.Equal("123456", PlayerPrefs.GetString("nowpass"));
         Assert.True(ED<Button>(p, 2).enabled);

@@ -20,7 +20,7 @@ public class SpacesTests : HostTest
     {
         Server.State["users"][0]["apitoken"] = mStaticThings.apitoken = "tok";
         (mStaticThings.urltokenfix, mStaticThings.apikey) = ("&apitoken=tok", "key");
-        (mStaticThings.I.mAvatarID, mStaticThings.I.mNickName, mStaticThings.I.filemetaserver) = ("1001", "Alice", Server.Url);
+        (mStaticThings.I.mAvatarID, mStaticThings.I.mNickName, mStaticThings.I.msex) = ("1001", "Alice", 1);
         mStaticData.groupData = Groups;
         (mStaticData.groupIndex, mStaticData.AvatarInfo, mStaticData.SpaceDetailInfo) = (0, null, null);
         (mStaticData.channelPanel, mStaticData.RoomButtonItem, mStaticData.RoomData) = (null, null, null);
@@ -93,6 +93,25 @@ public class SpacesTests : HostTest
     }
 
     [Fact]
+    public void LoginShowsTheSelectorWithTheUsersGroups()
+    {
+        var hub = Hub(); var sel = hub.selectMySpace;
+        hub.SetEnableSelectRoomPanel(false); sel.organizationSpace.gameObject.SetActive(false);
+        Click(LoginPanelTests.StartPanel("13800000001", "123456"), 2);
+        Wait(() => sel.organizationSpace.gameObject.activeSelf); // the group's spaces tab: its group has spaces
+        Assert.True(Go(hub, 0).activeSelf && sel.mySpace.isOn);
+    }
+
+    [Fact]
+    public void LoginAppliesTheUsersGroup()
+    {
+        Hub();
+        Click(LoginPanelTests.StartPanel("13800000001", "123456"), 2);
+        Wait(() => KodExplorerVRController.I.isKODonline); // the group's cloud drive
+        Assert.Equal(("g1", "r1", "alice"), (mStaticThings.I.now_groupid, mStaticThings.I.GrouplinkedroomID, GameManager.Instance.userLoginController.nowkodname));
+    }
+
+    [Fact]
     public void RefreshOrganizationReloadsTheGroupsSpacesWhenItsTabIsOn()
     {
         var hub = Hub();
@@ -162,10 +181,10 @@ public class SpacesTests : HostTest
     [Fact]
     public void MenuConnectTakesTheRoomsSettingsAndEntersALocalRoom()
     {
-        var hub = Hub(); var rec = Recorder.Listen((int)MsgEnum_ConnectRoomResult.ConnectWSRoomInCallBack);
+        var hub = Hub();
         hub.MenuConnectWSRoom(new List<string> { "1002" }, Info("r1"));
         Assert.Equal("MenuConnectWSRoom", sent.Single());
-        Wait(() => rec.Got.Count > 0);
+        Wait(() => RoomServer.InRoom != null);
         var m = mStaticThings.I;
         Assert.Equal(("r1", "gme-r1", 20, 10, "r1"), (m.nowRoomID, m.nowRoomGMEroomID, m.nowRoomMaxCount, m.nowRoomAeMaxCount, m.nowRoomStartChID));
         Assert.Equal(("ws://" + Server.Host, "http://" + Server.Host, true), (m.nowRoomServerUrl, m.nowRoomServerGetUrl, m.localroomserver));
@@ -174,7 +193,9 @@ public class SpacesTests : HostTest
         Assert.True(m.SendAvatar);
         Assert.Equal(2, ChannelPanel.vipNumber);
         Assert.Equal(new[] { "MenuConnectWSRoom", "ConnectWSRoomByMenu" }, sent);
-        Assert.Equal(true, rec.Got.Single().data);
+        Assert.Equal(("ws://" + Server.Host, "r1"), RoomServer.InRoom);
+        Engine.Run(8.1f);
+        Assert.False(GameManager.Instance.userLoginController.PanelMask.activeSelf || Logged("VRRoomInfoController_4")); // no failure toast
     }
 
     [Theory]
@@ -207,11 +228,11 @@ public class SpacesTests : HostTest
     [InlineData(20, false)]
     public void ConnectToARemoteRoomChecksItsCapacity(int inRoom, bool enters)
     {
-        var rec = Recorder.Listen((int)MsgEnum_ConnectRoomResult.ConnectWSRoomInCallBack);
         Remote("r1", Enumerable.Range(0, inRoom).Select(i => "u" + i).ToArray());
+        RoomServer.InRoom = ("ws://old", "r0");
         Hub().MenuConnectWSRoom(new List<string>(), Info("r1"));
-        Wait(() => rec.Got.Count > 0 || sent.Contains(VrDispMessageType.LeaveRoom.ToString()));
-        Assert.Equal(enters, rec.Got.Count > 0);
+        Wait(() => RoomServer.InRoom?.room != "r0");
+        Assert.Equal(enters ? "r1" : null, RoomServer.InRoom?.room); // full: LeaveRoom leaves the room
         Assert.Equal(!enters, Logged("UserLoginController_2"));
         Assert.Equal(Server.RoomUrl, mStaticThings.I.nowRoomServerGetUrl);
     }
@@ -278,8 +299,6 @@ public class SpacesTests : HostTest
     [Fact]
     public void JoinALockedSpaceAsksForItsPassword()
     {
-        mStaticThings.I.spaceMiddlePlatform = Server.Url + "/space";
-        Room("r2")["vr_rooms_actionapi"] = Server.Url + "/space/r2";
         var p = Page("r2", out var hub);
         Assert.True(Go(p, 28).activeSelf); // the lock icon
         Go(p, 21).GetComponent<Button>().onClick.Invoke();
@@ -328,7 +347,7 @@ public class SpacesTests : HostTest
     [Fact]
     public void SpaceInfoButtonsOpenItsPanelsAndGoBack()
     {
-        var p = Page("r1", out var hub); var rec = Recorder.Listen((int)GamePanelMessageKind.group);
+        var p = Page("r1", out var hub);
         foreach (var (button, panel) in new[] { (9, 14), (10, 15), (13, 18) })
         {
             Go(p, panel).SetActive(false);
@@ -343,7 +362,7 @@ public class SpacesTests : HostTest
         Assert.Equal(0.5f, people.value, 3);
         Go(p, 0).GetComponent<Button>().onClick.Invoke();
         Assert.False(Go(hub, 2).activeSelf);
-        Assert.Same(mStaticData.groupData, rec.Got.Single().data);
+        Assert.True(Go(hub, 0).activeSelf && hub.selectMySpace.mySpace.isOn); // the selector again
     }
 
     [Theory]
@@ -351,8 +370,6 @@ public class SpacesTests : HostTest
     [InlineData("r2", 0)]
     public void SpaceInfoListsTheSpacesSchedule(string room, int rows)
     {
-        mStaticThings.I.spaceMiddlePlatform = Server.Url + "/space";
-        Room(room)["vr_rooms_actionapi"] = Server.Url + "/space/" + room;
         var p = Page(room, out var hub);
         Wait(() => Server.Requests.Any(r => r.StartsWith("/space/" + room + "/schedule")));
         Engine.Run(0.2f);
@@ -438,8 +455,6 @@ public class SpacesTests : HostTest
     [Fact]
     public void FastEntryToALockedRoomAsksForThePassword()
     {
-        mStaticThings.I.spaceMiddlePlatform = Server.Url + "/space";
-        Room("r2")["vr_rooms_actionapi"] = Server.Url + "/space/r2";
         var hub = Hub(); var t = Tile("r2");
         Go(t, 7).SetActive(false);
         Wait(() => Go(t, 3).GetComponent<Button>().enabled && Server.Requests.Any(r => r.StartsWith("/space/r2/lockstate")));
@@ -480,7 +495,6 @@ public class SpacesTests : HostTest
     /// <summary>The hub's search panel, its dropdown holding the two modes (code, keyword).</summary>
     protected static RoomShare Search(out ChannelPanel hub, int mode = 0)
     {
-        mStaticThings.I.spaceMiddlePlatformConfigInfo = Server.Url + "/cfg";
         hub = Hub();
         var share = hub.roomShare;
         var dd = Go(share, 2).GetComponent<Dropdown>();
@@ -608,6 +622,7 @@ public class SpacesTests : HostTest
     public void SettingsOpenOnMyInfoAndGoBack(bool fromSpaceInfo)
     {
         var hub = Hub(); var set = hub.setControl; var rec = Recorder.Listen(OneMsgCode.OpenPanel);
+        mStaticThings.I.now_groupid = "g1"; // applied at login
         OneParamMsg.AutoAllocate(307, fromSpaceInfo);
         Engine.Run(0.6f);
         Assert.True(set.BaseMono.gameObject.activeSelf && Go(set, 5).activeSelf);
@@ -835,8 +850,8 @@ public class SpacesTests : HostTest
         Assert.Equal(Go(p, 13).GetComponent<Text>().text, (string)Room("r1")["vr_rooms_token"]);
         Engine.Run(1.1f);
         Click(p, 12);
-        Wait(() => (string)Room("r1")["vr_rooms_token"] == "");
-        Assert.Equal("", Go(p, 13).GetComponent<Text>().text);
+        Wait(() => Go(p, 13).GetComponent<Text>().text == "");
+        Assert.Equal("", (string)Room("r1")["vr_rooms_token"]);
     }
 
     // ---- WsMediaController ----

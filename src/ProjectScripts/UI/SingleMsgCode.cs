@@ -2,5 +2,5 @@
 public static class SingleMsgCode
 {
     /// <summary>Password changed: open the re-login panel.</summary>
-    public const int SetOpenRePanel = 3001;
+    public const int SetOpenRePanel = (int)Main_UI.MsgEnum_LoginUI._Refresh;
 }

@@ -133,8 +133,8 @@ namespace Main_UI
 
             Back.onClick.AddListener(() =>
             {
-                GroupPanelMessage.AutoAllocate(GamePanelMessageKind.group, mStaticData.groupData);
                 BaseMono.gameObject.SetActive(false);
+                GroupPanelMessage.AutoAllocate(GamePanelMessageKind.group, mStaticData.groupData);
             });
 
             ShareCodeCopyBut.onClick.AddListener(() =>
