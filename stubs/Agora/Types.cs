@@ -50,6 +50,7 @@ namespace Agora.Rtc
     public class SenderOptions { }
     public class PlayerUpdatedInfo { }
     public class ScreenAudioParameters { }
+    public class Rectangle { public int x, y, width, height; }
 
     public class VideoDimensions
     {

@@ -21,13 +21,13 @@ public partial class mStaticThings
 
 public partial class GameManager
 {
-    public GMEController GMEController = new GMEController();
+    public GME GMEController => GME.I;
 }
 
 public partial class UserLoginController { public string nowsingle = ""; }
 
-/// <summary>The GME voice engine's controller: keeps whether the room and push-to-talk were left.</summary>
-public partial class GMEController
+/// <summary>The app's GME object (GameManager's GMEController): keeps whether the room and push-to-talk were left.</summary>
+public partial class GME
 {
     public bool exitedRoom, exitedPTT;
     public void ExitRoom() { exitedRoom = true; inRoom = false; }

@@ -86,14 +86,6 @@ public static partial class VRSetVersionController
     public static Settings I => settings ??= new Settings();
 }
 
-public partial class GMEController
-{
-    public bool isMicon = true;
-    /// <summary>Whether the mic is held muted while a video plays (MultMicTemp(true)), released by MultMicTemp(false).</summary>
-    public bool micHeld;
-    public void MultMicTemp(bool hold) => micHeld = hold;
-}
-
 public partial class OrderController
 {
     public readonly List<string> committedOrders = new List<string>();

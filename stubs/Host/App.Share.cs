@@ -1,7 +1,9 @@
-// Stand-in for the app's screen-share parts that the hot-fix code reads and calls: the local share list and the
-// share panels (ScreenSharePanel) that register themselves with the hot-fix share controller.
+// Stand-in for the app's screen-share parts that the hot-fix code reads and calls: the local share list, the
+// share panels (ScreenSharePanel) that register themselves with the hot-fix share controller, and the PC capture
+// that takes Agora_StartShareScreen on PC.
 using System;
 using System.Collections.Generic;
+using com.ootii.Messages;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -51,6 +53,28 @@ public partial class AgoraScreenShareControllerForPC
     /// <summary>The titles of the windows that can be shared.</summary>
     public List<string> windows = new List<string>();
     public int GetWindowIndexByName(string title) => windows.IndexOf(title);
+
+    static bool started;
+    internal static void Start()
+    {
+        if (started) return;
+        started = true;
+        Listen(); // first, so that the dispatcher's own reset hook runs before this one's
+        Engine.AddResetHook(Listen);
+    }
+
+    static void Listen() => MessageDispatcher.AddListener("Agora_StartShareScreen", m => { if (IsApplicationRunInPC()) Instance.StartShareScreen((string)m.Data); });
+
+    /// <summary>A share asked for on a panel: the window at DefaultShareScreenIndex (none chosen: the app's full screen) is
+    /// offered to onStartShareScreen; where it answers true, the capture starts and StartShareScreenSuccess is told.</summary>
+    void StartShareScreen(string panel)
+    {
+        ScreenSharePanelName = panel;
+        var title = DefaultShareScreenIndex >= 0 && DefaultShareScreenIndex < windows.Count ? windows[DefaultShareScreenIndex] : Application.productName;
+        if (AgoraEngine == null || onStartShareScreen == null || !onStartShareScreen(title)) return;
+        var parameters = new Agora.Rtc.ScreenCaptureParameters { dimensions = new Agora.Rtc.VideoDimensions(ShareScreenWidth, ShareScreenHeight), frameRate = FrameRate };
+        StartShareScreenSuccess?.Invoke(AgoraEngine.StartScreenCaptureByDisplayId(0, new Agora.Rtc.Rectangle(), parameters));
+    }
 }
 
 /// <summary>The app's VR/game view capture that pushes frames to the external video source.</summary>

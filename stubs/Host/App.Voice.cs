@@ -1,7 +1,9 @@
 // Stand-in for the app's voice parts that the hot-fix code reads and calls: the room's voice settings, the GME voice
-// panel (GME.I) and room (GMEController), the voice message types, the Android permission checks; plain state.
+// object (GME.I, also GameManager's GMEController) with its panel and room, the voice message types, the Android
+// permission checks; plain state. Its Agora part rejoins the room's channel when the share code asks (ReJoinRoom).
 using System.Collections;
 using System.Collections.Generic;
+using com.ootii.Messages;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -34,9 +36,9 @@ public partial class GME
 }
 
 /// <summary>The app's GME voice room: what the code sets through it.</summary>
-public partial class GMEController
+public partial class GME
 {
-    public bool MicEnabled, inRoom, txtEnabled, multMic;
+    public bool inRoom, txtEnabled;
     public string appID, roomID, appKey;
     public int reEnters;
     public void InitGME(string appID, string roomID, string appKey, bool txtEnabled)
@@ -45,7 +47,24 @@ public partial class GMEController
     }
     public void ReEnterRoom(string roomID) => reEnters++;
     public void SetMICEnabled(bool enabled) => MicEnabled = enabled;
-    public void MultMic(bool on) => multMic = on;
+
+    static bool started;
+    internal static void Start()
+    {
+        if (started) return;
+        started = true;
+        ListenVoice(); // first, so that the dispatcher's own reset hook runs before this one's
+        Engine.AddResetHook(ListenVoice);
+    }
+
+    /// <summary>ReJoinRoom (a sub-room id): leaves and joins the room's channel of that sub-room again on the code's engine.</summary>
+    static void ListenVoice() => MessageDispatcher.AddListener(VoiceDispMessageType.ReJoinRoom.ToString(), m =>
+    {
+        var engine = AgoraScreenShareControllerForPC.Instance.AgoraEngine;
+        if (engine == null) return;
+        engine.LeaveChannel();
+        engine.JoinChannel(engine.token, mStaticThings.I.nowRoomGMEroomID + m.Data, uint.Parse(mStaticThings.I.mAvatarID), engine.options);
+    });
 }
 
 /// <summary>Background music for the room's audio mixing (JSON).</summary>

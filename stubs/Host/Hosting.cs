@@ -33,8 +33,8 @@ public partial class GeneralScriptBehaviour : MonoBehaviour
     public readonly ExtralDataList<ExtralDataObj> ExtralDataObjs;
     public readonly ExtralDataList<ExtralDataInfo> ExtralDataInfos;
 
-    /// <summary>Hosting a hot-fix class brings the app's room connection and file cache up.</summary>
-    static GeneralScriptBehaviour() { RoomServer.Start(); FileCache.Start(); }
+    /// <summary>Hosting a hot-fix class brings the app's room connection, file cache, voice and PC capture up.</summary>
+    static GeneralScriptBehaviour() { RoomServer.Start(); FileCache.Start(); GME.Start(); AgoraScreenShareControllerForPC.Start(); }
 
     public GeneralScriptBehaviour()
     {

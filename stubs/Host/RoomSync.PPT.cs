@@ -1,6 +1,7 @@
 // Stand-in for the room server's kept data: Room_c2s_setdata / SaveData keep a value under its key for the room;
 // Room_vr_extlyinitdata and SendGetData are answered on the next frame with Room_vr_getdata / RecieveGetData, one
-// message a kept key holding that one entry (only the key asked for, when the request names one).
+// message a kept key holding that one entry (only the key asked for, when the request names one). modifyWebRoom keeps
+// a setting of the room the code is in (mStaticThings.nowRoomID) in that room's vr_rooms_settings on the server stand-in.
 using System.Collections.Generic;
 using System.Linq;
 using com.ootii.Messages;
@@ -28,6 +29,11 @@ public static partial class RoomServer
             });
         Answer(WsMessageType.Room_vr_extlyinitdata, WsMessageType.Room_vr_getdata);
         Answer(WsMessageType.SendGetData, WsMessageType.RecieveGetData);
+        MessageDispatcher.AddListener(WsMessageType.modifyWebRoom.ToString(), m =>
+        {
+            Sent.Add(m);
+            if (m.Data is VRSaveRoomData d) AppServer.Current.SetRoomSetting(mStaticThings.I.nowRoomID, d.key, d.value);
+        });
     }
 
     static void Answer(WsMessageType request, WsMessageType reply) =>

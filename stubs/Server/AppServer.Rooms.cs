@@ -25,6 +25,19 @@ public partial class AppServer
         return room == null ? new JsonObject { ["info"] = "noroom" } : Ok("sucess", new JsonArray(room.DeepClone()));
     }
 
+    /// <summary>Keeps a setting of a room (the room server's modifyWebRoom); getsingleroom hands it out in vr_rooms_settings.</summary>
+    public void SetRoomSetting(string roomId, string key, string value)
+    {
+        lock (this)
+        {
+            var room = RoomById(roomId);
+            if (room == null) return;
+            var settings = JsonNode.Parse((string)room["vr_rooms_settings"] ?? "{}");
+            settings[key] = value;
+            room["vr_rooms_settings"] = settings.ToJsonString();
+        }
+    }
+
     object sharerooms(Request r)
     {
         var room = RoomById(r["roomid"]);

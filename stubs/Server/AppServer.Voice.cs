@@ -3,6 +3,8 @@ using System.Text.Json.Nodes;
 
 public partial class AppServer
 {
+    public partial class Request { public System.Net.IPEndPoint Remote; }
+
     object getsingleroomkey(Request r)
     {
         if (string.IsNullOrEmpty(r["userid"]) || string.IsNullOrEmpty(r["fullroomind"])) return new { info = "error" };
@@ -11,5 +13,5 @@ public partial class AppServer
         return new { info = "sucess", data = "rtc-" + r["fullroomind"] + "-" + r["userid"] + "-" + n };
     }
 
-    object getselfip(Request r) => new { info = "sucess", data = "127.0.0.1" };
+    object getselfip(Request r) => new { info = "sucess", data = r.Remote.Address.ToString() };
 }

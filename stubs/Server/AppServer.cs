@@ -77,7 +77,7 @@ public partial class AppServer
 
     void Answer(HttpListenerContext ctx)
     {
-        var req = new Request { Path = ctx.Request.Url.AbsolutePath, Headers = ctx.Request.Headers };
+        var req = new Request { Path = ctx.Request.Url.AbsolutePath, Headers = ctx.Request.Headers, Remote = ctx.Request.RemoteEndPoint };
         foreach (var (k, v) in Parse(ctx.Request.Url.Query.TrimStart('?'))) req.Query[k] = v;
         using (var ms = new MemoryStream()) { ctx.Request.InputStream.CopyTo(ms); req.Body = ms.ToArray(); }
         if ((ctx.Request.ContentType ?? "").StartsWith("application/x-www-form-urlencoded"))

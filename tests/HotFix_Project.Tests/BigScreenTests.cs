@@ -494,9 +494,10 @@ public class BigScreenTests : HostTest
         Click(p, 3);
         Engine.Run(0.1f);
         Assert.Equal(0.01f, StreamVolume(prefix), 3);
+        var held = Hear(VRVoiceModelEventType.VOICEMUTEMULTOFFTEMP);
         Click(p, 5);
         Engine.Run(0.1f);
-        Assert.True(GameManager.Instance.GMEController.micHeld);
+        Assert.Equal(true, held.Single().Data);
         Click(p, 8);
         Engine.Run(0.1f);
         Assert.False(StreamPlaying(prefix));
@@ -583,10 +584,12 @@ public class BigScreenTests : HostTest
     {
         var p = Native();
         void Order(string name, string value = null) => Send(WsMessageType.WsChange, new WsChangeInfo { name = name, secname = value });
+        var held = Hear(VRVoiceModelEventType.VOICEMUTEMULTOFFTEMP);
         Order("wsvideoPlay");
-        Assert.True(BigPlayer.isPlaying && GameManager.Instance.GMEController.micHeld);
+        Assert.True(BigPlayer.isPlaying && (bool)held.Single().Data);
+        GME.I.isMicon = mStaticThings.I.isAdmin = true;
         Order("wsvideoPauseFrame", "0.5");
-        Assert.Equal((false, 125L, false), (BigPlayer.isPlaying, BigPlayer.frame, GameManager.Instance.GMEController.micHeld));
+        Assert.Equal((false, 125L, false), (BigPlayer.isPlaying, BigPlayer.frame, held[^1].Data));
         Order("wsvideoVolume", "40");
         Assert.Equal((0.4f, "40%", 0.4f), (BigPlayer.directAudioVolume[0], ED<Text>(p, 18).text, ED<Scrollbar>(p, 2).size));
         Order("wsvideoVoloff");

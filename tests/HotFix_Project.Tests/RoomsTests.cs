@@ -185,12 +185,15 @@ public class InRoomMenuTests : HostTest
     public void CloseMicCameraButtonsReachTheApp()
     {
         var p = Menu();
+        var muted = new List<object>();
+        MessageDispatcher.AddListener(VRVoiceModelEventType.VOICEMUTE.ToString(), m => muted.Add(m.Data));
         Click(p, 17);
         Assert.Equal(new object[] { false }, settingClicks);
         Click(p, 4);
-        Assert.True(GameManager.Instance.GMEController.multMic);
+        Click(p, 9); // a plain user in a room without voice-up may not unmute
+        mStaticThings.I.isAdmin = true;
         Click(p, 9);
-        Assert.False(GameManager.Instance.GMEController.multMic);
+        Assert.Equal(new object[] { true, false }, muted);
         Click(p, 6);
         Assert.Equal(1, GameManager.Instance.takePhoeoController.photos);
     }

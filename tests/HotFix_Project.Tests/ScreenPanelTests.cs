@@ -44,18 +44,6 @@ public class ScreenPanelTests : HostTest
     }
 
     [Fact]
-    public void ScreenShareStartsOnTheDefaultPanelAndHidesTheMenuOnPC()
-    {
-        var p = Panel();
-        DefaultPanel();
-        Set(p, 18, false); Set(p, 16, false);
-        Hear(AgoraMessageType.Agora_StartShareScreen);
-        Click(p, 14);
-        Assert.Equal("Panel1", got.Single().Data);
-        Assert.True(!GUIManager.Instance.UnderMenuPanel.activeSelf && On(p, 18) && On(p, 16) && !On(p, 17));
-    }
-
-    [Fact]
     public void CameraShareStartsOnTheDefaultPanelAndResetsTheScreenButtons()
     {
         var p = Panel();

@@ -222,13 +222,15 @@ public class ShareTests : ShareHostTest
     [Fact]
     public void PublishSettingsReachTheEngine()
     {
-        Listen(VoiceDispMessageType.ReJoinRoom);
         SetVideoConfig(1280, 720, VIDEO_MIRROR_MODE_TYPE.VIDEO_MIRROR_MODE_DISABLED);
         Assert.Equal("SetVideoEncoderConfiguration(1280, 720, 30, VIDEO_MIRROR_MODE_DISABLED)", Rtc.Calls[^1]);
         UpdateChannelMediaOptions(AgoraShareType.Camera, true);
         Assert.True(Rtc.options.publishCameraTrack.GetValue() && Rtc.role == CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER);
+        Listen(AgoraVoiceController.JoinChannelSuccess);
+        M.nowRoomGMEroomExID = "ex";
         ReconnectVoiceRoom();
-        Assert.Equal(new[] { "ReJoinRoom:" }, Got);
+        Step();
+        Assert.Equal(("roomex", "JoinChannelSuccess:1001"), (Rtc.channelId, Got[^1]));
     }
 
     [Fact]
@@ -299,24 +301,36 @@ public class PCShareTests : ShareHostTest
     }
 
     [Fact]
-    public void DefaultScreenIsSharedOnThePanel()
+    public void DefaultScreenIsCapturedAndSharedOnThePanel()
     {
-        Listen("Agora_StartShareScreen");
+        AgoraVoiceController.UpdateClientRole(true);
+        Step();
         Send(AgoraSharePCScreenController.ShareDefaultScreen, "P1");
-        Assert.Equal((0, "Agora_StartShareScreen:P1"), (Host.DefaultShareScreenIndex, Got[0]));
+        Assert.True(Rtc.Called("StartScreenCaptureByDisplayId(0, 1920, 1080, 25)"));
+        Assert.Equal(("P1", "1,0,,P1"), (GetScreenShareData("1001").defaultpanel, LastSent.b));
     }
 
     [Fact]
     public void AudienceBecomesBroadcasterThenTheShareResumes()
     {
-        Host.windows.AddRange(new[] { "Desk", "Slides" });
-        Host.ScreenSharePanelName = "P1";
-        Listen("Agora_StartShareScreen");
-        Assert.True(Host.onStartShareScreen("Slides"));
+        Send(AgoraSharePCScreenController.ShareDefaultScreen, "P1");
         Step();
-        Assert.Equal((1, "Agora_StartShareScreen:P1"), (Host.DefaultShareScreenIndex, Got[0]));
-        Assert.False(Host.onStartShareScreen("Slides"));
-        Assert.True(Host.onStartShareScreen(Application.productName) && Rtc.Called("StopScreenCapture()"));
+        Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER, AgoraVoiceController.nowroleType);
+        Assert.Equal(2, Rtc.Calls.FindAll(c => c.StartsWith("StartScreenCaptureByDisplayId")).Count);
+        Assert.True(AgoraSharePCScreenController.IsPCWindowShare() && Rtc.options.publishScreenTrack.GetValue());
+    }
+
+    [Fact]
+    public void ScreenPanelShareOnPCCapturesOnTheDefaultPanelAndHidesTheMenu()
+    {
+        AgoraVoiceController.UpdateClientRole(true);
+        Step();
+        var p = Host<Main_UI.ScreenPanel>();
+        Engine.Step();
+        chooseScreenSharePanel = Panel("P1");
+        Click(p, 14);
+        Assert.Equal(("P1", "1,0,,P1"), (GetScreenShareData("1001").defaultpanel, LastSent.b));
+        Assert.False(GUIManager.Instance.UnderMenuPanel.activeSelf);
     }
 
     [Fact]
@@ -325,6 +339,7 @@ public class PCShareTests : ShareHostTest
         StartCapture();
         Assert.True(Rtc.Called("SetVideoEncoderConfiguration(1920, 1080, 30, VIDEO_MIRROR_MODE_DISABLED)") && Rtc.Called("EnableLoopbackRecording(True, \"Microphone\")"));
         Assert.Equal(("1,0,,P1", true), (LastSent.b, AgoraSharePCScreenController.IsPCWindowShare()));
+        Assert.True(Rtc.options.publishScreenTrack.GetValue() && Rtc.options.publishScreenCaptureAudio.GetValue());
     }
 
     [Theory]
@@ -417,23 +432,28 @@ public class GameShareTests : ShareHostTest
     [Fact]
     public void StartPushesTheViewAndAnnouncesAfterTheRejoin()
     {
-        Listen(VoiceDispMessageType.ReJoinRoom);
         Send(AgoraShareGameScreenController.StartShareGameScreen, "P1");
         Assert.True(Rtc.Called("SetExternalVideoSource(True, False, VIDEO_FRAME)") && Rtc.Called("EnableVideo()"));
         Assert.True(AgoraGameShareController.Instance.sharing && shareOperaPause > 0);
-        Assert.Equal(new[] { "ReJoinRoom:" }, Got);
-        Send(AgoraVoiceController.JoinChannelSuccess, "1001");
-        Assert.Equal(("1,8,,P1", 0f), (LastSent.b, shareOperaPause));
+        Assert.Equal("JoinChannel(\"\", \"room\", 1001)", Rtc.Calls.FindLast(c => c.StartsWith("JoinChannel")));
+        Step();
+        Assert.Equal(("1,2,,P1", 0f), (LastSent.b, shareOperaPause));
+        Step();
+        var surface = App.ScreenWhiteBoad.GetComponent<VideoSurface>();
+        Assert.Equal((0u, VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CUSTOM), (surface.uid, surface.sourceType));
     }
 
     [Fact]
-    public void StopTakesTheSourceOff()
+    public void StopTakesTheSourceOffAndTheVoiceComesBack()
     {
         Send(AgoraShareGameScreenController.StartShareGameScreen, "P1");
         Send(AgoraShareGameScreenController.StopShareGameScreen, true);
-        Assert.Equal("0,8,1001,P1", LastSent.b);
+        Assert.Equal("0,2,1001,P1", LastSent.b);
         Assert.True(Rtc.Called("SetExternalVideoSource(False, False, VIDEO_FRAME)") && Rtc.Calls[^1] == "DisableVideo()");
         Assert.False(AgoraGameShareController.Instance.sharing || CheckUserIsShareScreen("1001"));
+        Listen(AgoraVoiceController.JoinChannelSuccess);
+        Step();
+        Assert.Equal(("room", "JoinChannelSuccess:1001"), (Rtc.channelId, Got[^1]));
     }
 }
 

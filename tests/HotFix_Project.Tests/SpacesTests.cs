@@ -835,8 +835,8 @@ public class SpacesTests : HostTest
         Assert.Equal(Go(p, 13).GetComponent<Text>().text, (string)Room("r1")["vr_rooms_token"]);
         Engine.Run(1.1f);
         Click(p, 12);
-        Wait(() => (string)Room("r1")["vr_rooms_token"] == "");
-        Assert.Equal("", Go(p, 13).GetComponent<Text>().text);
+        Wait(() => Go(p, 13).GetComponent<Text>().text == "");
+        Assert.Equal("", (string)Room("r1")["vr_rooms_token"]);
     }
 
     // ---- WsMediaController ----

@@ -293,11 +293,13 @@ public class StartConfigTests : StartHostTest
         M.nowRoomGMEappKey = "key";
         M.nowRoomLinkScene.scene = "Hall";
         M.nowSceneLoadName = "Hall";
+        Listen(VRVoiceModelEventType.VOICEMUTE);
         Send("ConnectWSRoomByMenu");
         Send("MenuConnectWSRoom");
         Assert.Equal("key", App.roomTokenDic["approom"]);
         var gme = GM.GMEController;
-        Assert.True(!DllMain.LoadsceneLocked && gme.MicEnabled && gme.multMic && !gme.isMicon);
+        Assert.True(!DllMain.LoadsceneLocked && gme.MicEnabled && !gme.isMicon);
+        Assert.Equal(new[] { "VOICEMUTE:True" }, Got);
         Assert.Equal("", M.nowSceneLoadName);
     }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Agora.Rtc;
 using com.ootii.Messages;
 using HotFix_Project;
 using UnityEngine;
@@ -11,13 +12,13 @@ public class WhiteboardTests : StartHostTest
     public WhiteboardTests() { M.nowRoomVoiceType = "4"; M.sortedAvatarIDs.Add("1001"); }
 
     [Fact]
-    public void WhiteboardOpensAViewerChannelAndClosesOnClassEnd()
+    public void WhiteboardOpensAViewerChannelKeptAsTheRoomsSettingAndClosesOnClassEnd()
     {
-        Listen(WsMessageType.modifyWebRoom);
+        M.nowRoomID = "r1";
         Send("InitWhightBoad", "app,tok,chan,scr,50");
         Engine.Run(0.2f);
-        Assert.True(Rtc.Called("JoinChannel(\"tok\", \"chan\", 1001)") && Logged("Connect PC Screen : chan"));
-        Assert.Single(Got);
+        Assert.True(Rtc.Called("Initialize(\"app\")") && Rtc.Called("JoinChannel(\"tok\", \"chan\", 1001)") && Logged("Connect PC Screen : chan"));
+        Assert.Equal("{\"vr_screenshare\":\"app,tok,chan,scr,50\"}", (string)Server.State["rooms"][0]["vr_rooms_settings"]);
         var rtc = Rtc;
         Send(VrDispMessageType.onClassFinish);
         Assert.True(rtc.channelId == null && App.mRtcEngine == null && !App.ScreenWhiteBoad.activeSelf);
@@ -31,6 +32,21 @@ public class WhiteboardTests : StartHostTest
         Assert.Equal("chan2", Rtc.channelId);
         Send("InitWhightBoad", "off");
         Assert.True(Logged("Screen Format OFF") && App.mRtcEngine == null);
+    }
+
+    [Fact]
+    public void ThePCScreenIsShownWhileItsUserIsIn()
+    {
+        Send("InitWhightBoad", "app,,chan,2002,50");
+        Engine.Run(0.2f);
+        Rtc.RemoteUserJoined(2002);
+        Step();
+        var surface = App.ScreenWhiteBoad.GetComponent<VideoSurface>();
+        Assert.Equal((2002u, VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CAMERA_PRIMARY, true), (surface.uid, surface.sourceType, surface.enabledSurface));
+        Assert.True(App.ScreenWhiteBoad.activeSelf && GM.bigScreenController.ScreenRoot.activeSelf && Rtc.Called("AdjustPlaybackSignalVolume(50)"));
+        Rtc.RemoteUserOffline(2002);
+        Step();
+        Assert.False(App.ScreenWhiteBoad.activeSelf);
     }
 }
 

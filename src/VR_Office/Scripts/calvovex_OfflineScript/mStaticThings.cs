@@ -50,9 +50,9 @@ namespace HotFix_Project
         PhoneWindow,
         MediaPlayer,
         MicAudio,
-        ElectronWindow,
         Screen,
-        VRDevice
+        ElectronWindow = PCWindow,
+        VRDevice = GameScreen
     }
 }
 

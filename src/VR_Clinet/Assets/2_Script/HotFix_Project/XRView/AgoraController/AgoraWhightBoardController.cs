@@ -147,6 +147,12 @@ namespace HotFix_Project
 
 
             AppStartConfig.I.mRtcEngine = RtcEngine.CreateAgoraRtcEngine();
+            AppStartConfig.I.mRtcEngine.Initialize(new RtcEngineContext(appid, 0, AgoraVoiceController.nowChanelProfile, AUDIO_SCENARIO_TYPE.AUDIO_SCENARIO_DEFAULT));
+            RtcEngineEventHandler handler = new RtcEngineEventHandler();
+            handler.EventOnJoinChannelSuccess += (connection, elapsed) => onJoinChannelSuccess(connection.channelId, connection.localUid, elapsed);
+            handler.EventOnUserJoined += (connection, uid, elapsed) => onUserJoined(uid, elapsed);
+            handler.EventOnUserOffline += (connection, uid, reason) => onUserOffline(uid, reason);
+            AppStartConfig.I.mRtcEngine.InitEventHandler(handler);
             mStaticThings.I.StartCoroutine(IEWaitJoin());
         }
 
