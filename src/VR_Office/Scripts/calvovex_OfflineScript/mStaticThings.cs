@@ -50,8 +50,8 @@ namespace HotFix_Project
         PhoneWindow,
         MediaPlayer,
         MicAudio,
-        Screen,
         ElectronWindow = PCWindow,
+        Screen = 7,
         VRDevice = GameScreen
     }
 }
