@@ -397,7 +397,8 @@ public class AvatarActionTests : AvatarSceneTest
         Assert.True(d.GetComponent<TransformInterpolat>().enabled && !mStaticThings.I.IsFliping);
         Assert.True(frames.Got.Count > 40);
         Assert.False(Third.GetAvatarBody(true).GetComponent<CharacterController>().enabled);
-        Assert.True(Third.GetAvatarBody(true).GetComponent<CapsuleCollider>().enabled);
+        var c = Third.GetAvatarBody(true).GetComponent<CapsuleCollider>();
+        Assert.Equal((true, 0f, 0.4f), (c.enabled, c.height, c.radius));
         Engine.Run(0.6f);
         Assert.False(Third.IsThirdPersionMode());
     }
