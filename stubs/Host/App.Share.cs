@@ -54,16 +54,7 @@ public partial class AgoraScreenShareControllerForPC
     public List<string> windows = new List<string>();
     public int GetWindowIndexByName(string title) => windows.IndexOf(title);
 
-    static bool started;
-    internal static void Start()
-    {
-        if (started) return;
-        started = true;
-        Listen(); // first, so that the dispatcher's own reset hook runs before this one's
-        Engine.AddResetHook(Listen);
-    }
-
-    static void Listen() => MessageDispatcher.AddListener("Agora_StartShareScreen", m => { if (IsApplicationRunInPC()) Instance.StartShareScreen((string)m.Data); });
+    internal static void Listen() => MessageDispatcher.AddListener("Agora_StartShareScreen", m => { if (IsApplicationRunInPC()) Instance.StartShareScreen((string)m.Data); });
 
     /// <summary>A share asked for on a panel: the window at DefaultShareScreenIndex (none chosen: the app's full screen) is
     /// offered to onStartShareScreen; where it answers true, the capture starts and StartShareScreenSuccess is told.</summary>

@@ -48,17 +48,8 @@ public partial class GME
     public void ReEnterRoom(string roomID) => reEnters++;
     public void SetMICEnabled(bool enabled) => MicEnabled = enabled;
 
-    static bool started;
-    internal static void Start()
-    {
-        if (started) return;
-        started = true;
-        ListenVoice(); // first, so that the dispatcher's own reset hook runs before this one's
-        Engine.AddResetHook(ListenVoice);
-    }
-
     /// <summary>ReJoinRoom (a sub-room id): leaves and joins the room's channel of that sub-room again on the code's engine.</summary>
-    static void ListenVoice() => MessageDispatcher.AddListener(VoiceDispMessageType.ReJoinRoom.ToString(), m =>
+    internal static void ListenVoice() => MessageDispatcher.AddListener(VoiceDispMessageType.ReJoinRoom.ToString(), m =>
     {
         var engine = AgoraScreenShareControllerForPC.Instance.AgoraEngine;
         if (engine == null) return;

@@ -33,8 +33,13 @@ public partial class GeneralScriptBehaviour : MonoBehaviour
     [NonSerialized] public readonly ExtralDataList<ExtralDataObj> ExtralDataObjs;
     [NonSerialized] public readonly ExtralDataList<ExtralDataInfo> ExtralDataInfos;
 
-    /// <summary>Hosting a hot-fix class brings the app's room connection, file cache, voice and PC capture up.</summary>
-    static GeneralScriptBehaviour() { RoomServer.Start(); FileCache.Start(); GME.Start(); AgoraScreenShareControllerForPC.Start(); }
+    /// <summary>Hosting a hot-fix class brings the app's room connection, file cache, voice and PC capture up; the voice and
+    /// capture listen again after each reset (their hooks come after the dispatcher's own, which clears listeners).</summary>
+    static GeneralScriptBehaviour()
+    {
+        RoomServer.Start(); FileCache.Start();
+        foreach (var listen in new Action[] { GME.ListenVoice, AgoraScreenShareControllerForPC.Listen }) { listen(); Engine.AddResetHook(listen); }
+    }
 
     public GeneralScriptBehaviour()
     {
