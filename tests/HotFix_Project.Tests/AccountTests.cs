@@ -431,12 +431,12 @@ public class AccountTests : HostTest
     }
 
     // ---- MyinfomationPanel ----
-    MyinfomationPanel StartMyInfo(bool vr = false)
+    MyinfomationPanel StartMyInfo(bool vr = false, int groups = 2)
     {
-        mStaticData.groupData = JsonMapper.ToObject("[{\"vr_group_id\":\"g1\",\"vr_group_name\":\"Demo Group\"},{\"vr_group_id\":\"g2\",\"vr_group_name\":\"Other\"}]");
+        mStaticData.groupData = JsonMapper.ToObject("[" + string.Join(",", new[] { "{\"vr_group_id\":\"g1\",\"vr_group_name\":\"Demo Group\"}", "{\"vr_group_id\":\"g2\",\"vr_group_name\":\"Other\"}" }.Take(groups)) + "]");
         mStaticData.SavedNickName = "Alice";
         mStaticThings.I.isVRApp = vr;
-        PlayerPrefs.SetInt("SaveGroup1001", 1);
+        PlayerPrefs.SetInt("SaveGroup1001", groups - 1);
         LoggedIn();
         var p = Host<MyinfomationPanel>();
         Engine.Step();
@@ -480,23 +480,22 @@ public class AccountTests : HostTest
     }
 
     [Fact]
-    public void MyInfoListsTheGroupsAvatarsAndSavesTheOneClicked()
+    public void MyInfoListsTheGroupsAvatarsOnOpenAndSavesTheOneClicked()
     {
         PlayerPrefs.SetString("ChooseAvatarID1001", "a1");
         mStaticThings.I.msex = 1;
-        var p = StartMyInfo();
+        var p = StartMyInfo(groups: 1);
         var list = p.BaseMono.ExtralDatas[3].Target.GetILComponent<AvatarSelect>().BaseMono.ExtralDatas[0].Target;
-        ED<Dropdown>(p, 1).value = 0; // Demo Group
         Assert.True(Engine.RunUntil(() => list.childCount == 2, 20));
         var rows = new[] { list.GetChild(0), list.GetChild(1) };
         Assert.Equal(new[] { "Suit", "Jacket" }, rows.Select(r => r.Find("Name").GetComponent<Text>().text));
         Assert.True(rows[0].Find("Selected").gameObject.activeSelf); // the saved choice
-        Click(p, 2); // the group is saved, the avatar unchanged
+        Click(p, 2); // nothing picked: no toast
         rows[1].GetComponent<Button>().onClick.Invoke();
         Assert.False(rows[0].Find("Selected").gameObject.activeSelf);
         Click(p, 2);
         Click(p, 2); // nothing changed: no toast
-        Assert.Equal(2, Engine.Log.Count(l => l.Contains("VSVRUIController_7")));
+        Assert.Equal(1, Engine.Log.Count(l => l.Contains("VSVRUIController_7")));
         Assert.Equal(("a2", "a2", "1"), (PlayerPrefs.GetString("ChooseAvatarID1001"), mStaticThings.I.aid, PlayerPrefs.GetString("ChooseGlbGender")));
     }
 

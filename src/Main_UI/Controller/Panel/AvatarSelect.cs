@@ -25,6 +25,12 @@ namespace Main_UI
             rowTemplate = BaseMono.ExtralDatas[1].Target.gameObject;
         }
 
+        /// <summary>Shown: lists the avatars of the user's current group.</summary>
+        public override void OnEnable()
+        {
+            if (mStaticData.groupData != null) InitConfig(mStaticData.groupData[mStaticData.groupIndex]["vr_group_id"].CheckJsonData());
+        }
+
         /// <summary>Lists the group's avatars for the user's sex, the saved choice marked.</summary>
         public void InitConfig(string groupId)
         {
