@@ -105,6 +105,7 @@ namespace Agora.Rtc
         public int SetExternalVideoSource(bool enabled, bool useTexture, EXTERNAL_VIDEO_SOURCE_TYPE sourceType, SenderOptions options) => Call(new object[] { enabled, useTexture, sourceType });
         public int StartScreenCapture(ScreenCaptureParameters2 parameters) => Call(new object[] { parameters.videoParams.dimensions.width, parameters.videoParams.dimensions.height, parameters.videoParams.frameRate });
         public int StartScreenCaptureByDisplayId(uint displayId, Rectangle regionRect, ScreenCaptureParameters captureParams) => Call(new object[] { displayId, captureParams.dimensions.width, captureParams.dimensions.height, captureParams.frameRate });
+        public int StartScreenCaptureByWindowId(long windowId, Rectangle regionRect, ScreenCaptureParameters captureParams) => Call(new object[] { windowId, captureParams.dimensions.width, captureParams.dimensions.height, captureParams.frameRate });
         public int StopScreenCapture() => Call(new object[0]);
         public int UpdateScreenCaptureParameters(ScreenCaptureParameters parameters) => Call(new object[] { parameters.dimensions.width, parameters.dimensions.height, parameters.frameRate });
         public int SetScreenCaptureContentHint(VIDEO_CONTENT_HINT contentHint) => Call(new object[] { contentHint });

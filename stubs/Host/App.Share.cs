@@ -57,14 +57,21 @@ public partial class AgoraScreenShareControllerForPC
     internal static void Listen() => MessageDispatcher.AddListener("Agora_StartShareScreen", m => { if (IsApplicationRunInPC()) Instance.StartShareScreen((string)m.Data); });
 
     /// <summary>A share asked for on a panel: the window at DefaultShareScreenIndex (none chosen: the app's full screen) is
-    /// offered to onStartShareScreen; where it answers true, the capture starts and StartShareScreenSuccess is told.</summary>
+    /// offered to onStartShareScreen, whose answer says what to capture: true the whole screen, false that window. A user
+    /// not yet a broadcaster when asked gets no capture: the code asks for the role and asks again once it has it. The
+    /// panel asked for is kept past the code's answer (which stops the user's earlier shares).</summary>
     void StartShareScreen(string panel)
     {
         ScreenSharePanelName = panel;
         var title = DefaultShareScreenIndex >= 0 && DefaultShareScreenIndex < windows.Count ? windows[DefaultShareScreenIndex] : Application.productName;
-        if (AgoraEngine == null || onStartShareScreen == null || !onStartShareScreen(title)) return;
+        if (AgoraEngine == null || onStartShareScreen == null) return;
+        var broadcaster = AgoraEngine.role == Agora.Rtc.CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER;
+        var wholeScreen = onStartShareScreen(title);
+        ScreenSharePanelName = panel;
+        if (!broadcaster) return;
         var parameters = new Agora.Rtc.ScreenCaptureParameters { dimensions = new Agora.Rtc.VideoDimensions(ShareScreenWidth, ShareScreenHeight), frameRate = FrameRate };
-        StartShareScreenSuccess?.Invoke(AgoraEngine.StartScreenCaptureByDisplayId(0, new Agora.Rtc.Rectangle(), parameters));
+        StartShareScreenSuccess?.Invoke(wholeScreen ? AgoraEngine.StartScreenCaptureByDisplayId(0, new Agora.Rtc.Rectangle(), parameters)
+            : AgoraEngine.StartScreenCaptureByWindowId(GetWindowIndexByName(title), new Agora.Rtc.Rectangle(), parameters));
     }
 }
 

@@ -309,22 +309,29 @@ public class PCShareTests : ShareHostTest
     }
 
     [Fact]
-    public void DefaultScreenIsCapturedAndSharedOnThePanel()
+    public void BroadcasterSharesTheWholeScreenThenAListedWindowOnThePanelsChosen()
     {
         AgoraVoiceController.UpdateClientRole(true);
         Step();
-        Send(AgoraSharePCScreenController.ShareDefaultScreen, "P1");
+        Send(AgoraSharePCScreenController.ShareDefaultScreen, "P1"); // no window listed: the whole screen
         Assert.True(Rtc.Called("StartScreenCaptureByDisplayId(0, 1920, 1080, 25)"));
         Assert.Equal(("P1", "1,0,,P1"), (GetScreenShareData("1001").defaultpanel, LastSent.b));
+        Host.windows.AddRange(new[] { "Mail", "Slides" });
+        Host.DefaultShareScreenIndex = 1;
+        Send("Agora_StartShareScreen", "P2");
+        Assert.Equal("StartScreenCaptureByWindowId(1, 1920, 1080, 25)", Rtc.Calls.FindLast(c => c.StartsWith("StartScreenCapture")));
+        Assert.Equal(("P2", "1,0,,P2"), (GetScreenShareData("1001").defaultpanel, LastSent.b));
     }
 
     [Fact]
-    public void AudienceBecomesBroadcasterThenTheShareResumes()
+    public void AudienceShareStartsOnceOnThePanelAfterTheRoleChange()
     {
         Send(AgoraSharePCScreenController.ShareDefaultScreen, "P1");
+        Assert.DoesNotContain(Rtc.Calls, c => c.StartsWith("StartScreenCapture"));
         Step();
         Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_BROADCASTER, AgoraVoiceController.nowroleType);
-        Assert.Equal(2, Rtc.Calls.FindAll(c => c.StartsWith("StartScreenCaptureByDisplayId")).Count);
+        Assert.Single(Rtc.Calls, c => c.StartsWith("StartScreenCapture"));
+        Assert.Equal(("P1", "1,0,,P1"), (GetScreenShareData("1001").defaultpanel, LastSent.b));
         Assert.True(AgoraSharePCScreenController.IsPCWindowShare() && Rtc.options.publishScreenTrack.GetValue());
     }
 
