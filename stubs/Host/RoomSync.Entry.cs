@@ -1,7 +1,8 @@
 // Stand-in for the app's room connection: the hot-fix code's go-ahead (FrameWork message 320, ConnectWSRoomInCallBack,
 // with true) connects to the room it set in mStaticThings (nowRoomServerUrl, nowRoomChID): the loading mask goes, the
 // user's avatar is ready, and on the next frame the room-entered messages go out (connectWSAvatars with the room's
-// attributes, ROOM_LOGIN_SUCCESS, ENENTERROOM). VrDispMessageType.LeaveRoom leaves the room.
+// attributes, initChannelData with the settings kept for the room, ROOM_LOGIN_SUCCESS, ENENTERROOM).
+// VrDispMessageType.LeaveRoom leaves the room.
 using System.Collections.Generic;
 using com.ootii.Messages;
 using FrameWork;
@@ -38,6 +39,7 @@ public static partial class RoomServer
             me.WsAvatarIsReady = true;
             GameManager.Instance.userLoginController.SetLoadingPanelEnabled(false);
             MessageDispatcher.SendMessage("", VrDispMessageType.connectWSAvatars.ToString(), new ConnectAvatars { chdata = new Dictionary<string, string>(Attributes) }, Engine.FrameStep);
+            MessageDispatcher.SendMessage("", VrDispMessageType.initChannelData.ToString(), new ConnectAvatars { chdata = AppServer.Current.RoomSettings(me.nowRoomID) }, Engine.FrameStep);
             MessageDispatcher.SendMessage("", VrDispMessageType.ROOM_LOGIN_SUCCESS.ToString(), me.nowRoomServerUrl, Engine.FrameStep);
             MessageDispatcher.SendMessage("", VrDispMessageType.ENENTERROOM.ToString(), me.nowRoomServerUrl, Engine.FrameStep);
         }

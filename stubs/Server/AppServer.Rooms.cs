@@ -39,6 +39,12 @@ public partial class AppServer
         }
     }
 
+    /// <summary>The settings kept for a room, as the room connection hands them out on entry.</summary>
+    public System.Collections.Generic.Dictionary<string, string> RoomSettings(string roomId)
+    {
+        lock (this) return JsonNode.Parse((string)RoomById(roomId)?["vr_rooms_settings"] ?? "{}").AsObject().ToDictionary(p => p.Key, p => p.Value?.ToString());
+    }
+
     object sharerooms(Request r)
     {
         var room = RoomById(r["roomid"]);

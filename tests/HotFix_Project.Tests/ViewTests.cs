@@ -25,6 +25,20 @@ public class WhiteboardTests : StartHostTest
     }
 
     [Fact]
+    public void AMemberWhoEntersLaterHasTheViewerOnTheSameChannel()
+    {
+        M.nowRoomID = "r1";
+        Send("InitWhightBoad", "app,tok,chan,scr,50"); // the first member opens it
+        Engine.Reset(); // the later member's app
+        (M.mAvatarID, M.nowRoomID, M.nowRoomVoiceType, M.nowRoomServerGetUrl) = ("2002", "r1", "4", Server.Url);
+        Host<AppStartConfig>();
+        Engine.Step();
+        Main_UI.ChannelPanel.ConnectWSRoom(false);
+        Engine.Run(0.3f);
+        Assert.Equal(("chan", 2002u), (Rtc.channelId, Rtc.uid));
+    }
+
+    [Fact]
     public void RoomDataOpensItAndABadParamTurnsItOff()
     {
         Send(VrDispMessageType.initChannelData, new ConnectAvatars { chdata = { ["vr_screenshare"] = "app,tok,chan2,scr,50" } });
