@@ -1,5 +1,6 @@
 // Stand-in for the app's room connection and the room server behind it: what the code sends to the room comes
-// back on the next frame as the room server's broadcast, as the real server echoes it.
+// back on the next frame as the room server's broadcast, as the real server echoes it: what was sent, as it was when
+// sent (a copy, as the socket carries it over the wire).
 using System.Collections.Generic;
 using com.ootii.Messages;
 using UnityEngine;
@@ -37,7 +38,12 @@ public static partial class RoomServer
             MessageDispatcher.AddListener(pair.Key, m =>
             {
                 Sent.Add(m);
-                MessageDispatcher.SendMessage(m.Sender, pair.Value, m.Data, Engine.FrameStep);
+                MessageDispatcher.SendMessage(m.Sender, pair.Value, Wire(m.Data), Engine.FrameStep);
             });
     }
+
+    static readonly System.Text.Json.JsonSerializerOptions wire = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
+    /// <summary>A copy of the data as it is now, as it crosses the wire.</summary>
+    static object Wire(object data) => data == null ? null
+        : System.Text.Json.JsonSerializer.Deserialize(System.Text.Json.JsonSerializer.Serialize(data, data.GetType(), wire), data.GetType(), wire);
 }

@@ -194,6 +194,21 @@ public class CloudDriveTests : FilesTest
     }
 
     [Fact]
+    public void PickedPictureOpensForAnotherMemberAtItsOwnAddress()
+    {
+        KodLogin();
+        var m = mStaticThings.I;
+        (m.nowRoomMediaEnabled, m.WsAvatarIsReady, m.isAdmin, m.mAvatarID) = (true, true, true, "1001");
+        Host<WsMediaController>();
+        var opened = Catch(VrDispMessageType.VRDISP_OPEN_PICTURE.ToString());
+        MessageDispatcher.SendMessage(null, "selectFile", new KodFile { path = "/Docs/site.jpg", ext = "jpg", name = "site.jpg" });
+        m.mAvatarID = "1002"; // another member takes the room's echo
+        Engine.Step(); Engine.Step();
+        var url = Server.Url + "/kodfile/data/User/alice/home/Docs/site.jpg";
+        Assert.Equal(new[] { url, url }, opened.Select(o => ((WsMediaFile)o.Data).url)); // here, then there
+    }
+
+    [Fact]
     public void HostKodPdfOpenIsSwitchedOff()
     {
         var pdf = new VRSDKPDFKODController();

@@ -887,20 +887,16 @@ public class SpacesTests : HostTest
         Host<WsMediaController>(); var rec = Recorder.Listen(601);
         var got = new List<IMessage>();
         MessageDispatcher.AddListener(opened, got.Add);
-        MessageDispatcher.SendMessage(this, VrDispMessageType.VRDISP_BCAST_OPEN_SELECTED.ToString(), new WsMediaFile { url = "a." + ext, ext = ext }, 0);
+        void Pick(string url) => MessageDispatcher.SendMessage(this, VrDispMessageType.VRDISP_BCAST_OPEN_SELECTED.ToString(), new WsMediaFile { url = url, ext = ext, preurl = "http://kod/" }, 0);
+        Pick("a." + ext);
         Assert.Equal(WsMediaPostKind.forAll, ((WsMediaFrame)RoomServer.Sent.Single().Data).pkind);
-        Engine.Step(); // the room's echo of my own post is not opened again
+        Engine.Step(); Engine.Step(); // the room's echo of my own post is not opened again
         Assert.Equal("http://kod/a." + ext, ((WsMediaFile)got.Single().Data).url);
         Assert.Equal(hidesPanel, rec.Got.Contains((601, 999)));
-        got.Clear();
-        var frame = new WsMediaFrame { wsid = "1002", pkind = WsMediaPostKind.forOne, towsid = "1003", files = { new WsMediaFile { url = "b." + ext, ext = ext } } };
-        MessageDispatcher.SendMessage(this, WsMessageType.WS_MEDIA_POST.ToString(), frame, 0); // another member's post, for a third
-        Engine.Step();
-        Assert.Empty(got);
-        frame.pkind = WsMediaPostKind.forAll;
-        MessageDispatcher.SendMessage(this, WsMessageType.WS_MEDIA_POST.ToString(), frame, 0);
-        Engine.Step();
-        Assert.EndsWith("b." + ext, ((WsMediaFile)got.Single().Data).url);
+        Pick("b." + ext);
+        m.mAvatarID = "1002"; // another member takes the room's echo
+        Engine.Step(); Engine.Step();
+        Assert.Equal(new[] { "http://kod/a." + ext, "http://kod/b." + ext, "http://kod/b." + ext }, got.Select(g => ((WsMediaFile)g.Data).url));
         rec.Got.Clear();
         MessageDispatcher.SendMessage(this, VrDispMessageType.VRDISP_ROOM_DISCONN.ToString(), null, 0);
         Assert.Equal((601, (object)999), rec.Got.Single());
