@@ -65,6 +65,18 @@ public class AccountTests : HostTest
         Assert.True(Engine.RunUntil(() => mStaticThings.I.mNickName == "Carol", 100));
     }
 
+    [Fact]
+    public void ANicknameWithAnAmpersandReachesTheServerWhole()
+    {
+        var p = StartRegister(nick: "Tom & Jerry");
+        Click(p, 7);
+        Until("UserRegisterController_30");
+        Fill(p, (6, Kept("codes", "13700000005")));
+        Click(p, 8);
+        Until("[Info green] UserRegisterController_37");
+        Assert.Contains(Server.State["users"].AsArray(), u => (string)u["vr_user_nickname"] == "Tom & Jerry");
+    }
+
     [Theory]
     [InlineData("13700000005", "Carol", "abcdef", "abcdef", null, false, "yellow] UserRegisterController_0")]
     [InlineData("12700000005", "Carol", "abcdef", "abcdef", null, true, "red] UserRegisterController_1")]

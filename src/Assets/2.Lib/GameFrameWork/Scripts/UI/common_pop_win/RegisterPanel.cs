@@ -219,7 +219,7 @@ namespace Main_UI
             {
                 mStaticThings.serverhttp = "";
             }
-            MELTAVIA.Net.WebRequest.GetTxt(mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.userversion + "/userregistercheck?username=" + username + "&code=" + code + "&country=" + country + "&password=" + VRUtils.GetMD5(password) + "&nickname=" + nickname + "&appname=" + VRSetVersionController.nowAppname + "&device=" + mStaticThings.I.nowdevicename, new Dictionary<string, object>(),
+            MELTAVIA.Net.WebRequest.GetTxt(mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.userversion + "/userregistercheck?username=" + Uri.EscapeDataString(username) + "&code=" + Uri.EscapeDataString(code) + "&country=" + country + "&password=" + VRUtils.GetMD5(password) + "&nickname=" + Uri.EscapeDataString(nickname) + "&appname=" + VRSetVersionController.nowAppname + "&device=" + mStaticThings.I.nowdevicename, new Dictionary<string, object>(),
 
                 x =>
                 {
@@ -391,7 +391,7 @@ namespace Main_UI
             {
                 mStaticThings.serverhttp = "";
             }
-            MELTAVIA.Net.WebRequest.GetTxt(mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.userversion + "/userregister?username=" + username + "&regcode=" + regcode + "&imgcode=" + imgcode + "&country=" + country + "&appname=" + VRSetVersionController.nowAppname + "&device=" + mStaticThings.I.nowdevicename + "&lang=" + mStaticThings.I.NowLanguageType.ToString(), new Dictionary<string, object>(),
+            MELTAVIA.Net.WebRequest.GetTxt(mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.userversion + "/userregister?username=" + Uri.EscapeDataString(username) + "&regcode=" + regcode + "&imgcode=" + Uri.EscapeDataString(imgcode) + "&country=" + country + "&appname=" + VRSetVersionController.nowAppname + "&device=" + mStaticThings.I.nowdevicename + "&lang=" + mStaticThings.I.NowLanguageType.ToString(), new Dictionary<string, object>(),
 
                 x =>
                 {
