@@ -166,7 +166,7 @@ namespace Main_UI
             {
                 mStaticThings.serverhttp = "";
             }
-            WebRequest.GetTxt(mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.userversion + "/userregisterfgcheck?username=" + username + "&code=" + code + "&country=" + country + "&password=" + VRUtils.GetMD5(password) + "&appname="+VRSetVersionController.nowAppname + "&device=" + mStaticThings.I.nowdevicename, new Dictionary<string, object>(), (res) =>
+            WebRequest.GetTxt(mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.userversion + "/userregisterfgcheck?username=" + Uri.EscapeDataString(username) + "&code=" + Uri.EscapeDataString(code) + "&country=" + country + "&password=" + VRUtils.GetMD5(password) + "&appname="+VRSetVersionController.nowAppname + "&device=" + mStaticThings.I.nowdevicename, new Dictionary<string, object>(), (res) =>
             {
                 if (res.Error == null)
                 {
@@ -316,7 +316,7 @@ namespace Main_UI
             {
                 mStaticThings.serverhttp = "";
             }
-            WebRequest.GetTxt(mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.userversion + "/userregisterfg?username=" + username + "&country=" + country + "&regcode=" + regcode + "&imgcode=" + imgcode + "&appname=" + VRSetVersionController.nowAppname + "&device=" + mStaticThings.I.nowdevicename + "&lang=" + mStaticThings.I.NowLanguageType.ToString(), new Dictionary<string, object>(), (res) =>
+            WebRequest.GetTxt(mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.userversion + "/userregisterfg?username=" + Uri.EscapeDataString(username) + "&country=" + country + "&regcode=" + regcode + "&imgcode=" + Uri.EscapeDataString(imgcode) + "&appname=" + VRSetVersionController.nowAppname + "&device=" + mStaticThings.I.nowdevicename + "&lang=" + mStaticThings.I.NowLanguageType.ToString(), new Dictionary<string, object>(), (res) =>
             {
                 if (res.Error == null)
                 {
