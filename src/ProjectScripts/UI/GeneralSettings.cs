@@ -89,15 +89,15 @@ namespace Main_UI
                     form.AddField("apitoken", mStaticThings.apitoken);
                     form.AddField("apikey", mStaticThings.apikey);
                     MELTAVIA.Net.WebRequest.Post(url, form, (msg) => {
-                        if (msg.Error == null)
+                        if (msg.Error == null && !ExtralUtils.IsNullOrEmpty(msg.txt))
                         {
                             GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "VSVRUIController_14"), InfoColor.white, 2);
                         }
-                        else
+                        else if (msg.Error != null)
                         {
                             GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "VSVRUIController_15"), InfoColor.red, 5);
                         }
-                        if (ExtralUtils.IsNullOrEmpty(msg.txt))
+                        if (msg.Error == null && ExtralUtils.IsNullOrEmpty(msg.txt))
                         {
                             GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "VSVRUIController_15"), InfoColor.red, 5);
                         }
