@@ -154,6 +154,10 @@ namespace Main_UI
                 {
                     names.Add(mStaticDataFunc.CheckJsonData(groupds[i]["vr_group_name"]));
                 }
+                else
+                {
+                    names.Add("");
+                }
 
             }
             GroupDorpDown.ClearOptions();
