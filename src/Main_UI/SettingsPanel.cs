@@ -173,6 +173,7 @@ public class SettingsPanel : HFGenerateBaseMsg
     public override void OnDisable()
     {
         MessageDispatcher.RemoveListener(VrDispMessageType.UpdateDesktop.ToString(), OnLeaveChannel);
+        MessageDispatcher.RemoveListener(VrDispMessageType.UpdateAvatarNamePanel.ToString(), OnShowNamePanel);
     }
 
     void OnLeaveChannel(IMessage Msg)
