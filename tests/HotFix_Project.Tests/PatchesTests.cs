@@ -127,8 +127,19 @@ public class PatchesTests : HostTest
         Assert.Same(skr, Get(eye, "_headSkr"));
         Assert.Equal(skr.sharedMesh.GetBlendShapeIndex("eyeL"), Get(eye, "_leftEyeblendShapeIndex"));
         Assert.Equal(skr.sharedMesh.GetBlendShapeIndex("eyeR"), Get(eye, "_rightEyeblendShapeIndex"));
-        if (slot == "body") Assert.True(face.bodymesh == null); // read once, then let go
+        if (slot == "body") Assert.False(face.bodymesh == null); // kept for the mouth and later enables
         Assert.InRange((float)Get(eye, "waitTime"), 2f, 5f);
+    }
+
+    [Fact]
+    public void EyeAndMouthBothSetUpOnTheFacesBodyMesh()
+    {
+        var face = Face("body", "eyeL", "eyeR", "mouth");
+        var skr = face.bodymesh.GetComponent<SkinnedMeshRenderer>();
+        Enable<EyeControl0>(e => e.faceControl = face);
+        var mouth = Enable<MouthControl0>(m => m.faceControl = face);
+        Assert.Same(skr, Get(mouth, "_headSkr"));
+        Assert.Equal(2, Get(mouth, "_mouthblendShapeIndex"));
     }
 
     [Fact]

@@ -21,7 +21,6 @@ public class Hotfix_EyeControl0{
                     {
                         _leftEyeblendShapeIndex = _headSkr.sharedMesh.GetBlendShapeIndex(faceControl.leftEyeBlendShapeName);
                         _rightEyeblendShapeIndex = _headSkr.sharedMesh.GetBlendShapeIndex(faceControl.rightEyeBlendShapeName);
-                        faceControl.bodymesh = null;
                         if (_leftEyeblendShapeIndex < 0 || _rightEyeblendShapeIndex <0)
                         {
                             SelfObj.enabled = false;
