@@ -163,6 +163,12 @@ namespace HotFix_Project
             if (enpos == null)
             {
                 Debug.LogError("end pos null");
+                mStaticThings.I.IsFliping = false;
+                if (charactor != null)
+                {
+                    charactor.enabled = true;
+                }
+                MessageDispatcher.SendMessageData("LimitMove", false);
                 yield break;
             }
 
@@ -356,6 +362,7 @@ namespace HotFix_Project
             base.OnDestroy();
             MessageDispatcher.RemoveListener(VrDispMessageType.d_Msg_MyLeaveChannelRsp.ToString(), OnLeaveChanel);
             MessageDispatcher.RemoveListener(VrDispMessageType.d_Msg_MyEnterRoomSuccess.ToString(), OnLeaveChanel);
+            ThirdPersionController.Instance.OnChangeGravityCallback -= OnChangeGravityDirectiion;
         }
     }
 }

@@ -403,6 +403,19 @@ public class AvatarActionTests : AvatarSceneTest
         Assert.False(Third.IsThirdPersionMode());
     }
 
+    [Fact]
+    public void FlipStationWithoutAPointForTheDirectionFreesThePlayer()
+    {
+        Host<ThirdPersonFlipAnimation>();
+        Engine.Step();
+        var limits = new List<object>();
+        MessageDispatcher.AddListener("LimitMove", m => limits.Add(m.Data));
+        Third.OnChangeGravityCallback(new FlipStationData { flipto = FlipDir.FD_Left });
+        Engine.Run(1.1f);
+        Assert.Equal(new object[] { true, false }, limits);
+        Assert.True(Comp<CharacterController>().enabled && !mStaticThings.I.IsFliping);
+    }
+
     [Theory]
     [InlineData(FlipDir.FD_Left, false)]
     [InlineData(FlipDir.FD_Right, false)]
