@@ -54,6 +54,35 @@ public class AvatarAnimationTests : AvatarSceneTest
         Assert.Equal(1.5f, Rig(d).speed);
     }
 
+    [Fact]
+    public void AvatarLoadedBeforeItsModelGetsItsAnimatorWithTheFirstFrame()
+    {
+        Singletons(Ctrls());
+        Engine.Step();
+        var d = Driver("u1");
+        var model = d.transform.Find("Model");
+        model.SetParent(null, false);
+        Loaded(d);
+        model.SetParent(d.transform, false);
+        Frame("u1", 2);
+        Assert.NotNull(Rig(d).runtimeAnimatorController);
+    }
+
+    [Fact]
+    public void CustomActionKeepsTheDefaultClipOverrides()
+    {
+        var ctrls = Ctrls();
+        ctrls[1].animationClips = new[] { new AnimationClip { name = "CustomAction" }, new AnimationClip { name = "WALK" } };
+        Singletons(ctrls, Clips("dance", 2), Clips("speak", 4), Clips("custom", 4));
+        Engine.Step();
+        var d = Driver("u1");
+        var walk = new AnimationClip { name = "WALK" };
+        d.transform.Find("DefaultAnimation").GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { walk } };
+        Loaded(d);
+        Frame("u1", 0x4014);
+        Assert.Same(walk, ((AnimatorOverrideController)Rig(d).runtimeAnimatorController)["WALK"]);
+    }
+
     [Theory]
     [InlineData(2, "")]
     [InlineData(0x10000, "FallAni")]

@@ -126,6 +126,7 @@ namespace HotFix_Project
                 }
                 if (null != runtimeAnimatorController)
                 {
+                    runtimeAnimatorController = (this.avatarAni.runtimeAnimatorController as AnimatorOverrideController) ?? runtimeAnimatorController;
                     AnimationClip clip = null;
                     int avatarCustomAnimationIndex = AvatarCustomActionController.GetAvatarCustomAnimationIndex(state);
                     if (this.dicAvatarCustomAnimation.TryGetValue(avatarCustomAnimationIndex, out clip))
@@ -172,7 +173,7 @@ namespace HotFix_Project
             {
                 componentsInChildren[index].enabled = false;
             }
-            Transform transform = this.avatardriver.transform.Find(this.avatardriver.GetAvatarModel().name + "/root");
+            Transform transform = (null != this.avatarmodel) ? this.avatardriver.transform.Find(this.avatarmodel.name + "/root") : null;
             if (null != transform)
             {
                 Transform tr = transform.GetChild(0);
