@@ -806,6 +806,23 @@ public class SpacesTests : HostTest
         Assert.Equal(0, Rows(p).First().vol);
     }
 
+    [Fact]
+    public void ParticipantsPageFallsBackWhenAvatarsLeave()
+    {
+        var p = People();
+        var ids = Enumerable.Range(2000, 22).Select(i => i.ToString()).ToList();
+        foreach (var id in ids) mStaticThings.AllStaticAvatarsDic[id] = new WsAvatarFrame { id = id, name = "U" + id };
+        mStaticThings.AllStaticAvatarList.AddRange(ids); mStaticThings.AllActiveAvatarList.AddRange(ids);
+        var drivers = GameManager.Instance.avatarManager.GetAllAvatarDrivers(); // everyone in the room, me too
+        foreach (var id in mStaticThings.AllStaticAvatarList) drivers[id] = null;
+        Engine.Step();
+        Go(p, 10).GetComponent<PageGrid>().action(1);
+        Assert.Equal(5, Names(p).Split(',').Length);
+        foreach (var id in ids.Take(10)) { mStaticThings.AllStaticAvatarList.Remove(id); mStaticThings.AllActiveAvatarList.Remove(id); drivers.Remove(id); }
+        Engine.Step();
+        Assert.Equal(15, Names(p).Split(',').Length);
+    }
+
     [Theory]
     [InlineData(1, VROrderName.offFreeMove, 17)]
     [InlineData(17, VROrderName.onfreeMove, 1)]
@@ -871,6 +888,20 @@ public class SpacesTests : HostTest
         Click(p, 12);
         Wait(() => Go(p, 13).GetComponent<Text>().text == "");
         Assert.Equal("", (string)Room("r1")["vr_rooms_token"]);
+    }
+
+    [Fact]
+    public void RefusedRoomShareTurnsTheShareButtonBack()
+    {
+        var p = People();
+        var info = Info("r1"); info.vr_rooms_id = "none";
+        mStaticData.RoomButtonItem = new RoomButtonItem { roominfo = JsonMapper.ToObject(Room("r1").ToJsonString()), roomInfo = info, nowtoken = "" };
+        p.InitShareButton();
+        var label = Go(p, 12).transform.GetChild(0).GetComponent<Text>();
+        var share = label.text;
+        Click(p, 12);
+        Wait(() => Logged("noroom"));
+        Assert.Equal(share, label.text);
     }
 
     // ---- WsMediaController ----

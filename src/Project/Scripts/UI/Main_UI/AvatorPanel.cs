@@ -217,7 +217,7 @@ namespace Main_UI
         public override void OnEnable()
         {
             base.OnEnable();
-            GameManager.Instance.timerManager.doLoop(3000, 0, ()=> {
+            loadbuttonlistloop = GameManager.Instance.timerManager.doLoop(3000, 0, ()=> {
                 if (BaseMono.gameObject.activeSelf)
                 {
                     if (isSelectMic)
@@ -232,6 +232,7 @@ namespace Main_UI
         public override void OnDisable()
         {
             base.OnDisable();
+            GameManager.Instance.timerManager.clearTimer(loadbuttonlistloop);
             MessageDispatcher.RemoveListener(VrDispMessageType.AvatarSpeakStatusChange.ToString(), AvatarSpeakStatusChange);
         }
 
@@ -643,20 +644,20 @@ namespace Main_UI
         void GotoPage(int setPage)
         {
 
-            var all = GameManager.Instance.avatarManager.GetAllAvatarDrivers();
-            if (setPage <= all.Count / pagecountnum)
+            var all = wsAvatarFrame;
+            if (setPage <= (all.Count - 1) / pagecountnum)
             {
                 nowpage = setPage;
             }
             else
             {
-                nowpage = all.Count / pagecountnum;
+                nowpage = (all.Count - 1) / pagecountnum;
             }
             for (int i = 1; i < avatarspanel.transform.childCount; i++)
             {
                 UnityEngine.Object.Destroy(avatarspanel.transform.GetChild(i).gameObject);
             }
-            for (int i = setPage * pagecountnum; i < (setPage + 1) * pagecountnum; i++)
+            for (int i = nowpage * pagecountnum; i < (nowpage + 1) * pagecountnum; i++)
             {
                 if (i < wsAvatarFrame.Count)
                 {
@@ -760,6 +761,7 @@ namespace Main_UI
             string gentoken = GenerateRandomString(6);
             if (NowRoomButton == null || NowRoomButton.roominfo == null)
             {
+                SetCloseStatus();
                 yield break;
             }
             string url = mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/sharerooms?roomid=" + NowRoomButton.roomInfo.vr_rooms_id + "&token=" + gentoken;
@@ -770,6 +772,7 @@ namespace Main_UI
             if (request.error != null)
             {
                 GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRRoomInfoController_1") + request.error, InfoColor.Red, 6f);
+                SetCloseStatus();
                 request.Dispose();
                 yield break;
             }
@@ -788,6 +791,7 @@ namespace Main_UI
             {
                 GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRRoomInfoController_3") + data["info"].ToString(),
                     InfoColor.Red, 6f);
+                SetCloseStatus();
             }
 
         }
