@@ -38,6 +38,7 @@ internal class AvatarLoadTest : HFGenerateBase
     
     public override void OnDisable()
     {
+        MessageDispatcher.RemoveListener(VrDispMessageType.MsgLoadFbxAvatar.ToString(), LoadFbxAvatar);
     }
 
     public override void OnDestroy()

@@ -155,6 +155,8 @@ namespace HotFix_Project
                            tmpType = AvatarMoveType.RUN;
                        }
                        SwitchMoveType(tmpType);
+                       runButton.transform.GetChild(0).GetComponent<Image>()
+                           .sprite = avatarMoveType == AvatarMoveType.RUN ? runSprit : walkSprit;
                    });
                 }
             }
@@ -199,6 +201,12 @@ namespace HotFix_Project
                 GameManager.Instance.StopCoroutine(delayNextStepCoroutine);
                 delayNextStepCoroutine = null;
             }
+        }
+
+        public override void OnDestroy()
+        {
+            base.OnDestroy();
+            MessageDispatcher.RemoveListener("DestroyModelByID", StartChangeAvatar);
         }
         private void OnLockCurrentAction(IMessage rMessage)
         {
