@@ -415,7 +415,7 @@ public class BigScreenTests : HostTest
     public void StreamPanelSetsUpThePlayerOfItsScene(string prefix)
     {
         var p = Stream(prefix);
-        Assert.Equal((0.9f, "90%", 0.9f), (ED<Scrollbar>(p, 0).size, ED<Text>(p, 10).text, StreamVolume(prefix)));
+        Assert.Equal((0.9f, "90%", 0.9f), (ED<Scrollbar>(p, 11).size, ED<Text>(p, 10).text, StreamVolume(prefix)));
         Assert.Equal(prefix != "a", Ump.TryGetComponent<FfplayCommand>(out var ff));
         if (prefix == "a") Assert.Equal((90f, true), (Ump.Volume, Ump.Loop));
         else Assert.Equal((Ump.GetComponent<FfmpegPlayerVideoTexture>(), true), (ff.VideoTexture, ff.Loop));
@@ -434,6 +434,30 @@ public class BigScreenTests : HostTest
         Engine.Run(0.1f);
         Assert.True(StreamPlaying(prefix));
         Assert.Equal(Rtsp, prefix == "a" ? Ump.Path : Ffplay.InputPath);
+    }
+
+    [Fact]
+    public void StreamVolumeAndProgressKeepTheirOwnBars()
+    {
+        var p = Stream("a");
+        Send(VrDispMessageType.BigScreenRecieveRTSP, Rtsp);
+        Engine.Run(0.2f);
+        Click(p, 6);
+        Engine.Run(0.1f);
+        Assert.Equal((Ump.Position, 0.85f), (ED<Scrollbar>(p, 0).size, ED<Scrollbar>(p, 11).size));
+    }
+
+    [Fact]
+    public void SecondStreamWithinEightSecondsPlaysWithoutAnError()
+    {
+        Stream("");
+        Ump.gameObject.SetActive(false);
+        Send(VrDispMessageType.BigScreenRecieveRTSP, Rtsp);
+        Engine.Run(5f);
+        Ump.gameObject.SetActive(true);
+        Send(VrDispMessageType.BigScreenRecieveRTSP, Rtsp + "2");
+        Engine.Run(4f);
+        Assert.Equal((true, false), (StreamPlaying(""), Logged("BigScreenController_5")));
     }
 
     [Fact]

@@ -55,7 +55,7 @@ namespace Main_UI
             videoscrolls[0] = BaseMono.ExtralDatas[0].Target.GetComponent<Scrollbar>();//播放条-上
             videoscrolls[1] = GameManager.Instance.GetComponent<HFExtralData>().ExtralDatas[3].Target.GetComponent<Scrollbar>();//播放条-下
             videonames[0] = BaseMono.ExtralDatas[1].Target.GetComponent<Text>();//视频名称
-            videovolume[0] = BaseMono.ExtralDatas[0].Target.GetComponent<Scrollbar>();//视频音量-上
+            videovolume[0] = BaseMono.ExtralDatas[11].Target.GetComponent<Scrollbar>();//视频音量-上
             BT_volon = BaseMono.ExtralDatas[2].Target.gameObject;
             BT_voloff = BaseMono.ExtralDatas[3].Target.gameObject;
             BT_gmeon = BaseMono.ExtralDatas[4].Target.gameObject;
@@ -442,6 +442,10 @@ namespace Main_UI
                     SetTexture(videoimgLoading);
                     FfplayCommand.FfinitDone.RemoveAllListeners();
                     FfplayCommand.Init();
+                    if (DelayTime != null)
+                    {
+                        GameManager.Instance.timerManager.clearTimer(DelayTime);
+                    }
                     DelayTime = GameManager.Instance.timerManager.doOnce(8000, () =>
                     {
                         FfplayCommand.FfinitDone.RemoveAllListeners();
