@@ -373,7 +373,7 @@ public class BigScreenTests : HostTest
         Engine.Step();
         Send(PDFPlugingOrder.PDF_GetPageCount, null, board);
         Assert.Empty(counts);
-        Assert.True(Logged("KeyNotFoundException"));
+        Assert.False(Logged("KeyNotFoundException"));
     }
 
     // ---- WebControlPanel ----

@@ -23,6 +23,9 @@ namespace HotFix_Project
         public override void OnDestroy()
         {
             base.OnDestroy();
+            MessageDispatcher.RemoveListener(PDFPlugingOrder.PDF_Init.ToString(), InitPDFRendererPlayer);
+            MessageDispatcher.RemoveListener(PDFPlugingOrder.PDF_GetTexture.ToString(), OnGetPDFTexture);
+            MessageDispatcher.RemoveListener(PDFPlugingOrder.PDF_GetPageCount.ToString(), OnGetPDFPageCount);
             ClearPDFCache();
         }
 
@@ -68,7 +71,7 @@ namespace HotFix_Project
                 int pagecount = PDFDocumen.GetPageCount();
                 pdfpage = Mathf.Clamp(pdfpage, 0, pagecount - 1);
                 Resources.UnloadUnusedAssets();
-                pdfRenderer = new PDFRenderer();
+                pdfRenderer = PDFDocumen.Renderer;
                 page = PDFDocumen.GetPage(pdfpage % pagecount);
                 pdfTexture = pdfRenderer.RenderPageToTexture(page);
                 pdfTexture.filterMode = FilterMode.Bilinear;
