@@ -398,7 +398,7 @@ namespace HotFix_Project
                 {
                     if (ffplay.AudioSourceComponent != null)
                     {
-                        ffplay.AudioSourceComponent.volume = vol;
+                        ffplay.AudioSourceComponent.volume = vol / 100f;
                     }
                 }
             }
@@ -446,7 +446,7 @@ namespace HotFix_Project
 
             var mediaPath = new MediaPath(cvp.url, MediaPathType.AbsolutePathOrURL);
             mp.OpenMedia(mediaPath, true);
-            mp.Control.SetVolume(cvp.vol);
+            mp.Control.SetVolume(cvp.vol / 100f);
 
             for (int i = 0; i < cvp.RenderObj.Length; i++)
             {

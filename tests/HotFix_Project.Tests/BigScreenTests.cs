@@ -732,12 +732,12 @@ public class BigScreenTests : HostTest
         Send(VideoPlugingOrder.PauseVideo, null, tv);
         Send(VideoPlugingOrder.MuteVideo, true, tv);
         Send(VideoPlugingOrder.SeekVideo, 30f, tv);
-        Send(VideoPlugingOrder.SetVolumeVideo, 0.3f, tv);
+        Send(VideoPlugingOrder.SetVolumeVideo, 30f, tv);
         Send(VideoPlugingOrder.SendVideoDuration, null, tv);
         Send(VideoPlugingOrder.SendVideoCurrentTime, null, tv);
         Assert.Equal((60f, 30f), ((float)durations.Single().Data, (float)times.Single().Data));
         Assert.False(StreamPlaying(prefix, tv));
-        if (prefix == "a") Assert.Equal((true, 0.3f), (tv.GetComponent<UniversalMediaPlayer>().Mute, tv.GetComponent<UniversalMediaPlayer>().Volume));
+        if (prefix == "a") Assert.Equal((true, 30f), (tv.GetComponent<UniversalMediaPlayer>().Mute, tv.GetComponent<UniversalMediaPlayer>().Volume));
         else Assert.Equal((true, 0.3f), (tv.GetComponent<AudioSource>().mute, tv.GetComponent<AudioSource>().volume));
         Send(VideoPlugingOrder.PlayVideo, null, tv);
         Assert.True(StreamPlaying(prefix, tv));
@@ -769,7 +769,7 @@ public class BigScreenTests : HostTest
         var done = Hear(VideoPlugingOrder.OnInitAVProVideoPlayerDone);
         Send(VideoPlugingOrder.InitAVProVideoPlayer, cvp);
         var mp = cvp.ContorlObj.GetComponent<MediaPlayer>();
-        Assert.Equal((Mp4, true, 50f), (mp.MediaPath.Path, mp.Loop, mp.Volume));
+        Assert.Equal((Mp4, true, 0.5f), (mp.MediaPath.Path, mp.Loop, mp.Volume));
         Assert.Same(mp, cvp.RenderObj[0].GetComponent<DisplayUGUI>().Player);
         Assert.Same(mp, cvp.RenderObj[1].GetComponent<ApplyToMesh>().Player);
         Assert.Null(cvp.RenderObj[1].GetComponent<DisplayUGUI>());
