@@ -119,7 +119,7 @@ namespace HotFix_Project
             }
 
             GameManager.Instance.bigScreenController.SwitchScreenMode(BigScreenModeType.LocalWebPage);
-            canvasweb.Loadurl(body);
+            canvasweb.Loadurl(canvasweb.Starturl);
             showwebcontent = true;
         }
 

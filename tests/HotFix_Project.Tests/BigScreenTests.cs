@@ -820,14 +820,16 @@ public class BigScreenTests : HostTest
         Assert.Equal((false, false), (Web.UserAgentMobile, Web.IgnoreCertificateErrors));
     }
 
-    [Fact]
-    public void LinkOrderFileOpensItsPageOnTheBigScreen()
+    [Theory]
+    [InlineData("https://docs.example/meeting\r\n", "https://docs.example/meeting?vscavatarid=1001")]
+    [InlineData("docs.example/meeting", "http://docs.example/meeting?vscavatarid=1001")]
+    public void LinkOrderFileOpensItsPageOnTheBigScreen(string body, string page)
     {
         var w = WebView();
-        var url = Server.AddMediaFile("meeting.url", Encoding.UTF8.GetBytes("https://docs.example/meeting\r\n"));
+        var url = Server.AddMediaFile("meeting.url", Encoding.UTF8.GetBytes(body));
         Send(VrDispMessageType.KODGetOneLinkOrder, new WsMediaFile { url = url, name = "meeting.url", mtime = "5" });
         Assert.True(Engine.RunUntil(() => Canvas(w).url != "", 100));
-        Assert.Equal(("https://docs.example/meeting?vscavatarid=1001", BigScreenModeType.LocalWebPage), (Canvas(w).url, BigScreen.mode));
+        Assert.Equal((page, BigScreenModeType.LocalWebPage), (Canvas(w).url, BigScreen.mode));
     }
 
     [Fact]
