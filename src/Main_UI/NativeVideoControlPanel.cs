@@ -374,7 +374,10 @@ namespace Main_UI
             if (univideoPlayer.isPlaying)
             {
                 ResetAllUI();
-                
+                if (lastframe != null && lastframe != videoimgBlack)
+                {
+                    UnityEngine.Object.Destroy(lastframe);
+                }
                 lastframe = TextureToTexture2D(univideoPlayer.texture);
                 univideoPlayer.Stop();
                 screenimg.texture = lastframe;

@@ -21,6 +21,7 @@ namespace Main_UI
         public ILYoutubeController iLYoutubeController;
         private int NowShowPanelType = -1;
         public Button ControlBtn;
+        MessageHandler closeDisp;
         public override void Init()
         {
             pDFControllPanel = (BaseMono.ExtralDatas[0].Target.parent).GetILMsgComponent<PDFControllPanel>();
@@ -30,7 +31,7 @@ namespace Main_UI
 
             iLYoutubeController = (BaseMono.ExtralDatas[4].Target.parent).GetILComponent<ILYoutubeController>();
             iLYoutubeController.controlPanel = this;
-            MessageDispatcher.AddListener(VrDispMessageType.CLOSE_DISP.ToString(),(msg)=> {
+            MessageDispatcher.AddListener(VrDispMessageType.CLOSE_DISP.ToString(), closeDisp = (msg)=> {
                 HideAll();
             });
 
@@ -63,6 +64,12 @@ namespace Main_UI
         public override void OnDisable()
         {
 
+        }
+
+        public override void OnDestroy()
+        {
+            MessageDispatcher.RemoveListener(VrDispMessageType.CLOSE_DISP.ToString(), closeDisp);
+            MessageDispatcher.RemoveListener("SetDefaultBigScreenImage", SetDefault);
         }
 
 
