@@ -373,7 +373,7 @@ public class BigScreenTests : HostTest
         Engine.Step();
         Send(PDFPlugingOrder.PDF_GetPageCount, null, board);
         Assert.Empty(counts);
-        Assert.True(Logged("KeyNotFoundException"));
+        Assert.False(Logged("KeyNotFoundException"));
     }
 
     // ---- WebControlPanel ----
@@ -415,7 +415,7 @@ public class BigScreenTests : HostTest
     public void StreamPanelSetsUpThePlayerOfItsScene(string prefix)
     {
         var p = Stream(prefix);
-        Assert.Equal((0.9f, "90%", 0.9f), (ED<Scrollbar>(p, 0).size, ED<Text>(p, 10).text, StreamVolume(prefix)));
+        Assert.Equal((0.9f, "90%", 0.9f), (ED<Scrollbar>(p, 11).size, ED<Text>(p, 10).text, StreamVolume(prefix)));
         Assert.Equal(prefix != "a", Ump.TryGetComponent<FfplayCommand>(out var ff));
         if (prefix == "a") Assert.Equal((90f, true), (Ump.Volume, Ump.Loop));
         else Assert.Equal((Ump.GetComponent<FfmpegPlayerVideoTexture>(), true), (ff.VideoTexture, ff.Loop));
@@ -434,6 +434,30 @@ public class BigScreenTests : HostTest
         Engine.Run(0.1f);
         Assert.True(StreamPlaying(prefix));
         Assert.Equal(Rtsp, prefix == "a" ? Ump.Path : Ffplay.InputPath);
+    }
+
+    [Fact]
+    public void StreamVolumeAndProgressKeepTheirOwnBars()
+    {
+        var p = Stream("a");
+        Send(VrDispMessageType.BigScreenRecieveRTSP, Rtsp);
+        Engine.Run(0.2f);
+        Click(p, 6);
+        Engine.Run(0.1f);
+        Assert.Equal((Ump.Position, 0.85f), (ED<Scrollbar>(p, 0).size, ED<Scrollbar>(p, 11).size));
+    }
+
+    [Fact]
+    public void SecondStreamWithinEightSecondsPlaysWithoutAnError()
+    {
+        Stream("");
+        Ump.gameObject.SetActive(false);
+        Send(VrDispMessageType.BigScreenRecieveRTSP, Rtsp);
+        Engine.Run(5f);
+        Ump.gameObject.SetActive(true);
+        Send(VrDispMessageType.BigScreenRecieveRTSP, Rtsp + "2");
+        Engine.Run(4f);
+        Assert.Equal((true, false), (StreamPlaying(""), Logged("BigScreenController_5")));
     }
 
     [Fact]
@@ -708,12 +732,12 @@ public class BigScreenTests : HostTest
         Send(VideoPlugingOrder.PauseVideo, null, tv);
         Send(VideoPlugingOrder.MuteVideo, true, tv);
         Send(VideoPlugingOrder.SeekVideo, 30f, tv);
-        Send(VideoPlugingOrder.SetVolumeVideo, 0.3f, tv);
+        Send(VideoPlugingOrder.SetVolumeVideo, 30f, tv);
         Send(VideoPlugingOrder.SendVideoDuration, null, tv);
         Send(VideoPlugingOrder.SendVideoCurrentTime, null, tv);
         Assert.Equal((60f, 30f), ((float)durations.Single().Data, (float)times.Single().Data));
         Assert.False(StreamPlaying(prefix, tv));
-        if (prefix == "a") Assert.Equal((true, 0.3f), (tv.GetComponent<UniversalMediaPlayer>().Mute, tv.GetComponent<UniversalMediaPlayer>().Volume));
+        if (prefix == "a") Assert.Equal((true, 30f), (tv.GetComponent<UniversalMediaPlayer>().Mute, tv.GetComponent<UniversalMediaPlayer>().Volume));
         else Assert.Equal((true, 0.3f), (tv.GetComponent<AudioSource>().mute, tv.GetComponent<AudioSource>().volume));
         Send(VideoPlugingOrder.PlayVideo, null, tv);
         Assert.True(StreamPlaying(prefix, tv));
@@ -745,7 +769,7 @@ public class BigScreenTests : HostTest
         var done = Hear(VideoPlugingOrder.OnInitAVProVideoPlayerDone);
         Send(VideoPlugingOrder.InitAVProVideoPlayer, cvp);
         var mp = cvp.ContorlObj.GetComponent<MediaPlayer>();
-        Assert.Equal((Mp4, true, 50f), (mp.MediaPath.Path, mp.Loop, mp.Volume));
+        Assert.Equal((Mp4, true, 0.5f), (mp.MediaPath.Path, mp.Loop, mp.Volume));
         Assert.Same(mp, cvp.RenderObj[0].GetComponent<DisplayUGUI>().Player);
         Assert.Same(mp, cvp.RenderObj[1].GetComponent<ApplyToMesh>().Player);
         Assert.Null(cvp.RenderObj[1].GetComponent<DisplayUGUI>());
@@ -796,14 +820,16 @@ public class BigScreenTests : HostTest
         Assert.Equal((false, false), (Web.UserAgentMobile, Web.IgnoreCertificateErrors));
     }
 
-    [Fact]
-    public void LinkOrderFileOpensItsPageOnTheBigScreen()
+    [Theory]
+    [InlineData("https://docs.example/meeting\r\n", "https://docs.example/meeting?vscavatarid=1001")]
+    [InlineData("docs.example/meeting", "http://docs.example/meeting?vscavatarid=1001")]
+    public void LinkOrderFileOpensItsPageOnTheBigScreen(string body, string page)
     {
         var w = WebView();
-        var url = Server.AddMediaFile("meeting.url", Encoding.UTF8.GetBytes("https://docs.example/meeting\r\n"));
+        var url = Server.AddMediaFile("meeting.url", Encoding.UTF8.GetBytes(body));
         Send(VrDispMessageType.KODGetOneLinkOrder, new WsMediaFile { url = url, name = "meeting.url", mtime = "5" });
         Assert.True(Engine.RunUntil(() => Canvas(w).url != "", 100));
-        Assert.Equal(("https://docs.example/meeting?vscavatarid=1001", BigScreenModeType.LocalWebPage), (Canvas(w).url, BigScreen.mode));
+        Assert.Equal((page, BigScreenModeType.LocalWebPage), (Canvas(w).url, BigScreen.mode));
     }
 
     [Fact]
