@@ -105,6 +105,17 @@ public class ShareTests : ShareHostTest
     }
 
     [Fact]
+    public void ASingleModeShareStopsCleanlyAfterTheRoomTurnsMultiScreen()
+    {
+        Remote(2002);
+        ShareFrom("2002", "1,0,,");
+        Send(SetRoomMultiScreenShare, true);
+        ShareFrom("2002", "0,0,,");
+        Assert.Empty(Sharers);
+        Assert.Equal("MuteRemoteVideoStream(2002, True)", Rtc.Calls[^1]);
+    }
+
+    [Fact]
     public void ShareParamWithTooFewFieldsStopsTheScreen()
     {
         InitWhiteScreen("0,0");

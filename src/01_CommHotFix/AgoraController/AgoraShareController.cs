@@ -424,7 +424,7 @@ namespace HotFix_Project
             if (sharedata.screenpanel != null)
             {
                 UnityEngine.GameObject.Destroy(sharedata.screenpanel.GetComponent<VideoSurface>());
-                if (bMultiUserShare)
+                if (sharedata.panelroot != null)
                 {
                     GameObject.Destroy(sharedata.panelroot.gameObject);
                 }
