@@ -362,6 +362,19 @@ public class AgoraBroadcastTests : StartHostTest
     }
 
     [Fact]
+    public void RejoinWithTheCachedTokenKeepsTheChannelRecord()
+    {
+        StartBroadcast();
+        Send("EndBroadcastVoice"); Step();
+        Send("StartBroadcastVoice", "RADIO_1_0_1"); Step(); // within ten seconds: the cached token
+        Assert.True(AgoraBroadcastController.MuteLocalAudioStream(true));
+        Send("StartBroadcastVoice", "RADIO_1_0_0"); Step(); // listen-only: the old record is dropped
+        Rtc.handler.EventOnTokenPrivilegeWillExpire(new RtcConnection(Channel, 1001), "old");
+        Engine.RunUntil(() => Rtc.token == "rtc-room_RADIO-1001-2", 50);
+        Assert.Equal("rtc-room_RADIO-1001-2", Rtc.token);
+    }
+
+    [Fact]
     public void RadioTokenNearExpiryIsRenewed()
     {
         StartBroadcast();

@@ -171,6 +171,19 @@ namespace HotFix_Project
                     BroadcatToken = tokendic[mStaticThings.I.nowRoomGMEappID + newchannelid];
                     int jn_ret = channel.JoinChannelEx(BroadcatToken, new RtcConnection(newchannelid, uid), ChanelOption);
                     UnityEngine.Debug.Log("广播 CacheToken 加入 channelid = " + newchannelid + " ret = " + jn_ret);
+                    if (jn_ret == 0)
+                    {
+                        broadcastChannel = new ChannelParam
+                        {
+                            channel = channel,
+                            uid = uid,
+                            options = ChanelOption,
+                            bleavechannel = false,
+                            channelid = newchannelid,
+                            token = BroadcatToken,
+                            bpublisher = bpublisher,
+                        };
+                    }
                 }
                 else
                 {
