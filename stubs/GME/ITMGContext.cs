@@ -32,13 +32,15 @@ namespace TencentMobileGaming
         public bool inited, inRoom;
         public int teamId, polls;
         public ITMGRangeAudioMode rangeMode;
+        /// <summary>What Init answers (a test sets a failure here).</summary>
+        public int initResult = QAVError.OK;
         /// <summary>What the next EnterRoom answers (a test sets a failure here).</summary>
         public int enterResult = QAVError.OK;
         public string enterError = "";
         readonly ITMGAudioCtrl audioCtrl = new ITMGAudioCtrl();
         public event QAVEnterRoomComplete OnEnterRoomCompleteEvent;
 
-        public int Init(string sdkAppId, string openId) { appId = sdkAppId; this.openId = openId; inited = true; return QAVError.OK; }
+        public int Init(string sdkAppId, string openId) { appId = sdkAppId; this.openId = openId; inited = initResult == QAVError.OK; return initResult; }
         public int Uninit() { inited = false; inRoom = false; return QAVError.OK; }
         public int SetRangeAudioTeamID(int teamId) { this.teamId = teamId; return QAVError.OK; }
         public int SetRangeAudioMode(ITMGRangeAudioMode mode) { rangeMode = mode; return QAVError.OK; }

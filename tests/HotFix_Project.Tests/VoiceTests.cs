@@ -43,6 +43,17 @@ public class GmeVoiceTests : StartHostTest
     }
 
     [Fact]
+    public void AFailedInitIsRetriedWhenTheSameConfigComesAgain()
+    {
+        Ctx.initResult = 7015;
+        CreateEngine();
+        Ctx.initResult = 0;
+        room--; CreateEngine();
+        Engine.Step(); Engine.Step();
+        Assert.True(Ctx.inited && mStaticThings.I.GMEconected);
+    }
+
+    [Fact]
     public void RoomRefusedShowsTheErrorAndLeaves()
     {
         Ctx.enterResult = 7006; Ctx.enterError = "bad auth";

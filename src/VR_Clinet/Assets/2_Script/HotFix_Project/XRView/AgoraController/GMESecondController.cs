@@ -17,7 +17,7 @@ namespace HotFix_Project
                 VRVoiceInitConfig data = msg.Data as VRVoiceInitConfig;
                 if (mStaticThings.I.nowRoomVoiceType == voicemod)
                 {
-                    if (nowappid != data.appid || nowuser != data.userid)
+                    if (nowappid != data.appid || nowuser != data.userid || !isinited)
                     {
                         nowappid = data.appid;
                         nowuser = data.userid;
