@@ -77,6 +77,15 @@ public class AgoraVoiceTests : StartHostTest
         Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_AUDIENCE, Rtc.role);
     }
 
+    [Fact]
+    public void ARefusedMicStaysShownOff()
+    {
+        JoinVoice();
+        for (int i = 0; i < 126; i++) AgoraVoiceController.nowusers.Add("u" + i);
+        Send(VRVoiceModelEventType.VRVoiceMicOnState, false);
+        Assert.False(GME.I.MicEnabled || M.MicEnabled || GME.I.micon.activeSelf);
+    }
+
     [Theory]
     [InlineData(150, 200, "AdjustRecordingSignalVolume(100)")]
     [InlineData(-150, 10, "AdjustRecordingSignalVolume(5)")]

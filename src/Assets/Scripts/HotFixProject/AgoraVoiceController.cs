@@ -302,6 +302,8 @@ namespace HotFix_Project
                         if (CheckMaxBroadcastUser())
                         {
                             Debug.LogError("开麦 主播人数超出最大人数限制 max = " + MaxBroadCasterLimit);
+                            GME.I.MicEnabled = false;
+                            Setmikstatus();
                             return;
                         }
                         if (Application.platform == RuntimePlatform.Android)
@@ -312,6 +314,8 @@ namespace HotFix_Project
                                 {
                                     string txt = LanguageDataBase.GetLanguageString("WsSocketIOController", "VRRoomShareController_10");
                                     GameManager.Instance.infoController.InfoLog(txt, InfoColor.Blue, 10);
+                                    GME.I.MicEnabled = false;
+                                    Setmikstatus();
                                     return;
                                 }
                             }
