@@ -1082,7 +1082,11 @@ namespace HotFix_Project
                 if (VRPublishSettingController.I.cloudRender_Platform == Cloud_Render.CloudRenderPlatform.CloudRenderPlatform_SpaAliyun_Quanzhan)
                 {
                     m_DeviceManager.SetRecordingDevice(deviceInfo[0].deviceId);
-                    m_DeviceManager.SetPlaybackDevice(deviceInfo[0].deviceId);
+                    DeviceInfo[] playbackInfo = m_DeviceManager.EnumeratePlaybackDevices();
+                    if (playbackInfo.Length > 0)
+                    {
+                        m_DeviceManager.SetPlaybackDevice(playbackInfo[0].deviceId);
+                    }
                 }
                 else
                 {
