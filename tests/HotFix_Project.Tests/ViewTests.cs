@@ -38,6 +38,19 @@ public class WhiteboardTests : StartHostTest
         Assert.Equal(("chan", 2002u), (Rtc.channelId, Rtc.uid));
     }
 
+    [Theory]
+    [InlineData("app,tok,chan,scr,50")]
+    [InlineData("app,tok,chan2,scr,50")]
+    public void ANewParamReleasesTheEngineInUse(string param)
+    {
+        Send("InitWhightBoad", "app,tok,chan,scr,50");
+        Engine.Run(0.2f);
+        var old = Rtc;
+        Send("InitWhightBoad", param);
+        Engine.Run(0.2f);
+        Assert.True(old.disposed && old.channelId == null && Rtc != old);
+    }
+
     [Fact]
     public void RoomDataOpensItAndABadParamTurnsItOff()
     {

@@ -129,11 +129,15 @@ namespace HotFix_Project
             if (AppStartConfig.I.mRtcEngine != null && strarr[0] + strarr[2] + strarr[3] == appid + chanel + screenid)
             {
                 Debug.Log("Engine exists.");
+                AppStartConfig.I.mRtcEngine.LeaveChannel();
+                AppStartConfig.I.mRtcEngine.Dispose();
             }
             else
             {
                 if (AppStartConfig.I.mRtcEngine != null)
                 {//关闭请求video资源
+                    AppStartConfig.I.mRtcEngine.LeaveChannel();
+                    AppStartConfig.I.mRtcEngine.Dispose();
                     AppStartConfig.I.mRtcEngine = null;
                 }
             }
