@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Agora.Rtc;
 using com.ootii.Messages;
@@ -303,5 +304,27 @@ public class SwitchViewModeTests : StartHostTest
         Assert.Equal(("1001", "r2,v2,5", "0,0,0,1"), (sent.b, sent.c, sent.d));
         Assert.Equal("r2", ((VRRootChanelRoom)newChannel).roomid);
         ctl.OnDisable();
+    }
+
+    [Fact]
+    public void ChannelSwitchWritesAndReadsDotDecimalsOnACommaLocale()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        var ctl = new SwitchChannelController();
+        ctl.OnEnable();
+        try
+        {
+            Listen(VrDispMessageType.ConnectToNewChanel);
+            M.MainVRROOT.position = new Vector3(4.5f, 0, 0);
+            Server.State["pptfiles"]["channel.txt"] = "r2,v2,5";
+            Send(HotFixMessageKey.OpenKodChannelFile, new WsMediaFile { url = Server.Url + "/pptfile?name=channel.txt", name = "channel.txt", mtime = "1" });
+            Engine.RunUntil(() => Got.Count > 0, 100);
+            var sent = (WsChangeInfo)RoomServer.Sent.Find(m => m.Type == "SendChangeObj").Data;
+            M.MainVRROOT.position = Vector3.zero; // a member 4.5 away reads it and follows
+            Send(WsMessageType.RecieveChangeObj, new WsChangeInfo { a = SwitchChannelController.SwitchChannelByKodFile, b = "2002", c = sent.c, d = sent.d });
+            Assert.Equal(("4.5,0,0,1", 2), (sent.d, Got.Count));
+        }
+        finally { CultureInfo.CurrentCulture = culture; ctl.OnDisable(); }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using com.ootii.Messages;
 using HotFix_Project;
 using LitJson;
@@ -468,7 +469,7 @@ namespace HotFix_Project
             if (ps.Length == 3)
             {
                 Vector3 Pos = mStaticThings.I.MainVRROOT.position;
-                string myposscale = string.Format("{0},{1},{2},{3}", Pos.x, Pos.y, Pos.z, mStaticThings.I.MainVRROOT.lossyScale.x);
+                string myposscale = string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", Pos.x, Pos.y, Pos.z, mStaticThings.I.MainVRROOT.lossyScale.x);
             
                 WsChangeInfo data = new WsChangeInfo()
                 {
@@ -495,7 +496,7 @@ namespace HotFix_Project
                 string avatarposscale = cd.d;
                 string[] pps = data.Split(',');
                 float switchseed = 10000;
-                float.TryParse(pps[2], out switchseed);
+                float.TryParse(pps[2], NumberStyles.Float, CultureInfo.InvariantCulture, out switchseed);
 
                 string myname = mStaticThings.I.mAvatarID;
                 bool can_change = true;
@@ -503,10 +504,10 @@ namespace HotFix_Project
                 {
                     string[] avpp = avatarposscale.Split(',');
                     float targetX=0, targetY=0, targetZ=0, targetScale=1;
-                    float.TryParse(avpp[0], out targetX);
-                    float.TryParse(avpp[1], out targetY);
-                    float.TryParse(avpp[2], out targetZ);
-                    float.TryParse(avpp[3], out targetScale);
+                    float.TryParse(avpp[0], NumberStyles.Float, CultureInfo.InvariantCulture, out targetX);
+                    float.TryParse(avpp[1], NumberStyles.Float, CultureInfo.InvariantCulture, out targetY);
+                    float.TryParse(avpp[2], NumberStyles.Float, CultureInfo.InvariantCulture, out targetZ);
+                    float.TryParse(avpp[3], NumberStyles.Float, CultureInfo.InvariantCulture, out targetScale);
                     float realwidth = switchseed * targetScale;
                     if (Vector3.Distance(new Vector3(targetX, targetY, targetZ), mStaticThings.I.MainVRROOT.position) > realwidth)
                     {
