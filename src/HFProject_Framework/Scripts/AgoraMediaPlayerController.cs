@@ -185,7 +185,7 @@ namespace HotFix_Project
                     JsonData jb = JsonMapper.ToObject(mediaPlayerParams);
                     string url = jb["url"].ToString();
                     int loop = int.Parse(jb["loop"].ToString());
-                    MediaPlayer.SetLoopCount(-1);
+                    MediaPlayer.SetLoopCount(loop);
                     MediaPlayer.Open(url, 0);
                 }
                 mediaPlayerParams = "";

@@ -44,7 +44,7 @@ namespace HotFix_Project
                 type = int.Parse(s[1]);
                 List<string> excludePlayerIds = null;
                 string sharePanel = "";
-                var s3 = s[2].Split('-');
+                var s3 = s[2].Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
                 if(s3 != null && s3.Length>0)
                 {
                     excludePlayerIds = new List<string>();

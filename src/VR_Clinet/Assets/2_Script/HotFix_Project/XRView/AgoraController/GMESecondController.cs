@@ -129,11 +129,11 @@ namespace HotFix_Project
             {
                 if (mStaticThings.I.GMEconected && mStaticThings.I.nowRoomVoiceType == voicemod)
                 {
-                    if (ITMGContext.GetInstance().GetAudioCtrl().GetMicState() != 1)
+                    if (ITMGContext.GetInstance().GetAudioCtrl().GetMicState() == 1)
                     {
                         ITMGContext.GetInstance().GetAudioCtrl().EnableMic(false);
                     }
-                    if (ITMGContext.GetInstance().GetAudioCtrl().GetSpeakerState() != 1)
+                    if (ITMGContext.GetInstance().GetAudioCtrl().GetSpeakerState() == 1)
                     {
                         ITMGContext.GetInstance().GetAudioCtrl().EnableSpeaker(false);
                     }
