@@ -77,6 +77,15 @@ public class AgoraVoiceTests : StartHostTest
         Assert.Equal(CLIENT_ROLE_TYPE.CLIENT_ROLE_AUDIENCE, Rtc.role);
     }
 
+    [Fact]
+    public void ARefusedMicStaysShownOff()
+    {
+        JoinVoice();
+        for (int i = 0; i < 126; i++) AgoraVoiceController.nowusers.Add("u" + i);
+        Send(VRVoiceModelEventType.VRVoiceMicOnState, false);
+        Assert.False(GME.I.MicEnabled || M.MicEnabled || GME.I.micon.activeSelf);
+    }
+
     [Theory]
     [InlineData(150, 200, "AdjustRecordingSignalVolume(100)")]
     [InlineData(-150, 10, "AdjustRecordingSignalVolume(5)")]
@@ -359,6 +368,19 @@ public class AgoraBroadcastTests : StartHostTest
         Assert.False(Rtc.exChannels[Channel].publishMicrophoneTrack.GetValue());
         Assert.True(AgoraBroadcastController.MuteAllRemoteAudioStreams(false));
         Assert.Equal("UpdateChannelMediaOptionsEx(\"room_RADIO\", 1001)", Rtc.Calls[^1]);
+    }
+
+    [Fact]
+    public void RejoinWithTheCachedTokenKeepsTheChannelRecord()
+    {
+        StartBroadcast();
+        Send("EndBroadcastVoice"); Step();
+        Send("StartBroadcastVoice", "RADIO_1_0_1"); Step(); // within ten seconds: the cached token
+        Assert.True(AgoraBroadcastController.MuteLocalAudioStream(true));
+        Send("StartBroadcastVoice", "RADIO_1_0_0"); Step(); // listen-only: the old record is dropped
+        Rtc.handler.EventOnTokenPrivilegeWillExpire(new RtcConnection(Channel, 1001), "old");
+        Engine.RunUntil(() => Rtc.token == "rtc-room_RADIO-1001-2", 50);
+        Assert.Equal("rtc-room_RADIO-1001-2", Rtc.token);
     }
 
     [Fact]

@@ -17,7 +17,7 @@ namespace HotFix_Project
                 VRVoiceInitConfig data = msg.Data as VRVoiceInitConfig;
                 if (mStaticThings.I.nowRoomVoiceType == voicemod)
                 {
-                    if (nowappid != data.appid || nowuser != data.userid)
+                    if (nowappid != data.appid || nowuser != data.userid || !isinited)
                     {
                         nowappid = data.appid;
                         nowuser = data.userid;
@@ -129,11 +129,11 @@ namespace HotFix_Project
             {
                 if (mStaticThings.I.GMEconected && mStaticThings.I.nowRoomVoiceType == voicemod)
                 {
-                    if (ITMGContext.GetInstance().GetAudioCtrl().GetMicState() != 1)
+                    if (ITMGContext.GetInstance().GetAudioCtrl().GetMicState() == 1)
                     {
                         ITMGContext.GetInstance().GetAudioCtrl().EnableMic(false);
                     }
-                    if (ITMGContext.GetInstance().GetAudioCtrl().GetSpeakerState() != 1)
+                    if (ITMGContext.GetInstance().GetAudioCtrl().GetSpeakerState() == 1)
                     {
                         ITMGContext.GetInstance().GetAudioCtrl().EnableSpeaker(false);
                     }
