@@ -281,6 +281,28 @@ public class SpacesTests : HostTest
     }
 
     [Fact]
+    public void SpaceInfoShowsACachedIcon()
+    {
+        var p = Page("r1", out var hub);
+        Room("r3")["vr_rooms_icon"] = Server.Url + "/v1/usergetregisterimg"; // a 120×40 PNG
+        VRLoadAssetsData.CachedFileDic[VRUtils.GetMD5(Server.Url + "/v1/usergetregisterimg?image_process=resize,s_256/crop,mid,w_256,h_256Public Plaza")] = "cached";
+        Go(p, 1).GetComponent<RawImage>().texture = new Texture2D(1, 1); // the icon shown before
+        p.GetSpaceInfoPanel(new RoomButtonItem { roomInfo = Info("r3") });
+        Wait(() => Go(p, 1).GetComponent<RawImage>().texture.width == 120);
+        VRLoadAssetsData.CachedFileDic.Clear();
+    }
+
+    [Fact]
+    public void SpaceInfoShownAgainAsksTheScheduleOfTheRoomChosen()
+    {
+        var p = Page("r1", out var hub);
+        Go(hub, 2).SetActive(false);
+        mStaticData.RoomButtonItem = new RoomButtonItem { roomInfo = Info("r2") }; // chosen meanwhile (a tile's fast entry)
+        Go(hub, 2).SetActive(true);
+        Wait(() => Server.Requests.Any(r => r.StartsWith("/space/r2/schedule")));
+    }
+
+    [Fact]
     public void SpaceInfoListsThePeopleInARemoteRoom()
     {
         Remote("r1", "1002", "1003");

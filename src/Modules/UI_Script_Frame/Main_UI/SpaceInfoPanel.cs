@@ -122,8 +122,8 @@ namespace Main_UI
             GameManager.Instance.timerManager.doOnce(600, () =>
             {
                 GetSpaceInfoPanel(_RoomButtonItem);
+                GetSchedule();
             });
-            GetSchedule();
         }
 
         public override void Start()
@@ -448,11 +448,7 @@ namespace Main_UI
             if (IconUrl.StartsWith("http"))
             {
                 string IconName = VRUtils.GetMD5(IconUrl + mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_name));
-                if (VRLoadAssetsData.CachedFileDic.ContainsKey(IconName))
-                {
-                    getRoomSelectController.SetLoadingPanelEnabled(false);
-                }
-                else GetLocalWebRequest = LocalFileCache.GetLocalPath(IconUrl, mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_name), IconName,
+                GetLocalWebRequest = LocalFileCache.GetLocalPath(IconUrl, mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_name), IconName,
                (res) =>
                {
                    if (res.Error == null)
