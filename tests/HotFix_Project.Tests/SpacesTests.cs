@@ -781,6 +781,15 @@ public class SpacesTests : HostTest
         Wait(() => m.aid == "a2");
     }
 
+    [Fact]
+    public void GroupsTakeTheFirstWhenTheSavedOneIsGone()
+    {
+        var sel = Hub().selectMySpace;
+        PlayerPrefs.SetInt("SaveGroup1001", 3);
+        sel.GetGroups(mStaticData.groupData);
+        Assert.Equal(("g1", 0), (mStaticThings.I.now_groupid, PlayerPrefs.GetInt("SaveGroup1001")));
+    }
+
     // ---- AvatorPanel ----
     /// <summary>The participants panel of an admin, with Bob, Carol (mic open) and Dan in the room.</summary>
     static AvatorPanel People()

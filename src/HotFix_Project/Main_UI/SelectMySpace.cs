@@ -394,7 +394,7 @@ namespace Main_UI
             }
             getRoomSelectController.SetEnableSelectRoomPanel(false);
             JsonData jsdata = msg;
-            if (PlayerPrefs.HasKey("SaveGroup" + mStaticThings.I.mAvatarID))
+            if (PlayerPrefs.HasKey("SaveGroup" + mStaticThings.I.mAvatarID) && PlayerPrefs.GetInt("SaveGroup" + mStaticThings.I.mAvatarID) < jsdata.Count)
             {
                 mStaticData.groupIndex = PlayerPrefs.GetInt("SaveGroup" + mStaticThings.I.mAvatarID);
 
@@ -772,11 +772,6 @@ namespace Main_UI
             if (pic_url.StartsWith("http"))
             {
                 var cachePath = VRUtils.GetMD5(pic_url + pic_name);
-                if (VRLoadAssetsData.CachedFileDic.ContainsKey(cachePath))
-                {
-                    return;
-                }
-
                 GetLocalWebRequest = LocalFileCache.GetLocalPath(pic_url, pic_name, cachePath, (WebResponse res) =>
                 {
                     if (res.Error == null)
