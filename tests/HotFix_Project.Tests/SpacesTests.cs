@@ -517,6 +517,26 @@ public class SpacesTests : HostTest
         Assert.Equal(0, done);
     }
 
+    [Fact]
+    public void TileWhoseIconFailsToLoadStillEnds()
+    {
+        int done = 0;
+        Room("r1")["vr_rooms_icon"] = Server.Url + "/v1/noicon.png";
+        Tile("r1", () => done++);
+        Wait(() => done == 1);
+    }
+
+    [Fact]
+    public void ListWithMoreRoomsThanTilesCopiesTheFirstTile()
+    {
+        var first = Host<RoomButtonItem>(m => m.ExtralDataObjs[0].Target = new Texture2D(1, 1));
+        var list = new GameObject("List").transform;
+        first.BaseMono.transform.SetParent(list, false);
+        mStaticDataFunc.CreatRoomList(JsonMapper.ToObject("{\"data\":[" + Room("r1").ToJsonString() + "," + Room("r3").ToJsonString() + "]}"), list, null);
+        var second = list.GetChild(1).GetILComponent<RoomButtonItem>();
+        Assert.Equal(("Public Plaza", first.DefaultTexture), (second.roomname.text, second.roomicon.texture)); // a tile as the first
+    }
+
     // ---- RoomShare ----
     /// <summary>The hub's search panel, its dropdown holding the two modes (code, keyword).</summary>
     protected static RoomShare Search(out ChannelPanel hub, int mode = 0)

@@ -38,11 +38,11 @@ public static partial class mStaticDataFunc
         if (count == 0) onDone?.Invoke();
     }
 
+    /// <summary>The scene's first tile, and for each further room a copy of it (a copy hosts a tile of its own).</summary>
     static GameObject NewTile(Transform parent, int i)
     {
-        var go = new GameObject("RoomButtonItem" + i);
-        go.transform.SetParent(parent, false);
-        return go;
+        var go = parent.GetChild(0).gameObject;
+        return i == 0 ? go : UnityEngine.Object.Instantiate(go, parent);
     }
 
     /// <summary>A space's details (group, share code, collect state and count, scene intro and builds):

@@ -119,6 +119,7 @@ namespace Main_UI
                 catch
                 {
                     Debug.LogError(roominfo.ToJson());
+                    roomInfo = null;
                 }
             }
             if (roomInfo == null)
@@ -147,52 +148,62 @@ namespace Main_UI
             if (url.StartsWith("http"))
             {
                 string ss = VRUtils.GetMD5((url + mStaticDataFunc.CheckJsonData(roomInfo.vr_rooms_name) + itemKind));
-                if (!VRLoadAssetsData.CachedFileDic.ContainsKey(ss))
+                GetLocalWebRequest = LocalFileCache.GetLocalPath(url, mStaticDataFunc.CheckJsonData(roomInfo.vr_rooms_name) + itemKind, ss, (MELTAVIA.Net.WebResponse res) =>
                 {
-                    GetLocalWebRequest = LocalFileCache.GetLocalPath(url, mStaticDataFunc.CheckJsonData(roomInfo.vr_rooms_name) + itemKind, ss, (MELTAVIA.Net.WebResponse res) =>
+                    if (res.Error == null)
                     {
-                        if (res.Error == null)
+                        MELTAVIA.Net.WebRequest.GetImg("File://" + res.localpath, (MELTAVIA.Net.WebResponse res2) =>
                         {
-                            MELTAVIA.Net.WebRequest.GetImg("File://" + res.localpath, (MELTAVIA.Net.WebResponse res2) =>
+                            if (res2.Error == null && roomicon != null)
                             {
-                                if (res2.Error == null && roomicon != null)
+                                if (res2.img.width * res2.img.height < 262144)
                                 {
-                                    if (res2.img.width * res2.img.height < 262144)
-                                    {
-                                        mStaticDataFunc.AutofitSize(res2.img, roomicon, new Vector2(206, 200));
-                                        if (roomicon.texture != null && roomicon.texture != DefaultTexture)
-                                        {
-                                            GameObject.Destroy(roomicon.texture);
-                                        }
-                                        roomicon.texture = res2.img;
-                                        if (EndInitStart != null)
-                                        {
-                                            EndInitStart.Invoke();
-                                        }
-                                    }
-                                    else
-                                    {
-                                        Debug.LogError(roomInfo.vr_rooms_name + "空间图 ，尺寸过大 不支持 占用内存过高");
-                                        GameObject.DestroyImmediate(res2.img, true);
-                                    }
-                                }
-                                else
-                                {
-                                    mStaticDataFunc.AutofitSize(DefaultTexture, roomicon, new Vector2(206, 200));
+                                    mStaticDataFunc.AutofitSize(res2.img, roomicon, new Vector2(206, 200));
                                     if (roomicon.texture != null && roomicon.texture != DefaultTexture)
                                     {
                                         GameObject.Destroy(roomicon.texture);
                                     }
-                                    roomicon.texture = DefaultTexture;
-                                    if (EndInitStart != null && BaseMono.gameObject.activeInHierarchy)
+                                    roomicon.texture = res2.img;
+                                    if (EndInitStart != null)
                                     {
-                                        BaseMono.StartCoroutine(DelayHideMaskPanel(EndInitStart));
+                                        EndInitStart.Invoke();
                                     }
                                 }
-                            }, null);
+                                else
+                                {
+                                    Debug.LogError(roomInfo.vr_rooms_name + "空间图 ，尺寸过大 不支持 占用内存过高");
+                                    GameObject.DestroyImmediate(res2.img, true);
+                                }
+                            }
+                            else if (roomicon != null)
+                            {
+                                mStaticDataFunc.AutofitSize(DefaultTexture, roomicon, new Vector2(206, 200));
+                                if (roomicon.texture != null && roomicon.texture != DefaultTexture)
+                                {
+                                    GameObject.Destroy(roomicon.texture);
+                                }
+                                roomicon.texture = DefaultTexture;
+                                if (EndInitStart != null && BaseMono.gameObject.activeInHierarchy)
+                                {
+                                    BaseMono.StartCoroutine(DelayHideMaskPanel(EndInitStart));
+                                }
+                            }
+                        }, null);
+                    }
+                    else if (roomicon != null)
+                    {
+                        mStaticDataFunc.AutofitSize(DefaultTexture, roomicon, new Vector2(206, 200));
+                        if (roomicon.texture != null && roomicon.texture != DefaultTexture)
+                        {
+                            GameObject.Destroy(roomicon.texture);
                         }
-                    });
-                }
+                        roomicon.texture = DefaultTexture;
+                        if (EndInitStart != null && BaseMono.gameObject.activeInHierarchy)
+                        {
+                            BaseMono.StartCoroutine(DelayHideMaskPanel(EndInitStart));
+                        }
+                    }
+                });
             }
             else
             {
