@@ -116,7 +116,7 @@ namespace Main_UI
         private void VR_RightStickAxis(IMessage rMessage)
         {
             Vector2 laxis = (Vector2)rMessage.Data;
-            Vector3 vector3 = ScrollRect.transform.InverseTransformPoint(mStaticThings.I.LaserPoint.position);
+            Vector3 vector3 = ScrollRect.transform.InverseTransformPoint(mStaticThings.I.LaserPoint.position) - offset;
             if (Mathf.Abs(vector3.x) < (ScrollRect.transform as RectTransform).rect.width / 2)
             {
                 if (Mathf.Abs(vector3.y) < (ScrollRect.transform as RectTransform).rect.height / 2)

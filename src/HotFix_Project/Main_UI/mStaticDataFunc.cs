@@ -16,11 +16,11 @@ public static partial class mStaticDataFunc
         bar.value = Mathf.Clamp01(bar.value + (left ? -1f : 1f) / pages);
     }
 
-    /// <summary>The spaces of a group: GET …/apiversion/getrooms.</summary>
+    /// <summary>The spaces of a group: GET …/apiversion/getrooms, answered within <paramref name="timeout"/> ms.</summary>
     public static void GetGroupSpaceCount(string groupId, Action<WebResponse> callback, int timeout)
     {
         if (mStaticThings.I.now_ServerURL.StartsWith("http")) mStaticThings.serverhttp = "";
-        WebRequest.GetTxt(mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/getrooms?groupid=" + groupId + mStaticThings.urltokenfix, null, callback);
+        WebRequest.GetTxt(mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/getrooms?groupid=" + groupId + mStaticThings.urltokenfix, null, callback, null, null, timeout / 1000);
     }
 
     /// <summary>Checks a space's password at its middle-platform api; the answer's data is "True" when it matches.</summary>

@@ -240,7 +240,9 @@ namespace Main_UI
                 yield break;
             }
 
-            JsonData getinfo = JsonMapper.ToObject(request.downloadHandler.text);
+            string text = request.downloadHandler.text;
+            request.Dispose();
+            JsonData getinfo = JsonMapper.ToObject(text);
             if (mStaticDataFunc.CheckJsonData(getinfo["info"]) == "sucess")
             {
                 getRoomSelectController.SpaceMask.SetActive(getinfo["data"].Count != 0);
@@ -283,7 +285,9 @@ namespace Main_UI
                 yield break;
             }
 
-            JsonData getinfo = JsonMapper.ToObject(request.downloadHandler.text);
+            string text = request.downloadHandler.text;
+            request.Dispose();
+            JsonData getinfo = JsonMapper.ToObject(text);
             if (mStaticDataFunc.CheckJsonData(getinfo["info"]) == "ok")
             {
                 PanelMask.SetActive(true);

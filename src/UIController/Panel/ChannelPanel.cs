@@ -564,7 +564,9 @@ namespace Main_UI
 
                     yield break;
                 }
-                JsonData jd = JsonMapper.ToObject(request.downloadHandler.text);
+                string text = request.downloadHandler.text;
+                request.Dispose();
+                JsonData jd = JsonMapper.ToObject(text);
 
                 int maxcount = mStaticThings.I.nowRoomMaxCount;
                 if (IgnoreMaxNumberLimit)

@@ -9,6 +9,8 @@ namespace Main_UI
     {
         public BigScreenController bigScreenController => GameManager.Instance.bigScreenController;
         private MessageHandler bigScreenStateHandler;
+        private MessageHandler stopSelfShareHandler;
+        private MessageHandler shareDefaultScreenHandler;
         public override void Init()
         {
            
@@ -101,13 +103,13 @@ namespace Main_UI
             {
                 MessageDispatcher.SendMessageData(AgoraMessageType.Agora_StopShareCamera.ToString(), true);
             });
-            MessageDispatcher.AddListener(WsMessageType.StopSelfShareByOutSide.ToString(), (msg) =>
+            MessageDispatcher.AddListener(WsMessageType.StopSelfShareByOutSide.ToString(), stopSelfShareHandler = (msg) =>
             { BaseMono.ExtralDatas[16].Target.gameObject.SetActive(true);
                 BaseMono.ExtralDatas[17].Target.gameObject.SetActive(false);
                 BaseMono.ExtralDatas[14].Target.gameObject.SetActive(true);
                 BaseMono.ExtralDatas[15].Target.gameObject.SetActive(false);
             });
-            MessageDispatcher.AddListener(AgoraMessageType.Agora_ShareDefaultScreen.ToString(), (msg) =>
+            MessageDispatcher.AddListener(AgoraMessageType.Agora_ShareDefaultScreen.ToString(), shareDefaultScreenHandler = (msg) =>
             { BaseMono.ExtralDatas[14].Target.gameObject.SetActive(false);
                 BaseMono.ExtralDatas[15].Target.gameObject.SetActive(true);
             });
@@ -173,6 +175,12 @@ namespace Main_UI
                 MessageDispatcher.RemoveListener(WsMessageType.SetBigScreenState.ToString(), bigScreenStateHandler);
                 bigScreenStateHandler = null;
             }
+        }
+
+        public override void OnDestroy()
+        {
+            MessageDispatcher.RemoveListener(WsMessageType.StopSelfShareByOutSide.ToString(), stopSelfShareHandler);
+            MessageDispatcher.RemoveListener(AgoraMessageType.Agora_ShareDefaultScreen.ToString(), shareDefaultScreenHandler);
         }
 
         private void ShowScreenClick()

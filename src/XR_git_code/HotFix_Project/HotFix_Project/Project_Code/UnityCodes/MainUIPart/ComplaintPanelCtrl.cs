@@ -93,6 +93,10 @@ namespace Main_UI
             WebRequest.GetTxt(mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.userversion + "/representations/checksingle?user_id="
                   + mStaticThings.I.mAvatarID + "&room_id=" + mStaticData.RoomData.vr_rooms_id+ "&type=" + ComplaintIndex+ mStaticThings.urltokenfix,null,delegate (WebResponse msg)
             {
+                if (msg.Error != null)
+                {
+                    return;
+                }
                 JsonData jsondata0 = JsonMapper.ToObject(msg.txt);
                 if (jsondata0["data"].Count > 0)//该类举报已被举报
                 {

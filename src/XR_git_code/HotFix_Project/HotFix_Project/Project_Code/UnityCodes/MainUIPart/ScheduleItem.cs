@@ -47,7 +47,10 @@ namespace Main_UI
 
         public override void OnDisable()
         {
-            scheduleDetail.gameObject.SetActive(false);
+            if (scheduleDetail != null)
+            {
+                scheduleDetail.gameObject.SetActive(false);
+            }
         }
         public override void OnDestroy()
         {
