@@ -281,6 +281,28 @@ public class SpacesTests : HostTest
     }
 
     [Fact]
+    public void SpaceInfoShowsACachedIcon()
+    {
+        var p = Page("r1", out var hub);
+        Room("r3")["vr_rooms_icon"] = Server.Url + "/v1/usergetregisterimg"; // a 120×40 PNG
+        VRLoadAssetsData.CachedFileDic[VRUtils.GetMD5(Server.Url + "/v1/usergetregisterimg?image_process=resize,s_256/crop,mid,w_256,h_256Public Plaza")] = "cached";
+        Go(p, 1).GetComponent<RawImage>().texture = new Texture2D(1, 1); // the icon shown before
+        p.GetSpaceInfoPanel(new RoomButtonItem { roomInfo = Info("r3") });
+        Wait(() => Go(p, 1).GetComponent<RawImage>().texture.width == 120);
+        VRLoadAssetsData.CachedFileDic.Clear();
+    }
+
+    [Fact]
+    public void SpaceInfoShownAgainAsksTheScheduleOfTheRoomChosen()
+    {
+        var p = Page("r1", out var hub);
+        Go(hub, 2).SetActive(false);
+        mStaticData.RoomButtonItem = new RoomButtonItem { roomInfo = Info("r2") }; // chosen meanwhile (a tile's fast entry)
+        Go(hub, 2).SetActive(true);
+        Wait(() => Server.Requests.Any(r => r.StartsWith("/space/r2/schedule")));
+    }
+
+    [Fact]
     public void SpaceInfoListsThePeopleInARemoteRoom()
     {
         Remote("r1", "1002", "1003");
@@ -493,6 +515,26 @@ public class SpacesTests : HostTest
         t.BaseMono.gameObject.SetActive(false);
         Engine.Run(1);
         Assert.Equal(0, done);
+    }
+
+    [Fact]
+    public void TileWhoseIconFailsToLoadStillEnds()
+    {
+        int done = 0;
+        Room("r1")["vr_rooms_icon"] = Server.Url + "/v1/noicon.png";
+        Tile("r1", () => done++);
+        Wait(() => done == 1);
+    }
+
+    [Fact]
+    public void ListWithMoreRoomsThanTilesCopiesTheFirstTile()
+    {
+        var first = Host<RoomButtonItem>(m => m.ExtralDataObjs[0].Target = new Texture2D(1, 1));
+        var list = new GameObject("List").transform;
+        first.BaseMono.transform.SetParent(list, false);
+        mStaticDataFunc.CreatRoomList(JsonMapper.ToObject("{\"data\":[" + Room("r1").ToJsonString() + "," + Room("r3").ToJsonString() + "]}"), list, null);
+        var second = list.GetChild(1).GetILComponent<RoomButtonItem>();
+        Assert.Equal(("Public Plaza", first.DefaultTexture), (second.roomname.text, second.roomicon.texture)); // a tile as the first
     }
 
     // ---- RoomShare ----
@@ -757,6 +799,15 @@ public class SpacesTests : HostTest
         PlayerPrefs.SetString("ChooseAvatarID1001", "a2");
         sel.LoadAvatarConfig();
         Wait(() => m.aid == "a2");
+    }
+
+    [Fact]
+    public void GroupsTakeTheFirstWhenTheSavedOneIsGone()
+    {
+        var sel = Hub().selectMySpace;
+        PlayerPrefs.SetInt("SaveGroup1001", 3);
+        sel.GetGroups(mStaticData.groupData);
+        Assert.Equal(("g1", 0), (mStaticThings.I.now_groupid, PlayerPrefs.GetInt("SaveGroup1001")));
     }
 
     // ---- AvatorPanel ----
