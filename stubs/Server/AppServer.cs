@@ -87,9 +87,11 @@ public partial class AppServer
         var name = req.Path.Contains("/data/") ? "drivefile" : req.Path.Split('/').Last();
         var method = GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, new[] { typeof(Request) }, null);
         object answer;
+        bool gzip;
         lock (this)
         {
             requests.Add(req.Path + ctx.Request.Url.Query);
+            gzip = (bool?)State["gzip"] == true && (ctx.Request.Headers["Accept-Encoding"] ?? "").Contains("gzip");
             try { answer = method == null || method.DeclaringType != GetType() ? null : method.Invoke(this, new object[] { req }); }
             catch (TargetInvocationException e) { answer = e; }
         }
@@ -98,6 +100,13 @@ public partial class AppServer
         else if (answer is Exception e) { ctx.Response.StatusCode = 500; bytes = Encoding.UTF8.GetBytes(e.InnerException?.Message ?? e.Message); }
         else if (answer is byte[] raw) bytes = raw;
         else bytes = Encoding.UTF8.GetBytes(answer is JsonNode n ? n.ToJsonString() : answer as string ?? JsonSerializer.Serialize(answer));
+        if (gzip) // a server set to compress (State["gzip"]) gzips the answer for a client that accepts it
+        {
+            var zipped = new MemoryStream();
+            using (var z = new System.IO.Compression.GZipStream(zipped, System.IO.Compression.CompressionLevel.Fastest)) z.Write(bytes, 0, bytes.Length);
+            bytes = zipped.ToArray();
+            ctx.Response.AddHeader("Content-Encoding", "gzip");
+        }
         try { ctx.Response.OutputStream.Write(bytes, 0, bytes.Length); ctx.Response.Close(); } catch { }
     }
 

@@ -347,8 +347,8 @@ public class CloudDriveTests : FilesTest
         Assert.InRange(audio.clip.data.Max(), 0.2f, 0.25f);
     }
 
-    /// <summary>The request's thread has logged its end (so it no longer touches the log).</summary>
-    static bool Ended() { try { return Engine.Log.Any(l => l != null && l.StartsWith("StreamWebRequest Result")); } catch { return false; } }
+    /// <summary>Runs frames (the answer is handed over on the main thread) until the condition holds.</summary>
+    static bool Until(System.Func<bool> done) => SpinWait.SpinUntil(() => { Engine.Step(); return done(); }, 10000);
 
     static ConcurrentQueue<IMessage> Stream(out ConcurrentQueue<IMessage> chunks)
     {
@@ -364,7 +364,7 @@ public class CloudDriveTests : FilesTest
     {
         var result = Stream(out var chunks);
         MessageDispatcher.SendMessageData(StreamWebRequest.StartChatStreamRequest, "hi");
-        Assert.True(SpinWait.SpinUntil(() => result.Count > 0 && Ended(), 10000));
+        Assert.True(Until(() => result.Count > 0));
         var text = (string)result.Single().Data;
         Assert.StartsWith("Answer to hi: word1 ", text);
         Assert.EndsWith(" word200", text);
@@ -379,7 +379,51 @@ public class CloudDriveTests : FilesTest
         var result = Stream(out _);
         var url = Server.Url + "/v1/textprocess?text=hello";
         MessageDispatcher.SendMessageData(StreamWebRequest.StartStreamWebRequest, new StreamWebRequest.StreamRequestParam { url = url, type = "GET", body = "" });
-        Assert.True(SpinWait.SpinUntil(() => result.Count > 0 && Ended(), 10000));
+        Assert.True(Until(() => result.Count > 0));
         Assert.Equal((url, "{\"ResponseText\":\"Hello, how can I help you?\"}"), ((string)result.Single().Sender, (string)result.Single().Data));
+    }
+
+    [Fact] // mended: a server that honours the advertised gzip
+    public void CompressedStreamAnswerIsReadAsText()
+    {
+        var result = Stream(out _);
+        Server.State["gzip"] = true;
+        MessageDispatcher.SendMessageData(StreamWebRequest.StartChatStreamRequest, "hi");
+        Assert.True(Until(() => result.Count > 0));
+        Assert.StartsWith("Answer to hi: word1 ", (string)result.Single().Data);
+    }
+
+    [Fact] // mended: an error status still ends the request, and says so
+    public void FailedStreamRequestStillEnds()
+    {
+        var result = Stream(out _);
+        var url = Server.Url + "/v1/nosuch";
+        MessageDispatcher.SendMessageData(StreamWebRequest.StartStreamWebRequest, new StreamWebRequest.StreamRequestParam { url = url, type = "GET", body = "" });
+        Assert.True(Until(() => result.Count > 0));
+        Assert.Equal((url, ""), ((string)result.Single().Sender, (string)result.Single().Data));
+        Assert.True(Logged("[Error] StreamWebRequest error url = " + url));
+    }
+
+    [Fact] // mended: chunks and results reach their listeners on the main thread
+    public void StreamMessagesArriveOnTheMainThread()
+    {
+        var result = Stream(out _);
+        var threads = new ConcurrentQueue<int>();
+        MessageDispatcher.AddListener(StreamWebRequest.SteamWebRequestStreamData, m => threads.Enqueue(System.Environment.CurrentManagedThreadId));
+        MessageDispatcher.AddListener(StreamWebRequest.StreamWebRequestResult, m => threads.Enqueue(System.Environment.CurrentManagedThreadId));
+        MessageDispatcher.SendMessageData(StreamWebRequest.StartChatStreamRequest, "hi");
+        Assert.True(Until(() => result.Count > 0));
+        Assert.All(threads, t => Assert.Equal(System.Environment.CurrentManagedThreadId, t));
+    }
+
+    [Fact] // mended: a second chat asked before the first is answered; both answers come whole
+    public void TwoChatsAtOnceEachGetTheirAnswer()
+    {
+        var result = Stream(out _);
+        MessageDispatcher.SendMessageData(StreamWebRequest.StartChatStreamRequest, "hi");
+        MessageDispatcher.SendMessageData(StreamWebRequest.StartChatStreamRequest, "ho");
+        Assert.True(Until(() => result.Count == 2));
+        Assert.Equal(new[] { "hi", "ho" }, result.Select(m => ((string)m.Data).Substring(10, 2)).OrderBy(x => x));
+        Assert.All(result, m => Assert.EndsWith(" word200", (string)m.Data));
     }
 }

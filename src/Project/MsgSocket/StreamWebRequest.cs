@@ -37,12 +37,13 @@ namespace HotFix_Project
         private void OnSteamWebRequest(com.ootii.Messages.IMessage msg)
         {
             var p = msg.Data as StreamRequestParam;
-            StreamWebRequestItem item = new StreamWebRequestItem(p.url,p.type,p.body, OnStreamEnd, OnStreamRead);
-            if (dicRequest.ContainsKey(p.url))
+            // 回调在线程池线程上，放入队列由Update在主线程处理
+            StreamWebRequestItem item = new StreamWebRequestItem(p.url,p.type,p.body, (end) => mainThreadActions.Enqueue(() => OnStreamEnd(end)), (url, data) => mainThreadActions.Enqueue(() => OnStreamRead(url, data)));
+            if (dicRequest.Exists(r => r.URL == p.url))
             {
                 Debug.LogError("OnSteamWebRequest exist url = " + p.url);
             }
-            dicRequest[p.url] = item;
+            dicRequest.Add(item);
             item.Start();
         }
 
@@ -52,14 +53,13 @@ namespace HotFix_Project
             com.ootii.Messages.MessageDispatcher.SendMessage(url,SteamWebRequestStreamData, data);
         }
 
-        private void OnStreamEnd(string cachekey)
+        private void OnStreamEnd(StreamWebRequestItem item)
         {
-            StreamWebRequestItem item = null;
-            if (dicRequest.TryGetValue(cachekey, out item))
+            if (dicRequest.Contains(item))
             {
                 StringBuilder sb = item.GetData();
-                dicRequest.Remove(cachekey);
-                com.ootii.Messages.MessageDispatcher.SendMessage(cachekey,StreamWebRequestResult, sb.ToString());
+                dicRequest.Remove(item);
+                com.ootii.Messages.MessageDispatcher.SendMessage(item.URL,StreamWebRequestResult, sb.ToString());
                 Debug.Log("StreamWebRequest Result: " + sb.ToString());
             }
         }
@@ -74,7 +74,8 @@ namespace HotFix_Project
         public const string StreamWebRequestResult = "StreamWebRequestResult"; //SteamWeb返回结果(回复结束才发送结果)
         public const string SteamWebRequestStreamData = "SteamWebRequestStreamData";// SteamWeb返回单个数据
 
-        private Dictionary<string, StreamWebRequestItem> dicRequest = new Dictionary<string, StreamWebRequestItem>();
+        private List<StreamWebRequestItem> dicRequest = new List<StreamWebRequestItem>();
+        private System.Collections.Concurrent.ConcurrentQueue<Action> mainThreadActions = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         #region ChatStream request
         public const string StartChatStreamRequest = "StartChatStreamRequest";// 开始chat请求
         private string chatStreamUrl = mStaticThings.I.chatserver + "/space/00000000-0000-0000-0000-000000000000/ai/chat/stream";
@@ -109,6 +110,11 @@ namespace HotFix_Project
         public override void Update()
         {
             base.Update();
+            Action action;
+            while (mainThreadActions.TryDequeue(out action))
+            {
+                action();
+            }
         }
 
         public override void OnDestroy()
@@ -128,9 +134,9 @@ namespace HotFix_Project
         private System.IO.Stream stream;
         private System.Text.Decoder decoder = System.Text.Encoding.UTF8.GetDecoder();
         private const int BUFFER_SIZE = 1024;
-        Action<string> onEndCallBack;
+        Action<StreamWebRequestItem> onEndCallBack;
         Action<string,string> onStreamRead;//url,data
-        public StreamWebRequestItem(string url, string type,string body, Action<string> callback, Action<string,string> readcallback)
+        public StreamWebRequestItem(string url, string type,string body, Action<StreamWebRequestItem> callback, Action<string,string> readcallback)
         {
             URL = url;
             requestType = type;
@@ -146,6 +152,7 @@ namespace HotFix_Project
             request.Method = requestType;
             request.Accept = "text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
             request.Headers.Add("Accept-Encoding", "gzip, deflate");
+            request.AutomaticDecompression = System.Net.DecompressionMethods.GZip | System.Net.DecompressionMethods.Deflate;
             request.Headers.Add("Accept-Language", "en-US,en;q=0.5");
             request.Headers.Add("apikey", "<API_KEY>");
             request.Headers.Add("apitoken", "<API_TOKEN>");
@@ -156,10 +163,18 @@ namespace HotFix_Project
             {
                 byte[] data = System.Text.Encoding.UTF8.GetBytes(requestBody);
                 request.ContentLength = data.Length;
-                System.IO.Stream reqStream = request.GetRequestStream();
-                reqStream.Write(data, 0, data.Length);
-                reqStream.Flush();
-                reqStream.Close();
+                try
+                {
+                    System.IO.Stream reqStream = request.GetRequestStream();
+                    reqStream.Write(data, 0, data.Length);
+                    reqStream.Flush();
+                    reqStream.Close();
+                }
+                catch (Exception e)
+                {
+                    OnError(e);
+                    return;
+                }
             }
             request.AllowAutoRedirect = true;
             request.BeginGetResponse(OnResponseReceived, null);
@@ -167,14 +182,30 @@ namespace HotFix_Project
 
         private void OnResponseReceived(IAsyncResult result)
         {
-            System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.EndGetResponse(result);
-            stream = response.GetResponseStream();
-            stream.BeginRead(BufferRead, 0, BUFFER_SIZE, OnStreamRead, null);
+            try
+            {
+                System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.EndGetResponse(result);
+                stream = response.GetResponseStream();
+                stream.BeginRead(BufferRead, 0, BUFFER_SIZE, OnStreamRead, null);
+            }
+            catch (Exception e)
+            {
+                OnError(e);
+            }
         }
 
         private void OnStreamRead(IAsyncResult result)
         {
-            int bytesRead = stream.EndRead(result);
+            int bytesRead;
+            try
+            {
+                bytesRead = stream.EndRead(result);
+            }
+            catch (Exception e)
+            {
+                OnError(e);
+                return;
+            }
             if (bytesRead > 0)
             {
                 char[] chars = new char[System.Text.Encoding.UTF8.GetMaxCharCount(bytesRead)];
@@ -194,11 +225,18 @@ namespace HotFix_Project
             }
         }
 
+        // 请求失败（错误状态、超时、连接失败）也结束，返回已收到的数据
+        private void OnError(Exception e)
+        {
+            Debug.LogError("StreamWebRequest error url = " + URL + " : " + e.Message);
+            OnEnd();
+        }
+
         public void OnEnd()
         {
             if (onEndCallBack!=null)
             {
-                onEndCallBack(URL);
+                onEndCallBack(this);
             }
         }
         public StringBuilder GetData()
