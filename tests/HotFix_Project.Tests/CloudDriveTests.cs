@@ -75,6 +75,17 @@ public class CloudDriveTests : FilesTest
         Assert.Equal(3, Server.Requests.Count(r => r.Contains("pathList")));
     }
 
+    [Fact] // mended: back before any folder was listed goes up from nothing, as from the top
+    public void BackBeforeAnyListingDoesNotFail()
+    {
+        KodLogin();
+        var p = Host<LoadFileControll>();
+        Click(p, 0);
+        Engine.Step();
+        Assert.Equal("", ED<Text>(p, 3).text);
+        Assert.Contains(Server.Requests, r => r.Contains("pathList") && r.EndsWith("&path="));
+    }
+
     [Fact]
     public void ListErrorShowsTheErrorAndLogsInAgain()
     {
@@ -345,6 +356,17 @@ public class CloudDriveTests : FilesTest
         Assert.True(Engine.RunUntil(() => audio.isPlaying, 10));
         Assert.Equal(300, audio.clip.samples);
         Assert.InRange(audio.clip.data.Max(), 0.2f, 0.25f);
+    }
+
+    [Fact] // mended: a destroyed controller stops answering; the one made anew answers once
+    public void DestroyedVoiceControllerNoLongerAnswers()
+    {
+        Voice(out var old);
+        Object.Destroy(old.BaseMono.gameObject);
+        Voice(out _);
+        MessageDispatcher.SendMessage(null, VoiceDispMessageType.VoiceResult.ToString(), new AudioRecodingResult { result = "hello" });
+        Engine.Run(0.5f);
+        Assert.Single(Server.Requests, r => r.StartsWith("/audio/textprocess"));
     }
 
     /// <summary>Runs frames (the answer is handed over on the main thread) until the condition holds.</summary>

@@ -93,7 +93,7 @@ namespace Main_UI
         private string GetParentPath(string path)
         {
             string parentPath = "";
-            List<string> pathList = new List<string>(path.Split('/'));
+            List<string> pathList = new List<string>((path ?? "").Split('/'));
             if (pathList.Count >= 3)
             {
                 // 从列表中挑出上级目录

@@ -13,6 +13,7 @@ namespace HotFix_Project
     {
         public AudioSource AudioSource;
         public int m_Page;
+        private MessageHandler onVoiceResult;
         
         public override void Init()
         {
@@ -29,7 +30,7 @@ namespace HotFix_Project
         }
         public override void Start()
         {
-            MessageDispatcher.AddListener(VoiceDispMessageType.VoiceResult.ToString(), (msg) =>
+            MessageDispatcher.AddListener(VoiceDispMessageType.VoiceResult.ToString(), onVoiceResult = (msg) =>
             {
                 AudioRecodingResult result = msg.Data as AudioRecodingResult;
                 Debug.LogWarning("收到消息 ： " + result.result);
@@ -129,6 +130,11 @@ namespace HotFix_Project
 
         public override void Update()
         {
+        }
+
+        public override void OnDestroy()
+        {
+            MessageDispatcher.RemoveListener(VoiceDispMessageType.VoiceResult.ToString(), onVoiceResult);
         }
     }
 }
