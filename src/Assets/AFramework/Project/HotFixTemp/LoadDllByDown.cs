@@ -57,7 +57,7 @@ namespace HotFix_Project
                 UnityWebRequest request = UnityWebRequestAssetBundle.GetAssetBundle(path);
                 yield return request.SendWebRequest();
 
-                if (request.isNetworkError)
+                if (request.isNetworkError || request.isHttpError)
                 {
                     Debug.Log("error:" + request.error);
                 }
@@ -65,6 +65,12 @@ namespace HotFix_Project
                 {
                     asset = (request.downloadHandler as DownloadHandlerAssetBundle).assetBundle;
                     Debug.Log("加载成功！！！远程AB场景包");
+                    yield return BaseMono.StartCoroutine(LoadDll(dllPath, (bytes) => { dllbytes = bytes; }));
+                    yield return BaseMono.StartCoroutine(LoadDll(pdbPath, (bytes) => { pdbbytes = bytes; }));
+                    if (dllbytes == null)
+                    {
+                        yield break;
+                    }
                     MultiDllManager.Instance.LoadOnlineDllAssembly(new MultiDllInstanceData("test", dllbytes, pdbbytes), MultiDllManager.MultiDllLoadType.Share, true);
                     BaseMono.StartCoroutine(LoadScene("Enterprise showroomV2.0_场景制作_02"));
                 }
@@ -90,7 +96,7 @@ namespace HotFix_Project
                 UnityWebRequest request = UnityWebRequest.Get(path);
                 yield return request.SendWebRequest();
                 Debug.Log("热更脚本加载结束");
-                if (request.isNetworkError)
+                if (request.isNetworkError || request.isHttpError)
                 {
                     Debug.Log("error:" + request.error);
                 }
