@@ -106,6 +106,15 @@ public class SceneLoadingTests : HostTest
         Assert.Empty(loads.Got);
     }
 
+    [Fact] // mended: the SN service answers with an error status (a page, not JSON)
+    public void SnLogin_ServerError_LoadsTheStartScene()
+    {
+        (mStaticThings.I.DeviceSNnumber, mStaticThings.I.snApiServer) = ("SN42", Server.Url + "/missing?");
+        Boot("helloclass");
+        Wait(() => GM.sceneLoader.startScenes == 1);
+        Assert.Empty(loads.Got);
+    }
+
     [Fact]
     public void SnFadeEnd_ShowsTheUIAndSendsTheSceneOnce()
     {
@@ -286,6 +295,18 @@ public class SceneLoadingTests : HostTest
         Assert.Equal(update, Logged("[Info Normal] VRLoadAssetsController_6"));
         var loaded = GM.sceneAssetManager.loaded.scene;
         Assert.Equal(update ? null : "Garden scene v1", loaded == null ? null : File.ReadAllText(loaded.localpath));
+    }
+
+    [Fact] // mended: the scene bundle can't be downloaded: said so, and back to the start scene
+    public void DownloadSceneBundle_Failed_SaysSoAndLoadsTheStartScene()
+    {
+        Boot();
+        var record = SceneRecord();
+        record["vr_scenes_urls"] = record["vr_scenes_urls"].ToString().Replace("id=s3", "id=none");
+        Send(VrDispMessageType.CustomSN_OnLoadVRBundleScenes, record, false);
+        Wait(() => GM.sceneLoader.startScenes == 2);
+        Assert.True(Logged("[Info LightPink] VRLoadAssetsController_15"));
+        Assert.Null(GM.sceneAssetManager.loaded.scene);
     }
 
     [Fact]

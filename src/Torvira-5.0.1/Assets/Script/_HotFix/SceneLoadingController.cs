@@ -593,6 +593,14 @@ namespace HotFix_Project
                         GameManager.Instance.infoController.InfoLog(string.Format(LanguageDataBase.GetLanguageString("LoadAssetBundles", "VRLoadAssetsController_6"), mname), InfoColor.Normal, 3);
                     }
                 }
+                else if (lres.Error != "cancel")
+                {
+                    GameManager.Instance.infoController.InfoLog(string.Format(LanguageDataBase.GetLanguageString("LoadAssetBundles", "VRLoadAssetsController_15"), mname), InfoColor.LightPink, 6);
+                    if (!update)
+                    {
+                        GameManager.Instance.sceneLoader.LoadStartScene();
+                    }
+                }
             }, (WebResponse p) =>
             {
                 MessageDispatcher.SendMessage(this, VrDispMessageType.UI_Loadingmask_LoadAssetingProgress.ToString() + rscene.id, p.DownloadProgress, 0);
@@ -640,16 +648,16 @@ namespace HotFix_Project
             webRequest.downloadHandler = new DownloadHandlerBuffer();
             webRequest.SetRequestHeader("Content-Type", "application/json");
             yield return webRequest.SendWebRequest();
-            if (webRequest.isNetworkError)
+            if (webRequest.isNetworkError || webRequest.isHttpError)
             {
                 LoadDefaltStartScene();
                 Debug.LogError(webRequest.error);
             }
             else
             {
-                SNAllData alldata = JsonMapper.ToObject<SNAllData>(webRequest.downloadHandler.text);
                 try
                 {
+                    SNAllData alldata = JsonMapper.ToObject<SNAllData>(webRequest.downloadHandler.text);
                     if (alldata.status == 0)
                     {
                         var sceneurl = alldata.data.scene.url;
