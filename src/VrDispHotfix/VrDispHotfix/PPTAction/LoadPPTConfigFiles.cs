@@ -192,7 +192,7 @@ namespace Dll_Project
                 if (string.IsNullOrEmpty(file.path))
                 {
                     Debug.Log("缓存失败 file url = " + contain.fileurl);
-                    cachefaildfile.Add(file.sign, contain);
+                    cachefaildfile[file.sign] = contain;
                     DealLoadCacheFile(contain.fileurl, contain.md5sign);
                 }
                 else

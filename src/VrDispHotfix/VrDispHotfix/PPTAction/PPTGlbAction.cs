@@ -96,7 +96,10 @@ namespace Dll_Project
                     float speed = 1f;
                     if (actions.Length > 1)
                     {
-                        float.TryParse(actions[1],out speed);
+                        if (!float.TryParse(actions[1],out speed))
+                        {
+                            speed = 1f;
+                        }
                     }
                     if (ac.type == PPTActionType.Play)
                     {

@@ -10,6 +10,7 @@ namespace Dll_Project
             if (jd == null)
             {
                 MyDebuger.Ins.Log("ParseConfigFile error");
+                return;
             }
             SaveConfigFileData(jd);
         }

@@ -155,7 +155,7 @@ namespace Dll_Project
                 return;
             }
             MyDebuger.Ins.Log("SupperPPTControl DealLastStep curStep = " + curStep.ToString() + " count = " + stepactions.Count.ToString(),0);
-            if (curStep >= 1)
+            if (curStep >= 1 && curStep < stepactions.Count)
             {
                 int i = curStep;
                 while (i >= 0 && stepactions[i].stepid == stepactions[curStep].stepid) i--;

@@ -196,6 +196,7 @@ namespace Main_UI
                             }
                         }
                     }
+                    wwwr.Dispose();
 
                 }
                 else

@@ -544,8 +544,8 @@ namespace HotFix_Project
                 GameManager.Instance.GMEController.SetMICEnabled(true);
                 GameManager.Instance.GMEController.MultMic(true);
                 GameManager.Instance.GMEController.isMicon = false;
-                Debug.Log("MenuConnectWSRoom : " + mStaticThings.I.nowRoomLinkScene.scene + " " +
-                          string.IsNullOrEmpty(mStaticThings.I.nowRoomLinkScene.scene));
+                Debug.Log("MenuConnectWSRoom : " + mStaticThings.I.nowRoomLinkScene?.scene + " " +
+                          string.IsNullOrEmpty(mStaticThings.I.nowRoomLinkScene?.scene));
                 if (mStaticThings.I.nowRoomLinkScene != null)
                 {
                     if (!string.IsNullOrEmpty(mStaticThings.I.nowRoomLinkScene.scene))
@@ -654,7 +654,7 @@ namespace HotFix_Project
             {
                 if ((msg.Data as WsChangeInfo).a == "swsvideoStop")
                 {
-                    if (VRStreamPlayerInstanceController.I.univideoPlayer.gameObject.TryGetComponent<FfplayCommand>(out var command))
+                    if (VRStreamPlayerInstanceController.I.univideoPlayer != null && VRStreamPlayerInstanceController.I.univideoPlayer.gameObject.TryGetComponent<FfplayCommand>(out var command))
                     {
                         command.Dispose();
                     }
