@@ -177,46 +177,19 @@ namespace Main_UI
                             }
                             else if (roomicon != null)
                             {
-                                mStaticDataFunc.AutofitSize(DefaultTexture, roomicon, new Vector2(206, 200));
-                                if (roomicon.texture != null && roomicon.texture != DefaultTexture)
-                                {
-                                    GameObject.Destroy(roomicon.texture);
-                                }
-                                roomicon.texture = DefaultTexture;
-                                if (EndInitStart != null && BaseMono.gameObject.activeInHierarchy)
-                                {
-                                    BaseMono.StartCoroutine(DelayHideMaskPanel(EndInitStart));
-                                }
+                                ShowDefaultIcon(EndInitStart);
                             }
                         }, null);
                     }
                     else if (roomicon != null)
                     {
-                        mStaticDataFunc.AutofitSize(DefaultTexture, roomicon, new Vector2(206, 200));
-                        if (roomicon.texture != null && roomicon.texture != DefaultTexture)
-                        {
-                            GameObject.Destroy(roomicon.texture);
-                        }
-                        roomicon.texture = DefaultTexture;
-                        if (EndInitStart != null && BaseMono.gameObject.activeInHierarchy)
-                        {
-                            BaseMono.StartCoroutine(DelayHideMaskPanel(EndInitStart));
-                        }
+                        ShowDefaultIcon(EndInitStart);
                     }
                 });
             }
             else
             {
-                mStaticDataFunc.AutofitSize(DefaultTexture, roomicon, new Vector2(206, 200));
-                if (roomicon.texture != null && roomicon.texture != DefaultTexture)
-                {
-                    GameObject.Destroy(roomicon.texture);
-                }
-                roomicon.texture = DefaultTexture;
-                if (EndInitStart != null && BaseMono.gameObject.activeInHierarchy)
-                {
-                    BaseMono.StartCoroutine(DelayHideMaskPanel(EndInitStart));
-                }
+                ShowDefaultIcon(EndInitStart);
             }
             roomiconBut.onClick.AddListener(() =>
             {
@@ -467,6 +440,21 @@ namespace Main_UI
                 getnumrequest.Cancel();
             }
         }
+        /// <summary>Shows the default icon in place of the room's own, and ends the set-up.</summary>
+        void ShowDefaultIcon(Action EndInitStart)
+        {
+            mStaticDataFunc.AutofitSize(DefaultTexture, roomicon, new Vector2(206, 200));
+            if (roomicon.texture != null && roomicon.texture != DefaultTexture)
+            {
+                GameObject.Destroy(roomicon.texture);
+            }
+            roomicon.texture = DefaultTexture;
+            if (EndInitStart != null && BaseMono.gameObject.activeInHierarchy)
+            {
+                BaseMono.StartCoroutine(DelayHideMaskPanel(EndInitStart));
+            }
+        }
+
         public IEnumerator DelayHideMaskPanel(Action EndInitStart)
         {
             yield return new WaitForSeconds(0.5f);
