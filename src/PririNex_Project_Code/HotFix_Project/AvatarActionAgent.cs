@@ -144,14 +144,10 @@ namespace HotFix_Project
                        var tmpType = AvatarMoveType.WALK;
                        if (avatarMoveType == AvatarMoveType.RUN)
                        {
-                           runButton.transform.GetChild(0).GetComponent<Image>()
-                               .sprite = walkSprit;
                            tmpType = AvatarMoveType.WALK;
                        }
                        else
                        {
-                           runButton.transform.GetChild(0).GetComponent<Image>()
-                               .sprite = runSprit;
                            tmpType = AvatarMoveType.RUN;
                        }
                        SwitchMoveType(tmpType);
