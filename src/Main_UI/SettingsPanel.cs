@@ -189,11 +189,11 @@ public class SettingsPanel : HFGenerateBaseMsg
     {
         switch (msgId)
         {
-            case 901:
+            case (int)MsgEnum_SettingPanel.ShowControlBtn:
                 OneParamMsg btnStateInfo = data as OneParamMsg;
                 SetControlBtnState((bool)btnStateInfo.data1);
                 break;
-            case 902:
+            case (int)MsgEnum_SettingPanel.ShowKodBtn:
                 OneParamMsg mineBtnStateInfo = data as OneParamMsg;
                 if (mineBtnStateInfo != null)
                 {

@@ -61,7 +61,7 @@ namespace Main_UI
         }
         public void OnClickCloseBtn()
         {
-            OneParamMsg.AutoAllocate(100, true);
+            OneParamMsg.AutoAllocate((int)VrSendMessageType.CommonPopWinController_On, true);
         }
         public override void Start()
         {
