@@ -611,8 +611,7 @@ namespace Main_UI
                 string api_url = mStaticThings.I.nowRoomServerGetUrl + "/avatars?apitoken=" + mStaticThings.apitoken + "&apikey=" + mStaticThings.apikey + "&room=" + mStaticThings.I.nowRoomChID;
                 UnityWebRequest request = UnityWebRequest.Get(api_url);
                 request.timeout = 8;
-                UnityWebRequestAsyncOperation resv = request.SendWebRequest();
-                yield return resv;
+                yield return request.SendWebRequest();
                 if (request.isNetworkError || request.isHttpError)
                 {
                     Debug.LogWarning(request.error);

@@ -12,8 +12,8 @@ namespace HotFix_Project
 
         public override void Init()
         {
-            OrderInputField = ((Component)BaseMono.ExtralDatas[0].Target).GetComponent<InputField>();
-            OrderButton = ((Component)BaseMono.ExtralDatas[1].Target).GetComponent<Button>();
+            OrderInputField = BaseMono.ExtralDatas[0].Target.GetComponent<InputField>();
+            OrderButton = BaseMono.ExtralDatas[1].Target.GetComponent<Button>();
         }
 
 
