@@ -140,7 +140,7 @@ namespace Main_UI
         /// </summary>
         void Refresh()
         {
-            tmp = 30;
+            countDownSeconds = 30;
             isCunotDown = false;
             reg_username.text = "";
             reg_nickname.text = "";
@@ -484,32 +484,32 @@ namespace Main_UI
             {
                 return;
             }
-            tmp = 30;
+            countDownSeconds = 30;
             isCunotDown = true;
-            if (tmp == 30)
+            if (countDownSeconds == 30)
             {
                 BaseMono.StartCoroutine(changeTime());
             }
         }
-        int tmp = 30;
+        int countDownSeconds = 30;
         bool isCunotDown = false;
         GameObject getCountName;
         IEnumerator changeTime()
         {
-            while (tmp > 0)
+            while (countDownSeconds > 0)
             {
-                countDown.text = tmp + "";
+                countDown.text = countDownSeconds + "";
                 countDown.gameObject.SetActive(true);
                 getCountName.SetActive(false);
                 yield return new WaitForSeconds(1f);
-                tmp -= 1;
-                if (tmp <= 0)
+                countDownSeconds -= 1;
+                if (countDownSeconds <= 0)
                 {
                     isCunotDown = false;
                     countDown.gameObject.SetActive(false);
                     getCountName.SetActive(true);
                 }
-                countDown.text = tmp + "";
+                countDown.text = countDownSeconds + "";
             }
         }
 
@@ -535,13 +535,13 @@ namespace Main_UI
         /// <param name="msg"></param>
         public static void Logedin(IMessage msg)
         {
-            JsonData sn_data = msg.Data as JsonData;
-            string username = sn_data["vr_user_nickname"].ToString();
+            JsonData data = msg.Data as JsonData;
+            string nickname = data["vr_user_nickname"].ToString();
 
             mStaticThings.I.islogedin = true;
 
             //用户登录
-            GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "LoginUIController_2") + username, InfoColor.green, 2f);
+            GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "LoginUIController_2") + nickname, InfoColor.green, 2f);
         }
 
 
@@ -623,8 +623,8 @@ namespace Main_UI
                 else
                 {
                     //缓存网页返回的内容
-                    JsonData jd1 = JsonMapper.ToObject(request.downloadHandler.text);
-                    if (jd1["alist"].Count < mStaticThings.I.nowRoomMaxCount)
+                    JsonData data = JsonMapper.ToObject(request.downloadHandler.text);
+                    if (data["alist"].Count < mStaticThings.I.nowRoomMaxCount)
                     {
                         if (resetex)
                         {

@@ -31,7 +31,7 @@ namespace Main_UI
         static Regex RegEmail = new Regex(@"^[A-Za-z0-9-._+]+@[a-zA-Z0-9-._]+(\.[a-zA-Z0-9-._]+)+$");
         static Regex RegSpace = new Regex(@"^[ ]*$");
         bool imgclickble = true;
-        int tmp = 30;
+        int countDownSeconds = 30;
         GameObject getCountName;
         bool isCunotDown;
         public override void Init()
@@ -383,7 +383,7 @@ namespace Main_UI
         }
         private void Refresh()
         {
-            tmp = 30;
+            countDownSeconds = 30;
             isCunotDown = false;
             fg_username.text = "";
             fg_password.text = "";
@@ -395,9 +395,9 @@ namespace Main_UI
         {
             if (!isCunotDown)
             {
-                tmp = 30;
+                countDownSeconds = 30;
                 isCunotDown = true;
-                if (tmp == 30)
+                if (countDownSeconds == 30)
                 {
                     BaseMono.StartCoroutine(changeTime());
                 }
@@ -407,22 +407,22 @@ namespace Main_UI
         }
         IEnumerator changeTime()
         {
-            while (tmp > 0)
+            while (countDownSeconds > 0)
             {
               
-                countDown.text = tmp.ToString();
+                countDown.text = countDownSeconds.ToString();
                 countDown.gameObject.SetActive(true);
                 getCountName.SetActive(false);
                 yield return new WaitForSeconds(1f);
-                tmp--;
-                if (tmp<=0)
+                countDownSeconds--;
+                if (countDownSeconds<=0)
                 {
                     isCunotDown = false;
                     
                     countDown.gameObject.SetActive(false);
                     getCountName.SetActive(true);
                 }
-                countDown.text = tmp.ToString();
+                countDown.text = countDownSeconds.ToString();
             }
         }
     }
