@@ -250,10 +250,10 @@ public class LoginPanel : HFGenerateBaseMsg
         //生成一個新的登錄token
         nowtoken = VRUtils.GenerateRandomString(8);
         mStaticThings.I.AutoLogin = false;
-        meth = GameManager.Instance.timerManager.doOnce(12000, CheckTimeOut);
+        loginTimeoutTimer = GameManager.Instance.timerManager.doOnce(12000, CheckTimeOut);
 
-        enumerator = IE_Login(autologin);
-        BaseMono.StartCoroutine(enumerator);
+        loginCoroutine = IE_Login(autologin);
+        BaseMono.StartCoroutine(loginCoroutine);
         LoginBtn.enabled = false;
     }
     public float moutwaittime = 7;
@@ -261,16 +261,16 @@ public class LoginPanel : HFGenerateBaseMsg
 
     public object check;
     public object dodiswait;
-    private System.Collections.IEnumerator enumerator;
+    private System.Collections.IEnumerator loginCoroutine;
 
     void CheckTimeOut()
     {
         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "UserLoginController_4"), InfoColor.Red, 6f);
         MessageDispatcher.SendMessage(VrDispMessageType.NoActiveNickName.ToString(), 0f);
-        if (enumerator != null)
+        if (loginCoroutine != null)
         {
-            BaseMono.StopCoroutine(enumerator);
-            enumerator = null;
+            BaseMono.StopCoroutine(loginCoroutine);
+            loginCoroutine = null;
         }
     }
 
@@ -295,7 +295,7 @@ public class LoginPanel : HFGenerateBaseMsg
         }
     }
 
-    object meth;
+    object loginTimeoutTimer;
 
     IEnumerator IE_Login(bool autologin)
     {
@@ -310,9 +310,9 @@ public class LoginPanel : HFGenerateBaseMsg
         UnityWebRequest request = UnityWebRequest.Get(url);
         request.timeout = 8;
         yield return request.SendWebRequest();
-        if (meth != null)
+        if (loginTimeoutTimer != null)
         {
-            GameManager.Instance.timerManager.clearTimer(meth);
+            GameManager.Instance.timerManager.clearTimer(loginTimeoutTimer);
         }
         if (request.error != null)
         {
