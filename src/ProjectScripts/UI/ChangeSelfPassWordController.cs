@@ -175,10 +175,10 @@ namespace Main_UI
         IEnumerator IE_ChangeUserPass(string oldpass,string newpass)
         {
             changing = true;
-            string str = mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/userchange?userid=" + mStaticThings.I.mAvatarID + "&oldpass=" + VRUtils.GetMD5(oldpass) +
+            string url = mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/userchange?userid=" + mStaticThings.I.mAvatarID + "&oldpass=" + VRUtils.GetMD5(oldpass) +
             "&newpass=" + VRUtils.GetMD5(newpass) + "&single=" + GameManager.Instance.userLoginController.nowsingle + "&groupid=" + mStaticThings.I.now_groupid;
-            str += mStaticThings.urltokenfix;
-            var request = UnityWebRequest.Get(str);//请求的地址
+            url += mStaticThings.urltokenfix;
+            var request = UnityWebRequest.Get(url);//请求的地址
             yield return request.SendWebRequest();
             if (request.error != null)
             {
@@ -204,10 +204,10 @@ namespace Main_UI
 
         IEnumerator IE_ChangeBackUserPass(string oldpass, string newpass)
         {
-            string str = mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/userchange?userid=" + mStaticThings.I.mAvatarID + "&oldpass=" + oldpass +
+            string url = mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/userchange?userid=" + mStaticThings.I.mAvatarID + "&oldpass=" + oldpass +
             "&newpass=" + newpass + "&single=" + GameManager.Instance.userLoginController.nowsingle + "&groupid=" + mStaticThings.I.now_groupid;
-            str += mStaticThings.urltokenfix;
-            var request = UnityWebRequest.Get(str);//请求的地址
+            url += mStaticThings.urltokenfix;
+            var request = UnityWebRequest.Get(url);//请求的地址
             yield return request.SendWebRequest();
             if (request.error != null)
             {
