@@ -93,10 +93,10 @@ namespace Main_UI
                     if (mStaticThings.I.isVRApp && !ButtonAddListener)
                     {
                         ButtonAddListener = true;
-                        var R = GroupDorpDown.transform.GetChild(4);
-                        if (R != null)
+                        var dropdownList = GroupDorpDown.transform.GetChild(4);
+                        if (dropdownList != null)
                         {
-                            var sc = R.GetComponent<ScrollRect>();
+                            var sc = dropdownList.GetComponent<ScrollRect>();
                             var UpBUt = sc.transform.GetChild(3).GetComponent<Button>();
                             var DownBut = sc.transform.GetChild(4).GetComponent<Button>();
 
@@ -139,20 +139,19 @@ namespace Main_UI
 
         }
 
-        public void GetGroups(JsonData msg)
+        public void GetGroups(JsonData groups)
         {
-            if (msg == null)
+            if (groups == null)
             {
                 return;
             }
 
-            JsonData groupds = msg;
             List<string> names = new List<string>();
-            for (int i = 0; i < groupds.Count; i++)
+            for (int i = 0; i < groups.Count; i++)
             {
-                if (groupds[i]["vr_group_name"] != null)
+                if (groups[i]["vr_group_name"] != null)
                 {
-                    names.Add(mStaticDataFunc.CheckJsonData(groupds[i]["vr_group_name"]));
+                    names.Add(mStaticDataFunc.CheckJsonData(groups[i]["vr_group_name"]));
                 }
                 else
                 {
@@ -178,9 +177,9 @@ namespace Main_UI
 
 
         }
-        public void PageOnClick(bool IsUP, ScrollRect Template)
+        public void PageOnClick(bool IsUP, ScrollRect scrollRect)
         {
-            mStaticDataFunc.ChangeScrollRect(Template, !IsUP, 4, ScrollDir.verticalScrollbar);
+            mStaticDataFunc.ChangeScrollRect(scrollRect, !IsUP, 4, ScrollDir.verticalScrollbar);
         }
 
         public void Save()
@@ -236,7 +235,7 @@ namespace Main_UI
                         UnityEngine.Debug.LogError("GetGroupSpaceCount Error");
                     }
 
-                }, 000); 
+                }, 0); 
             }
         }
 
@@ -244,10 +243,10 @@ namespace Main_UI
         {
             yield return new WaitForSeconds(0.5f);
 
-            WebRequest.GetTxt(url, new Dictionary<string, object>(), delegate (WebResponse MSE)
+            WebRequest.GetTxt(url, new Dictionary<string, object>(), delegate (WebResponse res)
             {
 
-                if (MSE.Error != null)
+                if (res.Error != null)
                 {
                     GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "VSVRUIController_18"), InfoColor.red, 4f);
                 }
