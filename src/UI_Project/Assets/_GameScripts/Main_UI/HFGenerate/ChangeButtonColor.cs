@@ -8,9 +8,9 @@ namespace Main_UI
 
         public override void Start()
         {
-            if (BaseMono.TryGetComponent<Button>(out Button b))
+            if (BaseMono.TryGetComponent<Button>(out Button button))
             {
-                b.colors = mStaticData.DefaultButtonColorBlock;
+                button.colors = mStaticData.DefaultButtonColorBlock;
             }
             return;
         }

@@ -8,9 +8,9 @@ namespace Main_UI
 
         public override void Start()
         {
-            if (BaseMono.TryGetComponent<Image>(out Image i))
+            if (BaseMono.TryGetComponent<Image>(out Image image))
             {
-                i.color = mStaticData.DefaultImageColor;
+                image.color = mStaticData.DefaultImageColor;
             }
             return;
         }

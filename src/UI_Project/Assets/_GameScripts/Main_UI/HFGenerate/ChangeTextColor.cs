@@ -8,9 +8,9 @@ namespace Main_UI
 
         public override void Start()
         {
-            if (BaseMono.TryGetComponent<Text>(out Text t))
+            if (BaseMono.TryGetComponent<Text>(out Text text))
             {
-                t.color = mStaticData.DefaultTextColor;
+                text.color = mStaticData.DefaultTextColor;
             }
             return;
         }

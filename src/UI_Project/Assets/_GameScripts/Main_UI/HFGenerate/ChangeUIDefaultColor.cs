@@ -19,23 +19,23 @@ namespace Main_UI
         {
             for (int i = 0; i < ImageColor.Length; i++)
             {
-                if (ImageColor[i].Target.TryGetComponent<Image>(out Image im))
+                if (ImageColor[i].Target.TryGetComponent<Image>(out Image image))
                 {
-                    im.color = mStaticData.DefaultImageColor;
+                    image.color = mStaticData.DefaultImageColor;
                 }
             }
             for (int i = 0; i < TextColor.Length; i++)
             {
-                if (TextColor[i].Target.TryGetComponent<Text>(out Text t))
+                if (TextColor[i].Target.TryGetComponent<Text>(out Text text))
                 {
-                    t.color = mStaticData.DefaultTextColor;
+                    text.color = mStaticData.DefaultTextColor;
                 }
             }
             for (int i = 0; i < ButtonColor.Length; i++)
             {
-                if (ButtonColor[i].Target.TryGetComponent<Button>(out Button b))
+                if (ButtonColor[i].Target.TryGetComponent<Button>(out Button button))
                 {
-                    b.colors = mStaticData.DefaultButtonColorBlock;
+                    button.colors = mStaticData.DefaultButtonColorBlock;
                 }
             }
             return;
