@@ -235,7 +235,7 @@ namespace HotFix_Project
                     if (sharedata.shareuserid == mStaticThings.I.mAvatarID)
                     {
                         uid = 0;
-                        if (sharedata.sharetype == 4)
+                        if (sharedata.sharetype == (int)AgoraShareType.MediaPlayer)
                         {
                             uid = AgoraMediaPlayerController.GetMediaId();
                         }
@@ -250,19 +250,19 @@ namespace HotFix_Project
                     if (videoSurface != null)
                     {
                         VIDEO_SOURCE_TYPE sourcetype = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_SCREEN_PRIMARY;
-                        if (sharedata.sharetype == 0)
+                        if (sharedata.sharetype == (int)AgoraShareType.PCWindow)
                         {
                             sourcetype = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_SCREEN_PRIMARY;
                         }
-                        else if (sharedata.sharetype == 1)
+                        else if (sharedata.sharetype == (int)AgoraShareType.Camera)
                         {
                             sourcetype = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CAMERA_PRIMARY;
                         }
-                        else if (sharedata.sharetype == 2)
+                        else if (sharedata.sharetype == (int)AgoraShareType.GameScreen)
                         {
                             sourcetype = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CUSTOM;
                         }
-                        else if (sharedata.sharetype == 4)
+                        else if (sharedata.sharetype == (int)AgoraShareType.MediaPlayer)
                         {
                             sourcetype = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_MEDIA_PLAYER;
                         }
@@ -1086,7 +1086,7 @@ namespace HotFix_Project
         public override void OnApplicationPause(bool paused)
         {
             ScreenShareData sharedata = GetScreenShareData(mStaticThings.I.mAvatarID);
-            if (bWaitForPermission && sharedata != null && sharedata.sharetype == 3)
+            if (bWaitForPermission && sharedata != null && sharedata.sharetype == (int)AgoraShareType.PhoneWindow)
             {
                 Debug.Log("手机端分享屏幕 后台执行");
                 return;
