@@ -203,15 +203,15 @@ namespace HotFix_Project
                     if (bMultiUserShare)
                     {
                         GameObject screenpanelobj = null;
-                        var obj = screenSharePanelRoot.Find(sharedata.shareuserid);
-                        if (obj == null)
+                        var userpanel = screenSharePanelRoot.Find(sharedata.shareuserid);
+                        if (userpanel == null)
                         {
                             screenpanelobj = UnityEngine.GameObject.Instantiate(sharePanelPrefab, screenSharePanelRoot);
                             screenpanelobj.name = sharedata.shareuserid;
                         }
                         else
                         {
-                            screenpanelobj = obj.gameObject;
+                            screenpanelobj = userpanel.gameObject;
                         }
                         sharedata.panelroot = screenpanelobj.transform;
                         sharedata.screenpanel = screenpanelobj.transform.Find("Canvas/Image");
@@ -816,8 +816,8 @@ namespace HotFix_Project
 
         void OnJoinVoiceChannelSuccess(IMessage msg)
         {
-            string ret = (string)msg.Data;
-            if (ret == mStaticThings.I.mAvatarID)
+            string joineduser = (string)msg.Data;
+            if (joineduser == mStaticThings.I.mAvatarID)
             {
                 if (shareOperaPause == 0)
                 {
@@ -923,10 +923,10 @@ namespace HotFix_Project
             {
                 if (!localadddata)
                 {
-                    UserScreenShareReqData obj = new UserScreenShareReqData();
-                    obj.shareuserid = shareuser;
-                    obj.bshare = true;
-                    MessageDispatcher.SendMessageData(UserShareScreenEvent, obj);
+                    UserScreenShareReqData reqdata = new UserScreenShareReqData();
+                    reqdata.shareuserid = shareuser;
+                    reqdata.bshare = true;
+                    MessageDispatcher.SendMessageData(UserShareScreenEvent, reqdata);
                 }
             }
         }
@@ -970,10 +970,10 @@ namespace HotFix_Project
                     sharedata.defaultpanel = "";
                 }
                 OnUserStopShareScreen(sharedata);
-                UserScreenShareReqData obj = new UserScreenShareReqData();
-                obj.shareuserid = sharedata.shareuserid;
-                obj.bshare = false;
-                MessageDispatcher.SendMessageData(UserShareScreenEvent, obj);
+                UserScreenShareReqData reqdata = new UserScreenShareReqData();
+                reqdata.shareuserid = sharedata.shareuserid;
+                reqdata.bshare = false;
+                MessageDispatcher.SendMessageData(UserShareScreenEvent, reqdata);
             }
         }
 
@@ -1043,15 +1043,13 @@ namespace HotFix_Project
         void OnCloseUserScreenShare(IMessage msg)
         {
             string user = (string)msg.Data;
-            int type = 0;
             ScreenShareData sdata = GetScreenShareData(user);
             if (sdata != null)
             {
-                type = sdata.sharetype;
                 List<string> excludelist = new List<string>();
                 AgoraShareParam param = new AgoraShareParam();
                 param.bshare = false;
-                param.type = type;
+                param.type = sdata.sharetype;
                 param.sharepanel = "";
                 param.excludePlayerIds = excludelist;
                 WsCChangeInfo cinfo = new WsCChangeInfo();
@@ -1146,8 +1144,7 @@ namespace HotFix_Project
 
         public static void AgoraUserLeaveChannel(IMessage msg)
         {
-            IMessage message = msg;
-            string leaveuser = (string)message.Data;
+            string leaveuser = (string)msg.Data;
             Debug.Log("AgoraUserLeaveChannel DealAgoraUserLeaveChannel leaveuser = " + leaveuser);
             DealAgoraUserLeaveChannel(leaveuser);
         }
@@ -1294,22 +1291,22 @@ namespace HotFix_Project
                         panelvalue += mStaticThings.I.screenShareList[i].defaultpanel;
                     }
                 }
-                string noshareusernow = "";
+                string takenpanels = "";
                 for (int i = 0; i < screenSharePanelList.Count; i++)
                 {
                     if (screenSharePanelList[i].configdata.btaken)
                     {
-                        if (noshareusernow != "")
+                        if (takenpanels != "")
                         {
-                            noshareusernow += "|";
+                            takenpanels += "|";
                         }
-                        noshareusernow += screenSharePanelList[i].configdata.screenname;
+                        takenpanels += screenSharePanelList[i].configdata.screenname;
                     }
                 }
                 string param = "";
                 if (avatardata != "")
                 {
-                    param = string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8}", null, null, "vsvr", avatardata, screenrange, sharetypevalue, AgoraVoiceController.lastGMERoomExId, panelvalue, noshareusernow);
+                    param = string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8}", null, null, "vsvr", avatardata, screenrange, sharetypevalue, AgoraVoiceController.lastGMERoomExId, panelvalue, takenpanels);
                 }
                 VRSaveRoomData roomdataitem = new VRSaveRoomData();
                 roomdataitem.sall = false;
