@@ -35,26 +35,25 @@ namespace HotFix_Project
         }
         public static AgoraShareParam ParseToShareParam(string param)
         {
-            var s = param.Split(',');
+            var fields = param.Split(',');
             AgoraShareParam shareParam = null;
-            if(s.Length >= 3)
+            if(fields.Length >= 3)
             {
-                int breal = int.Parse(s[0]);
-                int type = 0;
-                type = int.Parse(s[1]);
+                int bshare = int.Parse(fields[0]);
+                int type = int.Parse(fields[1]);
                 List<string> excludePlayerIds = null;
                 string sharePanel = "";
-                var s3 = s[2].Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
-                if(s3 != null && s3.Length>0)
+                var excludeIds = fields[2].Split(new char[] { '-' }, StringSplitOptions.RemoveEmptyEntries);
+                if(excludeIds != null && excludeIds.Length>0)
                 {
                     excludePlayerIds = new List<string>();
-                    excludePlayerIds.AddRange(s3);
+                    excludePlayerIds.AddRange(excludeIds);
                 }
-                if(s.Length >= 4)
+                if(fields.Length >= 4)
                 {
-                    sharePanel = s[3];
+                    sharePanel = fields[3];
                 }
-                shareParam = new AgoraShareParam { bshare = breal > 0, type = type, sharepanel = sharePanel, excludePlayerIds = excludePlayerIds };
+                shareParam = new AgoraShareParam { bshare = bshare > 0, type = type, sharepanel = sharePanel, excludePlayerIds = excludePlayerIds };
             }
             return shareParam;
         }
