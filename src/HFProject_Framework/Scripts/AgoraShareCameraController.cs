@@ -176,8 +176,7 @@ namespace HotFix_Project
                 AgoraShareController.UpdateChannelMediaOptions(AgoraShareType.Camera, false);
                 AppStartConfig.I.mRtcEngine.EnableLocalVideo(false);
                 AppStartConfig.I.mRtcEngine.MuteLocalVideoStream(true);
-                bool b = (bool)msg.Data;
-                if (b)
+                if ((bool)msg.Data)
                 {
                     AgoraShareController.BroadcastScreenShare(AgoraShareParam.ParseToString(new AgoraShareParam { bshare = false, type = (int)AgoraShareType.Camera, sharepanel = ScreenSharePanelName }));
                 }
