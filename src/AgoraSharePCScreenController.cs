@@ -168,9 +168,8 @@ namespace HotFix_Project
 
                     AppStartConfig.I.mRtcEngine.SetScreenCaptureContentHint(VIDEO_CONTENT_HINT.CONTENT_HINT_NONE);
                     AgoraShareController.AddScreenShare(mStaticThings.I.mAvatarID, (int)AgoraShareType.PCWindow, mStaticThings.I.nowRoomGMEroomExID, false, AgoraScreenShareControllerForPC.Instance.ScreenSharePanelName);
-                    string param = AgoraScreenShareControllerForPC.Instance.ScreenSharePanelName;
                     List<string> ExcludePlayers = new List<string>();
-                    AgoraShareController.BroadcastScreenShare(AgoraShareParam.ParseToString(new AgoraShareParam() { bshare = true, type = (int)AgoraShareType.PCWindow, sharepanel = param, excludePlayerIds = ExcludePlayers }));
+                    AgoraShareController.BroadcastScreenShare(AgoraShareParam.ParseToString(new AgoraShareParam() { bshare = true, type = (int)AgoraShareType.PCWindow, sharepanel = AgoraScreenShareControllerForPC.Instance.ScreenSharePanelName, excludePlayerIds = ExcludePlayers }));
                     bRecordSound = (AgoraShareController.bMultiUserShare == false);
                     //开始分享的时 启动录音 解决没有声音问题
                     if (bRecordSound == true)
@@ -207,9 +206,8 @@ namespace HotFix_Project
                     EnableLoopbackRecording(false);
                     if ((bool)msg.Data)
                     {
-                        String param = AgoraScreenShareControllerForPC.Instance.ScreenSharePanelName;
                         List<string> ExcludePlayers = new List<string>();
-                        AgoraShareController.BroadcastScreenShare(AgoraShareParam.ParseToString(new AgoraShareParam() { bshare = false, type = (int)AgoraShareType.PCWindow, sharepanel = param, excludePlayerIds = ExcludePlayers}));
+                        AgoraShareController.BroadcastScreenShare(AgoraShareParam.ParseToString(new AgoraShareParam() { bshare = false, type = (int)AgoraShareType.PCWindow, sharepanel = AgoraScreenShareControllerForPC.Instance.ScreenSharePanelName, excludePlayerIds = ExcludePlayers}));
                     }
                     AgoraScreenShareControllerForPC.Instance.ScreenSharePanelName = "";
                 }
@@ -334,11 +332,11 @@ namespace HotFix_Project
             //当音频设备是麦克风
             Debug.Log("OnAudioDeviceStateChanged deiveceid = " + deviceId + " deviceType = " + deviceType + " deviceSate = " + deviceState);
             // deviceType = 1 recording 状态改变
-            if (AgoraSharePCScreenController.IsPCWindowShare() == true && deviceType == 1)
+            if (AgoraSharePCScreenController.IsPCWindowShare() == true && deviceType == (int)MEDIA_DEVICE_TYPE.AUDIO_RECORDING_DEVICE)
             {
                 //0 idle   //1 active //2 disable  //4 not present   //8 unplugged
                 //0 代表插入耳机 
-                if (deviceState == 0)
+                if (deviceState == (int)MEDIA_DEVICE_STATE_TYPE.MEDIA_DEVICE_STATE_IDLE)
                 {
                     if (bRecordSound == true)
                     {
@@ -348,7 +346,7 @@ namespace HotFix_Project
                     
                 }
                 //8 unplugged 拔出耳机 要马上禁止录制 
-                else if (deviceState == 8)
+                else if (deviceState == (int)MEDIA_DEVICE_STATE_TYPE.MEDIA_DEVICE_STATE_UNPLUGGED)
                 {
                     EnableLoopbackRecording(false);
                 }
