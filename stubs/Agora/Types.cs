@@ -9,7 +9,6 @@ namespace Agora.Rtc
         public bool HasValue() => has;
         public T GetValue() => value;
         public void SetValue(T v) { value = v; has = true; }
-        public void SetValue<U>(U v) => SetValue((T)(object)v);
     }
 
     public class ChannelMediaOptions

@@ -43,9 +43,9 @@ namespace HotFix_Project
 
         public static void CreateAgoraEngine()
         {
-            AgoraVoiceController.cmo.autoSubscribeAudio.SetValue<bool>(false);
-            AgoraVoiceController.cmo.autoSubscribeVideo.SetValue<bool>(false);
-            AgoraVoiceController.cmo.clientRoleType.SetValue<CLIENT_ROLE_TYPE>(nowroleType);
+            AgoraVoiceController.cmo.autoSubscribeAudio.SetValue(false);
+            AgoraVoiceController.cmo.autoSubscribeVideo.SetValue(false);
+            AgoraVoiceController.cmo.clientRoleType.SetValue(nowroleType);
             if (AppStartConfig.I.mRtcEngine != null)
             {
                 AppStartConfig.I.mRtcEngine.InitEventHandler(null);
@@ -149,7 +149,7 @@ namespace HotFix_Project
                                 AppStartConfig.I.mRtcEngine.SetParameters("{\"che.video.enable_bg_hw_encoder\":true}");
                                 AppStartConfig.I.mRtcEngine.SetParameters("{\"che.video.enable_bg_hw_decodec\":true}");
                             }
-                            AgoraVoiceController.cmo.clientRoleType.SetValue<CLIENT_ROLE_TYPE>(nowroleType);
+                            AgoraVoiceController.cmo.clientRoleType.SetValue(nowroleType);
                             string channelid = mStaticThings.I.nowRoomGMEroomExID;
                             if (!String.IsNullOrEmpty(voiceExRoomIDBeforeInitVoice))
                             {
@@ -392,7 +392,7 @@ namespace HotFix_Project
                             AgoraShareController.DealAgoraUserLeaveChannel(mStaticThings.I.mAvatarID);
                             Debug.Log("ConnectVoiceExRoom LeaveChannel channelid = " + mStaticThings.I.nowRoomGMEroomExID);
                             AppStartConfig.I.mRtcEngine.LeaveChannel();
-                            AgoraVoiceController.cmo.clientRoleType.SetValue<CLIENT_ROLE_TYPE>(nowroleType);
+                            AgoraVoiceController.cmo.clientRoleType.SetValue(nowroleType);
                             AppStartConfig.I.JoinRoomByExid(channelid);
                             nowVoiceroom = mStaticThings.I.nowRoomGMEroomID + channelid;
                             Debug.Log("ConnectVoiceExRoom JoinChannel nowRoomGMEroomID = "
@@ -962,7 +962,7 @@ namespace HotFix_Project
                 }
                 Debug.Log("ReinitAgora JoinChannel ");
                 AppStartConfig.I.mRtcEngine.SetParameters("{\"che.audio.keep.audiosession\": true}");
-                AgoraVoiceController.cmo.clientRoleType.SetValue<CLIENT_ROLE_TYPE>(nowroleType);
+                AgoraVoiceController.cmo.clientRoleType.SetValue(nowroleType);
                 AppStartConfig.I.JoinRoomByExid(mStaticThings.I.nowRoomGMEroomExID);
                 nowVoiceroom = mStaticThings.I.nowRoomGMEroomID + mStaticThings.I.nowRoomGMEroomExID;
             }
