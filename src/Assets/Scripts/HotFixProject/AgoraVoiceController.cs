@@ -429,13 +429,13 @@ namespace HotFix_Project
             });
             MessageDispatcher.AddListener(VRVoiceModelEventType.VRVoiceSetVolOffset.ToString(), (msg) =>
             {
-                int offset = Mathf.Clamp(GME.I.nowMicVolume + (int)msg.Data, 10, 200);
+                int volume = Mathf.Clamp(GME.I.nowMicVolume + (int)msg.Data, 10, 200);
                 if (mStaticThings.I.nowRoomVoiceType == voicemod)
                 {
                     if (AppStartConfig.I.mRtcEngine != null)
                     {
-                        GME.I.nowMicVolume = offset;
-                        AppStartConfig.I.mRtcEngine.AdjustRecordingSignalVolume(offset / 2);
+                        GME.I.nowMicVolume = volume;
+                        AppStartConfig.I.mRtcEngine.AdjustRecordingSignalVolume(volume / 2);
                         Setmikstatus();
                     }
                 }
@@ -466,13 +466,13 @@ namespace HotFix_Project
 
             MessageDispatcher.AddListener(VRVoiceModelEventType.VRVoiceSetSelfVoiceVolOffset.ToString(), (msg) =>
             {
-                int offset = Mathf.Clamp(GME.I.nowSpeakerVolume + (int)msg.Data, 10, 200);
+                int volume = Mathf.Clamp(GME.I.nowSpeakerVolume + (int)msg.Data, 10, 200);
                 if (mStaticThings.I.nowRoomVoiceType == voicemod)
                 {
                     if (AppStartConfig.I.mRtcEngine != null)
                     {
-                        GME.I.nowSpeakerVolume = offset;
-                        AppStartConfig.I.mRtcEngine.AdjustPlaybackSignalVolume((offset + 80) / 2);
+                        GME.I.nowSpeakerVolume = volume;
+                        AppStartConfig.I.mRtcEngine.AdjustPlaybackSignalVolume((volume + 80) / 2);
                         setspekstatus();
                     }
                 }
@@ -645,13 +645,13 @@ namespace HotFix_Project
             });
         }
 
-        public static void OnAudioVolumeIndication(AudioVolumeInfo[] aum, int speakernum, int totalvol)
+        public static void OnAudioVolumeIndication(AudioVolumeInfo[] speakers, int speakernum, int totalvol)
         {
-            if (aum.Length > 0)
+            if (speakers.Length > 0)
             {
-                if (aum[0].uid == 0)
+                if (speakers[0].uid == 0)
                 {
-                    mStaticThings.I.nowMicVol = (int)aum[0].volume;
+                    mStaticThings.I.nowMicVol = (int)speakers[0].volume;
                     if (mStaticThings.I.nowMicVol > 0 && !mStaticThings.I.isVRApp && !mStaticThings.I.isfpsmoving)
                     {
                         GameManager.Instance.ovrAvatarWSSender.SetTempFrameSend(GameManager.Instance.ovrAvatarWSSender.nowframesend);
@@ -1072,11 +1072,11 @@ namespace HotFix_Project
                 IAudioDeviceManager m_DeviceManager = AppStartConfig.I.mRtcEngine.GetAudioDeviceManager();
                 //获取录音设备
                 DeviceInfo[] deviceInfo = m_DeviceManager.EnumerateRecordingDevices();
-                var ret = deviceInfo.Length;
-                Debug.Log("CloudRendChangeAudioDevice DeviceCount = " + ret);
-                if (ret <= 0)
+                var devicecount = deviceInfo.Length;
+                Debug.Log("CloudRendChangeAudioDevice DeviceCount = " + devicecount);
+                if (devicecount <= 0)
                 {
-                    Debug.LogError("CloudRendChangeAudioDevice DeviceCount = " + ret);
+                    Debug.LogError("CloudRendChangeAudioDevice DeviceCount = " + devicecount);
                     return;
                 }
                 if (VRPublishSettingController.I.cloudRender_Platform == Cloud_Render.CloudRenderPlatform.CloudRenderPlatform_SpaAliyun_Quanzhan)
@@ -1092,7 +1092,7 @@ namespace HotFix_Project
                 {
                     //主机ID从1开始
                     int multiid = VRPublishSettingController.nowMultiID;
-                    if (multiid > 0 && multiid <= ret)
+                    if (multiid > 0 && multiid <= devicecount)
                     {
                         string deviceid = deviceInfo[multiid - 1].deviceId;
                         m_DeviceManager.SetRecordingDevice(deviceid);
@@ -1104,7 +1104,7 @@ namespace HotFix_Project
 
         private static void OnPermissionError(int type)
         {
-            if(type == 0)
+            if(type == (int)PERMISSION_TYPE.RECORD_AUDIO)
             {
                 SetAudioPermissionErrorCount(GetAudioPermissionErrorCount() + 1);
                 string txt = LanguageDataBase.GetLanguageString("WsSocketIOController", "VRRoomShareController_10");
