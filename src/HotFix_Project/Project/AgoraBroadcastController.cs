@@ -28,8 +28,7 @@ namespace HotFix_Project
             public void LeaveChannel()
             {
                 bleavechannel = true;
-                RtcConnection con = new RtcConnection(channelid, uid);
-                channel.LeaveChannelEx(con);
+                channel.LeaveChannelEx(new RtcConnection(channelid, uid));
             }
         }
         public static bool IsBroadcastChannel(string channelid)
@@ -78,11 +77,11 @@ namespace HotFix_Project
             //记录频道状态
             MessageDispatcher.AddListener(VrDispMessageType.InitRoom.ToString(), (IMessage msg) =>
             {
-                VRSaveRoomData p = new VRSaveRoomData()
+                VRSaveRoomData roomdata = new VRSaveRoomData()
                 {
                     key = BroadcastSaveDataChannelID,
                 };
-                MessageDispatcher.SendMessageData(WsMessageType.GetServerSpaceDataReq.ToString(), p);
+                MessageDispatcher.SendMessageData(WsMessageType.GetServerSpaceDataReq.ToString(), roomdata);
             });
 
             MessageDispatcher.AddListener(WsMessageType.GetServerSpaceDataRsp.ToString(), RecieveGetData);
@@ -233,8 +232,7 @@ namespace HotFix_Project
                         options = ChanelOption,
                         bleavechannel = false,
                         channelid = newchannelid,
-                        token = ("")
-                        ,
+                        token = "",
                         bpublisher = bpublisher,
                     };
                 }
@@ -339,7 +337,7 @@ namespace HotFix_Project
         }
 
         #region 大屏静音
-        public static bool MuteLocalAudioStream(bool mul)
+        public static bool MuteLocalAudioStream(bool mute)
         {
             bool res = false;
             if(broadcastChannel != null)
@@ -347,16 +345,16 @@ namespace HotFix_Project
                 UnityEngine.Debug.Log("MuteLocalAudioStream leavechannel = "+broadcastChannel.bleavechannel + " bpublisher = " + broadcastChannel.bpublisher);
             }
             if (broadcastChannel != null && !broadcastChannel.bleavechannel && broadcastChannel.bpublisher)
-                res = (UpdateChannelMediaOption(!mul, broadcastChannel.options.autoSubscribeAudio.GetValue()) == 0);
+                res = (UpdateChannelMediaOption(!mute, broadcastChannel.options.autoSubscribeAudio.GetValue()) == 0);
             return res;
         }
 
-        public static bool MuteAllRemoteAudioStreams(bool mul)
+        public static bool MuteAllRemoteAudioStreams(bool mute)
         {
             bool res = false;
             if (broadcastChannel != null && !broadcastChannel.bleavechannel)
             {
-                res = UpdateChannelMediaOption(broadcastChannel.options.publishMicrophoneTrack.GetValue(), mul) == 0;
+                res = UpdateChannelMediaOption(broadcastChannel.options.publishMicrophoneTrack.GetValue(), mute) == 0;
             }
             return res;
         }
@@ -373,14 +371,14 @@ namespace HotFix_Project
         {
             if(broadcastChannel != null && broadcastChannel.options.publishMicrophoneTrack.GetValue())
             {
-                VRSaveRoomData p = new VRSaveRoomData()
+                VRSaveRoomData roomdata = new VRSaveRoomData()
                 {
                     sall = false,
                     key = BroadcastSaveDataChannelID,
                     value = channelid,
                     isclear = bclear
                 };
-                MessageDispatcher.SendMessage("", WsMessageType.SetServerSpaceDataReq.ToString(), p);
+                MessageDispatcher.SendMessage("", WsMessageType.SetServerSpaceDataReq.ToString(), roomdata);
             }
         }
 
@@ -391,10 +389,10 @@ namespace HotFix_Project
             {
                 if (item.Key == BroadcastSaveDataChannelID && item.Value != "")
                 {
-                    string[] tmpid = item.Value.Split('_');
-                    if(tmpid.Length == 2 && tmpid[0] == mStaticThings.I.nowRoomGMEroomID)
+                    string[] roomchannel = item.Value.Split('_');
+                    if(roomchannel.Length == 2 && roomchannel[0] == mStaticThings.I.nowRoomGMEroomID)
                     {
-                        JoinBroadcastChannel(tmpid[1] + "_1_0_0_0");
+                        JoinBroadcastChannel(roomchannel[1] + "_1_0_0_0");
                     }
                     break;
                 }
