@@ -31,14 +31,14 @@ namespace HotFix_Project
                 if (pps.Length>=3)
                 {
                     string _actorId = pps[0];
-                    int i1 = 0;
-                    int.TryParse(pps[1], out i1);
-                    int i2 = 0;
-                    int.TryParse(pps[2], out i2);
+                    int muteothers = 0;
+                    int.TryParse(pps[1], out muteothers);
+                    int muteself = 0;
+                    int.TryParse(pps[2], out muteself);
 
-                    bMuteRemoteAccRobot = i1 > 0;
+                    bMuteRemoteAccRobot = muteothers > 0;
                     
-                    if (i2 > 0)
+                    if (muteself > 0)
                     {
                         SendToServerSpeakInfo(true);
                     }
@@ -495,8 +495,8 @@ namespace HotFix_Project
                 string data = cd.c;
                 string avatarposscale = cd.d;
                 string[] pps = data.Split(',');
-                float switchseed = 10000;
-                float.TryParse(pps[2], NumberStyles.Float, CultureInfo.InvariantCulture, out switchseed);
+                float switchrange = 10000;
+                float.TryParse(pps[2], NumberStyles.Float, CultureInfo.InvariantCulture, out switchrange);
 
                 string myname = mStaticThings.I.mAvatarID;
                 bool can_change = true;
@@ -508,7 +508,7 @@ namespace HotFix_Project
                     float.TryParse(avpp[1], NumberStyles.Float, CultureInfo.InvariantCulture, out targetY);
                     float.TryParse(avpp[2], NumberStyles.Float, CultureInfo.InvariantCulture, out targetZ);
                     float.TryParse(avpp[3], NumberStyles.Float, CultureInfo.InvariantCulture, out targetScale);
-                    float realwidth = switchseed * targetScale;
+                    float realwidth = switchrange * targetScale;
                     if (Vector3.Distance(new Vector3(targetX, targetY, targetZ), mStaticThings.I.MainVRROOT.position) > realwidth)
                     {
                         can_change = false;
