@@ -86,7 +86,7 @@ namespace HotFix_Project
 
 
         //开启屏幕共享
-        private static void InitWhiteScreen(string param, GameObject obj,bool islog=true)
+        private static void InitWhiteScreen(string param, GameObject sender,bool islog=true)
         {
             if (mStaticThings.I.nowRoomVoiceType == voicemod)
             {
