@@ -139,8 +139,8 @@ namespace HotFix_Project
         {
             if (MediaPlayer != null)
             {
-                int audioTrackCount = (int)msg.Data;
-                MediaPlayer.SelectAudioTrack(audioTrackCount);
+                int audioTrackIndex = (int)msg.Data;
+                MediaPlayer.SelectAudioTrack(audioTrackIndex);
             }
         }
 
@@ -323,17 +323,17 @@ namespace HotFix_Project
 
     public class MediaPlayerHandler : IMediaPlayerSourceObserver
     {
-        private AgoraMediaPlayerController playerhandler;
+        private AgoraMediaPlayerController playercontroller;
         public MediaPlayerHandler(AgoraMediaPlayerController player)
         {
-            playerhandler = player;
+            playercontroller = player;
         }
 
         public override void OnPlayerSourceStateChanged(MEDIA_PLAYER_STATE state, MEDIA_PLAYER_ERROR ec)
         {
             if (state == MEDIA_PLAYER_STATE.PLAYER_STATE_OPEN_COMPLETED)
             {
-                playerhandler.DelayPlayMedia();
+                playercontroller.DelayPlayMedia();
             }
         }
 
