@@ -203,15 +203,15 @@ namespace HotFix_Project
                     if (bMultiUserShare)
                     {
                         GameObject screenpanelobj = null;
-                        var obj = screenSharePanelRoot.Find(sharedata.shareuserid);
-                        if (obj == null)
+                        var userpanel = screenSharePanelRoot.Find(sharedata.shareuserid);
+                        if (userpanel == null)
                         {
                             screenpanelobj = UnityEngine.GameObject.Instantiate(sharePanelPrefab, screenSharePanelRoot);
                             screenpanelobj.name = sharedata.shareuserid;
                         }
                         else
                         {
-                            screenpanelobj = obj.gameObject;
+                            screenpanelobj = userpanel.gameObject;
                         }
                         sharedata.panelroot = screenpanelobj.transform;
                         sharedata.screenpanel = screenpanelobj.transform.Find("Canvas/Image");
@@ -235,7 +235,7 @@ namespace HotFix_Project
                     if (sharedata.shareuserid == mStaticThings.I.mAvatarID)
                     {
                         uid = 0;
-                        if (sharedata.sharetype == 4)
+                        if (sharedata.sharetype == (int)AgoraShareType.MediaPlayer)
                         {
                             uid = AgoraMediaPlayerController.GetMediaId();
                         }
@@ -250,19 +250,19 @@ namespace HotFix_Project
                     if (videoSurface != null)
                     {
                         VIDEO_SOURCE_TYPE sourcetype = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_SCREEN_PRIMARY;
-                        if (sharedata.sharetype == 0)
+                        if (sharedata.sharetype == (int)AgoraShareType.PCWindow)
                         {
                             sourcetype = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_SCREEN_PRIMARY;
                         }
-                        else if (sharedata.sharetype == 1)
+                        else if (sharedata.sharetype == (int)AgoraShareType.Camera)
                         {
                             sourcetype = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CAMERA_PRIMARY;
                         }
-                        else if (sharedata.sharetype == 2)
+                        else if (sharedata.sharetype == (int)AgoraShareType.GameScreen)
                         {
                             sourcetype = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CUSTOM;
                         }
-                        else if (sharedata.sharetype == 4)
+                        else if (sharedata.sharetype == (int)AgoraShareType.MediaPlayer)
                         {
                             sourcetype = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_MEDIA_PLAYER;
                         }
@@ -816,8 +816,8 @@ namespace HotFix_Project
 
         void OnJoinVoiceChannelSuccess(IMessage msg)
         {
-            string ret = (string)msg.Data;
-            if (ret == mStaticThings.I.mAvatarID)
+            string joineduser = (string)msg.Data;
+            if (joineduser == mStaticThings.I.mAvatarID)
             {
                 if (shareOperaPause == 0)
                 {
@@ -923,10 +923,10 @@ namespace HotFix_Project
             {
                 if (!localadddata)
                 {
-                    UserScreenShareReqData obj = new UserScreenShareReqData();
-                    obj.shareuserid = shareuser;
-                    obj.bshare = true;
-                    MessageDispatcher.SendMessageData(UserShareScreenEvent, obj);
+                    UserScreenShareReqData reqdata = new UserScreenShareReqData();
+                    reqdata.shareuserid = shareuser;
+                    reqdata.bshare = true;
+                    MessageDispatcher.SendMessageData(UserShareScreenEvent, reqdata);
                 }
             }
         }
@@ -970,10 +970,10 @@ namespace HotFix_Project
                     sharedata.defaultpanel = "";
                 }
                 OnUserStopShareScreen(sharedata);
-                UserScreenShareReqData obj = new UserScreenShareReqData();
-                obj.shareuserid = sharedata.shareuserid;
-                obj.bshare = false;
-                MessageDispatcher.SendMessageData(UserShareScreenEvent, obj);
+                UserScreenShareReqData reqdata = new UserScreenShareReqData();
+                reqdata.shareuserid = sharedata.shareuserid;
+                reqdata.bshare = false;
+                MessageDispatcher.SendMessageData(UserShareScreenEvent, reqdata);
             }
         }
 
@@ -1043,15 +1043,13 @@ namespace HotFix_Project
         void OnCloseUserScreenShare(IMessage msg)
         {
             string user = (string)msg.Data;
-            int type = 0;
             ScreenShareData sdata = GetScreenShareData(user);
             if (sdata != null)
             {
-                type = sdata.sharetype;
                 List<string> excludelist = new List<string>();
                 AgoraShareParam param = new AgoraShareParam();
                 param.bshare = false;
-                param.type = type;
+                param.type = sdata.sharetype;
                 param.sharepanel = "";
                 param.excludePlayerIds = excludelist;
                 WsCChangeInfo cinfo = new WsCChangeInfo();
@@ -1086,7 +1084,7 @@ namespace HotFix_Project
         public override void OnApplicationPause(bool paused)
         {
             ScreenShareData sharedata = GetScreenShareData(mStaticThings.I.mAvatarID);
-            if (bWaitForPermission && sharedata != null && sharedata.sharetype == 3)
+            if (bWaitForPermission && sharedata != null && sharedata.sharetype == (int)AgoraShareType.PhoneWindow)
             {
                 Debug.Log("手机端分享屏幕 后台执行");
                 return;
@@ -1146,8 +1144,7 @@ namespace HotFix_Project
 
         public static void AgoraUserLeaveChannel(IMessage msg)
         {
-            IMessage message = msg;
-            string leaveuser = (string)message.Data;
+            string leaveuser = (string)msg.Data;
             Debug.Log("AgoraUserLeaveChannel DealAgoraUserLeaveChannel leaveuser = " + leaveuser);
             DealAgoraUserLeaveChannel(leaveuser);
         }
@@ -1294,22 +1291,22 @@ namespace HotFix_Project
                         panelvalue += mStaticThings.I.screenShareList[i].defaultpanel;
                     }
                 }
-                string noshareusernow = "";
+                string takenpanels = "";
                 for (int i = 0; i < screenSharePanelList.Count; i++)
                 {
                     if (screenSharePanelList[i].configdata.btaken)
                     {
-                        if (noshareusernow != "")
+                        if (takenpanels != "")
                         {
-                            noshareusernow += "|";
+                            takenpanels += "|";
                         }
-                        noshareusernow += screenSharePanelList[i].configdata.screenname;
+                        takenpanels += screenSharePanelList[i].configdata.screenname;
                     }
                 }
                 string param = "";
                 if (avatardata != "")
                 {
-                    param = string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8}", null, null, "vsvr", avatardata, screenrange, sharetypevalue, AgoraVoiceController.lastGMERoomExId, panelvalue, noshareusernow);
+                    param = string.Format("{0},{1},{2},{3},{4},{5},{6},{7},{8}", null, null, "vsvr", avatardata, screenrange, sharetypevalue, AgoraVoiceController.lastGMERoomExId, panelvalue, takenpanels);
                 }
                 VRSaveRoomData roomdataitem = new VRSaveRoomData();
                 roomdataitem.sall = false;
