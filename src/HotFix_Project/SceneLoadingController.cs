@@ -29,7 +29,7 @@ namespace HotFix_Project
 
         Coroutine cacheDownloadCt;
         string scenesign;
-        object DelayTime;
+        object maskTimer;
         int loadingCkind;
         string loadingCrypt="";
         string nowloadingurl = "";
@@ -199,9 +199,9 @@ namespace HotFix_Project
             });
 
             //检查当前sn
-            MessageDispatcher.AddListener(VrDispMessageType.HeadMenuClick.ToString(), (msg2) =>
+            MessageDispatcher.AddListener(VrDispMessageType.HeadMenuClick.ToString(), (msg) =>
             {
-                if (msg2.Data.ToString() == "psn")
+                if (msg.Data.ToString() == "psn")
                 {
                     GameManager.Instance.infoController.InfoLog("SN  :  " + mStaticThings.I.DeviceSNnumber, InfoColor.Normal, 10);
                 }
@@ -224,9 +224,9 @@ namespace HotFix_Project
             LocalCacheFile cachefile = msg.Data as LocalCacheFile;
             if (scenesign == cachefile.sign)
             {
-                if (DelayTime != null)
+                if (maskTimer != null)
                 {
-                    GameManager.Instance.timerManager.clearTimer(DelayTime);
+                    GameManager.Instance.timerManager.clearTimer(maskTimer);
                 }
                 if (File.Exists(cachefile.path))
                 {
@@ -444,11 +444,11 @@ namespace HotFix_Project
                                     loadingCkind = ckindnew;
                                     loadingCrypt = cryptnew;
                                     MessageDispatcher.SendMessage(this, VrDispMessageType.UI_Loadingmask_RequestCache.ToString(), cache, 0.01f);
-                                    if (DelayTime != null)
+                                    if (maskTimer != null)
                                     {
-                                        GameManager.Instance.timerManager.clearTimer(DelayTime);
+                                        GameManager.Instance.timerManager.clearTimer(maskTimer);
                                     }
-                                    DelayTime = GameManager.Instance.timerManager.doOnce(8000, () =>
+                                    maskTimer = GameManager.Instance.timerManager.doOnce(8000, () =>
                                     {
                                         LoadingMask.SetActive(false);
                                     });
@@ -604,7 +604,7 @@ namespace HotFix_Project
             }, (WebResponse p) =>
             {
                 MessageDispatcher.SendMessage(this, VrDispMessageType.UI_Loadingmask_LoadAssetingProgress.ToString() + rscene.id, p.DownloadProgress, 0);
-                WsProgressInfo info1 = new WsProgressInfo
+                WsProgressInfo selfProgress = new WsProgressInfo
                 {
                     wsid = mStaticThings.I.mAvatarID,
                     name = rscene.name,
@@ -612,7 +612,7 @@ namespace HotFix_Project
                     sign = rscene.id,
                     issceneload = true
                 };
-                MessageDispatcher.SendMessage(null, WsMessageType.PROGRESS.ToString(), info1, 0);//自己进度
+                MessageDispatcher.SendMessage(null, WsMessageType.PROGRESS.ToString(), selfProgress, 0);//自己进度
                 WsProgressInfo info = new WsProgressInfo
                 {
                     wsid = mStaticThings.I.mAvatarID,
@@ -728,7 +728,7 @@ namespace HotFix_Project
 
                                 mStaticThings.I.IsSelfJoinScene = true;
                                 //顶部进度条
-                                WsProgressInfo info2 = new WsProgressInfo
+                                WsProgressInfo progressInfo = new WsProgressInfo
                                 {
                                     wsid = mStaticThings.I.mAvatarID,
                                     name = string.Empty,
@@ -737,7 +737,7 @@ namespace HotFix_Project
                                     issceneload = true
                                 };
 
-                                MessageDispatcher.SendMessage(this, VrDispMessageType.UI_Loadingmask_LoadAssetingCallBack.ToString(), info2, 0);
+                                MessageDispatcher.SendMessage(this, VrDispMessageType.UI_Loadingmask_LoadAssetingCallBack.ToString(), progressInfo, 0);
 
                                 FiveParamMsg.AutoAllocate(709, RemoteScenedata, true, RemoteSceneKodFile, key, ecryption);
 
@@ -814,8 +814,8 @@ namespace HotFix_Project
                 {
                     try
                     {
-                        var num = ulong.Parse(loadingCrypt);
-                        bundleLoadRequest = AssetBundle.LoadFromFileAsync(path, 0, num + 16);
+                        var offset = ulong.Parse(loadingCrypt);
+                        bundleLoadRequest = AssetBundle.LoadFromFileAsync(path, 0, offset + 16);
                     }
                     catch
                     {
@@ -855,18 +855,18 @@ namespace HotFix_Project
                         yield break;
                     }
                 }
-                if (DelayTime != null)
+                if (maskTimer != null)
                 {
-                    GameManager.Instance.timerManager.clearTimer(DelayTime);
+                    GameManager.Instance.timerManager.clearTimer(maskTimer);
                 }
-                DelayTime = GameManager.Instance.timerManager.doOnce(8000, () =>
+                maskTimer = GameManager.Instance.timerManager.doOnce(8000, () =>
                 {
                     LoadingMask.SetActive(false);
                 });
                 yield return bundleLoadRequest;
-                if (DelayTime != null)
+                if (maskTimer != null)
                 {
-                    GameManager.Instance.timerManager.clearTimer(DelayTime);
+                    GameManager.Instance.timerManager.clearTimer(maskTimer);
                 }
                 assetBundle = bundleLoadRequest.assetBundle;
                 if (assetBundle != null && assetBundle.isStreamedSceneAssetBundle)//加载场景
