@@ -137,7 +137,7 @@ namespace HotFix_Project
             {
                 if (!(mStaticThings.I.mScene.iskod && mStaticThings.I.mScene.kod.fileMd5 == nowkod.fileMd5))//如果场景文件不同则重新加载
                 {
-                    FiveParamMsg.AutoAllocate(709, nowscene, true, nowkod, nowkey, nowkind);
+                    FiveParamMsg.AutoAllocate((int)Main_UI.MsgEnum_LoadAsset.Recieve_DowenloadorLoad, nowscene, true, nowkod, nowkey, nowkind);
                     mStaticThings.I.IsSelfJoinScene = true;
                     GameDataManager.LoadAssetsData.LoadFromeSDK = true;
                 }
@@ -520,8 +520,7 @@ namespace HotFix_Project
         IEnumerator IE_GotoLoadingScene()
         {
             Debug.LogError("IE_GotoLoadingScene Loading");
-            var async = SceneManager.LoadSceneAsync("Loading");
-            yield return async;
+            yield return SceneManager.LoadSceneAsync("Loading");
         }
 
         IEnumerator IE_GotoLoadingServerScene(WsRemoteScene rscene, string url, string sign, string crypt, int ckind, bool update, string mname)
@@ -546,16 +545,14 @@ namespace HotFix_Project
                     {
                         if (SceneManager.GetActiveScene().name != "Start")
                         {
-                            AsyncOperation op_unload = SceneManager.UnloadSceneAsync(SceneManager.GetSceneByName(SceneManager.GetActiveScene().name));
-                            yield return op_unload;
+                            yield return SceneManager.UnloadSceneAsync(SceneManager.GetSceneByName(SceneManager.GetActiveScene().name));
                         }
                     }
 
                     yield return new WaitForEndOfFrame();
                     if (SceneManager.GetActiveScene().name != "Loading")
                     {
-                        var async = SceneManager.LoadSceneAsync("Loading");//加载场景
-                        yield return async;
+                        yield return SceneManager.LoadSceneAsync("Loading");//加载场景
                     }
                     else if (UnityEngine.Object.FindObjectOfType<VRSceneLoadingProgressController>())
                     {
@@ -739,7 +736,7 @@ namespace HotFix_Project
 
                                 MessageDispatcher.SendMessage(this, VrDispMessageType.UI_Loadingmask_LoadAssetingCallBack.ToString(), progressInfo, 0);
 
-                                FiveParamMsg.AutoAllocate(709, RemoteScenedata, true, RemoteSceneKodFile, key, ecryption);
+                                FiveParamMsg.AutoAllocate((int)Main_UI.MsgEnum_LoadAsset.Recieve_DowenloadorLoad, RemoteScenedata, true, RemoteSceneKodFile, key, ecryption);
 
                                 isSNAPILogin = true;
 
@@ -826,8 +823,7 @@ namespace HotFix_Project
                 else if (loadingCkind == 2)
                 {
                     var wq = UnityWebRequest.Get("File://" + path);
-                    var async = wq.SendWebRequest();
-                    yield return async;
+                    yield return wq.SendWebRequest();
                     var data = wq.downloadHandler.data; 
                     data = AES.AESDecrypt(data, loadingCrypt);
                     try
