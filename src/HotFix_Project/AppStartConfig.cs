@@ -316,13 +316,13 @@ namespace HotFix_Project
                 }
                 else if (command == "logsave")
                 {
-                    GameObject obj = GameObject.Find("Reporter");
-                    if (obj != null)
+                    GameObject reporterObject = GameObject.Find("Reporter");
+                    if (reporterObject != null)
                     {
-                        Reporter r = obj.GetComponent<Reporter>();
-                        if (r != null)
+                        Reporter reporter = reporterObject.GetComponent<Reporter>();
+                        if (reporter != null)
                         {
-                            r.SaveLogsToDevice();
+                            reporter.SaveLogsToDevice();
                         }
                     }
 
@@ -457,9 +457,9 @@ namespace HotFix_Project
             });
             MessageDispatcher.AddListener(WsMessageType.wsshowBigscreen.ToString(), msg =>
             {
-                WsBigScreen bg = msg.Data as WsBigScreen;
-                isNowScreenEnabled = bg.enabled;
-                Debug.Log("Recieve BigScreen :" + bg.enabled);
+                WsBigScreen bigScreen = msg.Data as WsBigScreen;
+                isNowScreenEnabled = bigScreen.enabled;
+                Debug.Log("Recieve BigScreen :" + bigScreen.enabled);
             });
             MessageDispatcher.AddListener(VrDispMessageType.connectWSAvatars.ToString(), msg =>
             {
@@ -481,10 +481,10 @@ namespace HotFix_Project
                         {
                             if (ca.chdata["BigScreenIsShow"] != "")
                             {
-                                bool istrue = ca.chdata["BigScreenIsShow"].ToString() == "1";
-                                GameManager.Instance.bigScreenController.ScreenRoot.SetActive(istrue);
+                                bool isShow = ca.chdata["BigScreenIsShow"].ToString() == "1";
+                                GameManager.Instance.bigScreenController.ScreenRoot.SetActive(isShow);
                                 IsNowSceneHasSeeting = true;
-                                isNowScreenEnabled = istrue;
+                                isNowScreenEnabled = isShow;
                             }
                         }
                     }
@@ -686,45 +686,45 @@ namespace HotFix_Project
             {
                 if (mStaticThings.I.nowRoomSettings.ContainsKey("maxmeshavatar_a") && mStaticThings.I.now_ScenePrefix == "a")
                 {
-                    string strn = mStaticThings.I.nowRoomSettings["maxmeshavatar_a"];
-                    int lintn = 20;
-                    int.TryParse(strn, out lintn);
+                    string settingText = mStaticThings.I.nowRoomSettings["maxmeshavatar_a"];
+                    int maxMeshAvatars = 20;
+                    int.TryParse(settingText, out maxMeshAvatars);
                     if (mStaticThings.I.isVRApp)
                     {
                         mStaticThings.I.MaxAvatarMeshNumber = 20;
                     }
                     else
                     {
-                        mStaticThings.I.MaxAvatarMeshNumber = lintn;
+                        mStaticThings.I.MaxAvatarMeshNumber = maxMeshAvatars;
                     }
                 }
                 else if (mStaticThings.I.nowRoomSettings.ContainsKey("maxmeshavatar_w") && mStaticThings.I.now_ScenePrefix == "w")
                 {
-                    string strn = mStaticThings.I.nowRoomSettings["maxmeshavatar_w"];
-                    int lintn = 20;
-                    int.TryParse(strn, out lintn);
-                    mStaticThings.I.MaxAvatarMeshNumber = lintn;
+                    string settingText = mStaticThings.I.nowRoomSettings["maxmeshavatar_w"];
+                    int maxMeshAvatars = 20;
+                    int.TryParse(settingText, out maxMeshAvatars);
+                    mStaticThings.I.MaxAvatarMeshNumber = maxMeshAvatars;
                 }
                 else if (mStaticThings.I.nowRoomSettings.ContainsKey("maxmeshavatar_i") && mStaticThings.I.now_ScenePrefix == "i")
                 {
-                    string strn = mStaticThings.I.nowRoomSettings["maxmeshavatar_i"];
-                    int lintn = 20;
-                    int.TryParse(strn, out lintn);
-                    mStaticThings.I.MaxAvatarMeshNumber = lintn;
+                    string settingText = mStaticThings.I.nowRoomSettings["maxmeshavatar_i"];
+                    int maxMeshAvatars = 20;
+                    int.TryParse(settingText, out maxMeshAvatars);
+                    mStaticThings.I.MaxAvatarMeshNumber = maxMeshAvatars;
                 }
                 else if (mStaticThings.I.nowRoomSettings.ContainsKey("maxmeshavatar_m") && mStaticThings.I.now_ScenePrefix == "m")
                 {
-                    string strn = mStaticThings.I.nowRoomSettings["maxmeshavatar_m"];
-                    int lintn = 20;
-                    int.TryParse(strn, out lintn);
-                    mStaticThings.I.MaxAvatarMeshNumber = lintn;
+                    string settingText = mStaticThings.I.nowRoomSettings["maxmeshavatar_m"];
+                    int maxMeshAvatars = 20;
+                    int.TryParse(settingText, out maxMeshAvatars);
+                    mStaticThings.I.MaxAvatarMeshNumber = maxMeshAvatars;
                 }
                 else if (mStaticThings.I.nowRoomSettings.ContainsKey("maxmeshavatar"))
                 {
-                    string strn = mStaticThings.I.nowRoomSettings["maxmeshavatar"];
-                    int lintn = 20;
-                    int.TryParse(strn, out lintn);
-                    mStaticThings.I.MaxAvatarMeshNumber = lintn;
+                    string settingText = mStaticThings.I.nowRoomSettings["maxmeshavatar"];
+                    int maxMeshAvatars = 20;
+                    int.TryParse(settingText, out maxMeshAvatars);
+                    mStaticThings.I.MaxAvatarMeshNumber = maxMeshAvatars;
                 }
                 else
                 {
