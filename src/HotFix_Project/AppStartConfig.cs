@@ -138,14 +138,12 @@ namespace HotFix_Project
 
         IEnumerator IE_GotoLoadingScene()
         {
-            AsyncOperation async = (SceneManager.LoadSceneAsync("Loading"));
-            yield return async;
+            yield return SceneManager.LoadSceneAsync("Loading");
         }
 
         private void GMEdisconnected(IMessage msg)
         {
             
-            var data = msg.Data;
             if (!GUIManager.Instance.bDisableMicBtn)
             {
                 if (!GameDataManager.socketIOData.isonline)
@@ -170,7 +168,6 @@ namespace HotFix_Project
 
         private void GMEconnected(IMessage msg)
         {
-            var data = msg.Data;
             
             if (GUIManager.Instance.bDisableMicBtn)
             {
@@ -481,7 +478,7 @@ namespace HotFix_Project
                         {
                             if (ca.chdata["BigScreenIsShow"] != "")
                             {
-                                bool isShow = ca.chdata["BigScreenIsShow"].ToString() == "1";
+                                bool isShow = ca.chdata["BigScreenIsShow"] == "1";
                                 GameManager.Instance.bigScreenController.ScreenRoot.SetActive(isShow);
                                 IsNowSceneHasSeeting = true;
                                 isNowScreenEnabled = isShow;
@@ -805,7 +802,7 @@ namespace HotFix_Project
             
             MessageDispatcher.AddListener(HotFixMessageKey.SyncSelfFrameDataToServer.ToString(), msg =>
             {
-                OneParamMsg.AutoAllocate(807, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
+                OneParamMsg.AutoAllocate((int)HFrameWorkMgr.WsMsgType.E_WsMsg_FrameEvent, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
             });
 
             SetDeviceInfo();
