@@ -168,8 +168,8 @@ namespace Main_UI
 					RecieveLoadRemoteScene(remotescene);
 					break;
 				case MsgEnum_LoadAsset.Recieve_DowenloadorLoad:
-					var params1 = data as FiveParamMsg;
-					GameManager.Instance.sceneAssetManager.LoadLoacalScene(params1.data1 as WsRemoteScene, (bool)params1.data2, params1.data3 as WsMediaFile, params1.data4 as string, (int)params1.data5);
+					var paramMsg = data as FiveParamMsg;
+					GameManager.Instance.sceneAssetManager.LoadLoacalScene(paramMsg.data1 as WsRemoteScene, (bool)paramMsg.data2, paramMsg.data3 as WsMediaFile, paramMsg.data4 as string, (int)paramMsg.data5);
 					break;
 			}
 		}
@@ -241,11 +241,11 @@ namespace Main_UI
 				if (lcfile.path.Contains("?"))
 				{
 					//url带参数 获取完整文件名
-					string filename1 = lcfile.path.Substring(0, lcfile.path.IndexOf('?'));
-					path = filename1.Substring(0, filename1.LastIndexOf('/') + 1);
-					filename1 = filename1.Substring(filename1.LastIndexOf('/') + 1);
-					url = filename1 + lcfile.path.Substring(lcfile.path.IndexOf('?'));
-					fn = filename1;
+					string filename = lcfile.path.Substring(0, lcfile.path.IndexOf('?'));
+					path = filename.Substring(0, filename.LastIndexOf('/') + 1);
+					filename = filename.Substring(filename.LastIndexOf('/') + 1);
+					url = filename + lcfile.path.Substring(lcfile.path.IndexOf('?'));
+					fn = filename;
 				}
 				else
 				{
@@ -385,12 +385,12 @@ namespace Main_UI
 		/// </summary>
 		public void ClearRemoteSceneButtons()
 		{
-			int Cr_count = ScenePanelRoot.childCount;
-			if (Cr_count == 0)
+			int childCount = ScenePanelRoot.childCount;
+			if (childCount == 0)
 			{
 				return;
 			}
-			for (int i = 0; i < Cr_count; i++)
+			for (int i = 0; i < childCount; i++)
 			{
 				ScenePanelRoot.GetChild(i).gameObject.SetActive(false);
 			}
@@ -469,10 +469,10 @@ namespace Main_UI
 			Resources.UnloadUnusedAssets();
 
 			nowpage = setpage;
-			int Cr_count = ScenePanelRoot.childCount;
-			for (int Cr_countNum = 0; Cr_countNum < Cr_count; Cr_countNum++)
+			int childCount = ScenePanelRoot.childCount;
+			for (int i = 0; i < childCount; i++)
 			{
-				ScenePanelRoot.GetChild(Cr_countNum).gameObject.SetActive(false);
+				ScenePanelRoot.GetChild(i).gameObject.SetActive(false);
 			}
 
 			nowRemoteScenes.Clear();
@@ -494,38 +494,38 @@ namespace Main_UI
 				{
 					string id = jsondata["vr_scenes_id"].ToString();
 					string name = jsondata["vr_scenes_name"].ToString();
-					string path1 = jsondata["vr_scenes_path"].ToString();
+					string rawPath = jsondata["vr_scenes_path"].ToString();
 					string path;
-					if (path1.Contains("@"))
+					if (rawPath.Contains("@"))
 					{
-						var paths = path1.Split('@');
+						var paths = rawPath.Split('@');
 						path = (paths[0] + mStaticThings.I.now_ServerURL) + paths[1];
 					}
 					else
 					{
-						path = path1;
+						path = rawPath;
 					}
 					string version = jsondata["vr_scenes_version"].ToString();
 					string intro = jsondata["vr_scenes_intro"].ToString();
-					string icon1 = jsondata["vr_scenes_icon"] == null ? "" : jsondata["vr_scenes_icon"].ToString();
+					string rawIcon = jsondata["vr_scenes_icon"] == null ? "" : jsondata["vr_scenes_icon"].ToString();
 					string icon;
-					if (icon1.Contains("@"))
+					if (rawIcon.Contains("@"))
 					{
-						var paths = icon1.Split('@');
+						var paths = rawIcon.Split('@');
 						icon = (paths[0] + mStaticThings.I.now_ServerURL) + paths[1];
 					}
 					else
 					{
-						icon = icon1;
+						icon = rawIcon;
 					}
 					string bundle = jsondata["vr_scenes_bundle"] == null ? "" : jsondata["vr_scenes_bundle"].ToString();
 
 					//如果不是开挂接口或者 包名为空 则按照普通场景处理
-					if (!path1.StartsWith("http") || bundle.Length == 0)
+					if (!rawPath.StartsWith("http") || bundle.Length == 0)
 					{
 						//URL接入平板端
 						string jsonstring = jsondata["vr_scenes_urls"].ToString();
-						string version1 = "";
+						string urlVersion = "";
 						string type = "";
 
 						if (mStaticThings.I.now_ScenePrefix == "a")
@@ -556,13 +556,13 @@ namespace Main_UI
 							{
 								if (j["type"].ToString() == type)
 								{
-									version1 = j["version"].ToString();
+									urlVersion = j["version"].ToString();
 									string url = j["fileUrl"].ToString();
 								}
 							}
-							WsRemoteScene remotescene1 = new WsRemoteScene() { id = id, name = name, path = path, version = version1, intro = intro, icon = icon, bundle = bundle, localpath = null };
-							AddOneSceneButton(remotescene1, false, false, ScenePanelRoot.GetChild(i).gameObject);
-							nowRemoteScenes.Add(remotescene1);
+							WsRemoteScene remotescene = new WsRemoteScene() { id = id, name = name, path = path, version = urlVersion, intro = intro, icon = icon, bundle = bundle, localpath = null };
+							AddOneSceneButton(remotescene, false, false, ScenePanelRoot.GetChild(i).gameObject);
+							nowRemoteScenes.Add(remotescene);
 						}
 						catch
 						{
@@ -757,20 +757,20 @@ namespace Main_UI
 		{
 			WsMediaFile newScenefile = msg.Data as WsMediaFile;
 			string path = newScenefile.url.Substring(0, newScenefile.url.LastIndexOf('/') + 1);
-			string filename1 = newScenefile.name;
+			string originalName = newScenefile.name;
 
 			string filename, fileurl;
 
-			if (filename1.StartsWith(mStaticThings.I.now_ScenePrefix))
+			if (originalName.StartsWith(mStaticThings.I.now_ScenePrefix))
 			{
 				//本地文件名已经包含前缀 直接加载
 				fileurl = newScenefile.url;
-				filename = filename1;
+				filename = originalName;
 			}
-			else if (VRUtils.IsKodScene(filename1))
+			else if (VRUtils.IsKodScene(originalName))
 			{
 				//需要把独占前缀抹除
-				filename = mStaticThings.I.now_ScenePrefix + filename1.Substring(1, filename1.Length - 1);
+				filename = mStaticThings.I.now_ScenePrefix + originalName.Substring(1, originalName.Length - 1);
 				fileurl = path + filename;
 			}
 			else
