@@ -141,8 +141,7 @@ namespace Main_UI
 			switch ((MsgEnum_LoadAsset)msgId)
 			{
 				case MsgEnum_LoadAsset.DownlaodKod数据包:
-					URLIDSceneInfo kodinfo = (data as OneParamMsg).data1 as URLIDSceneInfo;
-					GameManager.Instance.sceneAssetManager.DownloadFromUrlIDSceneInfo(kodinfo);
+					GameManager.Instance.sceneAssetManager.DownloadFromUrlIDSceneInfo((data as OneParamMsg).data1 as URLIDSceneInfo);
 					break;
 				case MsgEnum_LoadAsset.LoadRemoteScenes:
 					GetRemoteScenes();
@@ -152,20 +151,16 @@ namespace Main_UI
 					GameManager.Instance.sceneAssetManager.StopDownloadScene();
 					break;
 				case MsgEnum_LoadAsset.DownloadorRefreshScene:
-					var rscene = (data as OneParamMsg).data1 as WsRemoteScene;
-					GameManager.Instance.sceneAssetManager.DownloadOrRefreshScene(rscene);
+					GameManager.Instance.sceneAssetManager.DownloadOrRefreshScene((data as OneParamMsg).data1 as WsRemoteScene);
 					break;
 				case MsgEnum_LoadAsset.LoadWsLocalScene:
-					var local1 = (data as OneParamMsg).data1 as WsRemoteScene;
-					LoadWsLocalScene(local1);
+					LoadWsLocalScene((data as OneParamMsg).data1 as WsRemoteScene);
 					break;
 				case MsgEnum_LoadAsset.UpdateAllScene:
-					var local2 = (data as OneParamMsg).data1 as WsRemoteScene;
-					UpdateAllScene(local2);
+					UpdateAllScene((data as OneParamMsg).data1 as WsRemoteScene);
 					break;
 				case MsgEnum_LoadAsset.Recieve_LoadRemoteScene:
-					var remotescene = (data as OneParamMsg).data1 as WsSceneInfo;
-					RecieveLoadRemoteScene(remotescene);
+					RecieveLoadRemoteScene((data as OneParamMsg).data1 as WsSceneInfo);
 					break;
 				case MsgEnum_LoadAsset.Recieve_DowenloadorLoad:
 					var paramMsg = data as FiveParamMsg;
@@ -436,8 +431,7 @@ namespace Main_UI
 
 				for (int i = 0; i < pagecount; i++)
 				{
-					var list = new List<JsonData>();
-					ScenePages.Add(list);
+					ScenePages.Add(new List<JsonData>());
 				}
 
 				if (PlayerPrefs.HasKey("UserStartAid" + mStaticThings.I.mAvatarID))
