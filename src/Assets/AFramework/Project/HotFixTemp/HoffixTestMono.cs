@@ -44,7 +44,7 @@ namespace HotFix_Project
 
         private void TestFunc()
         {
-            ((Component)BaseMono.ExtralDatas[0].Target).gameObject.SetActive(false);
+            BaseMono.ExtralDatas[0].Target.gameObject.SetActive(false);
         }
 
         private void Test2Func(int data)
@@ -58,7 +58,7 @@ namespace HotFix_Project
 
         private void test1()
         {
-            _ = ((Component)BaseMono.ExtralDatas[2].Target).GetComponent<InputField>().text;
+            _ = BaseMono.ExtralDatas[2].Target.GetComponent<InputField>().text;
         }
 
     }
