@@ -93,7 +93,7 @@ namespace Main_UI
             yield return new WaitForEndOfFrame();
             //是否有第三方相机
             Camera cam;
-            bool sthird = ThirdCamera.enabled;
+            bool thirdCameraWasEnabled = ThirdCamera.enabled;
             if (GameManager.Instance.pcScreenCameraControler.RendertextureCamera.enabled)
             {
                 cam = ThirdCamera;
@@ -142,7 +142,7 @@ namespace Main_UI
             }
             else
             {
-                ThirdCamera.enabled = sthird;
+                ThirdCamera.enabled = thirdCameraWasEnabled;
 
             }
             BaseMono.StartCoroutine(IE_UploadPhoto(bytes));
