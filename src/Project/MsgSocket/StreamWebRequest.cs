@@ -39,11 +39,11 @@ namespace HotFix_Project
             var p = msg.Data as StreamRequestParam;
             // 回调在线程池线程上，放入队列由Update在主线程处理
             StreamWebRequestItem item = new StreamWebRequestItem(p.url,p.type,p.body, (end) => mainThreadActions.Enqueue(() => OnStreamEnd(end)), (url, data) => mainThreadActions.Enqueue(() => OnStreamRead(url, data)));
-            if (dicRequest.Exists(r => r.URL == p.url))
+            if (runningRequests.Exists(r => r.URL == p.url))
             {
                 Debug.LogError("OnSteamWebRequest exist url = " + p.url);
             }
-            dicRequest.Add(item);
+            runningRequests.Add(item);
             item.Start();
         }
 
@@ -55,10 +55,10 @@ namespace HotFix_Project
 
         private void OnStreamEnd(StreamWebRequestItem item)
         {
-            if (dicRequest.Contains(item))
+            if (runningRequests.Contains(item))
             {
                 StringBuilder sb = item.GetData();
-                dicRequest.Remove(item);
+                runningRequests.Remove(item);
                 com.ootii.Messages.MessageDispatcher.SendMessage(item.URL,StreamWebRequestResult, sb.ToString());
                 Debug.Log("StreamWebRequest Result: " + sb.ToString());
             }
@@ -74,7 +74,7 @@ namespace HotFix_Project
         public const string StreamWebRequestResult = "StreamWebRequestResult"; //SteamWeb返回结果(回复结束才发送结果)
         public const string SteamWebRequestStreamData = "SteamWebRequestStreamData";// SteamWeb返回单个数据
 
-        private List<StreamWebRequestItem> dicRequest = new List<StreamWebRequestItem>();
+        private List<StreamWebRequestItem> runningRequests = new List<StreamWebRequestItem>();
         private System.Collections.Concurrent.ConcurrentQueue<Action> mainThreadActions = new System.Collections.Concurrent.ConcurrentQueue<Action>();
         #region ChatStream request
         public const string StartChatStreamRequest = "StartChatStreamRequest";// 开始chat请求
