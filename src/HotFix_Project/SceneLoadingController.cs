@@ -29,7 +29,7 @@ namespace HotFix_Project
 
         Coroutine cacheDownloadCt;
         string scenesign;
-        object DelayTime;
+        object maskTimer;
         int loadingCkind;
         string loadingCrypt="";
         string nowloadingurl = "";
@@ -137,7 +137,7 @@ namespace HotFix_Project
             {
                 if (!(mStaticThings.I.mScene.iskod && mStaticThings.I.mScene.kod.fileMd5 == nowkod.fileMd5))//如果场景文件不同则重新加载
                 {
-                    FiveParamMsg.AutoAllocate(709, nowscene, true, nowkod, nowkey, nowkind);
+                    FiveParamMsg.AutoAllocate((int)Main_UI.MsgEnum_LoadAsset.Recieve_DowenloadorLoad, nowscene, true, nowkod, nowkey, nowkind);
                     mStaticThings.I.IsSelfJoinScene = true;
                     GameDataManager.LoadAssetsData.LoadFromeSDK = true;
                 }
@@ -199,9 +199,9 @@ namespace HotFix_Project
             });
 
             //检查当前sn
-            MessageDispatcher.AddListener(VrDispMessageType.HeadMenuClick.ToString(), (msg2) =>
+            MessageDispatcher.AddListener(VrDispMessageType.HeadMenuClick.ToString(), (msg) =>
             {
-                if (msg2.Data.ToString() == "psn")
+                if (msg.Data.ToString() == "psn")
                 {
                     GameManager.Instance.infoController.InfoLog("SN  :  " + mStaticThings.I.DeviceSNnumber, InfoColor.Normal, 10);
                 }
@@ -224,9 +224,9 @@ namespace HotFix_Project
             LocalCacheFile cachefile = msg.Data as LocalCacheFile;
             if (scenesign == cachefile.sign)
             {
-                if (DelayTime != null)
+                if (maskTimer != null)
                 {
-                    GameManager.Instance.timerManager.clearTimer(DelayTime);
+                    GameManager.Instance.timerManager.clearTimer(maskTimer);
                 }
                 if (File.Exists(cachefile.path))
                 {
@@ -444,11 +444,11 @@ namespace HotFix_Project
                                     loadingCkind = ckindnew;
                                     loadingCrypt = cryptnew;
                                     MessageDispatcher.SendMessage(this, VrDispMessageType.UI_Loadingmask_RequestCache.ToString(), cache, 0.01f);
-                                    if (DelayTime != null)
+                                    if (maskTimer != null)
                                     {
-                                        GameManager.Instance.timerManager.clearTimer(DelayTime);
+                                        GameManager.Instance.timerManager.clearTimer(maskTimer);
                                     }
-                                    DelayTime = GameManager.Instance.timerManager.doOnce(8000, () =>
+                                    maskTimer = GameManager.Instance.timerManager.doOnce(8000, () =>
                                     {
                                         LoadingMask.SetActive(false);
                                     });
@@ -520,8 +520,7 @@ namespace HotFix_Project
         IEnumerator IE_GotoLoadingScene()
         {
             Debug.LogError("IE_GotoLoadingScene Loading");
-            var async = SceneManager.LoadSceneAsync("Loading");
-            yield return async;
+            yield return SceneManager.LoadSceneAsync("Loading");
         }
 
         IEnumerator IE_GotoLoadingServerScene(WsRemoteScene rscene, string url, string sign, string crypt, int ckind, bool update, string mname)
@@ -546,16 +545,14 @@ namespace HotFix_Project
                     {
                         if (SceneManager.GetActiveScene().name != "Start")
                         {
-                            AsyncOperation op_unload = SceneManager.UnloadSceneAsync(SceneManager.GetSceneByName(SceneManager.GetActiveScene().name));
-                            yield return op_unload;
+                            yield return SceneManager.UnloadSceneAsync(SceneManager.GetSceneByName(SceneManager.GetActiveScene().name));
                         }
                     }
 
                     yield return new WaitForEndOfFrame();
                     if (SceneManager.GetActiveScene().name != "Loading")
                     {
-                        var async = SceneManager.LoadSceneAsync("Loading");//加载场景
-                        yield return async;
+                        yield return SceneManager.LoadSceneAsync("Loading");//加载场景
                     }
                     else if (UnityEngine.Object.FindObjectOfType<VRSceneLoadingProgressController>())
                     {
@@ -604,7 +601,7 @@ namespace HotFix_Project
             }, (WebResponse p) =>
             {
                 MessageDispatcher.SendMessage(this, VrDispMessageType.UI_Loadingmask_LoadAssetingProgress.ToString() + rscene.id, p.DownloadProgress, 0);
-                WsProgressInfo info1 = new WsProgressInfo
+                WsProgressInfo selfProgress = new WsProgressInfo
                 {
                     wsid = mStaticThings.I.mAvatarID,
                     name = rscene.name,
@@ -612,7 +609,7 @@ namespace HotFix_Project
                     sign = rscene.id,
                     issceneload = true
                 };
-                MessageDispatcher.SendMessage(null, WsMessageType.PROGRESS.ToString(), info1, 0);//自己进度
+                MessageDispatcher.SendMessage(null, WsMessageType.PROGRESS.ToString(), selfProgress, 0);//自己进度
                 WsProgressInfo info = new WsProgressInfo
                 {
                     wsid = mStaticThings.I.mAvatarID,
@@ -728,7 +725,7 @@ namespace HotFix_Project
 
                                 mStaticThings.I.IsSelfJoinScene = true;
                                 //顶部进度条
-                                WsProgressInfo info2 = new WsProgressInfo
+                                WsProgressInfo progressInfo = new WsProgressInfo
                                 {
                                     wsid = mStaticThings.I.mAvatarID,
                                     name = string.Empty,
@@ -737,9 +734,9 @@ namespace HotFix_Project
                                     issceneload = true
                                 };
 
-                                MessageDispatcher.SendMessage(this, VrDispMessageType.UI_Loadingmask_LoadAssetingCallBack.ToString(), info2, 0);
+                                MessageDispatcher.SendMessage(this, VrDispMessageType.UI_Loadingmask_LoadAssetingCallBack.ToString(), progressInfo, 0);
 
-                                FiveParamMsg.AutoAllocate(709, RemoteScenedata, true, RemoteSceneKodFile, key, ecryption);
+                                FiveParamMsg.AutoAllocate((int)Main_UI.MsgEnum_LoadAsset.Recieve_DowenloadorLoad, RemoteScenedata, true, RemoteSceneKodFile, key, ecryption);
 
                                 isSNAPILogin = true;
 
@@ -814,8 +811,8 @@ namespace HotFix_Project
                 {
                     try
                     {
-                        var num = ulong.Parse(loadingCrypt);
-                        bundleLoadRequest = AssetBundle.LoadFromFileAsync(path, 0, num + 16);
+                        var offset = ulong.Parse(loadingCrypt);
+                        bundleLoadRequest = AssetBundle.LoadFromFileAsync(path, 0, offset + 16);
                     }
                     catch
                     {
@@ -826,8 +823,7 @@ namespace HotFix_Project
                 else if (loadingCkind == 2)
                 {
                     var wq = UnityWebRequest.Get("File://" + path);
-                    var async = wq.SendWebRequest();
-                    yield return async;
+                    yield return wq.SendWebRequest();
                     var data = wq.downloadHandler.data; 
                     data = AES.AESDecrypt(data, loadingCrypt);
                     try
@@ -855,18 +851,18 @@ namespace HotFix_Project
                         yield break;
                     }
                 }
-                if (DelayTime != null)
+                if (maskTimer != null)
                 {
-                    GameManager.Instance.timerManager.clearTimer(DelayTime);
+                    GameManager.Instance.timerManager.clearTimer(maskTimer);
                 }
-                DelayTime = GameManager.Instance.timerManager.doOnce(8000, () =>
+                maskTimer = GameManager.Instance.timerManager.doOnce(8000, () =>
                 {
                     LoadingMask.SetActive(false);
                 });
                 yield return bundleLoadRequest;
-                if (DelayTime != null)
+                if (maskTimer != null)
                 {
-                    GameManager.Instance.timerManager.clearTimer(DelayTime);
+                    GameManager.Instance.timerManager.clearTimer(maskTimer);
                 }
                 assetBundle = bundleLoadRequest.assetBundle;
                 if (assetBundle != null && assetBundle.isStreamedSceneAssetBundle)//加载场景
