@@ -5,7 +5,6 @@ using com.ootii.Messages;
 
 public class HotfixAvatarModelLoaderMgr{
     static AvatarModelLoaderMgr SelfObj;
-    public struct Self { public AvatarModelLoaderMgr SelfObj; }
     static Dictionary<string, CustomAvatarDriver> waitforInstanceModel { get => (Dictionary<string, CustomAvatarDriver>)ILReflectionTool.GetPrivateField(SelfObj, "waitforInstanceModel"); set => ILReflectionTool.SetPrivateField(SelfObj, "waitforInstanceModel", value); }
     static Dictionary<string, AvatarModelLoaderBase> dicModelParseCache { get => (Dictionary<string, AvatarModelLoaderBase>)ILReflectionTool.GetPrivateField(SelfObj, "dicModelParseCache"); set => ILReflectionTool.SetPrivateField(SelfObj, "dicModelParseCache", value); }
 
@@ -13,9 +12,7 @@ public class HotfixAvatarModelLoaderMgr{
     {
         if (SelfObj == null)
         {
-            Self _self = new Self();
-            _self.SelfObj = self as AvatarModelLoaderMgr;
-            SelfObj = _self.SelfObj;
+            SelfObj = self as AvatarModelLoaderMgr;
         }
         CustomAvatarDriver driver = GameManager.Instance.avatarManager.GetAvatarDriver(avatarid);
         if (driver != null)
@@ -59,9 +56,7 @@ public class HotfixAvatarModelLoaderMgr{
       
         if (SelfObj == null)
         {
-            Self _self = new Self();
-            _self.SelfObj = self as AvatarModelLoaderMgr;
-            SelfObj = _self.SelfObj;
+            SelfObj = self as AvatarModelLoaderMgr;
         }
 
         if (driver != null)

@@ -1,12 +1,9 @@
 public class Hotfix_EyeControl0{
     static EyeControl0 SelfObj;
-    public struct Self { public EyeControl0 SelfObj; }
 
     public static void OnEnable(object self)
     {
-        Self _self = new Self();
-        _self.SelfObj = self as EyeControl0;
-        SelfObj = _self.SelfObj;
+        SelfObj = self as EyeControl0;
 
         if (faceControl != null)
         {

@@ -3,13 +3,10 @@ using UnityEngine.UI;
 
 public class Hotfix_FaceControl{
     static FaceControl SelfObj;
-    public struct Self { public FaceControl SelfObj; }
 
     public static void DoSetBlendShapeWeight(object self, SkinnedMeshRenderer _skr, int _blendShapeIndex, float weight)
     {
-        Self _self = new Self();
-        _self.SelfObj = self as FaceControl;
-        SelfObj = _self.SelfObj;
+        SelfObj = self as FaceControl;
 
         if (_skr != null)
         {

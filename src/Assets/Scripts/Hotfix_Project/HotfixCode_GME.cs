@@ -4,12 +4,9 @@ using UnityEngine;
 
 public class Hotfix_GME{
     static GME SelfObj;
-    public struct Self { public GME SelfObj; }
     public static void MultMic(object self, bool mul)
     {
-        Self _self = new Self();
-        _self.SelfObj = self as GME;
-        SelfObj = _self.SelfObj;
+        SelfObj = self as GME;
         if (!mul && !mStaticThings.I.nowRoomVoiceUpEnabled && !mStaticThings.I.isAdmin && !mStaticThings.I.sadmin)
         {
             return;

@@ -3,12 +3,9 @@ using UnityEngine;
 public class Hotfixlog {
     
     static InfoController SelfObj;
-    public struct Self { public InfoController SelfObj; }
     public static void InfoLog(object self, string info, InfoColor infocol = InfoColor.White, float showtime = 3)
     {
-        Self _self = new Self();
-        _self.SelfObj = self as InfoController;
-        SelfObj = _self.SelfObj;
+        SelfObj = self as InfoController;
 
         info = info.Contains("?") ? info.Split('?')[0] : info;
         SelfObj.CancelInvoke("mHidePanel");

@@ -2,13 +2,10 @@ using UnityEngine;
 
 public class Hotfix_MouthControl0{
     static MouthControl0 SelfObj;
-    public struct Self { public MouthControl0 SelfObj; }
 
     public static void OnEnable(object self)
     {
-        Self _self = new Self();
-        _self.SelfObj = self as MouthControl0;
-        SelfObj = _self.SelfObj;
+        SelfObj = self as MouthControl0;
 
         if (faceControl != null)
         {

@@ -6,15 +6,12 @@ using UnityEngine;
 public class Hotfixdebug {
 
     static Reporter SelfObj;
-    public struct Self { public Reporter SelfObj; }
     static List<Reporter.Log> Log => ILReflectionTool.GetPrivateField(SelfObj, "logs") as List<Reporter.Log>;
 
     public static void SaveLogsToDevice(object self)
     {
 
-        Self _self = new Self();
-        _self.SelfObj = self as Reporter;
-        SelfObj = _self.SelfObj;
+        SelfObj = self as Reporter;
 
         string filename = Application.persistentDataPath + "/logs.txt";
         List<string> _log = new List<string>();

@@ -5,13 +5,10 @@ using com.ootii.Messages;
 public class HotfixCustomAvatarDriver
 {
     static CustomAvatarDriver SelfObj;
-    public struct Self { public CustomAvatarDriver SelfObj; }
     static CustomAvatarData avatarData { get => ILReflectionTool.GetPrivateField(SelfObj, "avatarData") as CustomAvatarData; set => ILReflectionTool.SetPrivateField(SelfObj, "avatarData", value); }
     public static void SetAvatarAid(object self, string aid, bool block, bool ispublic)
     {
-        Self _self = new Self();
-        _self.SelfObj = self as CustomAvatarDriver;
-        SelfObj = _self.SelfObj;
+        SelfObj = self as CustomAvatarDriver;
 
         SelfObj.DestroyAvatarModel(true);
         avatarData.aid = aid;

@@ -13,16 +13,13 @@ using MELTAVIA.Net;
 public class HotfixKodExplorerVRController
 {
     static KodExplorerVRController SelfObj;
-    public struct Self { public KodExplorerVRController SelfObj; }
     static string _username { get => (string)ILReflectionTool.GetPrivateField(SelfObj, "_username") ; set => ILReflectionTool.SetPrivateField(SelfObj, "_username", value); }
     static string _pass { get => (string)ILReflectionTool.GetPrivateField(SelfObj, "_pass") ; set => ILReflectionTool.SetPrivateField(SelfObj, "_pass", value); }
 
     public static void KODLogin(object self , string fileserver, string fileurl, string username, string pass)
     {
 
-        Self _self = new Self();
-        _self.SelfObj = self as KodExplorerVRController;
-        SelfObj = _self.SelfObj;
+        SelfObj = self as KodExplorerVRController;
         KodCloudVRLoginParames temp = new KodCloudVRLoginParames
         {
             filekind = GameManager.Instance.userLoginController.nowfilekind,

@@ -6,7 +6,6 @@ using LitJson;
 
 public class HotfixSocketIoConnet{
     static SocketIOConnect SelfObj;
-    public struct Self { public SocketIOConnect SelfObj; }
 
     static bool sendedready { get => (bool)ILReflectionTool.GetPrivateField(SelfObj, "sendedready"); set => ILReflectionTool.SetPrivateField(SelfObj, "sendedready", value); }
     static bool SocketConnectionMark { get => (bool)ILReflectionTool.GetPrivateField(SelfObj, "SocketConnectionMark") ; set => ILReflectionTool.SetPrivateField(SelfObj, "SocketConnectionMark", value); }
@@ -15,9 +14,7 @@ public class HotfixSocketIoConnet{
 
     public static void DisConnectSocketIO(object self)
     {
-        Self _self = new Self();
-        _self.SelfObj = self as SocketIOConnect;
-        SelfObj = _self.SelfObj;
+        SelfObj = self as SocketIOConnect;
         try
         {
             GameDataManager.socketIOData.isonline = false;
