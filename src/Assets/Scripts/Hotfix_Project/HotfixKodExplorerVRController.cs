@@ -20,7 +20,7 @@ public class HotfixKodExplorerVRController
     {
 
         SelfObj = self as KodExplorerVRController;
-        KodCloudVRLoginParames temp = new KodCloudVRLoginParames
+        KodCloudVRLoginParames loginParames = new KodCloudVRLoginParames
         {
             filekind = GameManager.Instance.userLoginController.nowfilekind,
             fileserver = fileserver,
@@ -28,7 +28,7 @@ public class HotfixKodExplorerVRController
             username = username,
             pass = pass
         };
-        MessageDispatcher.SendMessage(SelfObj, KodCloudVRLoginEvents.REQUEST.ToString(), temp, 0);
+        MessageDispatcher.SendMessage(SelfObj, KodCloudVRLoginEvents.REQUEST.ToString(), loginParames, 0);
         if (GameManager.Instance.userLoginController.nowfilekind == "1")
         {
             mStaticThings.I.ThisKODfileUrl = fileurl;
