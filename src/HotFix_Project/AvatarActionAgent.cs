@@ -119,10 +119,10 @@ namespace HotFix_Project
             MessageDispatcher.AddListener("DestroyModelByID", StartChangeAvatar);
             if (BaseMono.ExtralDatas.Length > 0)
             {
-                actorMoveControl = ((Transform)BaseMono.ExtralDatas[0].Target).gameObject;
-                moveJoyStick = (ETCJoystick)((Transform)BaseMono.ExtralDatas[1].Target).GetComponent<ETCJoystick>();
+                actorMoveControl = BaseMono.ExtralDatas[0].Target.gameObject;
+                moveJoyStick = BaseMono.ExtralDatas[1].Target.GetComponent<ETCJoystick>();
 
-                rotationJoyStick = ((Transform)BaseMono.ExtralDatas[2].Target).GetComponent<ETCJoystick>();
+                rotationJoyStick = BaseMono.ExtralDatas[2].Target.GetComponent<ETCJoystick>();
 
 
                 actorMoveControl.transform.Find("ButtonRun").TryGetComponent<Button>(out runButton);
@@ -141,16 +141,16 @@ namespace HotFix_Project
                 {
                     runButton.onClick.AddListener(() =>
                    {
-                       var tmpType = AvatarMoveType.WALK;
+                       var nextMoveType = AvatarMoveType.WALK;
                        if (avatarMoveType == AvatarMoveType.RUN)
                        {
-                           tmpType = AvatarMoveType.WALK;
+                           nextMoveType = AvatarMoveType.WALK;
                        }
                        else
                        {
-                           tmpType = AvatarMoveType.RUN;
+                           nextMoveType = AvatarMoveType.RUN;
                        }
-                       SwitchMoveType(tmpType);
+                       SwitchMoveType(nextMoveType);
                        runButton.transform.GetChild(0).GetComponent<Image>()
                            .sprite = avatarMoveType == AvatarMoveType.RUN ? runSprit : walkSprit;
                    });
@@ -226,14 +226,12 @@ namespace HotFix_Project
             if (Input.GetKeyDown(KeyCode.LeftShift))
             {
                 RunButtonImage.sprite = runSprit;
-                var tmpType = AvatarMoveType.RUN;
-                SwitchMoveType(tmpType);
+                SwitchMoveType(AvatarMoveType.RUN);
             }
             if (Input.GetKeyUp(KeyCode.LeftShift))
             {
                 RunButtonImage.sprite = walkSprit;
-                var tmpType = AvatarMoveType.WALK;
-                SwitchMoveType(tmpType);
+                SwitchMoveType(AvatarMoveType.WALK);
             }
             if (actorMoveControl != null)
             {
@@ -274,10 +272,10 @@ namespace HotFix_Project
         {
             jumptimer = 0.0f;
             CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.IDLE;
-            var tmpcol = mStaticThings.I.MainVRROOT.GetComponent<CharacterController>();
-            if (tmpcol != null)
+            var col = mStaticThings.I.MainVRROOT.GetComponent<CharacterController>();
+            if (col != null)
             {
-                tmpcol.enabled = true;
+                col.enabled = true;
             }
         }
 
@@ -352,9 +350,9 @@ namespace HotFix_Project
             else if (action == ETCAxis.DirectAction.Forword || action == ETCAxis.DirectAction.Back)
             {
                 float curtimer = Time.realtimeSinceStartup - jumptimer;
-                var lastTimer = GetAnimationTimer(AvatarActionController.AvatarActionState.JUMP.ToString());
-                float tmp = avatarMoveType == AvatarMoveType.RUN ? 0.6f : 0.8f;
-                bool canback = (curtimer >= lastTimer * tmp) && (curtimer <= lastTimer);
+                var jumpLength = GetAnimationTimer(AvatarActionController.AvatarActionState.JUMP.ToString());
+                float moveShare = avatarMoveType == AvatarMoveType.RUN ? 0.6f : 0.8f;
+                bool canback = (curtimer >= jumpLength * moveShare) && (curtimer <= jumpLength);
                 if ((CommonVREventController.I.lpose != (int)AvatarActionController.AvatarActionState.JUMP)
                     || canback)
                 {
@@ -383,8 +381,8 @@ namespace HotFix_Project
                     && CommonVREventController.I.lpose != (int)AvatarActionController.AvatarActionState.LYING)
                 {
                     float curtimer = Time.realtimeSinceStartup - jumptimer;
-                    var jumptimer1 = GetAnimationTimer(AvatarActionController.AvatarActionState.JUMP.ToString());
-                    if (curtimer < jumptimer1)
+                    var jumpLength = GetAnimationTimer(AvatarActionController.AvatarActionState.JUMP.ToString());
+                    if (curtimer < jumpLength)
                     {
                         CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.JUMP;
                     }
@@ -463,11 +461,11 @@ namespace HotFix_Project
 
         private float GetAnimationTimer(string aniname)
         {
-            float tmptimer = 0.0f;
-            dicActionTimer.TryGetValue(aniname, out tmptimer);
-            float tmpr = 0.0f;
-            dicActionSpeed.TryGetValue(aniname, out tmpr);
-            return tmptimer / tmpr;
+            float length = 0.0f;
+            dicActionTimer.TryGetValue(aniname, out length);
+            float speed = 0.0f;
+            dicActionSpeed.TryGetValue(aniname, out speed);
+            return length / speed;
         }
 
         /// <summary>
@@ -487,17 +485,17 @@ namespace HotFix_Project
                 }
                 Vector3 pos = chairmark.ForwardTransform.transform.position;
                 mStaticThings.I.MainVRROOT.position = pos;
-                Quaternion d = Quaternion.LookRotation(chairmark.ForwardTransform.transform.forward);
-                mStaticThings.I.MainVRROOT.rotation = d;
+                Quaternion rotation = Quaternion.LookRotation(chairmark.ForwardTransform.transform.forward);
+                mStaticThings.I.MainVRROOT.rotation = rotation;
 
                 StopNextStepAction();
                 CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.LYING;
-                GameManager.Instance.avatarManager.SetSelfAvatarSitRotation(d);
+                GameManager.Instance.avatarManager.SetSelfAvatarSitRotation(rotation);
                 var tragent = ThirdPersionController.Instance.GetAvatarBody(false);
                 if (tragent != null)
                 {
                     tragent.position = pos;
-                    tragent.rotation = d;
+                    tragent.rotation = rotation;
                 }
                 SycnAvatarStateImmediately();
             }
@@ -532,13 +530,13 @@ namespace HotFix_Project
                 {
                     for (int i = 0; i < run_time.animationClips.Length; i++)
                     {
-                        var t = run_time.animationClips[i];
-                        if (null != t)
+                        var clip = run_time.animationClips[i];
+                        if (null != clip)
                         {
-                            dicActionTimer[t.name] = t.length;
-                            if (t.name == AvatarActionController.AvatarActionState.LYING.ToString())
+                            dicActionTimer[clip.name] = clip.length;
+                            if (clip.name == AvatarActionController.AvatarActionState.LYING.ToString())
                             {
-                                dicActionTimer[AvatarActionController.AvatarActionState.SITDOWN.ToString()] = t.length;
+                                dicActionTimer[AvatarActionController.AvatarActionState.SITDOWN.ToString()] = clip.length;
                             }
                         }
                     }
@@ -592,13 +590,13 @@ namespace HotFix_Project
             if (CommonVREventController.I.lpose == (int)AvatarActionController.AvatarActionState.WALK
                || CommonVREventController.I.lpose == (int)AvatarActionController.AvatarActionState.RUN)
             {
-                var tmpstick = ThirdPersionController.Instance.movejoystick;
-                if (tmpstick != null)
+                var joystick = ThirdPersionController.Instance.movejoystick;
+                if (joystick != null)
                 {
                     if (avatarMoveType == AvatarMoveType.WALK)
                     {
-                        tmpstick.axisX.speed = 3.5f * mStaticThings.I.MainVRROOT.lossyScale.x;
-                        tmpstick.axisY.speed = 3.5f * mStaticThings.I.MainVRROOT.lossyScale.x;
+                        joystick.axisX.speed = 3.5f * mStaticThings.I.MainVRROOT.lossyScale.x;
+                        joystick.axisY.speed = 3.5f * mStaticThings.I.MainVRROOT.lossyScale.x;
                         if (!islockAction)
                         {
                             CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.WALK;
@@ -606,8 +604,8 @@ namespace HotFix_Project
                     }
                     else if (avatarMoveType == AvatarMoveType.RUN)
                     {
-                        tmpstick.axisX.speed = 7f * mStaticThings.I.MainVRROOT.lossyScale.x;
-                        tmpstick.axisY.speed = 7f * mStaticThings.I.MainVRROOT.lossyScale.x;
+                        joystick.axisX.speed = 7f * mStaticThings.I.MainVRROOT.lossyScale.x;
+                        joystick.axisY.speed = 7f * mStaticThings.I.MainVRROOT.lossyScale.x;
                         if (!islockAction)
                         {
                             CommonVREventController.I.lpose = (int)AvatarActionController.AvatarActionState.RUN;
