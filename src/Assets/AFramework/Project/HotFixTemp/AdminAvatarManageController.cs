@@ -13,8 +13,8 @@ namespace HotFix_Project
         {
             if (BaseMono.ExtralDatas.Length != 0)
             {
-                AvatarButtonPrefab = ((Component)BaseMono.ExtralDatas[0].Target).gameObject;
-                avatarspanel = ((Component)BaseMono.ExtralDatas[1].Target).GetComponent<RectTransform>();
+                AvatarButtonPrefab = BaseMono.ExtralDatas[0].Target.gameObject;
+                avatarspanel = BaseMono.ExtralDatas[1].Target.GetComponent<RectTransform>();
             }
         }
 
@@ -74,10 +74,10 @@ namespace HotFix_Project
             if (delid == null || delid == "")
                 return;
 
-            Transform t = avatarspanel.Find(delid);
-            if (t != null)
+            Transform button = avatarspanel.Find(delid);
+            if (button != null)
             {
-                GameObject.Destroy(t.gameObject);
+                GameObject.Destroy(button.gameObject);
             }
         }
 
