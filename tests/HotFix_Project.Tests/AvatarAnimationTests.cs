@@ -254,7 +254,7 @@ public class AvatarAnimationTests : AvatarSceneTest
     {
         Singletons(null, Clips("d", 4), Clips("s", 8), Clips("c", 8));
         Engine.Step();
-        Assert.Equal(clip, AvatarCustomActionController.Instance.GetAvatarCustomAnimationIndex(state, type, gender).name);
+        Assert.Equal(clip, AvatarCustomActionController.Instance.GetAvatarCustomAnimationClip(state, type, gender).name);
     }
 
     [Theory]

@@ -133,12 +133,12 @@ namespace HotFix_Project
                     {
                         if (null == clip)
                         {
-                            clip = AvatarCustomActionController.Instance.GetAvatarCustomAnimationIndex(state, this.nHumanoid, int.Parse(this.avatardriver.GetAvatarGender()));
+                            clip = AvatarCustomActionController.Instance.GetAvatarCustomAnimationClip(state, this.nHumanoid, int.Parse(this.avatardriver.GetAvatarGender()));
                         }
                     }
                     else
                     {
-                        clip = AvatarCustomActionController.Instance.GetAvatarCustomAnimationIndex(state, this.nHumanoid, int.Parse(this.avatardriver.GetAvatarGender()));
+                        clip = AvatarCustomActionController.Instance.GetAvatarCustomAnimationClip(state, this.nHumanoid, int.Parse(this.avatardriver.GetAvatarGender()));
                     }
                     if ((null != clip) && (clip != runtimeAnimatorController[CustomActionName]))
                     {

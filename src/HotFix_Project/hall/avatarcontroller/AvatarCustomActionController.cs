@@ -44,10 +44,10 @@ namespace HotFix_Project
             if (actionIndex > 0)
             {
                 int state = (0x4000 + this.curstartindex) + actionIndex - 1;
-                UnityEngine.AnimationClip avatarCustomAnimationIndex = GetAvatarCustomAnimationIndex(state, AvatarAnimationController.Instance.GetModelAnimationType(mStaticThings.I.mAvatarID), 0);
-                if (null != avatarCustomAnimationIndex)
+                UnityEngine.AnimationClip clip = GetAvatarCustomAnimationClip(state, AvatarAnimationController.Instance.GetModelAnimationType(mStaticThings.I.mAvatarID), 0);
+                if (null != clip)
                 {
-                    if (avatarCustomAnimationIndex.name.Contains("_Replayable"))
+                    if (clip.name.Contains("_Replayable"))
                     {
                         if (CommonVREventController.I.lpose == state)
                         {
@@ -76,32 +76,32 @@ namespace HotFix_Project
             {
                 CommonVREventController.I.lpose = 1;
             }
-            OneParamMsg.AutoAllocate(0x327, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
+            OneParamMsg.AutoAllocate((int)HFrameWorkMgr.WsMsgType.E_WsMsg_FrameEvent, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
             GameManager.Instance.avatarManager.RecieveWsAvatar(GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
         }
 
         private void DoAvatarCustomAction(IMessage msg)
         {
-            this.curstartindex = 20;
-            this.curendindex = 0x3e8;
+            this.curstartindex = customstartindex;
+            this.curendindex = customendindex;
             this.DoAvatarAction(msg);
         }
 
         private void DoAvatarDancing(IMessage msg)
         {
-            this.curstartindex = 0;
-            this.curendindex = 10;
+            this.curstartindex = dancestartindex;
+            this.curendindex = danceendindex;
             this.DoAvatarAction(msg);
         }
 
         private void DoAvatarSpeackAction(IMessage msg)
         {
-            this.curstartindex = 10;
-            this.curendindex = 20;
+            this.curstartindex = speakstartindex;
+            this.curendindex = speakendindex;
             this.DoAvatarAction(msg);
         }
 
-        public UnityEngine.AnimationClip GetAvatarCustomAnimationIndex(int state, ModelAnimationType bHumanoid, int AvatarGender = 0)
+        public UnityEngine.AnimationClip GetAvatarCustomAnimationClip(int state, ModelAnimationType bHumanoid, int AvatarGender = 0)
         {
             int index = this.GetIndex(state);
             UnityEngine.AnimationClip clip = null;
@@ -189,7 +189,6 @@ namespace HotFix_Project
 
         private int GetIndex(int state)
         {
-            int result = 0;
             if ((state >= (0x4000 + dancestartindex)) && (state < (0x4000 + danceendindex)))
             {
                 actionType = ActionType.Dancing;
@@ -209,7 +208,7 @@ namespace HotFix_Project
                 actionType = ActionType.Custom;
                 return (state - (0x4000 + customstartindex));
             }
-            return result;
+            return 0;
         }
 
         public static int GetAvatarCustomAnimationIndex(int state)
