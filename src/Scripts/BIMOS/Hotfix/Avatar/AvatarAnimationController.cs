@@ -168,29 +168,29 @@ namespace HotFix_Project
             Transform xform = msg.Data as Transform;
             if (xform != null)
             {
-                CustomAvatarDriver ws = xform.GetComponent<CustomAvatarDriver>();
+                CustomAvatarDriver driver = xform.GetComponent<CustomAvatarDriver>();
                 bool isvr = false;
-                if (isvrdic.ContainsKey(ws.GetAvatarId()))
+                if (isvrdic.ContainsKey(driver.GetAvatarId()))
                 {
-                    isvr = isvrdic[ws.GetAvatarId()];
+                    isvr = isvrdic[driver.GetAvatarId()];
                 }
-                if (ws.CheckAvatarActionUseAnimation() && !isvr)
+                if (driver.CheckAvatarActionUseAnimation() && !isvr)
                 {
-                    Debug.Log("AvatarAnimation Create Animation avatar id = " + ws.GetAvatarId());
-                    AvatarAnimationDestory(ws.GetAvatarId());
+                    Debug.Log("AvatarAnimation Create Animation avatar id = " + driver.GetAvatarId());
+                    AvatarAnimationDestory(driver.GetAvatarId());
                     AvatarAnimationItem item = new AvatarAnimationItem();
-                    item.Create(ws, true);
-                    dicAvatarAni.Add(ws.GetAvatarId(), item);
+                    item.Create(driver, true);
+                    dicAvatarAni.Add(driver.GetAvatarId(), item);
                 }
                 else
                 {
-                    VRIK m_vrik = ws.GetAvatarModel().GetComponentInChildren<VRIK>(true);
+                    VRIK m_vrik = driver.GetAvatarModel().GetComponentInChildren<VRIK>(true);
                     if (m_vrik != null)
                     {
                         m_vrik.solver.spine.minHeadHeight = 0;  //解决IK计算出现抖动的问题
                     }
-                    ws.SetLocalForceAvatarShow(ForceShowAvatarType.Show);
-                    HideHalfBodyLeg(ws);
+                    driver.SetLocalForceAvatarShow(ForceShowAvatarType.Show);
+                    HideHalfBodyLeg(driver);
                 }
             }
         }
@@ -286,43 +286,43 @@ namespace HotFix_Project
         public void AvatarSyncTransform(CustomAvatarDriver avatar, WsAvatarFrameJian CurWsAvatarFrame)
         {
             OnLposeChange(avatar, CurWsAvatarFrame);
-            TransformInterpolat ati = avatar.GetInterpolatControl();
-            Transform this_transform = avatar.GetTransform();
+            TransformInterpolat interpolat = avatar.GetInterpolatControl();
+            Transform avatarTransform = avatar.GetTransform();
             if (avatar.CheckAvatarActionUseAnimation())
             {
                 if (CurWsAvatarFrame.lp == (int)ClientSyncLpose.CS_L_SEATING || CurWsAvatarFrame.lp == (int)ClientSyncLpose.CS_L_SIT || CurWsAvatarFrame.lp == CustomSupportRotatePose)
                 {
-                    ati.SetInterpolatRotate(this_transform, CurWsAvatarFrame.wr, 0.1f, TransformInterpolat.InterpolatType.Avatar_Motion);
+                    interpolat.SetInterpolatRotate(avatarTransform, CurWsAvatarFrame.wr, 0.1f, TransformInterpolat.InterpolatType.Avatar_Motion);
                 }
                 else if (CurWsAvatarFrame.lp <= (int)ClientSyncLpose.CS_L_IDLE || CurWsAvatarFrame.lp == (int)ClientSyncLpose.CS_L_JUMP)//0,1，1024可以限制身体朝向，地面的朝向应该是限制的，以为player跳的时候朝向不会有变化，而落下来以后也不会变化
                 {
-                    ati.SetInterpolatRotate(this_transform, CurWsAvatarFrame.wr, 0.1f, TransformInterpolat.InterpolatType.Avatar_Motion);
+                    interpolat.SetInterpolatRotate(avatarTransform, CurWsAvatarFrame.wr, 0.1f, TransformInterpolat.InterpolatType.Avatar_Motion);
                 }
                 if (CurWsAvatarFrame.lp == (int)ClientSyncLpose.CS_L_TELEPORTING)
                 {
-                    WsAvatarFrameJian lastipo = avatar.GetLastAvatarFrameData();
-                    if (lastipo == null || lastipo.lp != (int)ClientSyncLpose.CS_L_TELEPORTING)
+                    WsAvatarFrameJian lastFrame = avatar.GetLastAvatarFrameData();
+                    if (lastFrame == null || lastFrame.lp != (int)ClientSyncLpose.CS_L_TELEPORTING)
                     {
-                        ati.RemoveItem(this_transform, TransformInterpolat.InterpolatType.Avatar_Motion);
+                        interpolat.RemoveItem(avatarTransform, TransformInterpolat.InterpolatType.Avatar_Motion);
                     }
                     avatar.transform.rotation = CurWsAvatarFrame.wr;
                 }
 
                 if (CurWsAvatarFrame.id == mStaticThings.I.mAvatarID)
                 {
-                    this_transform.position = CurWsAvatarFrame.wp;
+                    avatarTransform.position = CurWsAvatarFrame.wp;
                 }
                 else
                 {
-                    ati.SetInterpolatPosition(this_transform, CurWsAvatarFrame.wp, 0.1f);
+                    interpolat.SetInterpolatPosition(avatarTransform, CurWsAvatarFrame.wp, 0.1f);
                 }
             }
             else
             {
-                ati.SetInterpolatPosition(this_transform, CurWsAvatarFrame.wp, 0.1f);
-                ati.SetInterpolatRotate(this_transform, CurWsAvatarFrame.wr, 0.1f, TransformInterpolat.InterpolatType.Avatar_Motion);
+                interpolat.SetInterpolatPosition(avatarTransform, CurWsAvatarFrame.wp, 0.1f);
+                interpolat.SetInterpolatRotate(avatarTransform, CurWsAvatarFrame.wr, 0.1f, TransformInterpolat.InterpolatType.Avatar_Motion);
             }
-            ati.SetInterpolatScale(this_transform, CurWsAvatarFrame.ws);
+            interpolat.SetInterpolatScale(avatarTransform, CurWsAvatarFrame.ws);
         }
 
         private bool CheckLimitAvatarRotate(CustomAvatarDriver avatar)
