@@ -8,7 +8,7 @@ namespace HotFix_Project
     //翻转动画
     public class ThirdPersonFlipAnimation : HFGenerateBase
     {
-        private bool thridFlip = true;//状态标记开关
+        private bool startedInThirdPerson = true;//状态标记开关
         //上一个翻转方向
         private FlipDir lastFlipDir;
         //相机父物体对象
@@ -18,7 +18,7 @@ namespace HotFix_Project
         private GameObject flipobj;
         //角色控制器
         private CharacterController controller;
-        private Quaternion quaternion;
+        private Quaternion cameraRootRotation;
         //翻转结束的标志
         private bool isFlipOver;
         //角色碰撞体对象
@@ -46,7 +46,7 @@ namespace HotFix_Project
             ThirdPersionController.Instance.AddViewModeChangeHandle(OnThirdPersionChange);
         }
 
-        private void OnThirdPersionChange(int obj)
+        private void OnThirdPersionChange(int viewMode)
         {
             if (ThirdPersionController.CurFlipDir == FlipDir.FD_Right || ThirdPersionController.CurFlipDir == FlipDir.FD_Left)
             {
@@ -128,7 +128,7 @@ namespace HotFix_Project
 
         System.Collections.IEnumerator WaitForSwitchThirdPersonMode(FlipStationData flipdata)
         {
-            thridFlip = mStaticThings.I.bThirdPersonMode;
+            startedInThirdPerson = mStaticThings.I.bThirdPersonMode;
             mStaticThings.I.IsFliping = true;
             MessageDispatcher.SendMessage("AvatarFlipState", "Start");
 
@@ -173,13 +173,13 @@ namespace HotFix_Project
             }
 
             CommonVREventController.I.lpose = (int)mLocalpose.cp_Flipping;
-            float pertime = 1f;//完成时长1秒
+            float flipTime = 1f;//完成时长1秒
 
-            Transform pert;
-            pert = ThirdPersionController.Instance.GetMainCamera();
+            Transform mainCamera;
+            mainCamera = ThirdPersionController.Instance.GetMainCamera();
             Vector3 headpos = enpos.position;
             Transform cameraRoot = ThirdPersionController.Instance.GetCameraRigOriginal();
-            quaternion = cameraRoot.rotation;
+            cameraRootRotation = cameraRoot.rotation;
 
             cameraRoot.position = headpos;
             //修改相机根物体的朝向
@@ -189,12 +189,12 @@ namespace HotFix_Project
             Debug.Log("gravity direct " + ThirdPersonCameraController.gravityDirect.ToString() + " first person direct " + cameraRoot.up.ToString());
 
             Transform avatar = ThirdPersionController.Instance.GetAvatarBody(false);
-            Quaternion campert = pert.rotation;
-            Quaternion avatarpert = avatar.rotation;
+            Quaternion cameraRotation = mainCamera.rotation;
+            Quaternion avatarRotation = avatar.rotation;
             Vector3 avatarpos = avatar.position;
 
             //角色放置一个新的父对象，父对象参与翻滚，子类保持姿势不变
-            cameraParent = pert.parent;
+            cameraParent = mainCamera.parent;
             avatarParent = avatar.parent;
             if (flipobj == null)
             {
@@ -206,27 +206,27 @@ namespace HotFix_Project
             flipobj.transform.localScale = avatar.localScale;
 
             avatar.SetParent(flipobj.transform);
-            pert.SetParent(flipobj.transform);
+            mainCamera.SetParent(flipobj.transform);
 
-            pert.rotation = campert;
-            pert.localRotation = Quaternion.Euler(Vector3.zero);
-            avatar.rotation = avatarpert;
+            mainCamera.rotation = cameraRotation;
+            mainCamera.localRotation = Quaternion.Euler(Vector3.zero);
+            avatar.rotation = avatarRotation;
             avatar.position = avatarpos;
 
-            pert.localPosition = avatar.localPosition + new Vector3(0, 0.5f, -2.5f);
+            mainCamera.localPosition = avatar.localPosition + new Vector3(0, 0.5f, -2.5f);
 
             GameManager.Instance.avatarManager.RecieveWsAvatar(GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
 
             //发送埋点信息重新处理埋点数据
-            OneParamMsg frameMsg = OneParamMsg.AutoAllocate((int)HFrameWorkMgr.WsMsgType.E_WsMsg_FrameEvent, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
+            OneParamMsg.AutoAllocate((int)HFrameWorkMgr.WsMsgType.E_WsMsg_FrameEvent, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
 
             TransformInterpolat interpolateTP = AvatarManager.Instance.GetAvatarDriver(mStaticThings.I.mAvatarID).transform.GetComponent<TransformInterpolat>();
             interpolateTP.enabled = false;//翻转期间角色的位置插值暂停 2019-11-11
 
             isFlipOver = false;
             ThirdPersionController.Instance.thirdPersionAgentRotType = ThirdPersionController.ThirdPersionRotateType.tprt_None;
-            flipobj.transform.DOMove(headpos, pertime).SetEase(Ease.InOutSine).onComplete = OnFlipOver;
-            flipobj.transform.DORotate(cameraRoot.rotation.eulerAngles, pertime).SetEase(Ease.InOutSine).SetUpdate(UpdateType.Normal).onUpdate = OnUpdate;
+            flipobj.transform.DOMove(headpos, flipTime).SetEase(Ease.InOutSine).onComplete = OnFlipOver;
+            flipobj.transform.DORotate(cameraRoot.rotation.eulerAngles, flipTime).SetEase(Ease.InOutSine).SetUpdate(UpdateType.Normal).onUpdate = OnUpdate;
 
             Debug.LogWarning("ThirdPersonFlipAnimation CommonVREventController.I.lpose = " + CommonVREventController.I.lpose);
         }
@@ -266,7 +266,7 @@ namespace HotFix_Project
             curdriver.transform.position = flipobj.transform.position;
             curdriver.transform.rotation = flipobj.transform.rotation;
             //发送埋点信息重新处理埋点数据
-            OneParamMsg frameMsg = OneParamMsg.AutoAllocate((int)HFrameWorkMgr.WsMsgType.E_WsMsg_FrameEvent, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
+            OneParamMsg.AutoAllocate((int)HFrameWorkMgr.WsMsgType.E_WsMsg_FrameEvent, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
         }
 
         public void OnFlipOver()
@@ -285,11 +285,10 @@ namespace HotFix_Project
 
             isFlipOver = true;
             //直接切换到第一人称相机，以免切换过去的位置不正确
-            Transform avatarfrist = avatar;
 
-            avatarfrist.position = cameraRoot.position;
-            avatarfrist.rotation = cameraRoot.rotation;
-            avatarfrist.localScale = cameraRoot.localScale;
+            avatar.position = cameraRoot.position;
+            avatar.rotation = cameraRoot.rotation;
+            avatar.localScale = cameraRoot.localScale;
             Transform persiontplay = ThirdPersionController.Instance.GetAvatarBody(true);
             persiontplay.position = cameraRoot.position;
             persiontplay.rotation = cameraRoot.rotation;
@@ -298,7 +297,7 @@ namespace HotFix_Project
             ThirdPersionController.Instance.SetPersionViewMode(ThirdPersionController.PersionViewModeState.vpvms_ThirdPersionParallelism);
             //发送埋点信息重新处理埋点数据
             GameManager.Instance.avatarManager.RecieveWsAvatar(GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
-            OneParamMsg frameMsg = OneParamMsg.AutoAllocate((int)HFrameWorkMgr.WsMsgType.E_WsMsg_FrameEvent, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
+            OneParamMsg.AutoAllocate((int)HFrameWorkMgr.WsMsgType.E_WsMsg_FrameEvent, GameManager.Instance.avatarManager.GetCurrentAvatarFrameJian());
             CharacterController charactor = persiontplay.GetComponent<CharacterController>();
             if (charactor != null)
             {
@@ -334,7 +333,7 @@ namespace HotFix_Project
                     capsuleCollider.enabled = false;
                 }
             }
-            if (!thridFlip)
+            if (!startedInThirdPerson)
             {
                 BaseMono.StartCoroutine(SwitchToFirstPerson());
             }
