@@ -173,17 +173,17 @@ namespace HotFix_Project
             {
                 componentsInChildren[index].enabled = false;
             }
-            Transform transform = (null != this.avatarmodel) ? this.avatardriver.transform.Find(this.avatarmodel.name + "/root") : null;
-            if (null != transform)
+            Transform root = (null != this.avatarmodel) ? this.avatardriver.transform.Find(this.avatarmodel.name + "/root") : null;
+            if (null != root)
             {
-                Transform tr = transform.GetChild(0);
+                Transform tr = root.GetChild(0);
                 if (null != tr)
                 {
-                    Animator component = tr.GetComponent<Animator>();
-                    if (((null != component) && (null != component.avatar)) && component.avatar.isHuman)
+                    Animator animator = tr.GetComponent<Animator>();
+                    if (((null != animator) && (null != animator.avatar)) && animator.avatar.isHuman)
                     {
                         this.nHumanoid = ModelAnimationType.Humanoid_CC;
-                        string[] nameParts = component.transform.name.Split(new char[] { '_' });
+                        string[] nameParts = animator.transform.name.Split(new char[] { '_' });
                         if (nameParts.Length > 0)
                         {
                             string suffix = nameParts[nameParts.Length - 1];
@@ -296,24 +296,24 @@ namespace HotFix_Project
                     if (this.animDefault != null)
                     {
                         AnimatorStateInfo currentAnimatorStateInfo = this.animDefault.GetCurrentAnimatorStateInfo(0);
-                        string[] array = Enumerable.ToArray<string>(this.dicOfClipName_Speed.Keys);
-                        for (int i = 0; i < array.Length; i++)
+                        string[] clipNames = Enumerable.ToArray<string>(this.dicOfClipName_Speed.Keys);
+                        for (int i = 0; i < clipNames.Length; i++)
                         {
-                            if (currentAnimatorStateInfo.IsName(array[i]))
+                            if (currentAnimatorStateInfo.IsName(clipNames[i]))
                             {
-                                if (this.tempTime >= (this.curAnimClipLength + 1f) && this.curAnimClipName == array[i])
+                                if (this.tempTime >= (this.curAnimClipLength + 1f) && this.curAnimClipName == clipNames[i])
                                 {
                                     this.FinishGetSpeed = true;
                                     UnityEngine.Debug.Log("结束获取动画片段时间");
                                 }
-                                if (this.dicOfClipName_Speed[array[i]] != currentAnimatorStateInfo.speed)
+                                if (this.dicOfClipName_Speed[clipNames[i]] != currentAnimatorStateInfo.speed)
                                 {
-                                    this.dicOfClipName_Speed[array[i]] = currentAnimatorStateInfo.speed;
+                                    this.dicOfClipName_Speed[clipNames[i]] = currentAnimatorStateInfo.speed;
                                     this.getSpeedClipCount++;
                                     this.curAnimClipLength = currentAnimatorStateInfo.length;
-                                    this.curAnimClipName = array[i];
+                                    this.curAnimClipName = clipNames[i];
                                     this.tempTime = 0f;
-                                    UnityEngine.Debug.Log("获取到" + array[i] + "动画速度:" + currentAnimatorStateInfo.speed);
+                                    UnityEngine.Debug.Log("获取到" + clipNames[i] + "动画速度:" + currentAnimatorStateInfo.speed);
                                 }
                             }
                         }
