@@ -80,15 +80,15 @@ namespace HotFix_Project
         {
             if (rMessage != null)
             {
-                FlightInfo param = rMessage.Data as FlightInfo;
-                if (param != null)
+                FlightInfo flightInfo = rMessage.Data as FlightInfo;
+                if (flightInfo != null)
                 {
-                    this.IsFlightingMode = param.IsStartFlightMode;
+                    this.IsFlightingMode = flightInfo.IsStartFlightMode;
 
                     if (IsFlightingMode)
                     {
-                        minPosY = param.minPosY;
-                        maxPosY = param.maxPosY;
+                        minPosY = flightInfo.minPosY;
+                        maxPosY = flightInfo.maxPosY;
                         controller = mStaticThings.I.MainVRROOT.GetComponent<CharacterController>();
                         if (controller != null)
                         {
