@@ -13,17 +13,14 @@ using MELTAVIA.Net;
 public class HotfixKodExplorerVRController
 {
     static KodExplorerVRController SelfObj;
-    public struct Self { public KodExplorerVRController SelfObj; }
     static string _username { get => (string)ILReflectionTool.GetPrivateField(SelfObj, "_username") ; set => ILReflectionTool.SetPrivateField(SelfObj, "_username", value); }
     static string _pass { get => (string)ILReflectionTool.GetPrivateField(SelfObj, "_pass") ; set => ILReflectionTool.SetPrivateField(SelfObj, "_pass", value); }
 
     public static void KODLogin(object self , string fileserver, string fileurl, string username, string pass)
     {
 
-        Self _self = new Self();
-        _self.SelfObj = self as KodExplorerVRController;
-        SelfObj = _self.SelfObj;
-        KodCloudVRLoginParames temp = new KodCloudVRLoginParames
+        SelfObj = self as KodExplorerVRController;
+        KodCloudVRLoginParames loginParames = new KodCloudVRLoginParames
         {
             filekind = GameManager.Instance.userLoginController.nowfilekind,
             fileserver = fileserver,
@@ -31,7 +28,7 @@ public class HotfixKodExplorerVRController
             username = username,
             pass = pass
         };
-        MessageDispatcher.SendMessage(SelfObj, KodCloudVRLoginEvents.REQUEST.ToString(), temp, 0);
+        MessageDispatcher.SendMessage(SelfObj, KodCloudVRLoginEvents.REQUEST.ToString(), loginParames, 0);
         if (GameManager.Instance.userLoginController.nowfilekind == "1")
         {
             mStaticThings.I.ThisKODfileUrl = fileurl;
