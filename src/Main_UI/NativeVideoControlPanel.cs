@@ -430,7 +430,7 @@ namespace Main_UI
         }
         private void BigScreenPrepareVideo(IMessage msg)
         {
-            OneParamMsg.AutoAllocate(601, 2);
+            OneParamMsg.AutoAllocate((int)MsgEnum_ControlPanel.ChooseControlPanelShow, (int)ControlPanelType.NativeVideo);
             string vpath = (string)msg.Data;
 
             InitUniPlayer(vpath, () =>

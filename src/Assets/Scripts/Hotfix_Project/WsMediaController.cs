@@ -284,7 +284,7 @@ namespace HotFix_Project
 
         void HideControlPanel()
         {
-            OneParamMsg.AutoAllocate(601, 999);
+            OneParamMsg.AutoAllocate((int)MsgEnum_ControlPanel.ChooseControlPanelShow, 999);
         }
     }
 }

@@ -75,7 +75,7 @@ namespace HotFix_Project
                     youtubeurl = url;
                     youtubevideoplayer.youtubeUrl = url;
                     youtubevideoplayer.Play(url);
-                    FrameWork.OneParamMsg.AutoAllocate(601, 4);
+                    FrameWork.OneParamMsg.AutoAllocate((int)MsgEnum_ControlPanel.ChooseControlPanelShow, (int)ControlPanelType.Youtube);
                 }
                 else if (url.StartsWith("systemorder"))
                 {

@@ -328,7 +328,7 @@ namespace Main_UI
 
         void ShowPDF()
         {
-            OneParamMsg.AutoAllocate(601, 0);
+            OneParamMsg.AutoAllocate((int)MsgEnum_ControlPanel.ChooseControlPanelShow, (int)ControlPanelType.PDF);
             pdfenalbed = true;
         }
 

@@ -418,7 +418,7 @@ namespace Main_UI
         /// <param name="msg"></param>
         void BigScreenRecieveRTSP(IMessage msg)
         {
-            FrameWork.OneParamMsg.AutoAllocate(601, 3);
+            FrameWork.OneParamMsg.AutoAllocate((int)MsgEnum_ControlPanel.ChooseControlPanelShow, (int)ControlPanelType.StreamVideo);
             string vurl = (string)msg.Data;
 
             InitUniPlayer(vurl, () =>
