@@ -151,14 +151,14 @@ namespace Main_UI
             var sdata = AgoraShareController.GetScreenShareData(mStaticThings.I.mAvatarID);
             if (sdata != null)
             {
-                if (sdata.sharetype == 0 || sdata.sharetype == 2)
+                if (sdata.sharetype == (int)AgoraShareType.PCWindow || sdata.sharetype == (int)AgoraShareType.VRDevice)
                 {
                     BaseMono.ExtralDatas[16].Target.gameObject.SetActive(true);
                     BaseMono.ExtralDatas[17].Target.gameObject.SetActive(false);
                     BaseMono.ExtralDatas[14].Target.gameObject.SetActive(false);
                     BaseMono.ExtralDatas[15].Target.gameObject.SetActive(true);
                 }
-                else if (sdata.sharetype == 1)
+                else if (sdata.sharetype == (int)AgoraShareType.Camera)
                 {
                     BaseMono.ExtralDatas[14].Target.gameObject.SetActive(true);
                     BaseMono.ExtralDatas[15].Target.gameObject.SetActive(false);
