@@ -36,16 +36,16 @@ namespace HotFix_Project
         {
             if (BaseMono.ExtralDatas.Length != 0)
             {
-                Playbutton = ((Component)BaseMono.ExtralDatas[1].Target).GetComponent<Button>();
-                Stopbutton = ((Component)BaseMono.ExtralDatas[2].Target).GetComponent<Button>();
-                nametext = ((Component)BaseMono.ExtralDatas[3].Target).GetComponent<Text>();
-                univideoPlayer = ((Component)BaseMono.ExtralDatas[4].Target).GetComponent<VideoPlayer>();
-                youtubevideoplayer = ((Component)BaseMono.ExtralDatas[5].Target).GetComponent<YoutubePlayer>();
-                videocontrol = ((Component)BaseMono.ExtralDatas[6].Target).gameObject;
-                vdplayer = ((Component)BaseMono.ExtralDatas[7].Target).gameObject;
+                Playbutton = BaseMono.ExtralDatas[1].Target.GetComponent<Button>();
+                Stopbutton = BaseMono.ExtralDatas[2].Target.GetComponent<Button>();
+                nametext = BaseMono.ExtralDatas[3].Target.GetComponent<Text>();
+                univideoPlayer = BaseMono.ExtralDatas[4].Target.GetComponent<VideoPlayer>();
+                youtubevideoplayer = BaseMono.ExtralDatas[5].Target.GetComponent<YoutubePlayer>();
+                videocontrol = BaseMono.ExtralDatas[6].Target.gameObject;
+                vdplayer = BaseMono.ExtralDatas[7].Target.gameObject;
             }
 
-            screenimg = ((Component)GameManager.Instance.GetComponent<HFExtralData>().ExtralDatas[2].Target).GetComponent<RawImage>();
+            screenimg = GameManager.Instance.GetComponent<HFExtralData>().ExtralDatas[2].Target.GetComponent<RawImage>();
 
             MessageDispatcher.AddListener(VrDispMessageType.OrderCommitVrStartVideo.ToString(), (IMessage msg) =>
             {
