@@ -69,7 +69,7 @@ namespace Main_UI
 
             for (int i=0;i< videovolume.Length;i++)//初始化视频音量
             {
-                videovolume[i].size = (float)lastvol / 100;
+                videovolume[i].size = lastvol / 100;
                 VolumeText.text = lastvol.ToString() + "%";
             }
 
@@ -256,7 +256,7 @@ namespace Main_UI
 
                 for (int i = 0; i < videovolume.Length; i++)//初始化视频音量
                 {
-                    videovolume[i].size = (float)lastvol / 100;
+                    videovolume[i].size = lastvol / 100;
                     VolumeText.text = lastvol.ToString() + "%";
                 }
             }
