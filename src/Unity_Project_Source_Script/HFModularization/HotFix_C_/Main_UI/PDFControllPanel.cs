@@ -236,10 +236,7 @@ namespace Main_UI
             int pagecount = pdfDocument.GetPageCount();
             newpage = Mathf.Clamp(newpage, 0, pagecount -  1);
 
-            int npage =  newpage;
-            string npagestr = npage.ToString();
-
-            WsChangeInfo wschangedata = new WsChangeInfo { name = "SystemChangePDFPage", a = nowurl, b = nowsign, c = npagestr, id = mStaticThings.I.mAvatarID, kind = "", changenum = "" ,d = "",e=""};
+            WsChangeInfo wschangedata = new WsChangeInfo { name = "SystemChangePDFPage", a = nowurl, b = nowsign, c = newpage.ToString(), id = mStaticThings.I.mAvatarID, kind = "", changenum = "" ,d = "",e=""};
 
             //通知服务器
             MessageDispatcher.SendMessage(this, WsMessageType.WsSendAFile.ToString(), wschangedata, 0.01f);
@@ -414,9 +411,7 @@ namespace Main_UI
             if (mStaticThings.I.GetSortNumber(mStaticThings.I.mAvatarID) == 0)
             {
                 //发送消息至场景同步
-                string npagestr = m_Page.ToString();
-
-                WsChangeInfo wschangedata = new WsChangeInfo { name = "SystemChangePDFPage", a = nowurl, b = nowsign, c = npagestr, id = mStaticThings.I.mAvatarID, kind = "", changenum = "", d = "", e = "" };
+                WsChangeInfo wschangedata = new WsChangeInfo { name = "SystemChangePDFPage", a = nowurl, b = nowsign, c = m_Page.ToString(), id = mStaticThings.I.mAvatarID, kind = "", changenum = "", d = "", e = "" };
 
                 VRSaveRoomData datasave = new VRSaveRoomData() { sall = false, key = "nowroomPDFshowing", value = JsonMapper.ToJson(wschangedata) };
                 MessageDispatcher.SendMessage(this, WsMessageType.WsSendAtri.ToString(), datasave, 0);
