@@ -156,13 +156,13 @@ namespace Main_UI
                     {
                         if (data.chdata["nowroomPDFshowing"] != null && data.chdata["nowroomPDFshowing"] != "")
                         {
-                            JsonData jsmapjsd = JsonMapper.ToObject(data.chdata["nowroomPDFshowing"]);
+                            JsonData savedpage = JsonMapper.ToObject(data.chdata["nowroomPDFshowing"]);
                             WsChangeInfo senddata = new WsChangeInfo
                             {
-                                name = jsmapjsd["name"].ToString(),
-                                a = jsmapjsd["a"].ToString(),
-                                b = jsmapjsd["b"].ToString(),
-                                c = jsmapjsd["c"].ToString()
+                                name = savedpage["name"].ToString(),
+                                a = savedpage["a"].ToString(),
+                                b = savedpage["b"].ToString(),
+                                c = savedpage["c"].ToString()
                             };
                             DoShowPdf(senddata);
                         }
@@ -387,25 +387,25 @@ namespace Main_UI
             m_Page = 0;
 
 
-            WsMediaFile sw = msg.Data as WsMediaFile;
+            WsMediaFile pdffile = msg.Data as WsMediaFile;
 
             string sig = "";
-            if (sw.fileMd5.Length != 32)
+            if (pdffile.fileMd5.Length != 32)
             {
-                sig = sw.name + "_" + sw.mtime;
+                sig = pdffile.name + "_" + pdffile.mtime;
             }
             else
             {
-                sig = sw.fileMd5;
+                sig = pdffile.fileMd5;
             }
 
-            nowurl = sw.url;
+            nowurl = pdffile.url;
             nowsign = sig;
-            nowname = sw.name;
+            nowname = pdffile.name;
             pdfnametxt.text = nowname;
 
             //缓存文件
-            LocalCacheFile messageobj = new LocalCacheFile() { path = sw.url, isURLSign = false, sign = sig, hasPrefix = false, isKOD = false };
+            LocalCacheFile messageobj = new LocalCacheFile() { path = pdffile.url, isURLSign = false, sign = sig, hasPrefix = false, isKOD = false };
             MessageDispatcher.SendMessage(this, VrDispMessageType.DownloadCacheFile.ToString(), messageobj, 0.01f);
           
             if (mStaticThings.I.GetSortNumber(mStaticThings.I.mAvatarID) == 0)
