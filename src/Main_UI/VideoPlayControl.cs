@@ -126,13 +126,13 @@ public class VideoPlayControl : HFGenerateBase
         ScrollLeftright(800);
     }
     #region CanvasWebView
-    public void ScrollUpdown(float fl)
+    public void ScrollUpdown(float distance)
     {
-        Scroll(new Vector2(0, fl));
+        Scroll(new Vector2(0, distance));
     }
-    public void ScrollLeftright(float fl)
+    public void ScrollLeftright(float distance)
     {
-        Scroll(new Vector2(fl, 0));
+        Scroll(new Vector2(distance, 0));
     }
     public void Scroll(Vector2 svector)
     {
