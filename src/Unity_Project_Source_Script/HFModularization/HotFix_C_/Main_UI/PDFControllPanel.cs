@@ -156,13 +156,13 @@ namespace Main_UI
                     {
                         if (data.chdata["nowroomPDFshowing"] != null && data.chdata["nowroomPDFshowing"] != "")
                         {
-                            JsonData jsmapjsd = JsonMapper.ToObject(data.chdata["nowroomPDFshowing"]);
+                            JsonData savedpage = JsonMapper.ToObject(data.chdata["nowroomPDFshowing"]);
                             WsChangeInfo senddata = new WsChangeInfo
                             {
-                                name = jsmapjsd["name"].ToString(),
-                                a = jsmapjsd["a"].ToString(),
-                                b = jsmapjsd["b"].ToString(),
-                                c = jsmapjsd["c"].ToString()
+                                name = savedpage["name"].ToString(),
+                                a = savedpage["a"].ToString(),
+                                b = savedpage["b"].ToString(),
+                                c = savedpage["c"].ToString()
                             };
                             DoShowPdf(senddata);
                         }
@@ -236,10 +236,7 @@ namespace Main_UI
             int pagecount = pdfDocument.GetPageCount();
             newpage = Mathf.Clamp(newpage, 0, pagecount -  1);
 
-            int npage =  newpage;
-            string npagestr = npage.ToString();
-
-            WsChangeInfo wschangedata = new WsChangeInfo { name = "SystemChangePDFPage", a = nowurl, b = nowsign, c = npagestr, id = mStaticThings.I.mAvatarID, kind = "", changenum = "" ,d = "",e=""};
+            WsChangeInfo wschangedata = new WsChangeInfo { name = "SystemChangePDFPage", a = nowurl, b = nowsign, c = newpage.ToString(), id = mStaticThings.I.mAvatarID, kind = "", changenum = "" ,d = "",e=""};
 
             //通知服务器
             MessageDispatcher.SendMessage(this, WsMessageType.WsSendAFile.ToString(), wschangedata, 0.01f);
@@ -328,7 +325,7 @@ namespace Main_UI
 
         void ShowPDF()
         {
-            OneParamMsg.AutoAllocate(601, 0);
+            OneParamMsg.AutoAllocate((int)MsgEnum_ControlPanel.ChooseControlPanelShow, (int)ControlPanelType.PDF);
             pdfenalbed = true;
         }
 
@@ -390,33 +387,31 @@ namespace Main_UI
             m_Page = 0;
 
 
-            WsMediaFile sw = msg.Data as WsMediaFile;
+            WsMediaFile pdffile = msg.Data as WsMediaFile;
 
             string sig = "";
-            if (sw.fileMd5.Length != 32)
+            if (pdffile.fileMd5.Length != 32)
             {
-                sig = sw.name + "_" + sw.mtime;
+                sig = pdffile.name + "_" + pdffile.mtime;
             }
             else
             {
-                sig = sw.fileMd5;
+                sig = pdffile.fileMd5;
             }
 
-            nowurl = sw.url;
+            nowurl = pdffile.url;
             nowsign = sig;
-            nowname = sw.name;
+            nowname = pdffile.name;
             pdfnametxt.text = nowname;
 
             //缓存文件
-            LocalCacheFile messageobj = new LocalCacheFile() { path = sw.url, isURLSign = false, sign = sig, hasPrefix = false, isKOD = false };
+            LocalCacheFile messageobj = new LocalCacheFile() { path = pdffile.url, isURLSign = false, sign = sig, hasPrefix = false, isKOD = false };
             MessageDispatcher.SendMessage(this, VrDispMessageType.DownloadCacheFile.ToString(), messageobj, 0.01f);
           
             if (mStaticThings.I.GetSortNumber(mStaticThings.I.mAvatarID) == 0)
             {
                 //发送消息至场景同步
-                string npagestr = m_Page.ToString();
-
-                WsChangeInfo wschangedata = new WsChangeInfo { name = "SystemChangePDFPage", a = nowurl, b = nowsign, c = npagestr, id = mStaticThings.I.mAvatarID, kind = "", changenum = "", d = "", e = "" };
+                WsChangeInfo wschangedata = new WsChangeInfo { name = "SystemChangePDFPage", a = nowurl, b = nowsign, c = m_Page.ToString(), id = mStaticThings.I.mAvatarID, kind = "", changenum = "", d = "", e = "" };
 
                 VRSaveRoomData datasave = new VRSaveRoomData() { sall = false, key = "nowroomPDFshowing", value = JsonMapper.ToJson(wschangedata) };
                 MessageDispatcher.SendMessage(this, WsMessageType.WsSendAtri.ToString(), datasave, 0);

@@ -69,7 +69,7 @@ namespace Main_UI
 
             for (int i=0;i< videovolume.Length;i++)//初始化视频音量
             {
-                videovolume[i].size = (float)lastvol / 100;
+                videovolume[i].size = lastvol / 100;
                 VolumeText.text = lastvol.ToString() + "%";
             }
 
@@ -256,7 +256,7 @@ namespace Main_UI
 
                 for (int i = 0; i < videovolume.Length; i++)//初始化视频音量
                 {
-                    videovolume[i].size = (float)lastvol / 100;
+                    videovolume[i].size = lastvol / 100;
                     VolumeText.text = lastvol.ToString() + "%";
                 }
             }
@@ -418,7 +418,7 @@ namespace Main_UI
         /// <param name="msg"></param>
         void BigScreenRecieveRTSP(IMessage msg)
         {
-            FrameWork.OneParamMsg.AutoAllocate(601, 3);
+            FrameWork.OneParamMsg.AutoAllocate((int)MsgEnum_ControlPanel.ChooseControlPanelShow, (int)ControlPanelType.StreamVideo);
             string vurl = (string)msg.Data;
 
             InitUniPlayer(vurl, () =>
