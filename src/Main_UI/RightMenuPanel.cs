@@ -155,7 +155,7 @@ namespace Main_UI
                 GameManager.Instance.showExitRoomDialog.ShowDialog(LanguageDataBase.GetLanguageString("Common", "exitTips"), delegate ()
                 {
                     ReinitBg();
-                    OneParamMsg.AutoAllocate(200001, false);
+                    OneParamMsg.AutoAllocate((int)CustomMessage.UserLogOut, false);
                     MicRoot.SetActive(true);
                     SelfEyeCameraController.I.ScreenGamepad.SetActive(true);
                     GUIManager.Instance.ExitRoom(true, true);

@@ -222,11 +222,11 @@ namespace Main_UI
 
             myInfoBut.onClick.AddListener(() =>
             {
-                OneParamMsg.AutoAllocate(307, false);
+                OneParamMsg.AutoAllocate((int)MsgEnum_ChannelUI.OpenSettingsPanel, false);
             });
             spaceInfoBut.onClick.AddListener(() =>
             {
-                OneParamMsg.AutoAllocate(307, true);
+                OneParamMsg.AutoAllocate((int)MsgEnum_ChannelUI.OpenSettingsPanel, true);
             });
 
             mySpace.onValueChanged.AddListener((bool ison) =>
@@ -244,7 +244,7 @@ namespace Main_UI
 
                 if (ison)
                 {
-                    OneParamMsg.AutoAllocate(301, mStaticData.groupData);
+                    OneParamMsg.AutoAllocate((int)MsgEnum_ChannelUI.First, mStaticData.groupData);
                     organizationSpaceCtrl.ShowOrHideSecletAllSpacePanel(false, "");
                 }
 
@@ -361,7 +361,7 @@ namespace Main_UI
             else
             {
                 mySpace.isOn = true;
-                OneParamMsg.AutoAllocate(301, mStaticData.groupData);
+                OneParamMsg.AutoAllocate((int)MsgEnum_ChannelUI.First, mStaticData.groupData);
                 organizationSpaceCtrl.ShowOrHideSecletAllSpacePanel(false, "");
                 mySpacePanel.SetActive(true);
             }

@@ -313,7 +313,7 @@ namespace Main_UI
             string roomId = mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_firstroom);
             if (ip.Contains("127.0.0.1"))
             {
-                OneParamMsg.AutoAllocate(308, new RoomButtonItem { roomInfo = roominfo, nowtoken = mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_token) });
+                OneParamMsg.AutoAllocate((int)MsgEnum_ChannelUI.OpenSpaceInfoPage, new RoomButtonItem { roomInfo = roominfo, nowtoken = mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_token) });
                 PanelMask.SetActive(false);
             }
             else
@@ -330,7 +330,7 @@ namespace Main_UI
                             {
                                 avatarlist.Add(mStaticDataFunc.CheckJsonData(ava["id"]));
                             }
-                            OneParamMsg.AutoAllocate(308,
+                            OneParamMsg.AutoAllocate((int)MsgEnum_ChannelUI.OpenSpaceInfoPage,
                                 new RoomButtonItem
                                 {
                                     roomInfo = roominfo,

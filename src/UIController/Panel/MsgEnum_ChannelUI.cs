@@ -1,6 +1,6 @@
 namespace Main_UI
 {
-    /// <summary>The space selector's message ids (ChannelPanel.HandleMsg); the senders use the raw numbers 301..309.</summary>
+    /// <summary>The space selector's message ids (ChannelPanel.HandleMsg); SelectMySpace and RoomShare send First, OpenSettingsPanel and OpenSpaceInfoPage.</summary>
     public enum MsgEnum_ChannelUI
     {
         First = 301,
