@@ -35,7 +35,7 @@ namespace Main_UI
         public static bool IgnoreMaxNumberLimit;
         public static int vipNumber;
         private Coroutine delayMask;
-        private object DelayTime;
+        private object connectTimeoutTimer;
 
         public override void Init()
         {
@@ -160,9 +160,9 @@ namespace Main_UI
 
                 case (int)MsgEnum_ChannelUI.RefreshOrganizationSpaceInfo:
 
-                    OneParamMsg OneParamMsg1 = data as OneParamMsg;
+                    OneParamMsg refreshOrganizationMsg = data as OneParamMsg;
 
-                    selectMySpace.GetGroups((JsonData)OneParamMsg1.data1);
+                    selectMySpace.GetGroups((JsonData)refreshOrganizationMsg.data1);
                     selectMySpace.BaseMono.gameObject.SetActive(true);
 
                     if (!selectMySpace.organizationSpace.isOn)
@@ -234,9 +234,9 @@ namespace Main_UI
 
                     PanelMask.SetActive(true);
 
-                    var OneParamMsg2 = data as OneParamMsg;
+                    var refreshAllMsg = data as OneParamMsg;
                     selectMySpace.BaseMono.gameObject.SetActive(true);
-                    selectMySpace.GetGroups((JsonData)OneParamMsg2.data1);
+                    selectMySpace.GetGroups((JsonData)refreshAllMsg.data1);
                     selectMySpace.GetHistoryAndCollectRoomInfo();
                     showSecletAllSpacePanel.Refresh();
                     BaseMono.StartCoroutine(PanelShowDelay(0.5f, () =>
@@ -267,7 +267,7 @@ namespace Main_UI
         }
 
 
-        public void MenuConnectWSRoom(List<string> avatarlist, UI_RoomInfo jsdinput, string apitoken = null)
+        public void MenuConnectWSRoom(List<string> avatarlist, UI_RoomInfo room, string apitoken = null)
         {
 
             if (apitoken == null)
@@ -275,12 +275,12 @@ namespace Main_UI
                 apitoken = mStaticThings.apitoken;
             }
 
-            if (DelayTime != null)
+            if (connectTimeoutTimer != null)
             {
-                GameManager.Instance.timerManager.clearTimer(DelayTime);
+                GameManager.Instance.timerManager.clearTimer(connectTimeoutTimer);
             }
 
-            DelayTime = GameManager.Instance.timerManager.doOnce(8000, () =>
+            connectTimeoutTimer = GameManager.Instance.timerManager.doOnce(8000, () =>
             {
                 if (GameManager.Instance.userLoginController.PanelMask.activeInHierarchy)
                 {
@@ -295,7 +295,7 @@ namespace Main_UI
 
                 return;
             }
-            MessageDispatcher.SendMessage(avatarlist, "MenuConnectWSRoom", jsdinput, 0f);
+            MessageDispatcher.SendMessage(avatarlist, "MenuConnectWSRoom", room, 0f);
 
             string uri = mStaticThings.serverhttp + mStaticThings.I.now_ServerURL + "/" + mStaticThings.apiversion + "/getsingleroom";
 
@@ -305,9 +305,9 @@ namespace Main_UI
          {
         { "apikey" , mStaticThings.apikey},
         { "apitoken" , apitoken},
-        { "roomid" ,  jsdinput.vr_rooms_id} ,
+        { "roomid" ,  room.vr_rooms_id} ,
         { "userid" , mStaticThings.I.mAvatarID},
-        { "gmeroomid" , jsdinput.vr_rooms_gmeroomid},
+        { "gmeroomid" , room.vr_rooms_gmeroomid},
          },
         (res) =>
         {
@@ -320,7 +320,7 @@ namespace Main_UI
 
                     if (!rootjs.IsObject)
                     {
-                        MessageDispatcher.SendMessage(avatarlist, "MenuConnectWSRoomFaild", jsdinput, 0f);
+                        MessageDispatcher.SendMessage(avatarlist, "MenuConnectWSRoomFaild", room, 0f);
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRMenuController_1"), InfoColor.Exclamation, 6f);
                         return;
                     }
@@ -328,7 +328,7 @@ namespace Main_UI
                     {
                         JsonData data = rootjs["data"][0];
 
-                        string sno1 = data["vr_rooms_socketioserver"].ToString();
+                        string socketioserver = data["vr_rooms_socketioserver"].ToString();
 
                         mStaticThings.I.nowRoomVoiceType = data["vr_rooms_vtype"].ToString();
                         mStaticThings.I.nowRoomGMEappID = data["vr_rooms_gmeappid"].ToString();
@@ -359,21 +359,21 @@ namespace Main_UI
                         GameManager.Instance.sceneLoader.isLinkedSceneCheckFirst = data["vr_rooms_bind"].ToString() == "1";
                         vipNumber = int.Parse(data["vr_rooms_vip"].ToString());
 
-                        if (sno1.Contains("@"))
+                        if (socketioserver.Contains("@"))
                         {
                             //local server
 
 
                             mStaticThings.I.localroomserver = true;
-                            string[] ipcombine = sno1.Split('@');
-                            if (sno1.StartsWith("ws://"))
+                            string[] ipcombine = socketioserver.Split('@');
+                            if (socketioserver.StartsWith("ws://"))
                             {
 
                                 mStaticThings.I.nowRoomServerUrl = ipcombine[0] + mStaticThings.I.now_ServerURL + ipcombine[1];
                                 mStaticThings.I.nowRoomServerGetUrl = "http://" + mStaticThings.I.now_ServerURL + ipcombine[1];
 
                             }
-                            else if (sno1.StartsWith("wss://"))
+                            else if (socketioserver.StartsWith("wss://"))
                             {
 
                                 mStaticThings.I.nowRoomServerUrl = ipcombine[0] + mStaticThings.I.now_ServerURL + ipcombine[1];
@@ -389,34 +389,34 @@ namespace Main_UI
 
 
                         }
-                        else if (sno1.Contains("127.0.0.1"))
+                        else if (socketioserver.Contains("127.0.0.1"))
                         {
                             //local emulator
                             mStaticThings.I.localroomserver = true;
-                            mStaticThings.I.nowRoomServerUrl = sno1;
-                            mStaticThings.I.nowRoomServerGetUrl = sno1;
+                            mStaticThings.I.nowRoomServerUrl = socketioserver;
+                            mStaticThings.I.nowRoomServerGetUrl = socketioserver;
                         }
                         else
                         {
                             mStaticThings.I.localroomserver = false;
                             //global
-                            if (sno1.StartsWith("ws://"))
+                            if (socketioserver.StartsWith("ws://"))
                             {
 
-                                mStaticThings.I.nowRoomServerGetUrl = "http://" + sno1.Substring(5, sno1.Length - 5);
-                                mStaticThings.I.nowRoomServerUrl = sno1;
+                                mStaticThings.I.nowRoomServerGetUrl = "http://" + socketioserver.Substring(5, socketioserver.Length - 5);
+                                mStaticThings.I.nowRoomServerUrl = socketioserver;
                             }
-                            else if (sno1.StartsWith("wss://"))
+                            else if (socketioserver.StartsWith("wss://"))
                             {
 
-                                mStaticThings.I.nowRoomServerGetUrl = "https://" + sno1.Substring(6, sno1.Length - 6);
-                                mStaticThings.I.nowRoomServerUrl = sno1;
+                                mStaticThings.I.nowRoomServerGetUrl = "https://" + socketioserver.Substring(6, socketioserver.Length - 6);
+                                mStaticThings.I.nowRoomServerUrl = socketioserver;
                             }
 
                             else
                             {
-                                mStaticThings.I.nowRoomServerGetUrl = "http://" + sno1;
-                                mStaticThings.I.nowRoomServerUrl = "ws://" + sno1;
+                                mStaticThings.I.nowRoomServerGetUrl = "http://" + socketioserver;
+                                mStaticThings.I.nowRoomServerUrl = "ws://" + socketioserver;
 
                             }
                         }
@@ -444,7 +444,7 @@ namespace Main_UI
                             mStaticThings.I.LastIDLinkChanelRoomList.Add(root);
 
 
-                            if (sno1.Contains("127.0.0.1") && (mStaticThings.I.nowRoomLinkScene.scene != mStaticThings.I.mScene.scene || (mStaticThings.I.nowRoomLinkScene.scene == mStaticThings.I.mScene.scene && mStaticThings.I.nowRoomLinkScene.version != mStaticThings.I.mScene.version)))
+                            if (socketioserver.Contains("127.0.0.1") && (mStaticThings.I.nowRoomLinkScene.scene != mStaticThings.I.mScene.scene || (mStaticThings.I.nowRoomLinkScene.scene == mStaticThings.I.mScene.scene && mStaticThings.I.nowRoomLinkScene.version != mStaticThings.I.mScene.version)))
                             {
                                 GameManager.Instance.sceneLoader.LoadNextScene(mStaticThings.I.nowRoomLinkScene, true);
                             }
@@ -480,7 +480,7 @@ namespace Main_UI
                     }
                     else
                     {
-                        MessageDispatcher.SendMessage(avatarlist, "MenuConnectWSRoomFaild", jsdinput, 0f);
+                        MessageDispatcher.SendMessage(avatarlist, "MenuConnectWSRoomFaild", room, 0f);
                         GameManager.Instance.userLoginController.SetLoadingPanelEnabled(false);
                         GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRMenuController_1"), InfoColor.Exclamation, 6.0f);
                     }
@@ -488,14 +488,14 @@ namespace Main_UI
                 }
                 catch
                 {
-                    MessageDispatcher.SendMessage(avatarlist, "MenuConnectWSRoomFaild", jsdinput, 0f);
+                    MessageDispatcher.SendMessage(avatarlist, "MenuConnectWSRoomFaild", room, 0f);
                     GameManager.Instance.userLoginController.SetLoadingPanelEnabled(false);
                     GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRMenuController_1"), InfoColor.Exclamation, 6.0f);
                 }
             }
             else
             {
-                MessageDispatcher.SendMessage(avatarlist, "MenuConnectWSRoomFaild", jsdinput, 0f);
+                MessageDispatcher.SendMessage(avatarlist, "MenuConnectWSRoomFaild", room, 0f);
                 GameManager.Instance.userLoginController.SetLoadingPanelEnabled(false);
                 GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("UIController", "VRMenuController_2") + res.Error, InfoColor.Exclamation, 6.0f);
             }
