@@ -144,34 +144,34 @@ namespace Main_UI
         public override void Init()
         {
             //预制数据赋值
-            closeBtn = ((Component)BaseMono.ExtralDatas[0].Target).GetComponent<Button>();
-            searchInputField = ((Component)BaseMono.ExtralDatas[1].Target).GetComponent<InputField>();
-            searchBut = ((Component)BaseMono.ExtralDatas[2].Target).GetComponent<Button>();
-            myInfoBut = ((Component)BaseMono.ExtralDatas[3].Target).GetComponent<Button>();
-            spaceInfoBut = ((Component)BaseMono.ExtralDatas[27].Target).GetComponent<Button>();
+            closeBtn = BaseMono.ExtralDatas[0].Target.GetComponent<Button>();
+            searchInputField = BaseMono.ExtralDatas[1].Target.GetComponent<InputField>();
+            searchBut = BaseMono.ExtralDatas[2].Target.GetComponent<Button>();
+            myInfoBut = BaseMono.ExtralDatas[3].Target.GetComponent<Button>();
+            spaceInfoBut = BaseMono.ExtralDatas[27].Target.GetComponent<Button>();
             myInfoButRaw = myInfoBut.transform.GetComponent<RawImage>();
             spaceInfoButRaw = spaceInfoBut.transform.GetComponent<RawImage>();
-            historyleftBut = ((Component)BaseMono.ExtralDatas[4].Target).GetComponent<Button>();
-            historyListParent = ((Component)BaseMono.ExtralDatas[5].Target).GetComponent<ScrollRect>();
-            historyRightBut = ((Component)BaseMono.ExtralDatas[6].Target).GetComponent<Button>();
-            collectLeftBut = ((Component)BaseMono.ExtralDatas[7].Target).GetComponent<Button>();
-            collectListParent = ((Component)BaseMono.ExtralDatas[8].Target).GetComponent<ScrollRect>();
-            collectRightBut = ((Component)BaseMono.ExtralDatas[9].Target).GetComponent<Button>();
-            historyMore = ((Component)BaseMono.ExtralDatas[10].Target).GetComponent<Button>();
-            collectMore = ((Component)BaseMono.ExtralDatas[11].Target).GetComponent<Button>();
-            mySpace = ((Component)BaseMono.ExtralDatas[12].Target).GetComponent<Toggle>();
-            organizationSpace = ((Component)BaseMono.ExtralDatas[13].Target).GetComponent<Toggle>();
-            mySpacePanel = ((Component)BaseMono.ExtralDatas[14].Target).gameObject;
-            organizationSpacePanel = ((Component)BaseMono.ExtralDatas[15].Target).gameObject;
-            HistoryNullTip = ((Component)BaseMono.ExtralDatas[19].Target).gameObject;
-            CollectNullTip = ((Component)BaseMono.ExtralDatas[20].Target).gameObject;
-            History = ((Component)BaseMono.ExtralDatas[21].Target).GetComponent<Text>();
-            Collect = ((Component)BaseMono.ExtralDatas[22].Target).GetComponent<Text>();
-            PageName = ((Component)BaseMono.ExtralDatas[23].Target).GetComponent<Text>();
-            MidRectTransform = ((Component)BaseMono.ExtralDatas[24].Target).GetComponent<RectTransform>();
-            ResouceButtonRoot = ((Component)BaseMono.ExtralDatas[25].Target).gameObject;
-            NothingSpace = ((Component)BaseMono.ExtralDatas[28].Target).gameObject;
-            PublicSpace = ((Component)BaseMono.ExtralDatas[29].Target).GetComponent<Toggle>();
+            historyleftBut = BaseMono.ExtralDatas[4].Target.GetComponent<Button>();
+            historyListParent = BaseMono.ExtralDatas[5].Target.GetComponent<ScrollRect>();
+            historyRightBut = BaseMono.ExtralDatas[6].Target.GetComponent<Button>();
+            collectLeftBut = BaseMono.ExtralDatas[7].Target.GetComponent<Button>();
+            collectListParent = BaseMono.ExtralDatas[8].Target.GetComponent<ScrollRect>();
+            collectRightBut = BaseMono.ExtralDatas[9].Target.GetComponent<Button>();
+            historyMore = BaseMono.ExtralDatas[10].Target.GetComponent<Button>();
+            collectMore = BaseMono.ExtralDatas[11].Target.GetComponent<Button>();
+            mySpace = BaseMono.ExtralDatas[12].Target.GetComponent<Toggle>();
+            organizationSpace = BaseMono.ExtralDatas[13].Target.GetComponent<Toggle>();
+            mySpacePanel = BaseMono.ExtralDatas[14].Target.gameObject;
+            organizationSpacePanel = BaseMono.ExtralDatas[15].Target.gameObject;
+            HistoryNullTip = BaseMono.ExtralDatas[19].Target.gameObject;
+            CollectNullTip = BaseMono.ExtralDatas[20].Target.gameObject;
+            History = BaseMono.ExtralDatas[21].Target.GetComponent<Text>();
+            Collect = BaseMono.ExtralDatas[22].Target.GetComponent<Text>();
+            PageName = BaseMono.ExtralDatas[23].Target.GetComponent<Text>();
+            MidRectTransform = BaseMono.ExtralDatas[24].Target.GetComponent<RectTransform>();
+            ResouceButtonRoot = BaseMono.ExtralDatas[25].Target.gameObject;
+            NothingSpace = BaseMono.ExtralDatas[28].Target.gameObject;
+            PublicSpace = BaseMono.ExtralDatas[29].Target.GetComponent<Toggle>();
 
         }
 
