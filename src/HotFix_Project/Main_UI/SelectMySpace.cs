@@ -178,7 +178,7 @@ namespace Main_UI
         public override void Awake()
         {
         }
-        int Signindex = -1;
+        int lastGroupIndex = -1;
         public override void Start()
         {
             GameManager.Instance.timerManager.doOnce(1000, () =>
@@ -404,11 +404,11 @@ namespace Main_UI
                 mStaticData.groupIndex = 0;
                 PlayerPrefs.SetInt("SaveGroup" + mStaticThings.I.mAvatarID, 0);
             }
-            if (Signindex != mStaticData.groupIndex || mStaticThings.I.mAvatarID != saveOldMavavtarID || mStaticThings.apitoken != SaveOldtoken)
+            if (lastGroupIndex != mStaticData.groupIndex || mStaticThings.I.mAvatarID != saveOldMavavtarID || mStaticThings.apitoken != SaveOldtoken)
             {
                 saveOldMavavtarID = mStaticThings.I.mAvatarID;
                 SaveOldtoken = mStaticThings.apitoken;
-                Signindex = mStaticData.groupIndex;
+                lastGroupIndex = mStaticData.groupIndex;
                 SetGroup(jsdata[mStaticData.groupIndex]);
             }
             if (mStaticData.groupData[mStaticData.groupIndex] != null)
