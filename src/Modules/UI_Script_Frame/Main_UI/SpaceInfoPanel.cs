@@ -760,19 +760,19 @@ namespace Main_UI
         }
         private IEnumerator GET_Schedule(string url)
         {
-            UnityWebRequest Schedule = UnityWebRequest.Get(url + "/schedule");
-            Schedule.SetRequestHeader("apikey", mStaticThings.apikey);
-            Schedule.SetRequestHeader("apitoken", mStaticThings.apitoken);
-            Schedule.SetRequestHeader("version", "2");
-            yield return Schedule.SendWebRequest();
-            if (!string.IsNullOrEmpty(Schedule.error))
+            UnityWebRequest request = UnityWebRequest.Get(url + "/schedule");
+            request.SetRequestHeader("apikey", mStaticThings.apikey);
+            request.SetRequestHeader("apitoken", mStaticThings.apitoken);
+            request.SetRequestHeader("version", "2");
+            yield return request.SendWebRequest();
+            if (!string.IsNullOrEmpty(request.error))
 
             {
-                Schedule.Dispose();
+                request.Dispose();
             }
             else
             {
-                Scheduleinfo schedulelistInfo = JsonMapper.ToObject<Scheduleinfo>(Schedule.downloadHandler.text);
+                Scheduleinfo schedulelistInfo = JsonMapper.ToObject<Scheduleinfo>(request.downloadHandler.text);
 
                 for (int i = 0; i < scheduleParentTransform.childCount; i++)
                 {
@@ -804,7 +804,7 @@ namespace Main_UI
                         }
                     }
                 }
-                Schedule.Dispose();
+                request.Dispose();
             }
         }
         public override void OnDestroy()
