@@ -65,7 +65,7 @@ namespace Main_UI
         List<string> AvatarIDlist = new List<string>();
         Dictionary<string, MELTAVIA.Net.WebRequest> firstroomDic = new Dictionary<string, MELTAVIA.Net.WebRequest>();
         private GameObject lockIcon;
-        char[] constant = new char[]{
+        char[] shareCodeChars = new char[]{
                 '1', '2', '3', '4', '5', '6', '7', '8', '9',
                 'a', 'b', 'c', 'd', 'e', 'f', 'g', 'h', 'i', 'j',
                 'k', 'm', 'n', 'p' ,'r', 's', 't', 'w', 'x', 'y'
@@ -447,8 +447,8 @@ namespace Main_UI
             }
             if (IconUrl.StartsWith("http"))
             {
-                string IconName = VRUtils.GetMD5(IconUrl + mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_name));
-                GetLocalWebRequest = LocalFileCache.GetLocalPath(IconUrl, mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_name), IconName,
+                string cachePath = VRUtils.GetMD5(IconUrl + mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_name));
+                GetLocalWebRequest = LocalFileCache.GetLocalPath(IconUrl, mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_name), cachePath,
                (res) =>
                {
                    if (res.Error == null)
@@ -552,10 +552,10 @@ namespace Main_UI
                 if (res.Error == null)
                 {
                     AvatarIDlist.Clear();
-                    JsonData astyleList;
+                    JsonData roomAvatars;
                     try
                     {
-                        astyleList = JsonMapper.ToObject(res.txt);
+                        roomAvatars = JsonMapper.ToObject(res.txt);
                         Debug.Log("人员数量" + res.txt);
                     }
                     catch
@@ -564,25 +564,25 @@ namespace Main_UI
                         return;
                     }
                     GameObject Head = PersonnelScrollRect.content.GetChild(0).gameObject;
-                    number.text = astyleList["alist"].Count.ToString() + "/" + mStaticDataFunc.CheckJsonData(RoomInfo.vr_rooms_max);
+                    number.text = roomAvatars["alist"].Count.ToString() + "/" + mStaticDataFunc.CheckJsonData(RoomInfo.vr_rooms_max);
                     PersonnelScrollRect.content.gameObject.SetActive(true);
-                    for (int i = 0; i < astyleList["alist"].Count; i++)
+                    for (int i = 0; i < roomAvatars["alist"].Count; i++)
                     {
-                        AvatarIDlist.Add(astyleList["alist"][i]["id"].ToString());
+                        AvatarIDlist.Add(roomAvatars["alist"][i]["id"].ToString());
                         if (i >= PersonnelScrollRect.content.childCount)
                         {
                             GameObject head = GameObject.Instantiate(Head, PersonnelScrollRect.content);
                             head.gameObject.SetActive(true);
-                            head.transform.GetChild(1).GetComponent<Text>().text = astyleList["alist"][i]["name"].ToString();
+                            head.transform.GetChild(1).GetComponent<Text>().text = roomAvatars["alist"][i]["name"].ToString();
                         }
                         else
                         {
                             PersonnelScrollRect.content.GetChild(i).gameObject.SetActive(true);
-                            PersonnelScrollRect.content.GetChild(i).GetChild(1).GetComponent<Text>().text = astyleList["alist"][i]["name"].ToString();
+                            PersonnelScrollRect.content.GetChild(i).GetChild(1).GetComponent<Text>().text = roomAvatars["alist"][i]["name"].ToString();
                         }
 
                     }
-                    for (int i = astyleList["alist"].Count; i < PersonnelScrollRect.content.childCount; i++)
+                    for (int i = roomAvatars["alist"].Count; i < PersonnelScrollRect.content.childCount; i++)
                     {
                         PersonnelScrollRect.content.GetChild(i).gameObject.SetActive(false);
                     }
@@ -681,7 +681,7 @@ namespace Main_UI
                 for (int i = 0; i < length; i++)
                 {
                     random.GetBytes(buffer);
-                    str += constant[BitConverter.ToUInt32(buffer, 0) % 29].ToString();
+                    str += shareCodeChars[BitConverter.ToUInt32(buffer, 0) % 29].ToString();
                 }
             }
             return str;
@@ -719,10 +719,10 @@ namespace Main_UI
                     try
                     {
                         Debug.Log("链接房间的信息" + res.txt);
-                        JsonData pJModel = JsonMapper.ToObject(res.txt);
-                        if (pJModel["info"].ToString() == "sucess")
+                        JsonData answer = JsonMapper.ToObject(res.txt);
+                        if (answer["info"].ToString() == "sucess")
                         {
-                            JsonData roomData = pJModel["data"][0];
+                            JsonData roomData = answer["data"][0];
 
                             mStaticThings.I.nowRoomActionAPI = roomData["vr_rooms_actionapi"].ToString();
 
