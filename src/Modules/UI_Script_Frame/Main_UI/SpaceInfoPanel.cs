@@ -489,7 +489,7 @@ namespace Main_UI
             SpaceDetailDescription.text = mStaticDataFunc.CheckJsonData(RoomdetailInfo["vr_scenes_intro"]);
             if (RoomdetailInfo["vr_scenes_urls"].Count == 0)
             {
-                ((RectTransform)SpaceSize.transform.parent).gameObject.SetActive(false);
+                SpaceSize.transform.parent.gameObject.SetActive(false);
             }
 
             //加载大小
@@ -502,11 +502,11 @@ namespace Main_UI
                         //获取资源大小
                         if (ExtralUtils.IsNullOrEmpty(msg1.txt))
                         {
-                            ((RectTransform)SpaceSize.transform.parent).gameObject.SetActive(false);
+                            SpaceSize.transform.parent.gameObject.SetActive(false);
                         }
                         else
                         {
-                            ((RectTransform)SpaceSize.transform.parent).gameObject.SetActive(true);
+                            SpaceSize.transform.parent.gameObject.SetActive(true);
                             JsonData infojson = JsonMapper.ToObject(msg1.txt);
                             SpaceSize.text = (int.Parse(infojson["data"]["res"]["headers"]["content-length"].ToString()) / 1024 / 1024).ToString() + "MB";
                             getRoomSelectController.SetLoadingPanelEnabled(false);
