@@ -147,8 +147,8 @@ namespace Main_UI
             }
             if (url.StartsWith("http"))
             {
-                string ss = VRUtils.GetMD5((url + mStaticDataFunc.CheckJsonData(roomInfo.vr_rooms_name) + itemKind));
-                GetLocalWebRequest = LocalFileCache.GetLocalPath(url, mStaticDataFunc.CheckJsonData(roomInfo.vr_rooms_name) + itemKind, ss, (MELTAVIA.Net.WebResponse res) =>
+                string cachePath = VRUtils.GetMD5(url + mStaticDataFunc.CheckJsonData(roomInfo.vr_rooms_name) + itemKind);
+                GetLocalWebRequest = LocalFileCache.GetLocalPath(url, mStaticDataFunc.CheckJsonData(roomInfo.vr_rooms_name) + itemKind, cachePath, (MELTAVIA.Net.WebResponse res) =>
                 {
                     if (res.Error == null)
                     {
