@@ -266,8 +266,8 @@ namespace Main_UI
 
             var trans = OrganizationSpaceTransformLess.content;
 
-            int cloudment = (int)(trans.rect.width / (trans.GetChild(0).GetComponent<RectTransform>().rect.width + trans.GetComponent<GridLayoutGroup>().spacing.x));
-            if (msg["data"].Count > cloudment * 2)
+            int columnCount = (int)(trans.rect.width / (trans.GetChild(0).GetComponent<RectTransform>().rect.width + trans.GetComponent<GridLayoutGroup>().spacing.x));
+            if (msg["data"].Count > columnCount * 2)
             {
                 OrganizationSpaceTransformLess.gameObject.SetActive(false);
                 OrganizationSpaceTransform.gameObject.SetActive(true);
