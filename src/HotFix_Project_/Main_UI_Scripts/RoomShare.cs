@@ -174,8 +174,8 @@ namespace Main_UI
                 {
                     isgetingroom = true;
                     GUIManager.Instance.StartCoroutine(IE_GetSharedRoomByCode(token));
-                    GUIManager.Instance.StopCoroutine(cisgetingroom());
-                    GUIManager.Instance.StartCoroutine(cisgetingroom());
+                    GUIManager.Instance.StopCoroutine(ClearIsGetingRoom());
+                    GUIManager.Instance.StartCoroutine(ClearIsGetingRoom());
                 }
                 else
                 {
@@ -202,8 +202,8 @@ namespace Main_UI
                 {
                     isgetingroom = true;
                     GUIManager.Instance.StartCoroutine(IE_GetSharedRoomByString(token));
-                    GUIManager.Instance.StopCoroutine(cisgetingroom());
-                    GUIManager.Instance.StartCoroutine(cisgetingroom());
+                    GUIManager.Instance.StopCoroutine(ClearIsGetingRoom());
+                    GUIManager.Instance.StartCoroutine(ClearIsGetingRoom());
                 }
                 else
                 {
@@ -218,7 +218,7 @@ namespace Main_UI
             }
         }
 
-        IEnumerator cisgetingroom()
+        IEnumerator ClearIsGetingRoom()
         {
             yield return new WaitForSeconds(3f);
             isgetingroom = false;
