@@ -352,8 +352,7 @@ namespace Main_UI
         /// </summary>
         public void ShowFirstLoginPanel()
         {
-            string nowconfiguri = mStaticThings.I.spaceMiddlePlatformConfigInfo;
-            BaseMono.StartCoroutine(LoadIniConfigFile(nowconfiguri));
+            BaseMono.StartCoroutine(LoadIniConfigFile(mStaticThings.I.spaceMiddlePlatformConfigInfo));
         }
 
         /// <summary>
