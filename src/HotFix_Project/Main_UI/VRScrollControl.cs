@@ -40,26 +40,26 @@ namespace Main_UI
 
             if (isGrab)
             {
-                Vector3 _lastVector3 = ScrollRect.transform.InverseTransformPoint(mStaticThings.I.LaserPoint.position) - oldLastPoint;
+                Vector3 delta = ScrollRect.transform.InverseTransformPoint(mStaticThings.I.LaserPoint.position) - oldLastPoint;
 
-                if (_lastVector3.z > 10)
+                if (delta.z > 10)
                 {
                     return;
                 }
                 if (ScrollRect.horizontal && ScrollRect.vertical)
                 {
-                    ScrollRect.content.localPosition = new Vector3(ScrollRect.content.localPosition.x + _lastVector3.x, ScrollRect.content.localPosition.y + _lastVector3.y, ScrollRect.content.localPosition.z);
+                    ScrollRect.content.localPosition = new Vector3(ScrollRect.content.localPosition.x + delta.x, ScrollRect.content.localPosition.y + delta.y, ScrollRect.content.localPosition.z);
 
 
                 }
                 else if (ScrollRect.horizontal)
                 {
-                    ScrollRect.content.localPosition = new Vector3(ScrollRect.content.localPosition.x + _lastVector3.x, ScrollRect.content.localPosition.y, ScrollRect.content.localPosition.z);
+                    ScrollRect.content.localPosition = new Vector3(ScrollRect.content.localPosition.x + delta.x, ScrollRect.content.localPosition.y, ScrollRect.content.localPosition.z);
 
                 }
                 else if (ScrollRect.vertical)
                 {
-                    ScrollRect.content.localPosition = new Vector3(ScrollRect.content.localPosition.x, ScrollRect.content.localPosition.y + _lastVector3.y, ScrollRect.content.localPosition.z);
+                    ScrollRect.content.localPosition = new Vector3(ScrollRect.content.localPosition.x, ScrollRect.content.localPosition.y + delta.y, ScrollRect.content.localPosition.z);
 
                 }
                 oldLastPoint = ScrollRect.transform.InverseTransformPoint(mStaticThings.I.LaserPoint.position);
@@ -103,10 +103,10 @@ namespace Main_UI
         }
         private void VR_Right_GrabDown(IMessage rMessage)
         {
-            Vector3 vector3 = ScrollRect.transform.InverseTransformPoint(mStaticThings.I.LaserPoint.position) - offset;
-            if (Mathf.Abs(vector3.x) < (ScrollRect.transform as RectTransform).rect.width / 2)
+            Vector3 localPoint = ScrollRect.transform.InverseTransformPoint(mStaticThings.I.LaserPoint.position) - offset;
+            if (Mathf.Abs(localPoint.x) < (ScrollRect.transform as RectTransform).rect.width / 2)
             {
-                if (Mathf.Abs(vector3.y) < (ScrollRect.transform as RectTransform).rect.height / 2)
+                if (Mathf.Abs(localPoint.y) < (ScrollRect.transform as RectTransform).rect.height / 2)
                 {
                     oldLastPoint = ScrollRect.transform.InverseTransformPoint(mStaticThings.I.LaserPoint.position);
                     isGrab = true;
@@ -115,19 +115,19 @@ namespace Main_UI
         }
         private void VR_RightStickAxis(IMessage rMessage)
         {
-            Vector2 laxis = (Vector2)rMessage.Data;
-            Vector3 vector3 = ScrollRect.transform.InverseTransformPoint(mStaticThings.I.LaserPoint.position) - offset;
-            if (Mathf.Abs(vector3.x) < (ScrollRect.transform as RectTransform).rect.width / 2)
+            Vector2 axis = (Vector2)rMessage.Data;
+            Vector3 localPoint = ScrollRect.transform.InverseTransformPoint(mStaticThings.I.LaserPoint.position) - offset;
+            if (Mathf.Abs(localPoint.x) < (ScrollRect.transform as RectTransform).rect.width / 2)
             {
-                if (Mathf.Abs(vector3.y) < (ScrollRect.transform as RectTransform).rect.height / 2)
+                if (Mathf.Abs(localPoint.y) < (ScrollRect.transform as RectTransform).rect.height / 2)
                 {
                     if (ScrollRect.horizontal)
                     {
-                        ScrollRect.horizontalScrollbar.value += laxis.x * 0.001f;
+                        ScrollRect.horizontalScrollbar.value += axis.x * 0.001f;
                     }
                     if (ScrollRect.vertical)
                     {
-                        ScrollRect.verticalScrollbar.value += laxis.y * 0.001f;
+                        ScrollRect.verticalScrollbar.value += axis.y * 0.001f;
                     }
                 }
             }
