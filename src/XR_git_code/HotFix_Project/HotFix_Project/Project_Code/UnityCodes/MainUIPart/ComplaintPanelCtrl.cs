@@ -97,11 +97,11 @@ namespace Main_UI
                 {
                     return;
                 }
-                JsonData jsondata0 = JsonMapper.ToObject(msg.txt);
-                if (jsondata0["data"].Count > 0)//该类举报已被举报
+                JsonData answer = JsonMapper.ToObject(msg.txt);
+                if (answer["data"].Count > 0)//该类举报已被举报
                 {
                     GameManager.Instance.infoController.InfoLog(LanguageDataBase.GetLanguageString("WsSocketIOController", "VSVRUIController_1")
-                        + mStaticDataFunc.TimeStringToFromat(jsondata0["data"]["create_time"].ToString()), InfoColor.Yellow, 4f);
+                        + mStaticDataFunc.TimeStringToFromat(answer["data"]["create_time"].ToString()), InfoColor.Yellow, 4f);
                     isComplaint = true;
                 }
             });
@@ -145,8 +145,8 @@ namespace Main_UI
                 }
                 else
                 {
-                    var jsondata1 = JsonMapper.ToObject(repWebRequest.downloadHandler.text);
-                    string result = mStaticDataFunc.CheckJsonData(jsondata1["info"]);
+                    var answer = JsonMapper.ToObject(repWebRequest.downloadHandler.text);
+                    string result = mStaticDataFunc.CheckJsonData(answer["info"]);
                     if (result == "sucess")
                     {
                         ComplaintIndex = -1;
