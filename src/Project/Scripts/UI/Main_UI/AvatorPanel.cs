@@ -241,7 +241,7 @@ namespace Main_UI
             string avatarID = (string)msg.Sender;
             for (int i = 1; i < avatarspanel.transform.childCount; i++)
             {
-                UIAvatarButtonClick dc = ((Transform)avatarspanel.transform.GetChild(i)).GetILComponent<UIAvatarButtonClick>();
+                UIAvatarButtonClick dc = avatarspanel.transform.GetChild(i).GetILComponent<UIAvatarButtonClick>();
                 if (dc.avatar.id.Equals(avatarID))
                 {
                     dc.SetMicImage((bool)msg.Data);
@@ -661,7 +661,7 @@ namespace Main_UI
             {
                 if (i < wsAvatarFrame.Count)
                 {
-                    GameObject newItem = UnityEngine.Object.Instantiate(UIAvatorButton, avatarspanel.transform) as GameObject;
+                    GameObject newItem = UnityEngine.Object.Instantiate(UIAvatorButton, avatarspanel.transform);
                     newItem.GetILComponent<UIAvatarButtonClick>().avatar = wsAvatarFrame[i].Value;
                     if (GameDataManager.avatarData.AvatarMicStatusDic.ContainsKey(wsAvatarFrame[i].Key))
                     {
@@ -970,7 +970,7 @@ namespace Main_UI
             {
                 if (i < SameAvatarList.Count)
                 {
-                    GameObject newItem = UnityEngine.Object.Instantiate(UIAvatorButton, avatarspanel.transform) as GameObject;
+                    GameObject newItem = UnityEngine.Object.Instantiate(UIAvatorButton, avatarspanel.transform);
                     newItem.GetILComponent<UIAvatarButtonClick>().avatar = SameAvatarList[i];
                     if (GameDataManager.avatarData.AvatarMicStatusDic.ContainsKey(SameAvatarList[i].id))
                     {
@@ -1101,7 +1101,7 @@ namespace Main_UI
             {
                 if (i < OpenMicAvatarList.Count)
                 {
-                    GameObject newItem = UnityEngine.Object.Instantiate(UIAvatorButton, avatarspanel.transform) as GameObject;
+                    GameObject newItem = UnityEngine.Object.Instantiate(UIAvatorButton, avatarspanel.transform);
                     newItem.GetILComponent<UIAvatarButtonClick>().avatar = OpenMicAvatarList[i];
                     if (GameDataManager.avatarData.AvatarMicStatusDic.ContainsKey(OpenMicAvatarList[i].id))
                     {
