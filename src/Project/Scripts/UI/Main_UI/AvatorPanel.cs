@@ -58,7 +58,7 @@ namespace Main_UI
             }
         }
 
-        char[] constant = {
+        char[] shareCodeChars = {
             '1', '2', '3', '4', '5', '6', '7', '8', '9',
             'a', 'b', 'c', 'd', 'e', 'f', 'g', 'h', 'i', 'j', 'k',
             'm', 'n', 'p', 'r', 's','t', 'w', 'x', 'y'
@@ -241,17 +241,17 @@ namespace Main_UI
             string avatarID = (string)msg.Sender;
             for (int i = 1; i < avatarspanel.transform.childCount; i++)
             {
-                UIAvatarButtonClick dc = avatarspanel.transform.GetChild(i).GetILComponent<UIAvatarButtonClick>();
-                if (dc.avatar.id.Equals(avatarID))
+                UIAvatarButtonClick avatarButton = avatarspanel.transform.GetChild(i).GetILComponent<UIAvatarButtonClick>();
+                if (avatarButton.avatar.id.Equals(avatarID))
                 {
-                    dc.SetMicImage((bool)msg.Data);
+                    avatarButton.SetMicImage((bool)msg.Data);
                     if ((bool)msg.Data)
                     {
-                        dc.avatar.vol = 0;
+                        avatarButton.avatar.vol = 0;
                     }
                     else
                     {
-                        dc.avatar.vol = -1;
+                        avatarButton.avatar.vol = -1;
                     }
                 }
             }
@@ -484,7 +484,7 @@ namespace Main_UI
             }
         }
 
-        void MicroAvatarShow(string WAF, bool Open)
+        void MicroAvatarShow(string avatarId, bool Open)
         {
 
             if (Open)
@@ -493,7 +493,7 @@ namespace Main_UI
                 {
                     UIAvatarButtonClick AvatarClicked = avatarspanel.transform.GetChild(i).GetILComponent<UIAvatarButtonClick>();
 
-                    if (AvatarClicked != null && AvatarClicked.avatar.id == WAF)
+                    if (AvatarClicked != null && AvatarClicked.avatar.id == avatarId)
                     {
                         AvatarClicked.avatar.vol = 0;
                         AvatarClicked.SetMicImage(true);
@@ -506,7 +506,7 @@ namespace Main_UI
                 {
                     UIAvatarButtonClick AvatarClicked = avatarspanel.transform.GetChild(i).GetILComponent<UIAvatarButtonClick>();
 
-                    if (AvatarClicked != null && AvatarClicked.avatar.id == WAF)
+                    if (AvatarClicked != null && AvatarClicked.avatar.id == avatarId)
                     {
                         AvatarClicked.avatar.vol = -1;
                         AvatarClicked.SetMicImage(false);
@@ -675,21 +675,21 @@ namespace Main_UI
                 {
                     return;
                 }
-                UIAvatarButtonClick dc = avatarspanel.transform.GetChild(i).GetILComponent<UIAvatarButtonClick>();
+                UIAvatarButtonClick avatarButton = avatarspanel.transform.GetChild(i).GetILComponent<UIAvatarButtonClick>();
                 for (int a = 0; a < GameManager.Instance.avatarManager.SelectwsAvatarFrames.Count; a++)
                 {
-                    if (GameManager.Instance.avatarManager.SelectwsAvatarFrames[a] == dc.avatar.id)
+                    if (GameManager.Instance.avatarManager.SelectwsAvatarFrames[a] == avatarButton.avatar.id)
                     {
                         avatarspanel.transform.GetChild(i).GetChild(1).gameObject.SetActive(true);
                     }
                 }
-                if (dc.avatar.vol < 0)
+                if (avatarButton.avatar.vol < 0)
                 {
-                    dc.SetMicImage(false);
+                    avatarButton.SetMicImage(false);
                 }
                 else
                 {
-                    dc.SetMicImage(true);
+                    avatarButton.SetMicImage(true);
                 }
             }
         }
@@ -738,8 +738,8 @@ namespace Main_UI
             {
                 BaseMono.StartCoroutine(IE_ShareNowRoom());
                 this.issharing = true;
-                BaseMono.StopCoroutine(csharing());
-                BaseMono.StartCoroutine(csharing());
+                BaseMono.StopCoroutine(ClearIsSharing());
+                BaseMono.StartCoroutine(ClearIsSharing());
             }
             else
             {
@@ -748,7 +748,7 @@ namespace Main_UI
 
         }
 
-        IEnumerator csharing()
+        IEnumerator ClearIsSharing()
         {
             this.ShareButton.interactable = false;
             yield return new WaitForSeconds(1);
@@ -802,8 +802,8 @@ namespace Main_UI
             {
                 BaseMono.StartCoroutine(IE_CloseShareNowRoom());
                 this.issharing = true;
-                BaseMono.StopCoroutine(csharing());
-                BaseMono.StartCoroutine(csharing());
+                BaseMono.StopCoroutine(ClearIsSharing());
+                BaseMono.StartCoroutine(ClearIsSharing());
             }
             else
             {
@@ -880,7 +880,7 @@ namespace Main_UI
                 for (int i = 0; i < length; i++)
                 {
                     Rd.GetBytes(buffer);
-                    res += constant[BitConverter.ToUInt32(buffer, 0) % (uint)constant.Length].ToString();
+                    res += shareCodeChars[BitConverter.ToUInt32(buffer, 0) % (uint)shareCodeChars.Length].ToString();
                 }
             }
             return res;
@@ -984,21 +984,21 @@ namespace Main_UI
                 {
                     return;
                 }
-                UIAvatarButtonClick dc = avatarspanel.transform.GetChild(i).GetILComponent<UIAvatarButtonClick>();
+                UIAvatarButtonClick avatarButton = avatarspanel.transform.GetChild(i).GetILComponent<UIAvatarButtonClick>();
                 for (int a = 0; a < GameManager.Instance.avatarManager.SelectwsAvatarFrames.Count; a++)
                 {
-                    if (GameManager.Instance.avatarManager.SelectwsAvatarFrames[a] == dc.avatar.id)
+                    if (GameManager.Instance.avatarManager.SelectwsAvatarFrames[a] == avatarButton.avatar.id)
                     {
                         avatarspanel.transform.GetChild(i).GetChild(1).gameObject.SetActive(true);
                     }
                 }
-                if (dc.avatar.vol < 0)
+                if (avatarButton.avatar.vol < 0)
                 {
-                    dc.SetMicImage(false);
+                    avatarButton.SetMicImage(false);
                 }
                 else
                 {
-                    dc.SetMicImage(true);
+                    avatarButton.SetMicImage(true);
                 }
             }
         }
@@ -1115,21 +1115,21 @@ namespace Main_UI
                 {
                     return;
                 }
-                UIAvatarButtonClick dc = avatarspanel.transform.GetChild(i).GetILComponent<UIAvatarButtonClick>();
+                UIAvatarButtonClick avatarButton = avatarspanel.transform.GetChild(i).GetILComponent<UIAvatarButtonClick>();
                 for (int a = 0; a < GameManager.Instance.avatarManager.SelectwsAvatarFrames.Count; a++)
                 {
-                    if (GameManager.Instance.avatarManager.SelectwsAvatarFrames[a] == dc.avatar.id)
+                    if (GameManager.Instance.avatarManager.SelectwsAvatarFrames[a] == avatarButton.avatar.id)
                     {
                         avatarspanel.transform.GetChild(i).GetChild(1).gameObject.SetActive(true);
                     }
                 }
-                if (dc.avatar.vol < 0)
+                if (avatarButton.avatar.vol < 0)
                 {
-                    dc.SetMicImage(false);
+                    avatarButton.SetMicImage(false);
                 }
                 else
                 {
-                    dc.SetMicImage(true);
+                    avatarButton.SetMicImage(true);
                 }
             }
         }
