@@ -174,8 +174,8 @@ namespace Main_UI
                 {
                     isgetingroom = true;
                     GUIManager.Instance.StartCoroutine(IE_GetSharedRoomByCode(token));
-                    GUIManager.Instance.StopCoroutine(cisgetingroom());
-                    GUIManager.Instance.StartCoroutine(cisgetingroom());
+                    GUIManager.Instance.StopCoroutine(ClearIsGetingRoom());
+                    GUIManager.Instance.StartCoroutine(ClearIsGetingRoom());
                 }
                 else
                 {
@@ -202,8 +202,8 @@ namespace Main_UI
                 {
                     isgetingroom = true;
                     GUIManager.Instance.StartCoroutine(IE_GetSharedRoomByString(token));
-                    GUIManager.Instance.StopCoroutine(cisgetingroom());
-                    GUIManager.Instance.StartCoroutine(cisgetingroom());
+                    GUIManager.Instance.StopCoroutine(ClearIsGetingRoom());
+                    GUIManager.Instance.StartCoroutine(ClearIsGetingRoom());
                 }
                 else
                 {
@@ -218,7 +218,7 @@ namespace Main_UI
             }
         }
 
-        IEnumerator cisgetingroom()
+        IEnumerator ClearIsGetingRoom()
         {
             yield return new WaitForSeconds(3f);
             isgetingroom = false;
@@ -313,7 +313,7 @@ namespace Main_UI
             string roomId = mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_firstroom);
             if (ip.Contains("127.0.0.1"))
             {
-                OneParamMsg.AutoAllocate(308, new RoomButtonItem { roomInfo = roominfo, nowtoken = mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_token) });
+                OneParamMsg.AutoAllocate((int)MsgEnum_ChannelUI.OpenSpaceInfoPage, new RoomButtonItem { roomInfo = roominfo, nowtoken = mStaticDataFunc.CheckJsonData(roominfo.vr_rooms_token) });
                 PanelMask.SetActive(false);
             }
             else
@@ -330,7 +330,7 @@ namespace Main_UI
                             {
                                 avatarlist.Add(mStaticDataFunc.CheckJsonData(ava["id"]));
                             }
-                            OneParamMsg.AutoAllocate(308,
+                            OneParamMsg.AutoAllocate((int)MsgEnum_ChannelUI.OpenSpaceInfoPage,
                                 new RoomButtonItem
                                 {
                                     roomInfo = roominfo,
@@ -352,8 +352,7 @@ namespace Main_UI
         /// </summary>
         public void ShowFirstLoginPanel()
         {
-            string nowconfiguri = mStaticThings.I.spaceMiddlePlatformConfigInfo;
-            BaseMono.StartCoroutine(LoadIniConfigFile(nowconfiguri));
+            BaseMono.StartCoroutine(LoadIniConfigFile(mStaticThings.I.spaceMiddlePlatformConfigInfo));
         }
 
         /// <summary>
