@@ -51,7 +51,7 @@ namespace Dll_Project
                 }
                 else if (actionType.type == PPTActionType.Open)
                 {
-                    WsMediaFile ms = new WsMediaFile()
+                    WsMediaFile file = new WsMediaFile()
                     {
                         url = actioncontain.fileurl,
                         fileMd5 = actioncontain.md5sign,
@@ -59,7 +59,7 @@ namespace Dll_Project
                         ext = actioncontain.fileurl.Substring(actioncontain.fileurl.LastIndexOf('.') + 1),
                     };
                     MyDebuger.Ins.Log("PPTGlbAction load objname = " + actioncontain.fileurl);
-                    MessageDispatcher.SendMessage(this,VrDispMessageType.BSXMSGSHOWONEMODEL.ToString(), ms, 0);
+                    MessageDispatcher.SendMessage(this,VrDispMessageType.BSXMSGSHOWONEMODEL.ToString(), file, 0);
                 }
                 else if (actionType.type == PPTActionType.Play || actionType.type == PPTActionType.Stop)
                 {

@@ -35,13 +35,13 @@ namespace Dll_Project
         {
             base.DealStepAction(action);
             PPTStepContain actioncontain = PPTStepActionData.Ins.GetStepContain(action.fileid);
-            WsMediaFile file1 = new WsMediaFile()
+            WsMediaFile file = new WsMediaFile()
             {
                 url = actioncontain.fileurl,
                 fileMd5 = actioncontain.md5sign,
                 name = actioncontain.fileurl.Substring(actioncontain.fileurl.LastIndexOf('/') + 1),
             };
-            MessageDispatcher.SendMessage(this, VrDispMessageType.LIVEMEDIA.ToString(), file1, 0);
+            MessageDispatcher.SendMessage(this, VrDispMessageType.LIVEMEDIA.ToString(), file, 0);
         }
     }
 }

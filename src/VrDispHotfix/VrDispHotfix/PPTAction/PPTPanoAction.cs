@@ -34,17 +34,17 @@ namespace Dll_Project
         public override void DealStepAction(PPTStepAction action)
         {
             base.DealStepAction(action);
-            PPTAction actionact = PPTStepActionData.Ins.GetActionType(action.actionid);
-            if (actionact.type == PPTActionType.Open)
+            PPTAction actionType = PPTStepActionData.Ins.GetActionType(action.actionid);
+            if (actionType.type == PPTActionType.Open)
             {
                 PPTStepContain actioncontain = PPTStepActionData.Ins.GetStepContain(action.fileid);
-                WsMediaFile file1 = new WsMediaFile()
+                WsMediaFile file = new WsMediaFile()
                 {
                     url = actioncontain.fileurl,
                     fileMd5 = actioncontain.md5sign,
                     name = actioncontain.fileurl.Substring(actioncontain.fileurl.LastIndexOf('/') + 1),
                 };
-                MessageDispatcher.SendMessage(this, VrDispMessageType.KODPANORAMAMEDIA.ToString(), file1, 0);
+                MessageDispatcher.SendMessage(this, VrDispMessageType.KODPANORAMAMEDIA.ToString(), file, 0);
             }
         }
     }

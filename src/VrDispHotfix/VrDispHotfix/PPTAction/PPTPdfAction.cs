@@ -37,14 +37,14 @@ namespace Dll_Project
         {
             base.DealStepAction(action);
             PPTStepContain actioncontain = PPTStepActionData.Ins.GetStepContain(action.fileid);
-            WsMediaFile file1 = new WsMediaFile()
+            WsMediaFile file = new WsMediaFile()
             {
                 url = actioncontain.fileurl,
                 fileMd5 = actioncontain.md5sign,
                 name = actioncontain.fileurl.Substring(actioncontain.fileurl.LastIndexOf('/') + 1),
             };
             //显示PDF
-            MessageDispatcher.SendMessage(this, VrDispMessageType.KODPDFMEDIA.ToString(), file1, 0);
+            MessageDispatcher.SendMessage(this, VrDispMessageType.KODPDFMEDIA.ToString(), file, 0);
         }
     }
 }
