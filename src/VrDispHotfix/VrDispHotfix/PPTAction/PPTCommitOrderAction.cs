@@ -36,8 +36,7 @@ namespace Dll_Project
             }
             else if (actioncontain.fileurl.StartsWith("pptcustommsg_"))
             {
-                string[] resvalues = new string[7];
-                resvalues = actioncontain.fileurl.Split('_');
+                string[] resvalues = actioncontain.fileurl.Split('_');
                 WsCChangeInfo changeInfo = new WsCChangeInfo()
                 {
                     a = resvalues.Length > 1 ? resvalues[1] : "",
