@@ -55,12 +55,12 @@ namespace Dll_Project
             {
                 string start = url.Substring(0, url.LastIndexOf('/') + 1);
                 string last = url.Substring(url.LastIndexOf('/') + 1);
-                string plast = mStaticThings.I.now_ScenePrefix + last.Substring(1);
+                string prefixedName = mStaticThings.I.now_ScenePrefix + last.Substring(1);
 
                 //判断是否已经缓存
                 LocalCacheFile file = new LocalCacheFile()
                 {
-                    path = start + plast,
+                    path = start + prefixedName,
                     sign = actioncontain.md5sign,
                     isKOD = false
                 };
@@ -96,13 +96,13 @@ namespace Dll_Project
             if (file.sign != scenemd5) return;
             if (file.path != "")
             {
-                string path = file.path.Substring(file.path.LastIndexOf('/') + 1);
+                string fileName = file.path.Substring(file.path.LastIndexOf('/') + 1);
                 WsMediaFile mediaFile = new WsMediaFile()
                 {
                     roomurl = mStaticThings.I.nowRoomServerUrl,
                     preurl = mStaticThings.I.ThisKODfileUrl,
                     url = file.path,
-                    name = path,
+                    name = fileName,
                     size = 11111.ToString(),
                     ext = "scene",
                     mtime = file.sign,
@@ -111,9 +111,9 @@ namespace Dll_Project
                 };
                 WsSceneInfo info = new WsSceneInfo()
                 {
-                    id = path,
+                    id = fileName,
                     scene = file.path,
-                    name = path,
+                    name = fileName,
                     version = scenemd5,
                     isremote = true,
                     isupdate = false,
