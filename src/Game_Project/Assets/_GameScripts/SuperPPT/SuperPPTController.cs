@@ -422,7 +422,7 @@ namespace Dll_Project
         //检查本状态是否需要执行
         private bool CheckActionNeedExecute(PPTStepAction action, int cur, int last)
         {
-            PPTFileType type = GetActionType(action.fileid);
+            PPTFileType type = GetFileType(action.fileid);
             if(type == PPTFileType.Glb)
             {
                 if(CheckHasActionType(cur, last, PPTFileType.CommitOrder, "cglbo"))//为配合同步文件关闭动作，关闭文件时判断之后的操作没有关闭文件才执行关闭
@@ -434,7 +434,7 @@ namespace Dll_Project
         }
 
 
-        private PPTFileType GetActionType(int fileid)
+        private PPTFileType GetFileType(int fileid)
         {
             PPTFileType type = default(PPTFileType);
             PPTStepContain contain = PPTStepActionData.Ins.GetStepContain(fileid);
