@@ -98,8 +98,8 @@ namespace Dll_Project
             }
             else
             {
-                ParsePPTConfigFile pppt = new ParsePPTConfigFile();
-                pppt.ParseConfigFile(uwr.downloadHandler.text);
+                ParsePPTConfigFile parser = new ParsePPTConfigFile();
+                parser.ParseConfigFile(uwr.downloadHandler.text);
 
                 MyDebuger.Ins.Log("LoadPPTConfig Load Over path " + mPath);
                 MessageDispatcher.SendMessage("LoadPPTConfigFileOver", 0);
