@@ -4,9 +4,9 @@ namespace Dll_Project
 {
     public class ParsePPTConfigFile
     {
-        public void ParseConfigFile(string tex)
+        public void ParseConfigFile(string text)
         {
-            JsonData jd = JsonMapper.ToObject(tex);
+            JsonData jd = JsonMapper.ToObject(text);
             if (jd == null)
             {
                 MyDebuger.Ins.Log("ParseConfigFile error");
