@@ -22,34 +22,27 @@ namespace Dll_Project
             foreach (JsonData item in jd["FileAttr"])
             {
                 PPTStepContain contain = new PPTStepContain();
-                string idstr = item["id"].ToString();
                 int id = 0;
-                int.TryParse(idstr, out id);
+                int.TryParse(item["id"].ToString(), out id);
                 contain.id = id;
 
-                string fileurl = item["fileurl"].ToString();
-                contain.fileurl = fileurl;
+                contain.fileurl = item["fileurl"].ToString();
 
-                string md5 = item["md5sign"].ToString();
-                contain.md5sign = md5;
+                contain.md5sign = item["md5sign"].ToString();
 
-                string filetypestr = item["filetype"].ToString();
                 int filetype = 0;
-                int.TryParse(filetypestr, out filetype);
+                int.TryParse(item["filetype"].ToString(), out filetype);
                 contain.filetype = (PPTFileType)filetype;
 
-                string isfileinscene = item["isfileinscene"].ToString();
                 int tempinscene = 0;
-                int.TryParse(isfileinscene, out tempinscene);
+                int.TryParse(item["isfileinscene"].ToString(), out tempinscene);
                 contain.isfileinscene = tempinscene > 0;
 
-                string isneedpreload = item["isneedpreload"].ToString();
                 int tempispre = 0;
-                int.TryParse(isneedpreload, out tempispre);
+                int.TryParse(item["isneedpreload"].ToString(), out tempispre);
                 contain.isneedpreload = tempispre > 0;
 
-                string desc = item["desc"].ToString();
-                contain.desc = desc;
+                contain.desc = item["desc"].ToString();
 
                 PPTStepActionData.Ins.contains.Add(contain);
             }
@@ -59,34 +52,28 @@ namespace Dll_Project
             foreach (JsonData item in jd["StepAction"])
             {
                 PPTStepAction action = new PPTStepAction();
-                string idstr = item["id"].ToString();
                 int id = 0;
-                int.TryParse(idstr, out id);
+                int.TryParse(item["id"].ToString(), out id);
                 action.id = id;
 
-                string stepidstr = item["stepid"].ToString();
                 int stepid = 0;
-                int.TryParse(stepidstr, out stepid);
+                int.TryParse(item["stepid"].ToString(), out stepid);
                 action.stepid = stepid;
 
-                string fileidstr = item["fileid"].ToString();
                 int fileid = 0;
-                int.TryParse(fileidstr, out fileid);
+                int.TryParse(item["fileid"].ToString(), out fileid);
                 action.fileid = fileid;
 
 
-                string actionidstr = item["actionid"].ToString();
                 int actionid = 0;
-                int.TryParse(actionidstr, out actionid);
+                int.TryParse(item["actionid"].ToString(), out actionid);
                 action.actionid = actionid;
 
-                string durationstr = item["duration"].ToString();
                 float duration = 0;
-                float.TryParse(durationstr, out duration);
+                float.TryParse(item["duration"].ToString(), out duration);
                 action.duration = duration;
 
-                string desc = item["desc"].ToString();
-                action.desc = desc;
+                action.desc = item["desc"].ToString();
 
                 PPTStepActionData.Ins.stepactions.Add(action);
             }
@@ -95,22 +82,18 @@ namespace Dll_Project
             foreach (JsonData item in jd["ActionType"])
             {
                 PPTAction action = new PPTAction();
-                string idstr = item["id"].ToString();
                 int id = 0;
-                int.TryParse(idstr, out id);
+                int.TryParse(item["id"].ToString(), out id);
                 action.id = id;
 
 
-                string typestr = item["type"].ToString();
                 int type = 0;
-                int.TryParse(typestr, out type);
+                int.TryParse(item["type"].ToString(), out type);
                 action.type = (PPTActionType)type;
 
-                string actionparam = item["actionparam"].ToString();
-                action.actionparam = actionparam;
+                action.actionparam = item["actionparam"].ToString();
 
-                string desc = item["desc"].ToString();
-                action.desc = desc;
+                action.desc = item["desc"].ToString();
 
                 PPTStepActionData.Ins.actions.Add(action);
             }
