@@ -60,31 +60,31 @@ namespace Dll_Project
                 string[] argus = ac.actionparam.Split(',');
                 foreach (var argu in argus)
                 {
-                    string[] ps = argu.Split('_');
-                    string key = ps[0];
+                    string[] parts = argu.Split('_');
+                    string key = parts[0];
                     int type = 0;
-                    if (ps.Length > 1)
+                    if (parts.Length > 1)
                     {
-                        int.TryParse(ps[1], out type);
+                        int.TryParse(parts[1], out type);
                     }
-                    if (ps.Length > 2)
+                    if (parts.Length > 2)
                     {
                         if (type == 0)
                         {
                             int value = 0;
-                            int.TryParse(ps[2], out value);
+                            int.TryParse(parts[2], out value);
                             animator.SetBool(key, value>0);
                         }
                         else if (type == 1)
                         {
                             int value = 0;
-                            int.TryParse(ps[2], out value);
+                            int.TryParse(parts[2], out value);
                             animator.SetInteger(key, value);
                         }
                         else if (type == 2)
                         {
                             float value = 0;
-                            float.TryParse(ps[2], out value);
+                            float.TryParse(parts[2], out value);
                             animator.SetFloat(key, value);
                         }
                     }
@@ -94,11 +94,11 @@ namespace Dll_Project
 
         private GameObject FindModel(string url)
         {           
-            string[] ps = url.Split('/');
-            GameObject go = GameObject.Find(ps[0]);
+            string[] parts = url.Split('/');
+            GameObject go = GameObject.Find(parts[0]);
             if (go == null)
             {
-                string name = ps[ps.Length - 1];
+                string name = parts[parts.Length - 1];
                 HFExtralData[] finders = GameObject.FindObjectsOfType<HFExtralData>();
                 for (int i = 0; i < finders.Length; i++)
                 {
@@ -111,7 +111,7 @@ namespace Dll_Project
             }
             else
             {
-                string path = url.Replace(ps[0] + "/", "");
+                string path = url.Replace(parts[0] + "/", "");
                 if (path != null)
                 {
                     Transform transform = go.transform.Find(path);
