@@ -258,7 +258,7 @@ namespace HotFix_Project
                         {
                             sourcetype = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CAMERA_PRIMARY;
                         }
-                        else if (sharedata.sharetype == (int)AgoraShareType.GameScreen)
+                        else if (sharedata.sharetype == (int)AgoraShareType.VRDevice)
                         {
                             sourcetype = VIDEO_SOURCE_TYPE.VIDEO_SOURCE_CUSTOM;
                         }
